@@ -1,0 +1,235 @@
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// Represents a class that can build two-point bounding boxes.
+/// </summary>
+internal class BoundingBoxBuilder
+{
+    /// <summary>
+    /// The point components to use to create the box.
+    /// </summary>
+    private Vector2D min = Vector2D.MaxValue, max = Vector2D.MinValue;
+
+    /// <summary>
+    /// Initializes a new instance of the <see cref="BoundingBoxBuilder" /> class.
+    /// </summary>
+    public BoundingBoxBuilder()
+    {
+    }
+
+    /// <summary>
+    /// Initializes a new instance of the <see cref="BoundingBoxBuilder" /> class.
+    /// </summary>
+    /// <param name="points">The points to use to initialize this builder.</param>
+    public BoundingBoxBuilder(IEnumerable<Vector2D> points)
+    {
+        ExpandToIncludePoints(points);
+    }
+
+    /// <summary>
+    /// Initializes a new instance of the <see cref="BoundingBoxBuilder" /> class.
+    /// </summary>
+    /// <param name="boxes">The boxes to use to initialize this builder.</param>
+    public BoundingBoxBuilder(IEnumerable<BoundingBox2D> boxes)
+    {
+        ExpandToIncludeBoxes(boxes);
+    }
+
+    /// <summary>
+    /// Initializes a new instance of the <see cref="BoundingBoxBuilder" /> class.
+    /// </summary>
+    /// <param name="box">The box to use to initialize this builder.</param>
+    public BoundingBoxBuilder(BoundingBox2D box)
+    {
+        ExpandToIncludeBox(box);
+    }
+
+    /// <summary>
+    /// Gets the minimum point of the builder.
+    /// </summary>
+    public Vector2D Min => min;
+
+    /// <summary>
+    /// Gets the maximum point of the builder.
+    /// </summary>
+    public Vector2D Max => max;
+
+    /// <summary>
+    /// Gets a value indicating whether this instance is empty.
+    /// </summary>
+    public bool IsEmpty
+        => min.X > max.X || min.Y > max.Y;
+
+    /// <summary>
+    /// Adds a point to the builder for the calculation of the extents box.
+    /// </summary>
+    /// <param name="point">The point to add.</param>
+    public void ExpandToInclude(Vector2D point)
+    {
+        if (point.X > max.X)
+        {
+            max.X = point.X;
+        }
+
+        if (point.X < min.X)
+        {
+            min.X = point.X;
+        }
+
+        if (point.Y > max.Y)
+        {
+            max.Y = point.Y;
+        }
+
+        if (point.Y < min.Y)
+        {
+            min.Y = point.Y;
+        }
+    }
+
+    /// <summary>
+    /// Adds a point to the builder for the calculation of the extents box.
+    /// </summary>
+    /// <param name="x">Adds an X component as a point.</param>
+    /// <param name="y">Adds a Y component as a point.</param>
+    public void ExpandToIncludeXY(double x, double y)
+    {
+        if (x > max.X)
+        {
+            max.X = x;
+        }
+
+        if (x < min.X)
+        {
+            min.X = x;
+        }
+
+        if (y > max.Y)
+        {
+            max.Y = y;
+        }
+
+        if (y < min.Y)
+        {
+            min.Y = y;
+        }
+    }
+
+    /// <summary>
+    /// Adds a point to the builder for the calculation of the extents box.
+    /// </summary>
+    /// <param name="x">Adds an X component as a point.</param>
+    /// <param name="y">Adds a Y component as a point.</param>
+    public void ExpandToIncludeXYFloat(float x, float y)
+    {
+        if (x > max.X)
+        {
+            max.X = x;
+        }
+
+        if (x < min.X)
+        {
+            min.X = x;
+        }
+
+        if (y > max.Y)
+        {
+            max.Y = y;
+        }
+
+        if (y < min.Y)
+        {
+            min.Y = y;
+        }
+    }
+
+    /// <summary>
+    /// Adds points to the builder for the calculation of the extents box.
+    /// </summary>
+    /// <param name="points">The points to add.</param>
+    public void ExpandToIncludePoints(IEnumerable<Vector2D> points)
+    {
+        if (points == null)
+        {
+            throw new ArgumentNullException(nameof(points));
+        }
+
+        foreach (var point in points)
+        {
+            ExpandToInclude(point);
+        }
+    }
+
+    /// <summary>
+    /// Adds boxes to the builder for the calculation of the extents box.
+    /// </summary>
+    /// <param name="boxes">The boxes to add.</param>
+    public void ExpandToIncludeBoxes(IEnumerable<BoundingBox2D> boxes)
+    {
+        if (boxes == null)
+        {
+            throw new ArgumentNullException(nameof(boxes));
+        }
+
+        foreach (BoundingBox2D box in boxes)
+        {
+            ExpandToIncludeBox(box);
+        }
+    }
+
+    /// <summary>
+    /// Adds a box to the builder for the calculation of the extents box.
+    /// </summary>
+    /// <param name="box">The box to add.</param>
+    public void ExpandToIncludeBox(BoundingBox2D box)
+    {
+        ExpandToInclude(box.Min);
+        ExpandToInclude(box.Max);
+    }
+
+    /// <summary>
+    /// Offsets the min and max of the builder by the distance.
+    /// </summary>
+    /// <param name="d">The distance to move the min and max.</param>
+    public void Inflate(double d)
+    {
+        min -= d;
+        max += d;
+    }
+
+    /// <summary>
+    /// Offsets the min and max of the builder by the distance.
+    /// </summary>
+    /// <param name="d">The distance to move the min and max distance.</param>
+    public void InflateByPoint(Vector2D d)
+    {
+        min -= d;
+        max += d;
+    }
+
+    /// <summary>
+    /// Creates a box out of the data contained in this builder.
+    /// </summary>
+    /// <returns>The box built.</returns>
+    public BoundingBox2D ToBox()
+    {
+        if (IsEmpty)
+        {
+            throw new InvalidOperationException("Cannot create an empty box");
+        }
+
+        return new BoundingBox2D(min, max);
+    }
+
+    /// <summary>
+    /// Returns a <see cref="string" /> that represents this instance.
+    /// </summary>
+    /// <returns>
+    /// A <see cref="string" /> that represents this instance.
+    /// </returns>
+    public override string ToString()
+    {
+        return string.Format("{{Min={0},Max={1}}}", min, max);
+    }
+}

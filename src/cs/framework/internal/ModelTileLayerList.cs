@@ -1,0 +1,5 @@
+using Microsoft.Maps.Unity;
+
+internal class ModelTileLayerList : TileLayerList<ModelTileLayer>
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The source of the image behind a texture tile.
+/// </summary>
+internal abstract class TileImageSource
+{
+}
