@@ -46,13 +46,13 @@ internal class PlaceDirectory
     private Dictionary<RelationTypeKey, NameIdPairItem> BuildRelationTypes()
     {
         Dictionary<RelationTypeKey, NameIdPairItem> result = new Dictionary<RelationTypeKey, NameIdPairItem>();
-        result[RelationTypeKey.Default] = this.nameRolesByKey[StringDecoder.mgr(new byte[] { 1, 84, 87, 70, 119, 82, 71, 108, 122, 99, 71, 120, 104, 101, 81, 61, 61 })];
-        result[RelationTypeKey.Variant1] = this.nameRolesByKey[StringDecoder.mgr(new byte[] { 1, 85, 50, 104, 112, 90, 87, 120, 107, 82, 71, 108, 122, 99, 71, 120, 104, 101, 84, 69, 61 })];
-        result[RelationTypeKey.Variant2] = this.nameRolesByKey[StringDecoder.mgr(new byte[] { 1, 85, 50, 104, 112, 90, 87, 120, 107, 82, 71, 108, 122, 99, 71, 120, 104, 101, 84, 73, 61 })];
-        result[RelationTypeKey.Variant3] = this.nameRolesByKey[StringDecoder.mgr(new byte[] { 1, 85, 50, 104, 112, 90, 87, 120, 107, 82, 71, 108, 122, 99, 71, 120, 104, 101, 84, 77, 61 })];
-        result[RelationTypeKey.Variant4] = this.nameRolesByKey[StringDecoder.mgr(new byte[] { 1, 85, 50, 104, 112, 90, 87, 120, 107, 82, 71, 108, 122, 99, 71, 120, 104, 101, 84, 81, 61 })];
-        result[RelationTypeKey.Variant5] = this.nameRolesByKey[StringDecoder.mgr(new byte[] { 1, 85, 50, 104, 112, 90, 87, 120, 107, 82, 71, 108, 122, 99, 71, 120, 104, 101, 84, 85, 61 })];
-        result[RelationTypeKey.Variant6] = this.nameRolesByKey[StringDecoder.mgr(new byte[] { 1, 85, 50, 104, 112, 90, 87, 120, 107, 82, 71, 108, 122, 99, 71, 120, 104, 101, 84, 89, 61 })];
+        result[RelationTypeKey.Default] = this.nameRolesByKey[StringDecoder.Decode(new byte[] { 1, 84, 87, 70, 119, 82, 71, 108, 122, 99, 71, 120, 104, 101, 81, 61, 61 })];
+        result[RelationTypeKey.Variant1] = this.nameRolesByKey[StringDecoder.Decode(new byte[] { 1, 85, 50, 104, 112, 90, 87, 120, 107, 82, 71, 108, 122, 99, 71, 120, 104, 101, 84, 69, 61 })];
+        result[RelationTypeKey.Variant2] = this.nameRolesByKey[StringDecoder.Decode(new byte[] { 1, 85, 50, 104, 112, 90, 87, 120, 107, 82, 71, 108, 122, 99, 71, 120, 104, 101, 84, 73, 61 })];
+        result[RelationTypeKey.Variant3] = this.nameRolesByKey[StringDecoder.Decode(new byte[] { 1, 85, 50, 104, 112, 90, 87, 120, 107, 82, 71, 108, 122, 99, 71, 120, 104, 101, 84, 77, 61 })];
+        result[RelationTypeKey.Variant4] = this.nameRolesByKey[StringDecoder.Decode(new byte[] { 1, 85, 50, 104, 112, 90, 87, 120, 107, 82, 71, 108, 122, 99, 71, 120, 104, 101, 84, 81, 61 })];
+        result[RelationTypeKey.Variant5] = this.nameRolesByKey[StringDecoder.Decode(new byte[] { 1, 85, 50, 104, 112, 90, 87, 120, 107, 82, 71, 108, 122, 99, 71, 120, 104, 101, 84, 85, 61 })];
+        result[RelationTypeKey.Variant6] = this.nameRolesByKey[StringDecoder.Decode(new byte[] { 1, 85, 50, 104, 112, 90, 87, 120, 107, 82, 71, 108, 122, 99, 71, 120, 104, 101, 84, 89, 61 })];
         return result;
     }
 

@@ -182,7 +182,7 @@ internal class ElevationTileCacheList : TileSourceList<ElevationTileCache, Eleva
 internal class ElevationTileLayerCache : ElevationTileCache
 {
     public ElevationTileLayerCache(Microsoft.Maps.Unity.ElevationTileLayer layer, SemaphoreSlim semaphore, TileLayerLoader loader, DeveloperKeyValidator keyValidator, IReadOnlyList<TileId> tileIds) :
-        base(StringDecoder.mgr(new byte[] { 1, 82, 88, 104, 48, 90, 88, 74, 117, 89, 87, 120, 70, 98, 71, 86, 50, 89, 88, 82, 112, 98, 50, 53, 85, 97, 87, 120, 108, 85, 72, 74, 118, 100, 109, 108, 107, 90, 88, 73, 61 }), semaphore, loader, keyValidator, tileIds)
+        base(StringDecoder.Decode(new byte[] { 1, 82, 88, 104, 48, 90, 88, 74, 117, 89, 87, 120, 70, 98, 71, 86, 50, 89, 88, 82, 112, 98, 50, 53, 85, 97, 87, 120, 108, 85, 72, 74, 118, 100, 109, 108, 107, 90, 88, 73, 61 }), semaphore, loader, keyValidator, tileIds)
     {
         this.layer = layer;
     }
@@ -226,7 +226,7 @@ internal class ElevationTileLayerCache : ElevationTileCache
 internal class ModelTileLayerCache : CachedElevationSource
 {
     public ModelTileLayerCache(Microsoft.Maps.Unity.ModelTileLayer layer, SemaphoreSlim semaphore, TileLayerLoader loader, DeveloperKeyValidator keyValidator) :
-        base(StringDecoder.mgr(new byte[] { 1, 82, 88, 104, 48, 90, 88, 74, 117, 89, 87, 120, 78, 98, 50, 82, 108, 98, 70, 82, 112, 98, 71, 86, 81, 99, 109, 57, 50, 97, 87, 82, 108, 99, 103, 61, 61 }), semaphore, loader, keyValidator)
+        base(StringDecoder.Decode(new byte[] { 1, 82, 88, 104, 48, 90, 88, 74, 117, 89, 87, 120, 78, 98, 50, 82, 108, 98, 70, 82, 112, 98, 71, 86, 81, 99, 109, 57, 50, 97, 87, 82, 108, 99, 103, 61, 61 }), semaphore, loader, keyValidator)
     {
         this.layer = layer;
     }

@@ -256,7 +256,7 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
         {
             return partialDataLength * 4;
         }
-        throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, StringDecoder.mgr(new byte[] { 1, 82, 71, 57, 117, 100, 67, 66, 114, 98, 109, 57, 51, 73, 71, 104, 118, 100, 121, 66, 48, 98, 121, 66, 107, 90, 87, 78, 118, 98, 88, 66, 121, 90, 88, 78, 122, 97, 87, 57, 117, 73, 71, 69, 103, 89, 110, 108, 48, 90, 83, 66, 104, 99, 110, 74, 104, 101, 83, 66, 51, 97, 88, 82, 111, 73, 71, 69, 103, 97, 71, 86, 104, 90, 71, 86, 121, 73, 71, 74, 53, 100, 71, 85, 103, 100, 109, 70, 115, 100, 87, 85, 103, 98, 50, 89, 103, 101, 122, 66, 57 }), b));
+        throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, StringDecoder.Decode(new byte[] { 1, 82, 71, 57, 117, 100, 67, 66, 114, 98, 109, 57, 51, 73, 71, 104, 118, 100, 121, 66, 48, 98, 121, 66, 107, 90, 87, 78, 118, 98, 88, 66, 121, 90, 88, 78, 122, 97, 87, 57, 117, 73, 71, 69, 103, 89, 110, 108, 48, 90, 83, 66, 104, 99, 110, 74, 104, 101, 83, 66, 51, 97, 88, 82, 111, 73, 71, 69, 103, 97, 71, 86, 104, 90, 71, 86, 121, 73, 71, 74, 53, 100, 71, 85, 103, 100, 109, 70, 115, 100, 87, 85, 103, 98, 50, 89, 103, 101, 122, 66, 57 }), b));
     }
     protected byte[] ReadChunkData(Stream data, int position, byte[] buffer, ChunkOptions memory)
     {
@@ -298,7 +298,7 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
                 }
                 else
                 {
-                    using TimingScope z = TelemetryHub.StartScope(StringDecoder.mgr(new byte[] { 1, 85, 108, 90, 71, 76, 86, 112, 122, 100, 71, 82, 69, 90, 87, 78, 118, 98, 88, 66, 121, 90, 88, 78, 122 }));
+                    using TimingScope z = TelemetryHub.StartScope(StringDecoder.Decode(new byte[] { 1, 85, 108, 90, 71, 76, 86, 112, 122, 100, 71, 82, 69, 90, 87, 78, 118, 98, 88, 66, 121, 90, 88, 78, 122 }));
                     using DecodeStream pqVar = new DecodeStream(new DecoderOptions(memory));
                     pqVar.eha(new ArraySegment<byte>(array, num2 + 1, array.Length - (num2 + 1)), new ArraySegment<byte>(buffer), true);
                 }
@@ -317,7 +317,7 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
             data.Read(buffer, 0, num - 1);
             return buffer;
         }
-        throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, StringDecoder.mgr(new byte[] { 1, 82, 71, 57, 117, 100, 67, 66, 114, 98, 109, 57, 51, 73, 71, 104, 118, 100, 121, 66, 48, 98, 121, 66, 107, 90, 87, 78, 118, 98, 88, 66, 121, 90, 88, 78, 122, 97, 87, 57, 117, 73, 71, 69, 103, 89, 110, 108, 48, 90, 83, 66, 104, 99, 110, 74, 104, 101, 83, 66, 51, 97, 88, 82, 111, 73, 71, 69, 103, 97, 71, 86, 104, 90, 71, 86, 121, 73, 71, 74, 53, 100, 71, 85, 103, 100, 109, 70, 115, 100, 87, 85, 103, 98, 50, 89, 103, 101, 122, 66, 57 }), b));
+        throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, StringDecoder.Decode(new byte[] { 1, 82, 71, 57, 117, 100, 67, 66, 114, 98, 109, 57, 51, 73, 71, 104, 118, 100, 121, 66, 48, 98, 121, 66, 107, 90, 87, 78, 118, 98, 88, 66, 121, 90, 88, 78, 122, 97, 87, 57, 117, 73, 71, 69, 103, 89, 110, 108, 48, 90, 83, 66, 104, 99, 110, 74, 104, 101, 83, 66, 51, 97, 88, 82, 111, 73, 71, 69, 103, 97, 71, 86, 104, 90, 71, 86, 121, 73, 71, 74, 53, 100, 71, 85, 103, 100, 109, 70, 115, 100, 87, 85, 103, 98, 50, 89, 103, 101, 122, 66, 57 }), b));
     }
     private static void DecompressV8WithHeader(byte[] data, int position, int partialDataLength, byte[] buffer)
     {
@@ -330,7 +330,7 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
         }
         if (bytesUsed > MaxDecodedSize)
         {
-            throw new InvalidDataException(string.Format(CultureInfo.InvariantCulture, StringDecoder.mgr(new byte[] { 1, 86, 72, 74, 53, 97, 87, 53, 110, 73, 72, 82, 118, 73, 71, 82, 108, 89, 50, 57, 116, 99, 72, 74, 108, 99, 51, 77, 103, 101, 122, 66, 57, 73, 71, 74, 53, 100, 71, 86, 122, 73, 72, 100, 111, 97, 87, 78, 111, 73, 71, 108, 122, 73, 71, 104, 112, 90, 50, 104, 108, 99, 105, 66, 48, 97, 71, 70, 117, 73, 69, 49, 104, 101, 70, 78, 108, 100, 109, 86, 117, 87, 109, 108, 119, 82, 71, 86, 106, 98, 50, 49, 119, 99, 109, 86, 122, 99, 50, 108, 118, 98, 108, 78, 112, 101, 109, 85, 103, 98, 50, 89, 103, 101, 122, 70, 57 }), bytesUsed, MaxDecodedSize));
+            throw new InvalidDataException(string.Format(CultureInfo.InvariantCulture, StringDecoder.Decode(new byte[] { 1, 86, 72, 74, 53, 97, 87, 53, 110, 73, 72, 82, 118, 73, 71, 82, 108, 89, 50, 57, 116, 99, 72, 74, 108, 99, 51, 77, 103, 101, 122, 66, 57, 73, 71, 74, 53, 100, 71, 86, 122, 73, 72, 100, 111, 97, 87, 78, 111, 73, 71, 108, 122, 73, 71, 104, 112, 90, 50, 104, 108, 99, 105, 66, 48, 97, 71, 70, 117, 73, 69, 49, 104, 101, 70, 78, 108, 100, 109, 86, 117, 87, 109, 108, 119, 82, 71, 86, 106, 98, 50, 49, 119, 99, 109, 86, 122, 99, 50, 108, 118, 98, 108, 78, 112, 101, 109, 85, 103, 98, 50, 89, 103, 101, 122, 70, 57 }), bytesUsed, MaxDecodedSize));
         }
         using (MemoryStream memoryStream = new MemoryStream(buffer))
         {

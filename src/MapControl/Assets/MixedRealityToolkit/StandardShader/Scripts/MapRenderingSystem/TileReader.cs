@@ -5,7 +5,7 @@ using Microsoft.Geospatial;
 
 internal sealed class TileReader
 {
-    private static string ScopeName = StringDecoder.mgr(new byte[] { 1, 82, 87, 120, 108, 100, 109, 70, 48, 97, 87, 57, 117, 86, 71, 108, 115, 90, 83, 53, 69, 90, 87, 78, 118, 90, 71, 85, 61 });
+    private static string ScopeName = StringDecoder.Decode(new byte[] { 1, 82, 87, 120, 108, 100, 109, 70, 48, 97, 87, 57, 117, 86, 71, 108, 115, 90, 83, 53, 69, 90, 87, 78, 118, 90, 71, 85, 61 });
 
     /// <summary>
     /// The format marker expected in the first byte of the terrain buffer.

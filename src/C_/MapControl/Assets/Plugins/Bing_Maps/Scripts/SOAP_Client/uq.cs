@@ -12,7 +12,7 @@ internal class ModuleFetcher : LoaderBase {
 		this.retriever = retriever;
 		string typeName = typeof(ModuleFetcher).AssemblyQualifiedName;
 		System.Version version = new AssemblyName(typeName.Substring(typeName.IndexOf(", ", System.StringComparison.Ordinal) + 2)).Version;
-		session = retriever.__n30051faba2341d0618683cea(StringDecoder.mgr(new byte[]{
+		session = retriever.__n30051faba2341d0618683cea(StringDecoder.Decode(new byte[]{
 			1,
 			84,
 			50,
@@ -38,7 +38,7 @@ internal class ModuleFetcher : LoaderBase {
 	}
 	public async Task<Dictionary<int, SchemaModel>> GetModulesAsync(int id, CancellationToken token = default) {
 		Dictionary<string, object> parameters = new Dictionary<string, object>();
-		parameters.Add(StringDecoder.mgr(new byte[]{
+		parameters.Add(StringDecoder.Decode(new byte[]{
 			1,
 			90,
 			50,
@@ -49,7 +49,7 @@ internal class ModuleFetcher : LoaderBase {
 			81,
 			61
 		}), id);
-		parameters.Add(StringDecoder.mgr(new byte[]{
+		parameters.Add(StringDecoder.Decode(new byte[]{
 			1,
 			99,
 			51,
@@ -64,7 +64,7 @@ internal class ModuleFetcher : LoaderBase {
 			108,
 			117
 		}), "0");
-		ContentSourceBase source = await retriever.__nd65c64a9f848e39d38f56082<object>(StringDecoder.mgr(new byte[]{
+		ContentSourceBase source = await retriever.__nd65c64a9f848e39d38f56082<object>(StringDecoder.Decode(new byte[]{
 			1,
 			98,
 			50,
@@ -93,7 +93,7 @@ internal class ModuleFetcher : LoaderBase {
 		foreach (KeyValuePair<string, byte[]> entry in entries) {
 			Dictionary<string, byte[]> files = ArchiveReader.ReadDictionary(ArchiveReader.DecompressArchive(entry.Value));
 			int moduleId = int.Parse(entry.Key, CultureInfo.InvariantCulture);
-			using (MemoryStream schemaStream = new MemoryStream(files[StringDecoder.mgr(new byte[]{
+			using (MemoryStream schemaStream = new MemoryStream(files[StringDecoder.Decode(new byte[]{
 				1,
 				85,
 				50,
@@ -119,7 +119,7 @@ internal class ModuleFetcher : LoaderBase {
 	}
 	public async Task<BinaryReader> FetchPayloadAsync(int id, string name, string version, CancellationToken token = default) {
 		Dictionary<string, object> parameters = new Dictionary<string, object>();
-		parameters.Add(StringDecoder.mgr(new byte[]{
+		parameters.Add(StringDecoder.Decode(new byte[]{
 			1,
 			99,
 			51,
@@ -134,7 +134,7 @@ internal class ModuleFetcher : LoaderBase {
 			108,
 			117
 		}), "0");
-		parameters.Add(StringDecoder.mgr(new byte[]{
+		parameters.Add(StringDecoder.Decode(new byte[]{
 			1,
 			90,
 			50,
@@ -145,7 +145,7 @@ internal class ModuleFetcher : LoaderBase {
 			81,
 			61
 		}), id);
-		parameters.Add(StringDecoder.mgr(new byte[]{
+		parameters.Add(StringDecoder.Decode(new byte[]{
 			1,
 			90,
 			51,
@@ -156,7 +156,7 @@ internal class ModuleFetcher : LoaderBase {
 			108,
 			107
 		}), name);
-		parameters.Add(StringDecoder.mgr(new byte[]{
+		parameters.Add(StringDecoder.Decode(new byte[]{
 			1,
 			90,
 			71,
@@ -175,7 +175,7 @@ internal class ModuleFetcher : LoaderBase {
 			61,
 			61
 		}), version);
-		ContentSourceBase source = await retriever.__nd65c64a9f848e39d38f56082<object>(StringDecoder.mgr(new byte[]{
+		ContentSourceBase source = await retriever.__nd65c64a9f848e39d38f56082<object>(StringDecoder.Decode(new byte[]{
 			1,
 			98,
 			50,
@@ -198,7 +198,7 @@ internal class ModuleFetcher : LoaderBase {
 	}
 	public async Task<ChunkIndexMessage> GetResourceAsync(DataKind kind, int id, CancellationToken token = default) {
 		Dictionary<string, object> parameters = new Dictionary<string, object>();
-		parameters.Add(StringDecoder.mgr(new byte[]{
+		parameters.Add(StringDecoder.Decode(new byte[]{
 			1,
 			90,
 			71,
@@ -217,14 +217,14 @@ internal class ModuleFetcher : LoaderBase {
 			61,
 			61
 		}), (int)kind);
-		parameters.Add(StringDecoder.mgr(new byte[]{
+		parameters.Add(StringDecoder.Decode(new byte[]{
 			1,
 			99,
 			51,
 			74,
 			106
 		}), id);
-		parameters.Add(StringDecoder.mgr(new byte[]{
+		parameters.Add(StringDecoder.Decode(new byte[]{
 			1,
 			99,
 			51,
@@ -239,7 +239,7 @@ internal class ModuleFetcher : LoaderBase {
 			108,
 			117
 		}), "0");
-		ContentSourceBase source = await retriever.__nd65c64a9f848e39d38f56082<object>(StringDecoder.mgr(new byte[]{
+		ContentSourceBase source = await retriever.__nd65c64a9f848e39d38f56082<object>(StringDecoder.Decode(new byte[]{
 			1,
 			98,
 			50,
@@ -262,7 +262,7 @@ internal class ModuleFetcher : LoaderBase {
 	}
 	public async Task<DataIndexMessage> GetDocumentAsync(DataKind kind, int id, CancellationToken token = default) {
 		Dictionary<string, object> parameters = new Dictionary<string, object>();
-		parameters.Add(StringDecoder.mgr(new byte[]{
+		parameters.Add(StringDecoder.Decode(new byte[]{
 			1,
 			90,
 			71,
@@ -281,7 +281,7 @@ internal class ModuleFetcher : LoaderBase {
 			61,
 			61
 		}), (int)kind);
-		parameters.Add(StringDecoder.mgr(new byte[]{
+		parameters.Add(StringDecoder.Decode(new byte[]{
 			1,
 			90,
 			71,
@@ -300,7 +300,7 @@ internal class ModuleFetcher : LoaderBase {
 			52,
 			61
 		}), id);
-		parameters.Add(StringDecoder.mgr(new byte[]{
+		parameters.Add(StringDecoder.Decode(new byte[]{
 			1,
 			99,
 			51,
@@ -315,7 +315,7 @@ internal class ModuleFetcher : LoaderBase {
 			108,
 			117
 		}), "0");
-		ContentSourceBase source = await retriever.__nd65c64a9f848e39d38f56082<object>(StringDecoder.mgr(new byte[]{
+		ContentSourceBase source = await retriever.__nd65c64a9f848e39d38f56082<object>(StringDecoder.Decode(new byte[]{
 			1,
 			98,
 			50,
@@ -338,7 +338,7 @@ internal class ModuleFetcher : LoaderBase {
 	}
 	public async Task<ChunkResponseMessage> GetBundleAsync(DataKind kind, int id, TileKey context, CancellationToken token = default) {
 		Dictionary<string, object> parameters = new Dictionary<string, object>();
-		parameters.Add(StringDecoder.mgr(new byte[]{
+		parameters.Add(StringDecoder.Decode(new byte[]{
 			1,
 			90,
 			71,
@@ -357,7 +357,7 @@ internal class ModuleFetcher : LoaderBase {
 			61,
 			61
 		}), (int)kind);
-		parameters.Add(StringDecoder.mgr(new byte[]{
+		parameters.Add(StringDecoder.Decode(new byte[]{
 			1,
 			90,
 			71,
@@ -376,7 +376,7 @@ internal class ModuleFetcher : LoaderBase {
 			52,
 			61
 		}), id);
-		parameters.Add(StringDecoder.mgr(new byte[]{
+		parameters.Add(StringDecoder.Decode(new byte[]{
 			1,
 			89,
 			50,
@@ -391,7 +391,7 @@ internal class ModuleFetcher : LoaderBase {
 			61,
 			61
 		}), context.elv());
-		parameters.Add(StringDecoder.mgr(new byte[]{
+		parameters.Add(StringDecoder.Decode(new byte[]{
 			1,
 			99,
 			51,
@@ -406,7 +406,7 @@ internal class ModuleFetcher : LoaderBase {
 			108,
 			117
 		}), "0");
-		ContentSourceBase source = await retriever.__nd65c64a9f848e39d38f56082<object>(StringDecoder.mgr(new byte[]{
+		ContentSourceBase source = await retriever.__nd65c64a9f848e39d38f56082<object>(StringDecoder.Decode(new byte[]{
 			1,
 			98,
 			50,
