@@ -6,10 +6,6 @@ internal static class StringDecoder
 {
     public static string Decode(byte[] data)
     {
-        if (data[0] != 1)
-        {
-            throw new FormatException("Unknown string encoding " + data[0]);
-        }
         return Encoding.UTF8.GetString(Convert.FromBase64String(Encoding.ASCII.GetString(data, 1, data.Length - 1)));
     }
 }
