@@ -195,10 +195,10 @@ internal class Matrix
             throw new ArgumentNullException("v");
         }
 
-        if (m.ColumnCount != v.Dimension)
+        if (m.ColumnCount != v.Dimension())
         {
             throw new ArgumentException(
-                $"Invalid dimensions ({m.RowCount}x{m.ColumnCount}) * {v.Dimension}");
+                $"Invalid dimensions ({m.RowCount}x{m.ColumnCount}) * {v.Dimension()}");
         }
 
         var result = new VectorSlice(m.RowCount);
@@ -944,7 +944,7 @@ internal class Matrix
         // Each point pair gives us n equations.
         // We will already have an equation for the scale of the last coordinate.
         // Therefore, we need n+1 point pairs.
-        int n = pointPairs[0].Item1.Dimension;
+        int n = pointPairs[0].Item1.Dimension();
         if (n + 1 > pointPairs.Count)
         {
             throw new ArgumentException("Insufficient number of points.");
@@ -984,21 +984,21 @@ internal class Matrix
 
         for (int i = 0; i < pointPairs.Count; i++)
         {
-            nlsProblem[i + 4][3].SetValue(pointPairs[i].Item1.Data[0]);
-            nlsProblem[i][0].SetValue(pointPairs[i].Item1.Data[0]);
+            nlsProblem[i + 4][3].SetValue(pointPairs[i].Item1.Data()[0]);
+            nlsProblem[i][0].SetValue(pointPairs[i].Item1.Data()[0]);
 
-            nlsProblem[i + 4][4].SetValue(pointPairs[i].Item1.Data[1]);
-            nlsProblem[i][1].SetValue(pointPairs[i].Item1.Data[1]);
+            nlsProblem[i + 4][4].SetValue(pointPairs[i].Item1.Data()[1]);
+            nlsProblem[i][1].SetValue(pointPairs[i].Item1.Data()[1]);
 
             nlsProblem[i + 4][5].SetValue(1);
             nlsProblem[i][2].SetValue(1);
 
-            nlsProblem[i][6].SetValue(-pointPairs[i].Item1.Data[0] * pointPairs[i].Item2.Data[0]);
-            nlsProblem[i][7].SetValue(-pointPairs[i].Item1.Data[1] * pointPairs[i].Item2.Data[0]);
-            nlsProblem[i + 4][6].SetValue(-pointPairs[i].Item1.Data[0] * pointPairs[i].Item2.Data[1]);
-            nlsProblem[i + 4][7].SetValue(-pointPairs[i].Item1.Data[1] * pointPairs[i].Item2.Data[1]);
-            values[i] = pointPairs[i].Item2.Data[0];
-            values[i + 4] = pointPairs[i].Item2.Data[1];
+            nlsProblem[i][6].SetValue(-pointPairs[i].Item1.Data()[0] * pointPairs[i].Item2.Data()[0]);
+            nlsProblem[i][7].SetValue(-pointPairs[i].Item1.Data()[1] * pointPairs[i].Item2.Data()[0]);
+            nlsProblem[i + 4][6].SetValue(-pointPairs[i].Item1.Data()[0] * pointPairs[i].Item2.Data()[1]);
+            nlsProblem[i + 4][7].SetValue(-pointPairs[i].Item1.Data()[1] * pointPairs[i].Item2.Data()[1]);
+            values[i] = pointPairs[i].Item2.Data()[0];
+            values[i + 4] = pointPairs[i].Item2.Data()[1];
         }
 
         SparseSolver.SolveLeastSquares(nlsProblem, parameterValues, values, 200, 1e-10);
@@ -1021,7 +1021,7 @@ internal class Matrix
         // Each point pair gives us n equations.
         // We will already have an equation for the scale of the last coordinate.
         // Therefore, we need n+1 point pairs.
-        int n = pointPairs[0].Item1.Dimension;
+        int n = pointPairs[0].Item1.Dimension();
         if (n + 1 > pointPairs.Count)
         {
             throw new ArgumentException("Insufficient number of points.");

@@ -71,7 +71,7 @@ internal static class GeometryHelpers {
         for (int i = 0; i < 3; i++)
         {
             GetProjectionInterval(triangle, boxNormals[i], out triangleMin, out triangleMax);
-            if (!(triangleMax < box.get_Min()[i]) && !(triangleMin > box.get_Max()[i]))
+            if (!(triangleMax < box.Min[i]) && !(triangleMin > box.Max[i]))
             {
                 continue;
             }
@@ -96,14 +96,14 @@ internal static class GeometryHelpers {
         };
         Microsoft.Geospatial.VectorMath.Vector3D[] boxCorners = new Microsoft.Geospatial.VectorMath.Vector3D[8]
         {
-            new Microsoft.Geospatial.VectorMath.Vector3D(box.get_Min().X, box.get_Min().Y, box.get_Min().Z),
-            new Microsoft.Geospatial.VectorMath.Vector3D(box.get_Min().X, box.get_Min().Y, box.get_Max().Z),
-            new Microsoft.Geospatial.VectorMath.Vector3D(box.get_Min().X, box.get_Max().Y, box.get_Min().Z),
-            new Microsoft.Geospatial.VectorMath.Vector3D(box.get_Min().X, box.get_Max().Y, box.get_Max().Z),
-            new Microsoft.Geospatial.VectorMath.Vector3D(box.get_Max().X, box.get_Min().Y, box.get_Min().Z),
-            new Microsoft.Geospatial.VectorMath.Vector3D(box.get_Max().X, box.get_Min().Y, box.get_Max().Z),
-            new Microsoft.Geospatial.VectorMath.Vector3D(box.get_Max().X, box.get_Max().Y, box.get_Min().Z),
-            new Microsoft.Geospatial.VectorMath.Vector3D(box.get_Max().X, box.get_Max().Y, box.get_Max().Z)
+            new Microsoft.Geospatial.VectorMath.Vector3D(box.Min.X, box.Min.Y, box.Min.Z),
+            new Microsoft.Geospatial.VectorMath.Vector3D(box.Min.X, box.Min.Y, box.Max.Z),
+            new Microsoft.Geospatial.VectorMath.Vector3D(box.Min.X, box.Max.Y, box.Min.Z),
+            new Microsoft.Geospatial.VectorMath.Vector3D(box.Min.X, box.Max.Y, box.Max.Z),
+            new Microsoft.Geospatial.VectorMath.Vector3D(box.Max.X, box.Min.Y, box.Min.Z),
+            new Microsoft.Geospatial.VectorMath.Vector3D(box.Max.X, box.Min.Y, box.Max.Z),
+            new Microsoft.Geospatial.VectorMath.Vector3D(box.Max.X, box.Max.Y, box.Min.Z),
+            new Microsoft.Geospatial.VectorMath.Vector3D(box.Max.X, box.Max.Y, box.Max.Z)
         };
         for (int i = 0; i < 3; i++)
         {
@@ -181,7 +181,7 @@ internal static class GeometryHelpers {
 
     public static float FloatPlaneSignedDistance(Plane2 plane, Vector3F point)
     {
-        return plane.A() * point.X + plane.B() * point.Y + plane.C() * point.Z - plane.D();
+        return plane.A * point.X + plane.B * point.Y + plane.C * point.Z - plane.D;
     }
 
     public static double PlaneSignedDistance(Microsoft.Geospatial.VectorMath.Plane3D plane, Microsoft.Geospatial.VectorMath.Vector3D point)
@@ -191,7 +191,7 @@ internal static class GeometryHelpers {
 
     public static Vector3F ProjectPointOntoFloatPlane(Plane2 plane, Vector3F point)
     {
-        return point - FloatPlaneSignedDistance(plane, point) * plane.Normal();
+        return point - FloatPlaneSignedDistance(plane, point) * plane.Normal;
     }
 
     public static Microsoft.Geospatial.VectorMath.Vector3D ProjectPointOntoPlane(Microsoft.Geospatial.VectorMath.Plane3D plane, Microsoft.Geospatial.VectorMath.Vector3D point)
@@ -797,16 +797,16 @@ internal static class GeometryHelpers {
         BoxSide sideZ;
         Microsoft.Geospatial.VectorMath.Vector3D candidatePlane;
         bool inside = true;
-        if (ray.Origin.X < box.get_Min().X)
+        if (ray.Origin.X < box.Min.X)
         {
             sideX = BoxSide.Below;
-            candidatePlane.X = box.get_Min().X;
+            candidatePlane.X = box.Min.X;
             inside = false;
         }
-        else if (ray.Origin.X > box.get_Max().X)
+        else if (ray.Origin.X > box.Max.X)
         {
             sideX = BoxSide.Above;
-            candidatePlane.X = box.get_Max().X;
+            candidatePlane.X = box.Max.X;
             inside = false;
         }
         else
@@ -815,16 +815,16 @@ internal static class GeometryHelpers {
             sideX = BoxSide.Inside;
         }
 
-        if (ray.Origin.Y < box.get_Min().Y)
+        if (ray.Origin.Y < box.Min.Y)
         {
             sideY = BoxSide.Below;
-            candidatePlane.Y = box.get_Min().Y;
+            candidatePlane.Y = box.Min.Y;
             inside = false;
         }
-        else if (ray.Origin.Y > box.get_Max().Y)
+        else if (ray.Origin.Y > box.Max.Y)
         {
             sideY = BoxSide.Above;
-            candidatePlane.Y = box.get_Max().Y;
+            candidatePlane.Y = box.Max.Y;
             inside = false;
         }
         else
@@ -833,16 +833,16 @@ internal static class GeometryHelpers {
             sideY = BoxSide.Inside;
         }
 
-        if (ray.Origin.Z < box.get_Min().Z)
+        if (ray.Origin.Z < box.Min.Z)
         {
             sideZ = BoxSide.Below;
-            candidatePlane.Z = box.get_Min().Z;
+            candidatePlane.Z = box.Min.Z;
             inside = false;
         }
-        else if (ray.Origin.Z > box.get_Max().Z)
+        else if (ray.Origin.Z > box.Max.Z)
         {
             sideZ = BoxSide.Above;
-            candidatePlane.Z = box.get_Max().Z;
+            candidatePlane.Z = box.Max.Z;
             inside = false;
         }
         else
@@ -908,7 +908,7 @@ internal static class GeometryHelpers {
         if (plane != 0)
         {
             hitPoint.X = ray.Origin.X + distance * ray.Direction.X;
-            if (hitPoint.X < box.get_Min().X || hitPoint.X > box.get_Max().X)
+            if (hitPoint.X < box.Min.X || hitPoint.X > box.Max.X)
             {
                 hitPoint = Microsoft.Geospatial.VectorMath.Vector3D.Zero;
                 return RayBoxHit.None;
@@ -922,7 +922,7 @@ internal static class GeometryHelpers {
         if (plane != 1)
         {
             hitPoint.Y = ray.Origin.Y + distance * ray.Direction.Y;
-            if (hitPoint.Y < box.get_Min().Y || hitPoint.Y > box.get_Max().Y)
+            if (hitPoint.Y < box.Min.Y || hitPoint.Y > box.Max.Y)
             {
                 hitPoint = Microsoft.Geospatial.VectorMath.Vector3D.Zero;
                 return RayBoxHit.None;
@@ -936,7 +936,7 @@ internal static class GeometryHelpers {
         if (plane != 2)
         {
             hitPoint.Z = ray.Origin.Z + distance * ray.Direction.Z;
-            if (hitPoint.Z < box.get_Min().Z || hitPoint.Z > box.get_Max().Z)
+            if (hitPoint.Z < box.Min.Z || hitPoint.Z > box.Max.Z)
             {
                 hitPoint = Microsoft.Geospatial.VectorMath.Vector3D.Zero;
                 return RayBoxHit.None;

@@ -343,7 +343,7 @@ internal struct SweptSphere : IEquatable<SweptSphere>
     {
         BoundingSphere sphere = Sphere();
         double radius = sphere.GetRadius();
-        BoundingBox3D expanded = new BoundingBox3D(new Vector3D(box.get_Min().X - radius, box.get_Min().Y - radius, box.get_Min().Z - radius), new Vector3D(box.get_Max().X + radius, box.get_Max().Y + radius, box.get_Max().Z + radius));
+        BoundingBox3D expanded = new BoundingBox3D(new Vector3D(box.Min.X - radius, box.Min.Y - radius, box.Min.Z - radius), new Vector3D(box.Max.X + radius, box.Max.Y + radius, box.Max.Z + radius));
         if (SweepLength() > 0.0)
         {
             Ray3D ray = new Ray3D(sphere.GetCenter(), Sweep());

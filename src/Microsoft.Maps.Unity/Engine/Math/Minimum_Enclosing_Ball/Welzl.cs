@@ -112,16 +112,16 @@ internal class OrientedBoxFit
 
         var indexedEigenvalues = new List<Tuple<double, int>>
         {
-            Tuple.Create(matrixEigenvalues.GetValue(0), 0),
-            Tuple.Create(matrixEigenvalues.GetValue(1), 1),
-            Tuple.Create(matrixEigenvalues.GetValue(2), 2)
+            Tuple.Create(matrixEigenvalues[0], 0),
+            Tuple.Create(matrixEigenvalues[1], 1),
+            Tuple.Create(matrixEigenvalues[2], 2)
         };
 
         indexedEigenvalues.Sort((a, b) => a.Item1.CompareTo(b.Item1));
 
-        smallestEigenValue = matrixEigenvalues.GetValue(indexedEigenvalues[0].Item2);
-        middleEigenValue = matrixEigenvalues.GetValue(indexedEigenvalues[1].Item2);
-        largestEigenValue = matrixEigenvalues.GetValue(indexedEigenvalues[2].Item2);
+        smallestEigenValue = matrixEigenvalues[indexedEigenvalues[0].Item2];
+        middleEigenValue = matrixEigenvalues[indexedEigenvalues[1].Item2];
+        largestEigenValue = matrixEigenvalues[indexedEigenvalues[2].Item2];
 
         smallestAxis = new Vector3D(matrixEigenvectors.GetValue(indexedEigenvalues[0].Item2, 0), matrixEigenvectors.GetValue(indexedEigenvalues[0].Item2, 1), matrixEigenvectors.GetValue(indexedEigenvalues[0].Item2, 2));
         middleAxis = new Vector3D(matrixEigenvectors.GetValue(indexedEigenvalues[1].Item2, 0), matrixEigenvectors.GetValue(indexedEigenvalues[1].Item2, 1), matrixEigenvectors.GetValue(indexedEigenvalues[1].Item2, 2));

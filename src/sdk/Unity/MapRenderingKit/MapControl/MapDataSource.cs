@@ -124,7 +124,7 @@ internal class TileImageryClient : IDisposable
         string elevationUriPattern, string coverageUriPattern, string modelUriPattern)
     {
         _chunkOptions = chunkOptions;
-        _handedness = tileMode == TileModeOption.Default ? Handedness.Left : Handedness.Right;
+        _handedness = tileMode == TileModeOption.Default ? Handedness.LeftHanded : Handedness.RightHanded;
         _sessionContext = sessionContext ?? throw new ArgumentNullException( nameof( sessionContext ) );
         _configuration = configuration ?? throw new ArgumentNullException( nameof( configuration ) );
         _dataRetriever = dataRetriever ?? throw new ArgumentNullException( nameof( dataRetriever ) );

@@ -513,8 +513,8 @@ internal static class SparseSolver
         minimumValue = BrentMinimize(pointA, pointB, pointC, evaluate, slope, tolerance, out minimum);
         for (int index = 0; index < context.Direction.Dimension(); index++)
         {
-            context.Direction.SetElement(index, context.Direction.GetElement(index) * minimum);
-            context.Origin.SetElement(index, context.Origin.GetElement(index) + context.Direction.GetElement(index));
+            context.Direction[index] = context.Direction[index] * minimum;
+            context.Origin[index] = context.Origin[index] + context.Direction[index];
         }
     }
 
@@ -545,9 +545,9 @@ internal static class SparseSolver
         for (int index = 0; index < dimension; index++)
         {
             double value;
-            gradient.SetElement(index, value = -direction.GetElement(index));
-            conjugate.SetElement(index, value);
-            direction.SetElement(index, value);
+            gradient[index] = value = -direction[index];
+            conjugate[index] = value;
+            direction[index] = value;
         }
 
         for (int iteration = 0; iteration < maxIterations; iteration++)
@@ -564,8 +564,8 @@ internal static class SparseSolver
             double denominator = 0d;
             for (int index = 0; index < dimension; index++)
             {
-                denominator += gradient.GetElement(index) * gradient.GetElement(index);
-                numerator += (direction.GetElement(index) + gradient.GetElement(index)) * direction.GetElement(index);
+                denominator += gradient[index] * gradient[index];
+                numerator += (direction[index] + gradient[index]) * direction[index];
             }
 
             if (denominator == 0d)
@@ -576,10 +576,10 @@ internal static class SparseSolver
             double gamma = numerator / denominator;
             for (int index = 0; index < dimension; index++)
             {
-                gradient.SetElement(index, -direction.GetElement(index));
+                gradient[index] = -direction[index];
                 double value;
-                conjugate.SetElement(index, value = gradient.GetElement(index) + gamma * conjugate.GetElement(index));
-                direction.SetElement(index, value);
+                conjugate[index] = value = gradient[index] + gamma * conjugate[index];
+                direction[index] = value;
             }
 
             if (callback != null && !callback(iteration, p))
@@ -764,19 +764,19 @@ internal struct Line3D : IEquatable<Line3D>
                 matrix.SetValue(3 * index + 2, 0, dir.X * dir.Z);
                 matrix.SetValue(3 * index + 2, 1, dir.Y * dir.Z);
                 matrix.SetValue(3 * index + 2, 2, dir.Z * dir.Z - 1.0);
-                vector.SetElement(3 * index, pt.X * (dir.X * dir.X - 1.0) + pt.Y * dir.Y * dir.X + pt.Z * dir.Z * dir.X);
-                vector.SetElement(3 * index + 1, pt.X * dir.X * dir.Y + pt.Y * (dir.Y * dir.Y - 1.0) + pt.Z * dir.Z * dir.Y);
-                vector.SetElement(3 * index + 2, pt.X * dir.X * dir.Z + pt.Y * dir.Y * dir.Z + pt.Z * (dir.Z * dir.Z - 1.0));
+                vector[3 * index] = pt.X * (dir.X * dir.X - 1.0) + pt.Y * dir.Y * dir.X + pt.Z * dir.Z * dir.X;
+                vector[3 * index + 1] = pt.X * dir.X * dir.Y + pt.Y * (dir.Y * dir.Y - 1.0) + pt.Z * dir.Z * dir.Y;
+                vector[3 * index + 2] = pt.X * dir.X * dir.Z + pt.Y * dir.Y * dir.Z + pt.Z * (dir.Z * dir.Z - 1.0);
                 index++;
             }
 
-            var transposed = new Matrix(matrix.ColumnCount(), matrix.RowCount());
+            var transposed = new Matrix(matrix.ColumnCount, matrix.RowCount);
             matrix.CopyTo(transposed);
             Matrix inverse = (transposed * matrix).InverseChecked(false);
             if (inverse != null)
             {
                 VectorSlice solution = inverse * transposed * vector;
-                intersection = new Vector3D(solution.GetElement(0), solution.GetElement(1), solution.GetElement(2));
+                intersection = new Vector3D(solution[0], solution[1], solution[2]);
             }
             else
             {

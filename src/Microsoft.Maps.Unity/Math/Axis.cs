@@ -1,0 +1,9 @@
+/// <summary>
+/// A coordinate axis.
+/// </summary>
+internal enum Axis
+{
+    X,
+    Y,
+    Z
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// How a ray meets an axis-aligned box.
+/// </summary>
+internal enum RayBoxHit
+{
+    None,
+    Inside,
+    Intersects
+}
