@@ -230,16 +230,6 @@ namespace Microsoft.Geospatial
                 return false;
             }
 
-            if (id == 1)
-            {
-                long firstChild = id << 1;
-                children = new TileId[2]
-                {
-                    new TileId(firstChild),
-                    new TileId(firstChild + 1)
-                };
-            }
-            else
             {
                 long firstChild = id << 2;
                 children = new TileId[4]
