@@ -79,15 +79,6 @@ internal static class GeometryHelpers {
             return false;
         }
 
-        triangleNormal = Microsoft.Geospatial.VectorMath.Vector3D.Cross(v1 - v0, v2 - v0);
-        triangleOffset = triangleNormal.Dot(v0);
-        triangleNormal.Normalize();
-        GetProjectionInterval(triangle, triangleNormal, out boxMin, out boxMax);
-        if (boxMax < triangleOffset || boxMin > triangleOffset)
-        {
-            return false;
-        }
-
         triangleEdges = new Microsoft.Geospatial.VectorMath.Vector3D[3]
         {
             v0 - v1,
@@ -105,6 +96,15 @@ internal static class GeometryHelpers {
             new Microsoft.Geospatial.VectorMath.Vector3D(box.Max.X, box.Max.Y, box.Min.Z),
             new Microsoft.Geospatial.VectorMath.Vector3D(box.Max.X, box.Max.Y, box.Max.Z)
         };
+        triangleNormal = Microsoft.Geospatial.VectorMath.Vector3D.Cross(v1 - v0, v2 - v0);
+        triangleNormal.Normalize();
+        triangleOffset = triangleNormal.Dot(v0);
+        GetProjectionInterval(boxCorners, triangleNormal, out boxMin, out boxMax);
+        if (boxMax < triangleOffset || boxMin > triangleOffset)
+        {
+            return false;
+        }
+
         for (int i = 0; i < 3; i++)
         {
             for (int j = 0; j < 3; j++)

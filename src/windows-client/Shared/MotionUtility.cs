@@ -110,7 +110,7 @@ struct BoundingBox : IEquatable<BoundingBox>
       this.Min.X + (this.Max.X - this.Min.X) / 2f,
       this.Min.Y + (this.Max.Y - this.Min.Y) / 2f,
       this.Min.Z + (this.Max.Z - this.Min.Z) / 2f);
-    return Vector3F.DistanceByRef(ref center, ref p);
+    return Vector3F.DistanceSquaredByRef(ref center, ref p);
   }
 
   public float DistanceTo(Vector3F p)
@@ -119,7 +119,7 @@ struct BoundingBox : IEquatable<BoundingBox>
       this.Min.X + (this.Max.X - this.Min.X) / 2f,
       this.Min.Y + (this.Max.Y - this.Min.Y) / 2f,
       this.Min.Z + (this.Max.Z - this.Min.Z) / 2f);
-    return Vector3F.DistanceSquaredByRef(ref center, ref p);
+    return Vector3F.DistanceByRef(ref center, ref p);
   }
 
   public float SurfaceArea()
