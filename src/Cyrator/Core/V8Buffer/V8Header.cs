@@ -113,13 +113,13 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
                 if (item.Size() < 0 && Math.Abs(num2) != Math.Abs(item.Size()))
                 {
                     string mgv = "Grid ID {0} has a size of {1} which does not match the previous size of {2}";
-                    grid = gridKey.Grid();
-                    throw new InvalidDataException(string.Format(mgv, grid.elv(), item.Size(), num2));
+                    grid = gridKey.Grid;
+                    throw new InvalidDataException(string.Format(mgv, grid.QuadTileId, item.Size(), num2));
                 }
                 num2 = item.Size();
                 int num3 = item.GridId();
-                grid = gridKey.Grid();
-                if (!num3.Equals(grid.elv()))
+                grid = gridKey.Grid;
+                if (!num3.Equals(grid.QuadTileId))
                 {
                     if (num2 > 0)
                     {
@@ -159,7 +159,7 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
                             features = FeatureRecord.FromBytes(wo.GetPayload(), wo.GetPayloadOffset(), wo.GetPayloadLength(), value);
                             break;
                         case BlockKind.Entities:
-                            if (gridKey.Options().Value())
+                            if (gridKey.Options.Value())
                             {
                                 entities = EntityRecord.FromBytes(wo.GetPayload(), wo.GetPayloadOffset(), wo.GetPayloadLength(), value);
                             }
@@ -203,7 +203,7 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
                         BufferPool().ReturnArrayWithSize(array2, array3);
                     }
                 }
-                return new EntityGrid(new GridKey<Flag>(by, gridLevel, gridKey.Options()), GetEncoding(), features, entities, array, blobs);
+                return new EntityGrid(new GridKey<Flag>(by, gridLevel, gridKey.Options), GetEncoding(), features, entities, array, blobs);
             }
         }
         finally

@@ -303,7 +303,7 @@ class TileQuadTreeWriter
     public TileQuadTreeWriter(TileHeader Header)
     {
         this.Header = Header ?? throw new ArgumentNullException("header");
-        quadtree = new QuadTreeNode(0, Header.Flags);
+        quadtree = new QuadTreeNode(0, Header.Flags());
     }
 
     public TileQuadTreeWriter(TileId prefix, byte maxDepth, byte maxSize, EncodingMode storage = EncodingMode.SerializedSize)
@@ -314,7 +314,7 @@ class TileQuadTreeWriter
     {
         string quadKey = tileId.ToKey();
         if(Header.MatchesKeyPrefix(quadKey))
-            Root.AddKey(quadKey.Substring((int)Header.KeyLength), flags);
+            Root.AddKey(quadKey.Substring((int)Header.KeyLength()), flags);
     }
 
 

@@ -390,7 +390,7 @@ internal class ModuleFetcher : LoaderBase {
 			65,
 			61,
 			61
-		}), context.elv());
+		}), context.QuadTileId);
 		parameters.Add(StringDecoder.Decode(new byte[]{
 			1,
 			99,
