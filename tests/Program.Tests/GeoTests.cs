@@ -196,3 +196,72 @@ public class GeoTests
         Assert.Equal((255.0 * 2 / 4 + 0.5) / 256, texelOrigin.x, 6);
     }
 }
+
+public class GeoTreeTests
+{
+    private static QuadtreeNode WriteAndReadTree(TileId prefix, IEnumerable<TileId> tiles, EncodingMode mode)
+    {
+        var writer = new TileQuadTreeWriter(prefix, 2, 6, mode);
+        foreach (var tile in tiles)
+        {
+            writer.AddTile(tile);
+        }
+
+        writer.Finish();
+        writer.GetEncodedLength();
+        var stream = new MemoryStream();
+        writer.WriteTo(new BinaryWriter(stream));
+        stream.Position = 0;
+        var reader = new BinaryReader(stream);
+        var header = TileHeader.Read(reader);
+        Assert.Equal(prefix, header.Tile());
+        Assert.Equal(mode, header.Flags());
+        return new QuadtreeNode(header, reader, stream.Length - stream.Position);
+    }
+
+    private static QuadtreeNode Find(QuadtreeNode root, TileId prefix, TileId tile)
+    {
+        int shift = (tile.CalculateLevelOfDetail().Value - prefix.CalculateLevelOfDetail().Value) * 2;
+        return root.GetChild((ulong)tile.Value, (byte)shift);
+    }
+
+    // 9 (tree half). The quadtree written by TileQuadTreeWriter is read back by QuadtreeNode with the same tiles and data offsets.
+    [Theory]
+    [InlineData((byte)EncodingMode.Packed)]
+    [InlineData((byte)EncodingMode.SerializedSize)]
+    public void QuadTreeRoundTripsTilesAndOffsets(byte encoding)
+    {
+        var mode = (EncodingMode)encoding;
+        var prefix = TileId.Parse("1");
+        var tiles = new[] { "10", "1023", "103", "12", "1201", "13" }.Select(TileId.Parse).ToList();
+        var root = WriteAndReadTree(prefix, tiles, mode);
+        for (int i = 0; i < tiles.Count; i++)
+        {
+            var node = Find(root, prefix, tiles[i]);
+            Assert.True(node.HasData, tiles[i].ToKey());
+            Assert.Equal(i, node.DataOffset);
+        }
+
+        foreach (var missing in new[] { "11", "1022", "1200", "130" })
+        {
+            Assert.False(Find(root, prefix, TileId.Parse(missing)).HasData, missing);
+        }
+    }
+
+    [Fact]
+    public void TileLayerIndexGroupsTilesUnderTheirLayerPeakAndRejectsGaps()
+    {
+        TileLevelRange Layer(int peak, int min, int max) => new TileLevelRange(new TileLevelOfDetail(peak), new TileLevelOfDetail(min), new TileLevelOfDetail(max));
+        var index = new TileLayerIndex(new[] { Layer(6, 6, 9), Layer(2, 2, 5) });
+        Assert.Equal(2, index.Layers()[0].GetPeakLevel().Value);
+        var tile = TileId.Parse("0123");
+        index.AddTile(tile, new ElevationRange(-5, 10, 1));
+        var group = index.TilesAtLevel(new TileLevelOfDetail(2)).Single();
+        Assert.Equal("01", group.Key.ToKey());
+        Assert.Equal(10, group.Value[tile].ElevationMaximum());
+        Assert.Empty(index.TilesAtLevel(new TileLevelOfDetail(6)));
+
+        Assert.Throws<ArgumentException>(() => new TileLayerIndex(new[] { Layer(2, 2, 4), Layer(6, 6, 9) }));
+        Assert.Throws<ArgumentException>(() => new TileLayerIndex(new[] { Layer(2, 2, 6), Layer(6, 6, 9) }));
+    }
+}
