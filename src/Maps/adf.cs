@@ -99,7 +99,7 @@ internal class TileMapReader
 
                 switch (element)
                 {
-                    case SectionType.Reserved:
+                    case SectionType.Tuple_Vector3d_Vector3d:
 
                         // Skip 48 bytes
                         stream.Seek(48, SeekOrigin.Current);

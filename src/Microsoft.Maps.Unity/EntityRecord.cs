@@ -33,50 +33,50 @@ internal class EntityRecord : ViewBase<Primitive>
 
     public int EntityGridId()
     {
-        if (dsv().EntityGridIds == null)
+        if (GetMessage().EntityGridIds == null)
         {
             return 0;
         }
-        if (dsv().EntityGridIds.Count <= dsx())
+        if (GetMessage().EntityGridIds.Count <= GetRowIndex())
         {
             return 0;
         }
-        return dsv().EntityGridIds[dsx()];
+        return GetMessage().EntityGridIds[GetRowIndex()];
     }
 
     public long EntityId()
     {
-        if (dsv().EntityIds == null)
+        if (GetMessage().EntityIds == null)
         {
             return 0L;
         }
-        if (dsv().EntityIds.Count <= dsx())
+        if (GetMessage().EntityIds.Count <= GetRowIndex())
         {
             return 0L;
         }
-        return dsv().EntityIds[dsx()];
+        return GetMessage().EntityIds[GetRowIndex()];
     }
 
     public int Bucket()
     {
-        if (dsv().Buckets == null)
+        if (GetMessage().Buckets == null)
         {
             return 0;
         }
-        if (dsv().Buckets.Count <= dsx())
+        if (GetMessage().Buckets.Count <= GetRowIndex())
         {
             return 0;
         }
-        return dsv().Buckets[dsx()];
+        return GetMessage().Buckets[GetRowIndex()];
     }
 
     private GeometryCursor Geometry()
     {
-        if (dsv().Geometry == null)
+        if (GetMessage().Geometry == null)
         {
             return null;
         }
-        return new GeometryCursor(dsv().Geometry, this.dsx());
+        return new GeometryCursor(GetMessage().Geometry, this.GetRowIndex());
     }
 
     public GeometryCursor GetGeometry()
@@ -86,29 +86,29 @@ internal class EntityRecord : ViewBase<Primitive>
 
     private IList<AddressRangeView> AddressRanges()
     {
-        if (dsv().AddressRangeTable == null)
+        if (GetMessage().AddressRangeTable == null)
         {
             return null;
         }
         Segment indexer = new Segment(0, 0);
-        if (dsv().AddressRangesKind == VectorKind.PerRow)
+        if (GetMessage().AddressRangesKind == VectorKind.OnePerRow)
         {
-            indexer.SetOffset(this.dsx());
+            indexer.SetOffset(this.GetRowIndex());
             indexer.SetCount(1);
         }
-        else if (dsv().AddressRangesKind == VectorKind.Shared)
+        else if (GetMessage().AddressRangesKind == VectorKind.SingleRange)
         {
-            indexer = dsv().AddressRanges[0];
+            indexer = GetMessage().AddressRanges[0];
         }
-        else if (dsv().AddressRangesKind != VectorKind.Empty)
+        else if (GetMessage().AddressRangesKind != VectorKind.Empty)
         {
-            if (dsv().AddressRanges.Count <= this.dsx())
+            if (GetMessage().AddressRanges.Count <= this.GetRowIndex())
             {
                 return null;
             }
-            indexer = dsv().AddressRanges[this.dsx()];
+            indexer = GetMessage().AddressRanges[this.GetRowIndex()];
         }
-        return new ChunkList<AddressRangeView, AddressRange>(dsv().AddressRangeTable, indexer);
+        return new ChunkList<AddressRangeView, AddressRange>(GetMessage().AddressRangeTable, indexer);
     }
 
     public IList<AddressRangeView> GetAddressRanges()
@@ -121,23 +121,23 @@ internal class EntityRecord : ViewBase<Primitive>
         StringBuilder builder = new StringBuilder();
         builder.AppendFormat(CultureInfo.InvariantCulture, "EntityGridId: {0}", new object[]
         {
-            ViewBase<Primitive>.dta(this.EntityGridId())
+            ViewBase<Primitive>.FormatValue(this.EntityGridId())
         });
         builder.AppendFormat(CultureInfo.InvariantCulture, ", EntityId: {0}", new object[]
         {
-            ViewBase<Primitive>.dta(this.EntityId())
+            ViewBase<Primitive>.FormatValue(this.EntityId())
         });
         builder.AppendFormat(CultureInfo.InvariantCulture, ", Bucket: {0}", new object[]
         {
-            ViewBase<Primitive>.dta(this.Bucket())
+            ViewBase<Primitive>.FormatValue(this.Bucket())
         });
         builder.AppendFormat(CultureInfo.InvariantCulture, ", Geometry: {0}", new object[]
         {
-            ViewBase<Primitive>.dta(this.Geometry())
+            ViewBase<Primitive>.FormatValue(this.Geometry())
         });
         builder.AppendFormat(CultureInfo.InvariantCulture, ", AddressRanges: {0}", new object[]
         {
-            ViewBase<Primitive>.dta(this.AddressRanges())
+            ViewBase<Primitive>.FormatValue(this.AddressRanges())
         });
         return builder.ToString();
     }

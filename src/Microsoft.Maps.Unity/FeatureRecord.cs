@@ -33,55 +33,55 @@ internal class FeatureRecord : ViewBase<Entity>
 
     public int TypeId()
     {
-        if (dsv().TypeIds == null)
+        if (GetMessage().TypeIds == null)
         {
             return 0;
         }
-        if (dsv().TypeIds.Count <= dsx())
+        if (GetMessage().TypeIds.Count <= GetRowIndex())
         {
             return 0;
         }
-        return dsv().TypeIds[dsx()];
+        return GetMessage().TypeIds[GetRowIndex()];
     }
 
     public long Id()
     {
-        if (dsv().Ids == null)
+        if (GetMessage().Ids == null)
         {
             return 0L;
         }
-        if (dsv().Ids.Count <= dsx())
+        if (GetMessage().Ids.Count <= GetRowIndex())
         {
             return 0L;
         }
-        return dsv().Ids[dsx()];
+        return GetMessage().Ids[GetRowIndex()];
     }
 
     private IList<NameByRoleEntry> Name()
     {
-        if (dsv().Name == null)
+        if (GetMessage().Name == null)
         {
             return null;
         }
         Segment indexer = new Segment(0, 0);
-        if (dsv().NamesKind == VectorKind.PerRow)
+        if (GetMessage().NamesKind == VectorKind.OnePerRow)
         {
-            indexer.SetOffset(this.dsx());
+            indexer.SetOffset(this.GetRowIndex());
             indexer.SetCount(1);
         }
-        else if (dsv().NamesKind == VectorKind.Shared)
+        else if (GetMessage().NamesKind == VectorKind.SingleRange)
         {
-            indexer = dsv().Names[0];
+            indexer = GetMessage().Names[0];
         }
-        else if (dsv().NamesKind != VectorKind.Empty)
+        else if (GetMessage().NamesKind != VectorKind.Empty)
         {
-            if (dsv().Names.Count <= this.dsx())
+            if (GetMessage().Names.Count <= this.GetRowIndex())
             {
                 return null;
             }
-            indexer = dsv().Names[this.dsx()];
+            indexer = GetMessage().Names[this.GetRowIndex()];
         }
-        return new ChunkList<NameByRoleEntry, NameByRole>(dsv().Name, indexer);
+        return new ChunkList<NameByRoleEntry, NameByRole>(GetMessage().Name, indexer);
     }
 
     public IList<NameByRoleEntry> GetName()
@@ -91,24 +91,24 @@ internal class FeatureRecord : ViewBase<Entity>
 
     public int LabelImportance()
     {
-        if (dsv().LabelImportances == null)
+        if (GetMessage().LabelImportances == null)
         {
             return 0;
         }
-        if (dsv().LabelImportances.Count <= dsx())
+        if (GetMessage().LabelImportances.Count <= GetRowIndex())
         {
             return 0;
         }
-        return dsv().LabelImportances[dsx()];
+        return GetMessage().LabelImportances[GetRowIndex()];
     }
 
     private BestMapViewOptionEntry BestMapView()
     {
-        if (dsv().BestMapView == null)
+        if (GetMessage().BestMapView == null)
         {
             return null;
         }
-        return new BestMapViewOptionEntry(dsv().BestMapView, this.dsx());
+        return new BestMapViewOptionEntry(GetMessage().BestMapView, this.GetRowIndex());
     }
 
     public BestMapViewOptionEntry GetBestMapView()
@@ -118,29 +118,29 @@ internal class FeatureRecord : ViewBase<Entity>
 
     private IList<RelationshipAccessor> Relationships()
     {
-        if (dsv().Relationship == null)
+        if (GetMessage().Relationship == null)
         {
             return null;
         }
         Segment indexer = new Segment(0, 0);
-        if (dsv().RelationshipsKind == VectorKind.PerRow)
+        if (GetMessage().RelationshipsKind == VectorKind.OnePerRow)
         {
-            indexer.SetOffset(this.dsx());
+            indexer.SetOffset(this.GetRowIndex());
             indexer.SetCount(1);
         }
-        else if (dsv().RelationshipsKind == VectorKind.Shared)
+        else if (GetMessage().RelationshipsKind == VectorKind.SingleRange)
         {
-            indexer = dsv().Relationships[0];
+            indexer = GetMessage().Relationships[0];
         }
-        else if (dsv().RelationshipsKind != VectorKind.Empty)
+        else if (GetMessage().RelationshipsKind != VectorKind.Empty)
         {
-            if (dsv().Relationships.Count <= this.dsx())
+            if (GetMessage().Relationships.Count <= this.GetRowIndex())
             {
                 return null;
             }
-            indexer = dsv().Relationships[this.dsx()];
+            indexer = GetMessage().Relationships[this.GetRowIndex()];
         }
-        return new ChunkList<RelationshipAccessor, Relationship>(dsv().Relationship, indexer);
+        return new ChunkList<RelationshipAccessor, Relationship>(GetMessage().Relationship, indexer);
     }
 
     public IList<RelationshipAccessor> GetRelationships()
@@ -150,11 +150,11 @@ internal class FeatureRecord : ViewBase<Entity>
 
     private LandmarkAccessor Landmark()
     {
-        if (dsv().Landmark == null)
+        if (GetMessage().Landmark == null)
         {
             return null;
         }
-        return new LandmarkAccessor(dsv().Landmark, this.dsx());
+        return new LandmarkAccessor(GetMessage().Landmark, this.GetRowIndex());
     }
 
     public LandmarkAccessor GetLandmark()
@@ -164,11 +164,11 @@ internal class FeatureRecord : ViewBase<Entity>
 
     private VenueAccessor Venue()
     {
-        if (dsv().Venue == null)
+        if (GetMessage().Venue == null)
         {
             return null;
         }
-        return new VenueAccessor(dsv().Venue, this.dsx());
+        return new VenueAccessor(GetMessage().Venue, this.GetRowIndex());
     }
 
     public VenueAccessor GetVenue()
@@ -178,11 +178,11 @@ internal class FeatureRecord : ViewBase<Entity>
 
     private DisputantOptionAccessor Disputant()
     {
-        if (dsv().Disputant == null)
+        if (GetMessage().Disputant == null)
         {
             return null;
         }
-        return new DisputantOptionAccessor(dsv().Disputant, this.dsx());
+        return new DisputantOptionAccessor(GetMessage().Disputant, this.GetRowIndex());
     }
 
     public DisputantOptionAccessor GetDisputant()
@@ -192,42 +192,42 @@ internal class FeatureRecord : ViewBase<Entity>
 
     public int OfficialColor()
     {
-        if (dsv().OfficialColors == null)
+        if (GetMessage().OfficialColors == null)
         {
             return 0;
         }
-        if (dsv().OfficialColors.Count <= dsx())
+        if (GetMessage().OfficialColors.Count <= GetRowIndex())
         {
             return 0;
         }
-        return dsv().OfficialColors[dsx()];
+        return GetMessage().OfficialColors[GetRowIndex()];
     }
 
     private IList<EntityPropertyAccessor> Properties()
     {
-        if (dsv().Properties2 == null)
+        if (GetMessage().Properties2 == null)
         {
             return null;
         }
         Segment indexer = new Segment(0, 0);
-        if (dsv().PropertiesKind == VectorKind.PerRow)
+        if (GetMessage().PropertiesKind == VectorKind.OnePerRow)
         {
-            indexer.SetOffset(this.dsx());
+            indexer.SetOffset(this.GetRowIndex());
             indexer.SetCount(1);
         }
-        else if (dsv().PropertiesKind == VectorKind.Shared)
+        else if (GetMessage().PropertiesKind == VectorKind.SingleRange)
         {
-            indexer = dsv().Properties[0];
+            indexer = GetMessage().Properties[0];
         }
-        else if (dsv().PropertiesKind != VectorKind.Empty)
+        else if (GetMessage().PropertiesKind != VectorKind.Empty)
         {
-            if (dsv().Properties.Count <= this.dsx())
+            if (GetMessage().Properties.Count <= this.GetRowIndex())
             {
                 return null;
             }
-            indexer = dsv().Properties[this.dsx()];
+            indexer = GetMessage().Properties[this.GetRowIndex()];
         }
-        return new ChunkList<EntityPropertyAccessor, EntityProperty>(dsv().Properties2, indexer);
+        return new ChunkList<EntityPropertyAccessor, EntityProperty>(GetMessage().Properties2, indexer);
     }
 
     public IList<EntityPropertyAccessor> GetProperties()
@@ -240,47 +240,47 @@ internal class FeatureRecord : ViewBase<Entity>
         StringBuilder builder = new StringBuilder();
         builder.AppendFormat(CultureInfo.InvariantCulture, "TypeId: {0}", new object[]
         {
-            ViewBase<Entity>.dta(this.TypeId())
+            ViewBase<Entity>.FormatValue(this.TypeId())
         });
         builder.AppendFormat(CultureInfo.InvariantCulture, ", Id: {0}", new object[]
         {
-            ViewBase<Entity>.dta(this.Id())
+            ViewBase<Entity>.FormatValue(this.Id())
         });
         builder.AppendFormat(CultureInfo.InvariantCulture, ", Name: {0}", new object[]
         {
-            ViewBase<Entity>.dta(this.Name())
+            ViewBase<Entity>.FormatValue(this.Name())
         });
         builder.AppendFormat(CultureInfo.InvariantCulture, ", LabelImportance: {0}", new object[]
         {
-            ViewBase<Entity>.dta(this.LabelImportance())
+            ViewBase<Entity>.FormatValue(this.LabelImportance())
         });
         builder.AppendFormat(CultureInfo.InvariantCulture, ", BestMapView: {0}", new object[]
         {
-            ViewBase<Entity>.dta(this.BestMapView())
+            ViewBase<Entity>.FormatValue(this.BestMapView())
         });
         builder.AppendFormat(CultureInfo.InvariantCulture, ", Relationship: {0}", new object[]
         {
-            ViewBase<Entity>.dta(this.Relationships())
+            ViewBase<Entity>.FormatValue(this.Relationships())
         });
         builder.AppendFormat(CultureInfo.InvariantCulture, ", Landmark: {0}", new object[]
         {
-            ViewBase<Entity>.dta(this.Landmark())
+            ViewBase<Entity>.FormatValue(this.Landmark())
         });
         builder.AppendFormat(CultureInfo.InvariantCulture, ", Venue: {0}", new object[]
         {
-            ViewBase<Entity>.dta(this.Venue())
+            ViewBase<Entity>.FormatValue(this.Venue())
         });
         builder.AppendFormat(CultureInfo.InvariantCulture, ", Disputant: {0}", new object[]
         {
-            ViewBase<Entity>.dta(this.Disputant())
+            ViewBase<Entity>.FormatValue(this.Disputant())
         });
         builder.AppendFormat(CultureInfo.InvariantCulture, ", OfficialColor: {0}", new object[]
         {
-            ViewBase<Entity>.dta(this.OfficialColor())
+            ViewBase<Entity>.FormatValue(this.OfficialColor())
         });
         builder.AppendFormat(CultureInfo.InvariantCulture, ", Properties: {0}", new object[]
         {
-            ViewBase<Entity>.dta(this.Properties())
+            ViewBase<Entity>.FormatValue(this.Properties())
         });
         return builder.ToString();
     }

@@ -30,7 +30,7 @@ internal class ChunkList<T, TList> : IList<T>
             }
 
             T item = new T();
-            item.Init(Source, Segment.Offset + index);
+            item.Init(Source, Segment.Offset() + index);
             return item;
         }
         set
@@ -41,7 +41,7 @@ internal class ChunkList<T, TList> : IList<T>
 
     public TList Source { get; private set; }
 
-    public int Count => Segment.Count;
+    public int Count => Segment.Count();
 
     public bool IsReadOnly => true;
 
@@ -65,7 +65,7 @@ internal class ChunkList<T, TList> : IList<T>
             throw new ArgumentNullException(nameof(item));
         }
 
-        int index = item.GetIndex() - Segment.Offset;
+        int index = item.GetRowIndex() - Segment.Offset();
         if (index < 0 || index >= Count)
         {
             return -1;
@@ -156,7 +156,7 @@ internal class RangeList<T> : IList<T>
                 throw new ArgumentOutOfRangeException(nameof(index));
             }
 
-            return List[Segment.Offset + index];
+            return List[Segment.Offset() + index];
         }
         set
         {
@@ -164,7 +164,7 @@ internal class RangeList<T> : IList<T>
         }
     }
 
-    public int Count => Segment.Count;
+    public int Count => Segment.Count();
 
     public bool IsReadOnly => true;
 
@@ -265,8 +265,8 @@ internal class StringSegmentList : IList<string>
                 throw new ArgumentOutOfRangeException(nameof(index));
             }
 
-            Segment chunk = chunkList[index + this.chunk.Offset];
-            return new string(charArray, chunk.Offset, chunk.Count);
+            Segment chunk = chunkList[index + this.chunk.Offset()];
+            return new string(charArray, chunk.Offset(), chunk.Count());
         }
         set
         {
@@ -274,7 +274,7 @@ internal class StringSegmentList : IList<string>
         }
     }
 
-    public int Count => chunk.Count;
+    public int Count => chunk.Count();
 
     public bool IsReadOnly => true;
 

@@ -2,18 +2,23 @@ using System;
 
 internal struct Segment : IEquatable<Segment>
 {
-    public int Offset { get; set; }
-    public int Count { get; set; }
+    private int offset;
+    private int count;
+
+    public int Offset() { return offset; }
+    public void SetOffset(int value) { offset = value; }
+    public int Count() { return count; }
+    public void SetCount(int value) { count = value; }
 
     public Segment(int start, int length)
     {
-        Offset = start;
-        Count = length;
+        offset = start;
+        count = length;
     }
 
     public override string ToString()
     {
-        return $"{Offset}, {Count}";
+        return $"{offset}, {count}";
     }
 
     public override bool Equals(object obj)
@@ -28,7 +33,7 @@ internal struct Segment : IEquatable<Segment>
 
     public bool Equals(Segment other)
     {
-        return Offset == other.Offset && Count == other.Count;
+        return offset == other.offset && count == other.count;
     }
 
     public override int GetHashCode()
@@ -36,8 +41,8 @@ internal struct Segment : IEquatable<Segment>
         unchecked
         {
             var hash = -1730557556;
-            hash = (hash * -1521134295) + Offset.GetHashCode();
-            hash = (hash * -1521134295) + Count.GetHashCode();
+            hash = (hash * -1521134295) + offset.GetHashCode();
+            hash = (hash * -1521134295) + count.GetHashCode();
             return hash;
         }
     }

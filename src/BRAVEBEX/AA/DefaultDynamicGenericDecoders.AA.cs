@@ -3,7 +3,7 @@ internal class BestMapView : MessageBase
     internal System.Collections.Generic.IList<MortonPoint> LowerLeft;
     internal System.Collections.Generic.IList<MortonPoint> UpperRight;
     private System.Collections.Generic.IList<int>[] lengthsToUpdate;
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int size = 12;
         if (LowerLeft != null)
@@ -93,30 +93,30 @@ internal class BestMapViewCursor : ViewBase<BestMapView>
     {
         get
         {
-            if (GetSource().LowerLeft == null)
+            if (GetMessage().LowerLeft == null)
             {
                 return default(MortonPoint);
             }
-            if (GetSource().LowerLeft.Count <= GetIndex())
+            if (GetMessage().LowerLeft.Count <= GetRowIndex())
             {
                 return default(MortonPoint);
             }
-            return GetSource().LowerLeft[GetIndex()];
+            return GetMessage().LowerLeft[GetRowIndex()];
         }
     }
     public MortonPoint CurrentUpperRight
     {
         get
         {
-            if (GetSource().UpperRight == null)
+            if (GetMessage().UpperRight == null)
             {
                 return default(MortonPoint);
             }
-            if (GetSource().UpperRight.Count <= GetIndex())
+            if (GetMessage().UpperRight.Count <= GetRowIndex())
             {
                 return default(MortonPoint);
             }
-            return GetSource().UpperRight[GetIndex()];
+            return GetMessage().UpperRight[GetRowIndex()];
         }
     }
     public override string ToString()

@@ -200,30 +200,30 @@ internal class ChunkItem : ViewBase<DataIndexEntry>
     {
         get
         {
-            if (GetSource().ChunkIds == null)
+            if (GetMessage().ChunkIds == null)
             {
                 return 0;
             }
-            if (GetSource().ChunkIds.Count <= GetIndex())
+            if (GetMessage().ChunkIds.Count <= GetRowIndex())
             {
                 return 0;
             }
-            return GetSource().ChunkIds[GetIndex()];
+            return GetMessage().ChunkIds[GetRowIndex()];
         }
     }
     public int DataVersion
     {
         get
         {
-            if (GetSource().DataVersions == null)
+            if (GetMessage().DataVersions == null)
             {
                 return 0;
             }
-            if (GetSource().DataVersions.Count <= GetIndex())
+            if (GetMessage().DataVersions.Count <= GetRowIndex())
             {
                 return 0;
             }
-            return GetSource().DataVersions[GetIndex()];
+            return GetMessage().DataVersions[GetRowIndex()];
         }
     }
     public override string ToString()

@@ -19,18 +19,18 @@ internal class LabelFormat : ViewBase<StreetName>
     {
         get
         {
-            var table = this.GetTable();
-            var index = this.GetIndex();
+            var table = this.GetMessage();
+            var index = this.GetRowIndex();
             if (table.BodyChars == null)
                 return null;
             var segment = new Segment(0, 0);
             switch (table.BodyMode)
             {
-                case VectorKind.Single:
+                case VectorKind.OnePerRow:
                     segment.SetOffset(index);
                     segment.SetCount(1);
                     break;
-                case VectorKind.Shared:
+                case VectorKind.SingleRange:
                     segment = table.BodySlices[0];
                     break;
                 case VectorKind.Empty:
@@ -49,18 +49,18 @@ internal class LabelFormat : ViewBase<StreetName>
     {
         get
         {
-            var table = this.GetTable();
-            var index = this.GetIndex();
+            var table = this.GetMessage();
+            var index = this.GetRowIndex();
             if (table.TypeChars == null)
                 return null;
             var segment = new Segment(0, 0);
             switch (table.TypeMode)
             {
-                case VectorKind.Single:
+                case VectorKind.OnePerRow:
                     segment.SetOffset(index);
                     segment.SetCount(1);
                     break;
-                case VectorKind.Shared:
+                case VectorKind.SingleRange:
                     segment = table.TypeSlices[0];
                     break;
                 case VectorKind.Empty:
@@ -79,18 +79,18 @@ internal class LabelFormat : ViewBase<StreetName>
     {
         get
         {
-            var table = this.GetTable();
-            var index = this.GetIndex();
+            var table = this.GetMessage();
+            var index = this.GetRowIndex();
             if (table.PrefixChars == null)
                 return null;
             var segment = new Segment(0, 0);
             switch (table.PrefixMode)
             {
-                case VectorKind.Single:
+                case VectorKind.OnePerRow:
                     segment.SetOffset(index);
                     segment.SetCount(1);
                     break;
-                case VectorKind.Shared:
+                case VectorKind.SingleRange:
                     segment = table.PrefixSlices[0];
                     break;
                 case VectorKind.Empty:
@@ -109,18 +109,18 @@ internal class LabelFormat : ViewBase<StreetName>
     {
         get
         {
-            var table = this.GetTable();
-            var index = this.GetIndex();
+            var table = this.GetMessage();
+            var index = this.GetRowIndex();
             if (table.SuffixChars == null)
                 return null;
             var segment = new Segment(0, 0);
             switch (table.SuffixMode)
             {
-                case VectorKind.Single:
+                case VectorKind.OnePerRow:
                     segment.SetOffset(index);
                     segment.SetCount(1);
                     break;
-                case VectorKind.Shared:
+                case VectorKind.SingleRange:
                     segment = table.SuffixSlices[0];
                     break;
                 case VectorKind.Empty:
@@ -139,8 +139,8 @@ internal class LabelFormat : ViewBase<StreetName>
     {
         get
         {
-            var flags = this.GetTable().AttachFlags;
-            var index = this.GetIndex();
+            var flags = this.GetMessage().AttachFlags;
+            var index = this.GetRowIndex();
             return flags != null && index < flags.Count && flags[index];
         }
     }
@@ -149,8 +149,8 @@ internal class LabelFormat : ViewBase<StreetName>
     {
         get
         {
-            var flags = this.GetTable().PrecedeFlags;
-            var index = this.GetIndex();
+            var flags = this.GetMessage().PrecedeFlags;
+            var index = this.GetRowIndex();
             return flags != null && index < flags.Count && flags[index];
         }
     }

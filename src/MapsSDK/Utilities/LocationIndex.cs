@@ -23,7 +23,7 @@ internal class BingPOIBinaryIndexForGrid : MessageBase
     {
     }
 
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int totalLength = 12;
         if (VersionList != null)
@@ -140,8 +140,8 @@ internal class BingPOIBinaryIndexItem : ViewBase<BingPOIBinaryIndexForGrid>
     {
         get
         {
-            var versions = this.GetTable().VersionList;
-            var index = this.GetIndex();
+            var versions = this.GetMessage().VersionList;
+            var index = this.GetRowIndex();
             if (versions == null || index >= versions.Count)
                 return 0;
             return versions[index];
@@ -152,18 +152,18 @@ internal class BingPOIBinaryIndexItem : ViewBase<BingPOIBinaryIndexForGrid>
     {
         get
         {
-            var table = this.GetTable();
-            var index = this.GetIndex();
+            var table = this.GetMessage();
+            var index = this.GetRowIndex();
             if (table.BinaryIndexBlobData == null)
                 return null;
             var segment = new Segment(0, 0);
             switch (table.BinaryIndexBlobOffsetKind)
             {
-                case VectorKind.Single:
+                case VectorKind.OnePerRow:
                     segment.SetOffset(index);
                     segment.SetCount(1);
                     break;
-                case VectorKind.Shared:
+                case VectorKind.SingleRange:
                     segment = table.BinaryIndexBlobOffsets[0];
                     break;
                 case VectorKind.Empty:

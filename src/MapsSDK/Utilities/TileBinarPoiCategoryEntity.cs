@@ -34,7 +34,7 @@ internal class Ontology : MessageBase
     public Ontology()
     {
     }
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int totalLength = 12;
         if (PrimitiveTypeOffsets != null)
@@ -191,18 +191,18 @@ internal class OntologyItem : ViewBase<Ontology>
     {
         get
         {
-            var table = this.GetTable();
-            var index = this.GetIndex();
+            var table = this.GetMessage();
+            var index = this.GetRowIndex();
             if (table.PrimitiveTypes == null)
                 return null;
             var segment = new Segment(0, 0);
             switch (table.PrimitiveTypeOffsetKind)
             {
-                case VectorKind.Single:
+                case VectorKind.OnePerRow:
                     segment.SetOffset(index);
                     segment.SetCount(1);
                     break;
-                case VectorKind.Shared:
+                case VectorKind.SingleRange:
                     segment = table.PrimitiveTypeOffsets[0];
                     break;
                 case VectorKind.Empty:
@@ -226,18 +226,18 @@ internal class OntologyItem : ViewBase<Ontology>
     {
         get
         {
-            var table = this.GetTable();
-            var index = this.GetIndex();
+            var table = this.GetMessage();
+            var index = this.GetRowIndex();
             if (table.EntityTypes == null)
                 return null;
             var segment = new Segment(0, 0);
             switch (table.EntityTypeOffsetKind)
             {
-                case VectorKind.Single:
+                case VectorKind.OnePerRow:
                     segment.SetOffset(index);
                     segment.SetCount(1);
                     break;
-                case VectorKind.Shared:
+                case VectorKind.SingleRange:
                     segment = table.EntityTypeOffsets[0];
                     break;
                 case VectorKind.Empty:
@@ -261,18 +261,18 @@ internal class OntologyItem : ViewBase<Ontology>
     {
         get
         {
-            var table = this.GetTable();
-            var index = this.GetIndex();
+            var table = this.GetMessage();
+            var index = this.GetRowIndex();
             if (table.NameRoles == null)
                 return null;
             var segment = new Segment(0, 0);
             switch (table.NameRoleOffsetKind)
             {
-                case VectorKind.Single:
+                case VectorKind.OnePerRow:
                     segment.SetOffset(index);
                     segment.SetCount(1);
                     break;
-                case VectorKind.Shared:
+                case VectorKind.SingleRange:
                     segment = table.NameRoleOffsets[0];
                     break;
                 case VectorKind.Empty:
@@ -296,18 +296,18 @@ internal class OntologyItem : ViewBase<Ontology>
     {
         get
         {
-            var table = this.GetTable();
-            var index = this.GetIndex();
+            var table = this.GetMessage();
+            var index = this.GetRowIndex();
             if (table.RelationshipTypes == null)
                 return null;
             var segment = new Segment(0, 0);
             switch (table.RelationshipTypeOffsetKind)
             {
-                case VectorKind.Single:
+                case VectorKind.OnePerRow:
                     segment.SetOffset(index);
                     segment.SetCount(1);
                     break;
-                case VectorKind.Shared:
+                case VectorKind.SingleRange:
                     segment = table.RelationshipTypeOffsets[0];
                     break;
                 case VectorKind.Empty:
@@ -382,7 +382,7 @@ internal class PrimitiveTypeTable : MessageBase
     public PrimitiveTypeTable()
     {
     }
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int totalLength = 12;
         if (TypeKeyOffsets != null)
@@ -492,18 +492,18 @@ internal class PrimitiveTypeDefinition : ViewBase<PrimitiveTypeTable>
     {
         get
         {
-            var table = this.GetTable();
-            var index = this.GetIndex();
+            var table = this.GetMessage();
+            var index = this.GetRowIndex();
             if (table.TypeKeyChars == null)
                 return null;
             var segment = new Segment(0, 0);
             switch (table.TypeKeyOffsetKind)
             {
-                case VectorKind.Single:
+                case VectorKind.OnePerRow:
                     segment.SetOffset(index);
                     segment.SetCount(1);
                     break;
-                case VectorKind.Shared:
+                case VectorKind.SingleRange:
                     segment = table.TypeKeyOffsets[0];
                     break;
                 case VectorKind.Empty:
@@ -522,8 +522,8 @@ internal class PrimitiveTypeDefinition : ViewBase<PrimitiveTypeTable>
     {
         get
         {
-            var ids = this.GetTable().TypeIds;
-            var index = this.GetIndex();
+            var ids = this.GetMessage().TypeIds;
+            var index = this.GetRowIndex();
             if (ids == null || index >= ids.Count)
                 return 0;
             return ids[index];
@@ -534,8 +534,8 @@ internal class PrimitiveTypeDefinition : ViewBase<PrimitiveTypeTable>
     {
         get
         {
-            var geometryTypes = this.GetTable().GeometryTypes;
-            var index = this.GetIndex();
+            var geometryTypes = this.GetMessage().GeometryTypes;
+            var index = this.GetRowIndex();
             if (geometryTypes == null || index >= geometryTypes.Count)
                 return default(GeometryKind);
             return (GeometryKind)geometryTypes[index];
@@ -569,7 +569,7 @@ internal class EntityTypeTable : MessageBase
     public EntityTypeTable()
     {
     }
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int totalLength = 12;
         if (TypeKeyOffsets != null)
@@ -679,18 +679,18 @@ internal class EntityTypeDefinition : ViewBase<EntityTypeTable>
     {
         get
         {
-            var table = this.GetTable();
-            var index = this.GetIndex();
+            var table = this.GetMessage();
+            var index = this.GetRowIndex();
             if (table.TypeKeyChars == null)
                 return null;
             var segment = new Segment(0, 0);
             switch (table.TypeKeyOffsetKind)
             {
-                case VectorKind.Single:
+                case VectorKind.OnePerRow:
                     segment.SetOffset(index);
                     segment.SetCount(1);
                     break;
-                case VectorKind.Shared:
+                case VectorKind.SingleRange:
                     segment = table.TypeKeyOffsets[0];
                     break;
                 case VectorKind.Empty:
@@ -709,8 +709,8 @@ internal class EntityTypeDefinition : ViewBase<EntityTypeTable>
     {
         get
         {
-            var ids = this.GetTable().TypeIds;
-            var index = this.GetIndex();
+            var ids = this.GetMessage().TypeIds;
+            var index = this.GetRowIndex();
             if (ids == null || index >= ids.Count)
                 return 0;
             return ids[index];
@@ -721,8 +721,8 @@ internal class EntityTypeDefinition : ViewBase<EntityTypeTable>
     {
         get
         {
-            var ids = this.GetTable().ParentTypeIds;
-            var index = this.GetIndex();
+            var ids = this.GetMessage().ParentTypeIds;
+            var index = this.GetRowIndex();
             if (ids == null || index >= ids.Count)
                 return 0;
             return ids[index];
@@ -755,7 +755,7 @@ internal class NameIdPair : MessageBase
     public NameIdPair()
     {
     }
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int totalLength = 12;
         if (KeyNameOffsets != null)
@@ -853,18 +853,18 @@ internal class NameIdPairItem : ViewBase<NameIdPair>
     {
         get
         {
-            var table = this.GetTable();
-            var index = this.GetIndex();
+            var table = this.GetMessage();
+            var index = this.GetRowIndex();
             if (table.KeyNameChars == null)
                 return null;
             var segment = new Segment(0, 0);
             switch (table.KeyNameOffsetKind)
             {
-                case VectorKind.Single:
+                case VectorKind.OnePerRow:
                     segment.SetOffset(index);
                     segment.SetCount(1);
                     break;
-                case VectorKind.Shared:
+                case VectorKind.SingleRange:
                     segment = table.KeyNameOffsets[0];
                     break;
                 case VectorKind.Empty:
@@ -883,8 +883,8 @@ internal class NameIdPairItem : ViewBase<NameIdPair>
     {
         get
         {
-            var ids = this.GetTable().Ids;
-            var index = this.GetIndex();
+            var ids = this.GetMessage().Ids;
+            var index = this.GetRowIndex();
             if (ids == null || index >= ids.Count)
                 return 0;
             return ids[index];

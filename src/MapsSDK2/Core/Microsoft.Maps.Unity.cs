@@ -6,7 +6,6 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Linq;
-using UnityEngine;
 
 class Primitive : MessageBase
 {
@@ -30,7 +29,7 @@ class Primitive : MessageBase
 
 	private System.Collections.Generic.IList<int> addressRangeLengths;
 
-	public int ComputeSize ()
+	public override int ComputeSize()
 	{
 		int size = 12;
 		if (EntityGridIds != null)
@@ -209,7 +208,7 @@ class Geometry : MessageBase
 
 	private System.Collections.Generic.IList<int>[] lengthsToUpdate;
 
-	public int ComputeSize ()
+	public override int ComputeSize()
 	{
 		int size = 12;
 		if (Types != null)
@@ -404,20 +403,20 @@ class GeometryCursor : ViewBase<Geometry>
 	[SpecialName]
 	public GeometryKind Type ()
 	{
-		return (this.GetMessage().Types.Count <= this.GetIndex()) ? GeometryKind.None : ((GeometryKind)this.GetMessage().Types[this.GetIndex()]);
+		return (this.GetMessage().Types.Count <= this.GetRowIndex()) ? GeometryKind.None : ((GeometryKind)this.GetMessage().Types[this.GetRowIndex()]);
 	}
 
 	[SpecialName]
 	public GridCell Point ()
 	{
 		GridCell result;
-		if (this.GetMessage().Types.Count <= this.GetIndex())
+		if (this.GetMessage().Types.Count <= this.GetRowIndex())
 		{
 			result = default(GridCell);
 		}
 		else
 		{
-			result = ((!(this.GetMessage().Types[this.GetIndex()] == 1)) ? default(GridCell) : this.GetMessage().Points[this.GetMessage().TypeIndexes[this.GetIndex()]]);
+			result = ((!(this.GetMessage().Types[this.GetRowIndex()] == 1)) ? default(GridCell) : this.GetMessage().Points[this.GetMessage().TypeIndexes[this.GetRowIndex()]]);
 		}
 		return result;
 	}
@@ -425,7 +424,7 @@ class GeometryCursor : ViewBase<Geometry>
 	[SpecialName]
 	private LineCursor GetLine ()
 	{
-		return (this.GetMessage().Types.Count <= this.GetIndex()) ? null : ((!(this.GetMessage().Types[this.GetIndex()] == 2)) ? null : new LineCursor(this.GetMessage().Lines, this.GetMessage().TypeIndexes[this.GetIndex()]));
+		return (this.GetMessage().Types.Count <= this.GetRowIndex()) ? null : ((!(this.GetMessage().Types[this.GetRowIndex()] == 2)) ? null : new LineCursor(this.GetMessage().Lines, this.GetMessage().TypeIndexes[this.GetRowIndex()]));
 	}
 
 	public LineCursor Line ()
@@ -436,7 +435,7 @@ class GeometryCursor : ViewBase<Geometry>
 	[SpecialName]
 	private PolygonView GetPolygon ()
 	{
-		return (this.GetMessage().Types.Count <= this.GetIndex()) ? null : ((!(this.GetMessage().Types[this.GetIndex()] == 3)) ? null : new PolygonView(this.GetMessage().Polygons, this.GetMessage().TypeIndexes[this.GetIndex()]));
+		return (this.GetMessage().Types.Count <= this.GetRowIndex()) ? null : ((!(this.GetMessage().Types[this.GetRowIndex()] == 3)) ? null : new PolygonView(this.GetMessage().Polygons, this.GetMessage().TypeIndexes[this.GetRowIndex()]));
 	}
 
 	public PolygonView Polygon ()
@@ -447,13 +446,13 @@ class GeometryCursor : ViewBase<Geometry>
 	[SpecialName]
 	public MortonPoint PositionOverride ()
 	{
-		return (this.GetMessage().Types.Count <= this.GetIndex()) ? default(MortonPoint) : ((!(this.GetMessage().Types[this.GetIndex()] == 4)) ? default(MortonPoint) : this.GetMessage().PositionOverrides[this.GetMessage().TypeIndexes[this.GetIndex()]]);
+		return (this.GetMessage().Types.Count <= this.GetRowIndex()) ? default(MortonPoint) : ((!(this.GetMessage().Types[this.GetRowIndex()] == 4)) ? default(MortonPoint) : this.GetMessage().PositionOverrides[this.GetMessage().TypeIndexes[this.GetRowIndex()]]);
 	}
 
 	[SpecialName]
 	private ExtrusionView GetExtrusion ()
 	{
-		return (this.GetMessage().Types.Count <= this.GetIndex()) ? null : ((!(this.GetMessage().Types[this.GetIndex()] == 5)) ? null : new ExtrusionView(this.GetMessage().Extrusions, this.GetMessage().TypeIndexes[this.GetIndex()]));
+		return (this.GetMessage().Types.Count <= this.GetRowIndex()) ? null : ((!(this.GetMessage().Types[this.GetRowIndex()] == 5)) ? null : new ExtrusionView(this.GetMessage().Extrusions, this.GetMessage().TypeIndexes[this.GetRowIndex()]));
 	}
 
 	public ExtrusionView Extrusion ()
@@ -464,7 +463,7 @@ class GeometryCursor : ViewBase<Geometry>
 	[SpecialName]
 	private BuildingPosition GetAnchoredExtrusion ()
 	{
-		return (this.GetMessage().Types.Count <= this.GetIndex()) ? null : ((!(this.GetMessage().Types[this.GetIndex()] == 6)) ? null : new BuildingPosition(this.GetMessage().AnchoredExtrusions, this.GetMessage().TypeIndexes[this.GetIndex()]));
+		return (this.GetMessage().Types.Count <= this.GetRowIndex()) ? null : ((!(this.GetMessage().Types[this.GetRowIndex()] == 6)) ? null : new BuildingPosition(this.GetMessage().AnchoredExtrusions, this.GetMessage().TypeIndexes[this.GetRowIndex()]));
 	}
 
 	public BuildingPosition AnchoredExtrusion ()
@@ -475,7 +474,7 @@ class GeometryCursor : ViewBase<Geometry>
 	[SpecialName]
 	private BuildingAccessor GetBuilding ()
 	{
-		return (this.GetMessage().Types.Count <= this.GetIndex()) ? null : ((!(this.GetMessage().Types[this.GetIndex()] == 7)) ? null : new BuildingAccessor(this.GetMessage().Buildings, this.GetMessage().TypeIndexes[this.GetIndex()]));
+		return (this.GetMessage().Types.Count <= this.GetRowIndex()) ? null : ((!(this.GetMessage().Types[this.GetRowIndex()] == 7)) ? null : new BuildingAccessor(this.GetMessage().Buildings, this.GetMessage().TypeIndexes[this.GetRowIndex()]));
 	}
 
 	public BuildingAccessor Building ()
@@ -529,7 +528,7 @@ class Line : MessageBase
 
 	private System.Collections.Generic.IList<int> pointCounts;
 
-	public int ComputeSize ()
+	public override int ComputeSize()
 	{
 		int size = 12;
 		if (this.Points != null)
@@ -651,22 +650,22 @@ class LineCursor : ViewBase<Line>
 		else
 		{
 			Segment segment = new Segment(0, 0);
-			if (this.GetMessage().PointsKind == VectorKind.OnePerItem)
+			if (this.GetMessage().PointsKind == VectorKind.OnePerRow)
 			{
-				segment.SetOffset(this.GetIndex());
+				segment.SetOffset(this.GetRowIndex());
 				segment.SetCount(1);
 			}
-			else if (this.GetMessage().PointsKind == VectorKind.Shared)
+			else if (this.GetMessage().PointsKind == VectorKind.SingleRange)
 			{
 				segment = this.GetMessage().Points[0];
 			}
 			else if (this.GetMessage().PointsKind != VectorKind.Empty)
 			{
-				if (this.GetMessage().Points.Count <= this.GetIndex())
+				if (this.GetMessage().Points.Count <= this.GetRowIndex())
 				{
 					return null;
 				}
-				segment = this.GetMessage().Points[this.GetIndex()];
+				segment = this.GetMessage().Points[this.GetRowIndex()];
 			}
 			result = new RangeList<GridCell>(this.GetMessage().Altitudes, segment);
 		}
@@ -681,7 +680,7 @@ class LineCursor : ViewBase<Line>
 	[SpecialName]
 	private MaybeElevationsCursor GetAltitude ()
 	{
-		return (this.GetMessage().AltitudeData == null) ? null : new MaybeElevationsCursor(this.GetMessage().AltitudeData, this.GetIndex());
+		return (this.GetMessage().AltitudeData == null) ? null : new MaybeElevationsCursor(this.GetMessage().AltitudeData, this.GetRowIndex());
 	}
 
 	public MaybeElevationsCursor Altitude ()
@@ -709,7 +708,7 @@ class MaybeElevations : MessageBase
 
 	private System.Collections.Generic.IList<int>[] lengthsToUpdate;
 
-	public int ComputeSize ()
+	public override int ComputeSize()
 	{
 		int size = 12;
 		if (Types != null)
@@ -815,13 +814,13 @@ class MaybeElevationsCursor : ViewBase<MaybeElevations>
 	[SpecialName]
 	public Severity Type ()
 	{
-		return (this.GetMessage().Types.Count <= this.GetIndex()) ? Severity.None : ((Severity)this.GetMessage().Types[this.GetIndex()]);
+		return (this.GetMessage().Types.Count <= this.GetRowIndex()) ? Severity.None : ((Severity)this.GetMessage().Types[this.GetRowIndex()]);
 	}
 
 	[SpecialName]
 	private ElevationsCursor GetElevations ()
 	{
-		return (this.GetMessage().Types.Count <= this.GetIndex()) ? null : ((this.GetMessage().Types[this.GetIndex()] != 1) ? null : new ElevationsCursor(this.GetMessage().Elevations, this.GetMessage().TypeIndexes[this.GetIndex()]));
+		return (this.GetMessage().Types.Count <= this.GetRowIndex()) ? null : ((this.GetMessage().Types[this.GetRowIndex()] != 1) ? null : new ElevationsCursor(this.GetMessage().Elevations, this.GetMessage().TypeIndexes[this.GetRowIndex()]));
 	}
 
 	public ElevationsCursor Elevations ()
@@ -853,7 +852,7 @@ class Elevations : MessageBase
 
 	private System.Collections.Generic.IList<int> zValueCounts;
 
-	public int ComputeSize ()
+	public override int ComputeSize()
 	{
 		int size = 12;
 		if (ZValueRanges != null)
@@ -959,22 +958,22 @@ class ElevationsCursor : ViewBase<Elevations>
 		else
 		{
 			Segment segment = new Segment(0, 0);
-			if (this.GetMessage().ZValueRangesKind == VectorKind.OnePerItem)
+			if (this.GetMessage().ZValueRangesKind == VectorKind.OnePerRow)
 			{
-				segment.SetOffset(this.GetIndex());
+				segment.SetOffset(this.GetRowIndex());
 				segment.SetCount(1);
 			}
-			else if (this.GetMessage().ZValueRangesKind == VectorKind.Shared)
+			else if (this.GetMessage().ZValueRangesKind == VectorKind.SingleRange)
 			{
 				segment = this.GetMessage().ZValueRanges[0];
 			}
 			else if (this.GetMessage().ZValueRangesKind != VectorKind.Empty)
 			{
-				if (this.GetMessage().ZValueRanges.Count <= this.GetIndex())
+				if (this.GetMessage().ZValueRanges.Count <= this.GetRowIndex())
 				{
 					return null;
 				}
-				segment = this.GetMessage().ZValueRanges[this.GetIndex()];
+				segment = this.GetMessage().ZValueRanges[this.GetRowIndex()];
 			}
 			result = new RangeList<short>(this.GetMessage().ZValues, segment);
 		}
@@ -1040,7 +1039,7 @@ class Entity : MessageBase
 
 	private System.Collections.Generic.IList<int> propertyCounts;
 
-	public int ComputeSize ()
+	public override int ComputeSize()
 	{
 		int size = 12;
 		if (TypeIds != null)

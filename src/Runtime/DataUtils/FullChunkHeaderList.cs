@@ -50,43 +50,43 @@ internal class FullChunkHeaderList : ViewBase<FullChunkHeaderEntry>
 
     public int GridId()
     {
-        if (Data().GridIds == null)
+        if (GetMessage().GridIds == null)
         {
             return 0;
         }
-        else if (Data().GridIds.Count <= Index())
+        else if (GetMessage().GridIds.Count <= GetRowIndex())
         {
             return 0;
         }
-        return Data().GridIds[Index()];
+        return GetMessage().GridIds[GetRowIndex()];
     }
 
 
     public int Size()
     {
-        if (Data().Sizes == null)
+        if (GetMessage().Sizes == null)
         {
             return 0;
         }
-        else if (Data().Sizes.Count <= Index())
+        else if (GetMessage().Sizes.Count <= GetRowIndex())
         {
             return 0;
         }
-        return Data().Sizes[Index()];
+        return GetMessage().Sizes[GetRowIndex()];
     }
 
 
     public short SchemaId()
     {
-        if (Data().SchemaIds == null)
+        if (GetMessage().SchemaIds == null)
         {
             return 0;
         }
-        else if (Data().SchemaIds.Count <= Index())
+        else if (GetMessage().SchemaIds.Count <= GetRowIndex())
         {
             return 0;
         }
-        return Data().SchemaIds[Index()];
+        return GetMessage().SchemaIds[GetRowIndex()];
     }
 
 

@@ -7,7 +7,7 @@ using Microsoft.Maps.Unity;
 
 internal class DataIndexEntry : MessageBase
 {
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int result12 = 12;
         if (ChunkIds != null)
@@ -127,7 +127,7 @@ internal class DataIndexEntry : MessageBase
 
 internal class FullChunkHeaderEntry : MessageBase
 {
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int result12 = 12;
         if (GridIds != null)

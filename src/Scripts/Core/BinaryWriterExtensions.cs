@@ -467,7 +467,7 @@ internal sealed class PackedStreamWriter : IDisposable
             throw new ArgumentNullException(nameof(list));
         }
 
-        WriteInt32Sequence(list.Select(segment => segment.Count));
+        WriteInt32Sequence(list.Select(segment => segment.Count()));
     }
 
     public void WriteIndexSequence(IEnumerable<Segment> list, bool variableLength)
@@ -483,8 +483,8 @@ internal sealed class PackedStreamWriter : IDisposable
         }
         else
         {
-            WriteInt32Sequence(list.Select(segment => segment.Offset));
-            WriteInt32Sequence(list.Select(segment => segment.Count));
+            WriteInt32Sequence(list.Select(segment => segment.Offset()));
+            WriteInt32Sequence(list.Select(segment => segment.Count()));
         }
     }
 

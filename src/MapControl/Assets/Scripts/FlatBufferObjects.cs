@@ -10,7 +10,7 @@ internal class ChunkTable : MessageBase
     internal IList<int> ChunkIds;
     private IList<int>[] lengthsToUpdate;
 
-    public int ComputeSize() {
+    public override int ComputeSize() {
         var size = 12;
         if (ChunkIds != null) size += (ChunkIds.Count * 4);
         return size;

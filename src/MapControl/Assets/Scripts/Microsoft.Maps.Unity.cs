@@ -21,7 +21,7 @@ internal class RegionIndex : MessageBase
     private IList<int> languageCounts;
     private IList<int> sizeCounts;
 
-    public int ComputeSize() {
+    public override int ComputeSize() {
         var size = 12;
         if (RegionRanges != null) size += (RegionRanges.Count * 8);
         if (LanguageRanges != null) size += (LanguageRanges.Count * 8);
@@ -145,10 +145,10 @@ internal class RegionIndexView : ViewBase<RegionIndex>
     private IList<RegionRow> GetRegions() {
         if (GetMessage().RegionTable == null) return null;
         var index = new Segment(0, 0);
-        if (GetMessage().RegionRangesKind == VectorKind.PerRow) {
+        if (GetMessage().RegionRangesKind == VectorKind.OnePerRow) {
             index.SetOffset(GetRowIndex());
             index.SetCount(1);
-        } else if (GetMessage().RegionRangesKind == VectorKind.Shared) {
+        } else if (GetMessage().RegionRangesKind == VectorKind.SingleRange) {
             index = GetMessage().RegionRanges[0];
         } else if (GetMessage().RegionRangesKind != VectorKind.Empty) {
             if (GetMessage().RegionRanges.Count <= GetRowIndex()) return null;
@@ -164,10 +164,10 @@ internal class RegionIndexView : ViewBase<RegionIndex>
     private IList<LanguageRow> GetLanguages() {
         if (GetMessage().LanguageTable == null) return null;
         var index = new Segment(0, 0);
-        if (GetMessage().LanguageRangesKind == VectorKind.PerRow) {
+        if (GetMessage().LanguageRangesKind == VectorKind.OnePerRow) {
             index.SetOffset(GetRowIndex());
             index.SetCount(1);
-        } else if (GetMessage().LanguageRangesKind == VectorKind.Shared) {
+        } else if (GetMessage().LanguageRangesKind == VectorKind.SingleRange) {
             index = GetMessage().LanguageRanges[0];
         } else if (GetMessage().LanguageRangesKind != VectorKind.Empty) {
             if (GetMessage().LanguageRanges.Count <= GetRowIndex()) return null;
@@ -183,10 +183,10 @@ internal class RegionIndexView : ViewBase<RegionIndex>
     private IList<RegionSizeRow> GetRegionSizes() {
         if (GetMessage().RegionSizeTable == null) return null;
         var index = new Segment(0, 0);
-        if (GetMessage().SizeRangesKind == VectorKind.PerRow) {
+        if (GetMessage().SizeRangesKind == VectorKind.OnePerRow) {
             index.SetOffset(GetRowIndex());
             index.SetCount(1);
-        } else if (GetMessage().SizeRangesKind == VectorKind.Shared) {
+        } else if (GetMessage().SizeRangesKind == VectorKind.SingleRange) {
             index = GetMessage().SizeRanges[0];
         } else if (GetMessage().SizeRangesKind != VectorKind.Empty) {
             if (GetMessage().SizeRanges.Count <= GetRowIndex()) return null;
@@ -238,7 +238,7 @@ internal class RegionSizeTable : MessageBase
     private IList<int>[] lengthsToUpdate;
     private IList<int> sizeCounts;
 
-    public int ComputeSize() {
+    public override int ComputeSize() {
         var size = 12;
         if (DataTypes != null) size += (DataTypes.Count * 4);
         if (DataVersions != null) size += (DataVersions.Count * 4);
@@ -352,10 +352,10 @@ internal class RegionSizeRow : ViewBase<RegionSizeTable>
     private IList<int> GetRegionSizeValues() {
         if (GetMessage().RegionSizeValues == null) return null;
         var index = new Segment(0, 0);
-        if (GetMessage().RegionSizeRangesKind == VectorKind.PerRow) {
+        if (GetMessage().RegionSizeRangesKind == VectorKind.OnePerRow) {
             index.SetOffset(GetRowIndex());
             index.SetCount(1);
-        } else if (GetMessage().RegionSizeRangesKind == VectorKind.Shared) {
+        } else if (GetMessage().RegionSizeRangesKind == VectorKind.SingleRange) {
             index = GetMessage().RegionSizeRanges[0];
         } else if (GetMessage().RegionSizeRangesKind != VectorKind.Empty) {
             if (GetMessage().RegionSizeRanges.Count <= GetRowIndex()) return null;
@@ -389,7 +389,7 @@ internal class LanguageTable : MessageBase
     private IList<string> names;
     private IList<int> nameCounts;
 
-    public int ComputeSize() {
+    public override int ComputeSize() {
         var size = 12;
         if (LanguageIds != null) size += (LanguageIds.Count * 4);
         if (NameRanges != null) size += (NameRanges.Count * 8);
@@ -490,10 +490,10 @@ internal class LanguageRow : ViewBase<LanguageTable>
     private IList<string> GetRegionNames() {
         if (GetMessage().NameBlocks == null) return null;
         var index = new Segment(0, 0);
-        if (GetMessage().NameRangesKind == VectorKind.PerRow) {
+        if (GetMessage().NameRangesKind == VectorKind.OnePerRow) {
             index.SetOffset(GetRowIndex());
             index.SetCount(1);
-        } else if (GetMessage().NameRangesKind == VectorKind.Shared) {
+        } else if (GetMessage().NameRangesKind == VectorKind.SingleRange) {
             index = GetMessage().NameRanges[0];
         } else if (GetMessage().NameRangesKind != VectorKind.Empty) {
             if (GetMessage().NameRanges.Count <= GetRowIndex()) return null;
@@ -526,7 +526,7 @@ internal class RegionTable : MessageBase
     private IList<int>[] lengthsToUpdate;
     private IList<int> gridCounts;
 
-    public int ComputeSize() {
+    public override int ComputeSize() {
         var size = 12;
         if (RegionIds != null) size += (RegionIds.Count * 4);
         if (ParentRegionIds != null) size += (ParentRegionIds.Count * 4);
@@ -676,10 +676,10 @@ internal class RegionRow : ViewBase<RegionTable>
     private IList<int> GetRegionGrids() {
         if (GetMessage().RegionGrids == null) return null;
         var index = new Segment(0, 0);
-        if (GetMessage().RegionGridRangesKind == VectorKind.PerRow) {
+        if (GetMessage().RegionGridRangesKind == VectorKind.OnePerRow) {
             index.SetOffset(GetRowIndex());
             index.SetCount(1);
-        } else if (GetMessage().RegionGridRangesKind == VectorKind.Shared) {
+        } else if (GetMessage().RegionGridRangesKind == VectorKind.SingleRange) {
             index = GetMessage().RegionGridRanges[0];
         } else if (GetMessage().RegionGridRangesKind != VectorKind.Empty) {
             if (GetMessage().RegionGridRanges.Count <= GetRowIndex()) return null;

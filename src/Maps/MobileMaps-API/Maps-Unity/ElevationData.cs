@@ -11,97 +11,97 @@ internal class EdgeView : ViewBase<RoutingEdge>
     [global::System.Runtime.CompilerServices.SpecialName]
     public int EdgeId()
     {
-        if (GetSource().EdgeIds == null)
+        if (GetMessage().EdgeIds == null)
         {
             return 0;
         }
 
-        if (GetSource().EdgeIds.Count <= GetIndex())
+        if (GetMessage().EdgeIds.Count <= GetRowIndex())
         {
             return 0;
         }
 
-        return GetSource().EdgeIds[GetIndex()];
+        return GetMessage().EdgeIds[GetRowIndex()];
     }
 
     [global::System.Runtime.CompilerServices.SpecialName]
     public int FromNodeIndex()
     {
-        if (GetSource().FromNodeIndices == null)
+        if (GetMessage().FromNodeIndices == null)
         {
             return 0;
         }
 
-        if (GetSource().FromNodeIndices.Count <= GetIndex())
+        if (GetMessage().FromNodeIndices.Count <= GetRowIndex())
         {
             return 0;
         }
 
-        return GetSource().FromNodeIndices[GetIndex()];
+        return GetMessage().FromNodeIndices[GetRowIndex()];
     }
 
     [global::System.Runtime.CompilerServices.SpecialName]
     public int ToNodeIndex()
     {
-        if (GetSource().ToNodeIndices == null)
+        if (GetMessage().ToNodeIndices == null)
         {
             return 0;
         }
 
-        if (GetSource().ToNodeIndices.Count <= GetIndex())
+        if (GetMessage().ToNodeIndices.Count <= GetRowIndex())
         {
             return 0;
         }
 
-        return GetSource().ToNodeIndices[GetIndex()];
+        return GetMessage().ToNodeIndices[GetRowIndex()];
     }
 
     [global::System.Runtime.CompilerServices.SpecialName]
     public byte NumberOfClones()
     {
-        if (GetSource().NumberOfClones == null)
+        if (GetMessage().NumberOfClones == null)
         {
             return 0;
         }
 
-        if (GetSource().NumberOfClones.Count <= GetIndex())
+        if (GetMessage().NumberOfClones.Count <= GetRowIndex())
         {
             return 0;
         }
 
-        return GetSource().NumberOfClones[GetIndex()];
+        return GetMessage().NumberOfClones[GetRowIndex()];
     }
 
     [global::System.Runtime.CompilerServices.SpecialName]
     public long DataBlob()
     {
-        if (GetSource().DataBlob == null)
+        if (GetMessage().DataBlob == null)
         {
             return 0L;
         }
 
-        if (GetSource().DataBlob.Count <= GetIndex())
+        if (GetMessage().DataBlob.Count <= GetRowIndex())
         {
             return 0L;
         }
 
-        return GetSource().DataBlob[GetIndex()];
+        return GetMessage().DataBlob[GetRowIndex()];
     }
 
     [global::System.Runtime.CompilerServices.SpecialName]
     public long DataBlob2()
     {
-        if (GetSource().DataBlob2 == null)
+        if (GetMessage().DataBlob2 == null)
         {
             return 0L;
         }
 
-        if (GetSource().DataBlob2.Count <= GetIndex())
+        if (GetMessage().DataBlob2.Count <= GetRowIndex())
         {
             return 0L;
         }
 
-        return GetSource().DataBlob2[GetIndex()];
+        return GetMessage().DataBlob2[GetRowIndex()];
     }
 
     public override string ToString()

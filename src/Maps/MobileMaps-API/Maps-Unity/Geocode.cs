@@ -14,7 +14,7 @@ internal class StreetSearchIndex : MessageBase
 
     private global::System.Collections.Generic.IList<int> blobLengths;
 
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int num = 12;
         if (Version != null)
@@ -150,48 +150,48 @@ internal class StreetSearchIndexView : ViewBase<StreetSearchIndex>
     [global::System.Runtime.CompilerServices.SpecialName]
     public short Version()
     {
-        if (GetSource().Version == null)
+        if (GetMessage().Version == null)
         {
             return 0;
         }
 
-        if (GetSource().Version.Count <= GetIndex())
+        if (GetMessage().Version.Count <= GetRowIndex())
         {
             return 0;
         }
 
-        return GetSource().Version[GetIndex()];
+        return GetMessage().Version[GetRowIndex()];
     }
 
     [global::System.Runtime.CompilerServices.SpecialName]
     private global::System.Collections.Generic.IList<byte> GetSearchIndexBlob()
     {
-        if (GetSource().BlobData == null)
+        if (GetMessage().BlobData == null)
         {
             return null;
         }
 
         Segment segment = new Segment(0, 0);
-        if (GetSource().BlobKind == VectorKind.PerItem)
+        if (GetMessage().BlobKind == VectorKind.OnePerRow)
         {
-            segment.SetOffset(GetIndex());
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
         }
-        else if (GetSource().BlobKind == VectorKind.Shared)
+        else if (GetMessage().BlobKind == VectorKind.SingleRange)
         {
-            segment = GetSource().BlobRanges[0];
+            segment = GetMessage().BlobRanges[0];
         }
-        else if (GetSource().BlobKind != VectorKind.Empty)
+        else if (GetMessage().BlobKind != VectorKind.Empty)
         {
-            if (GetSource().BlobRanges.Count <= GetIndex())
+            if (GetMessage().BlobRanges.Count <= GetRowIndex())
             {
                 return null;
             }
 
-            segment = GetSource().BlobRanges[GetIndex()];
+            segment = GetMessage().BlobRanges[GetRowIndex()];
         }
 
-        return new RangeList<byte>(GetSource().BlobData, segment);
+        return new RangeList<byte>(GetMessage().BlobData, segment);
     }
 
     public global::System.Collections.Generic.IList<byte> SearchIndexBlob()
@@ -259,7 +259,7 @@ internal class PlaceSearchIndex : MessageBase
 
     private global::System.Collections.Generic.IList<int> blobLengths;
 
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int num = 12;
         if (Version != null)
@@ -395,48 +395,48 @@ internal class PlaceSearchIndexView : ViewBase<PlaceSearchIndex>
     [global::System.Runtime.CompilerServices.SpecialName]
     public short Version()
     {
-        if (GetSource().Version == null)
+        if (GetMessage().Version == null)
         {
             return 0;
         }
 
-        if (GetSource().Version.Count <= GetIndex())
+        if (GetMessage().Version.Count <= GetRowIndex())
         {
             return 0;
         }
 
-        return GetSource().Version[GetIndex()];
+        return GetMessage().Version[GetRowIndex()];
     }
 
     [global::System.Runtime.CompilerServices.SpecialName]
     private global::System.Collections.Generic.IList<byte> GetSearchIndexBlob()
     {
-        if (GetSource().BlobData == null)
+        if (GetMessage().BlobData == null)
         {
             return null;
         }
 
         Segment segment = new Segment(0, 0);
-        if (GetSource().BlobKind == VectorKind.PerItem)
+        if (GetMessage().BlobKind == VectorKind.OnePerRow)
         {
-            segment.SetOffset(GetIndex());
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
         }
-        else if (GetSource().BlobKind == VectorKind.Shared)
+        else if (GetMessage().BlobKind == VectorKind.SingleRange)
         {
-            segment = GetSource().BlobRanges[0];
+            segment = GetMessage().BlobRanges[0];
         }
-        else if (GetSource().BlobKind != VectorKind.Empty)
+        else if (GetMessage().BlobKind != VectorKind.Empty)
         {
-            if (GetSource().BlobRanges.Count <= GetIndex())
+            if (GetMessage().BlobRanges.Count <= GetRowIndex())
             {
                 return null;
             }
 
-            segment = GetSource().BlobRanges[GetIndex()];
+            segment = GetMessage().BlobRanges[GetRowIndex()];
         }
 
-        return new RangeList<byte>(GetSource().BlobData, segment);
+        return new RangeList<byte>(GetMessage().BlobData, segment);
     }
 
     public global::System.Collections.Generic.IList<byte> SearchIndexBlob()
@@ -500,7 +500,7 @@ internal class AddressRange : MessageBase
 
     private global::System.Collections.Generic.IList<int> blobLengths;
 
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int num = 12;
         if (BlobRanges != null)
@@ -610,32 +610,32 @@ internal class AddressRangeView : ViewBase<AddressRange>
     [global::System.Runtime.CompilerServices.SpecialName]
     private global::System.Collections.Generic.IList<byte> GetByteAddressRange()
     {
-        if (GetSource().BlobData == null)
+        if (GetMessage().BlobData == null)
         {
             return null;
         }
 
         Segment segment = new Segment(0, 0);
-        if (GetSource().BlobKind == VectorKind.PerItem)
+        if (GetMessage().BlobKind == VectorKind.OnePerRow)
         {
-            segment.SetOffset(GetIndex());
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
         }
-        else if (GetSource().BlobKind == VectorKind.Shared)
+        else if (GetMessage().BlobKind == VectorKind.SingleRange)
         {
-            segment = GetSource().BlobRanges[0];
+            segment = GetMessage().BlobRanges[0];
         }
-        else if (GetSource().BlobKind != VectorKind.Empty)
+        else if (GetMessage().BlobKind != VectorKind.Empty)
         {
-            if (GetSource().BlobRanges.Count <= GetIndex())
+            if (GetMessage().BlobRanges.Count <= GetRowIndex())
             {
                 return null;
             }
 
-            segment = GetSource().BlobRanges[GetIndex()];
+            segment = GetMessage().BlobRanges[GetRowIndex()];
         }
 
-        return new RangeList<byte>(GetSource().BlobData, segment);
+        return new RangeList<byte>(GetMessage().BlobData, segment);
     }
 
     public global::System.Collections.Generic.IList<byte> ByteAddressRange()
@@ -662,7 +662,7 @@ internal class Polygon : MessageBase
 
     private global::System.Collections.Generic.IList<int> ringLengths;
 
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int num = 12;
         if (RingRanges != null)
@@ -767,32 +767,32 @@ internal class PolygonView : ViewBase<Polygon>
     [global::System.Runtime.CompilerServices.SpecialName]
     private global::System.Collections.Generic.IList<RingView> GetRingItems()
     {
-        if (GetSource().Ring == null)
+        if (GetMessage().Ring == null)
         {
             return null;
         }
 
         Segment segment = new Segment(0, 0);
-        if (GetSource().RingKind == VectorKind.PerItem)
+        if (GetMessage().RingKind == VectorKind.OnePerRow)
         {
-            segment.SetOffset(GetIndex());
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
         }
-        else if (GetSource().RingKind == VectorKind.Shared)
+        else if (GetMessage().RingKind == VectorKind.SingleRange)
         {
-            segment = GetSource().RingRanges[0];
+            segment = GetMessage().RingRanges[0];
         }
-        else if (GetSource().RingKind != VectorKind.Empty)
+        else if (GetMessage().RingKind != VectorKind.Empty)
         {
-            if (GetSource().RingRanges.Count <= GetIndex())
+            if (GetMessage().RingRanges.Count <= GetRowIndex())
             {
                 return null;
             }
 
-            segment = GetSource().RingRanges[GetIndex()];
+            segment = GetMessage().RingRanges[GetRowIndex()];
         }
 
-        return new ChunkList<RingView, Ring2>(GetSource().Ring, segment);
+        return new ChunkList<RingView, Ring2>(GetMessage().Ring, segment);
     }
 
     public global::System.Collections.Generic.IList<RingView> RingItems()
@@ -827,7 +827,7 @@ internal class Ring2 : MessageBase
 
     private global::System.Collections.Generic.IList<int> isGeneratedLengths;
 
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int num = 12;
         if (Points != null)
@@ -969,32 +969,32 @@ internal class RingView : ViewBase<Ring2>
     [global::System.Runtime.CompilerServices.SpecialName]
     private global::System.Collections.Generic.IList<GridCell> GetPoint()
     {
-        if (GetSource().PointData == null)
+        if (GetMessage().PointData == null)
         {
             return null;
         }
 
         Segment segment = new Segment(0, 0);
-        if (GetSource().PointKind == VectorKind.PerItem)
+        if (GetMessage().PointKind == VectorKind.OnePerRow)
         {
-            segment.SetOffset(GetIndex());
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
         }
-        else if (GetSource().PointKind == VectorKind.Shared)
+        else if (GetMessage().PointKind == VectorKind.SingleRange)
         {
-            segment = GetSource().Points[0];
+            segment = GetMessage().Points[0];
         }
-        else if (GetSource().PointKind != VectorKind.Empty)
+        else if (GetMessage().PointKind != VectorKind.Empty)
         {
-            if (GetSource().Points.Count <= GetIndex())
+            if (GetMessage().Points.Count <= GetRowIndex())
             {
                 return null;
             }
 
-            segment = GetSource().Points[GetIndex()];
+            segment = GetMessage().Points[GetRowIndex()];
         }
 
-        return new RangeList<GridCell>(GetSource().PointData, segment);
+        return new RangeList<GridCell>(GetMessage().PointData, segment);
     }
 
     public global::System.Collections.Generic.IList<GridCell> Point()
@@ -1005,32 +1005,32 @@ internal class RingView : ViewBase<Ring2>
     [global::System.Runtime.CompilerServices.SpecialName]
     private global::System.Collections.Generic.IList<bool> GetIsGenerated()
     {
-        if (GetSource().IsGeneratedData == null)
+        if (GetMessage().IsGeneratedData == null)
         {
             return null;
         }
 
         Segment segment = new Segment(0, 0);
-        if (GetSource().IsGeneratedKind == VectorKind.PerItem)
+        if (GetMessage().IsGeneratedKind == VectorKind.OnePerRow)
         {
-            segment.SetOffset(GetIndex());
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
         }
-        else if (GetSource().IsGeneratedKind == VectorKind.Shared)
+        else if (GetMessage().IsGeneratedKind == VectorKind.SingleRange)
         {
-            segment = GetSource().IsGeneratedRanges[0];
+            segment = GetMessage().IsGeneratedRanges[0];
         }
-        else if (GetSource().IsGeneratedKind != VectorKind.Empty)
+        else if (GetMessage().IsGeneratedKind != VectorKind.Empty)
         {
-            if (GetSource().IsGeneratedRanges.Count <= GetIndex())
+            if (GetMessage().IsGeneratedRanges.Count <= GetRowIndex())
             {
                 return null;
             }
 
-            segment = GetSource().IsGeneratedRanges[GetIndex()];
+            segment = GetMessage().IsGeneratedRanges[GetRowIndex()];
         }
 
-        return new RangeList<bool>(GetSource().IsGeneratedData, segment);
+        return new RangeList<bool>(GetMessage().IsGeneratedData, segment);
     }
 
     public global::System.Collections.Generic.IList<bool> IsGenerated()
@@ -1060,7 +1060,7 @@ internal class Extrusion : MessageBase
 
     private global::System.Collections.Generic.IList<int> ringLengths;
 
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int num = 12;
         if (RingRanges != null)
@@ -1182,32 +1182,32 @@ internal class ExtrusionView : ViewBase<Extrusion>
     [global::System.Runtime.CompilerServices.SpecialName]
     private global::System.Collections.Generic.IList<RingView> GetRings()
     {
-        if (GetSource().Ring == null)
+        if (GetMessage().Ring == null)
         {
             return null;
         }
 
         Segment segment = new Segment(0, 0);
-        if (GetSource().RingKind == VectorKind.PerItem)
+        if (GetMessage().RingKind == VectorKind.OnePerRow)
         {
-            segment.SetOffset(GetIndex());
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
         }
-        else if (GetSource().RingKind == VectorKind.Shared)
+        else if (GetMessage().RingKind == VectorKind.SingleRange)
         {
-            segment = GetSource().RingRanges[0];
+            segment = GetMessage().RingRanges[0];
         }
-        else if (GetSource().RingKind != VectorKind.Empty)
+        else if (GetMessage().RingKind != VectorKind.Empty)
         {
-            if (GetSource().RingRanges.Count <= GetIndex())
+            if (GetMessage().RingRanges.Count <= GetRowIndex())
             {
                 return null;
             }
 
-            segment = GetSource().RingRanges[GetIndex()];
+            segment = GetMessage().RingRanges[GetRowIndex()];
         }
 
-        return new ChunkList<RingView, Ring2>(GetSource().Ring, segment);
+        return new ChunkList<RingView, Ring2>(GetMessage().Ring, segment);
     }
 
     public global::System.Collections.Generic.IList<RingView> Rings()
@@ -1218,17 +1218,17 @@ internal class ExtrusionView : ViewBase<Extrusion>
     [global::System.Runtime.CompilerServices.SpecialName]
     public short Height()
     {
-        if (GetSource().Heights == null)
+        if (GetMessage().Heights == null)
         {
             return 0;
         }
 
-        if (GetSource().Heights.Count <= GetIndex())
+        if (GetMessage().Heights.Count <= GetRowIndex())
         {
             return 0;
         }
 
-        return GetSource().Heights[GetIndex()];
+        return GetMessage().Heights[GetRowIndex()];
     }
 
     public override string ToString()
@@ -1255,7 +1255,7 @@ internal class AnchoredExtrusion : MessageBase
 
     private global::System.Collections.Generic.IList<int> ringLengths;
 
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int num = 12;
         if (RingRanges != null)

@@ -11,7 +11,7 @@ internal class BestMapViewOption : MessageBase
     public BestMapView BestView;
     private IList<int>[] lengthsToUpdate;
 
-    public int CalculateSize()
+    public override int ComputeSize()
     {
         int binarySize__ = 12;
         if (ValueKinds != null)
@@ -26,7 +26,7 @@ internal class BestMapViewOption : MessageBase
 
         if (NoView != null)
         {
-            binarySize__ += NoView.CalculateSize();
+            binarySize__ += NoView.ComputeSize();
         }
 
         if (BestView != null)
@@ -145,27 +145,27 @@ internal class BestMapViewOptionEntry : ViewBase<BestMapViewOption>
 
     public Status Kind()
     {
-        if (dsv().ValueKinds.Count <= dsx())
+        if (GetMessage().ValueKinds.Count <= GetRowIndex())
         {
             return 0;
         }
 
-        return (Status)dsv().ValueKinds[dsx()];
+        return (Status)GetMessage().ValueKinds[GetRowIndex()];
     }
 
     private NoBestMapViewEntry ReadNoView()
     {
-        if (dsv().ValueKinds.Count <= dsx())
+        if (GetMessage().ValueKinds.Count <= GetRowIndex())
         {
             return null;
         }
 
-        if (dsv().ValueKinds[dsx()] != 1)
+        if (GetMessage().ValueKinds[GetRowIndex()] != 1)
         {
             return null;
         }
 
-        return new NoBestMapViewEntry(dsv().NoView, dsv().ValueOffsets[dsx()]);
+        return new NoBestMapViewEntry(GetMessage().NoView, GetMessage().ValueOffsets[GetRowIndex()]);
     }
 
     public NoBestMapViewEntry NoView()
@@ -175,17 +175,17 @@ internal class BestMapViewOptionEntry : ViewBase<BestMapViewOption>
 
     private BestMapViewCursor ReadBestView()
     {
-        if (dsv().ValueKinds.Count <= dsx())
+        if (GetMessage().ValueKinds.Count <= GetRowIndex())
         {
             return null;
         }
 
-        if (dsv().ValueKinds[dsx()] != 2)
+        if (GetMessage().ValueKinds[GetRowIndex()] != 2)
         {
             return null;
         }
 
-        return new BestMapViewCursor(dsv().BestView, dsv().ValueOffsets[dsx()]);
+        return new BestMapViewCursor(GetMessage().BestView, GetMessage().ValueOffsets[GetRowIndex()]);
     }
 
     public BestMapViewCursor BestView()
@@ -201,13 +201,13 @@ internal class BestMapViewOptionEntry : ViewBase<BestMapViewOption>
         {
             case Status.NoBestMapView:
                 {
-                    builder.AppendFormat(CultureInfo.InvariantCulture, ", {0}", dta(ReadNoView()));
+                    builder.AppendFormat(CultureInfo.InvariantCulture, ", {0}", FormatValue(ReadNoView()));
                 }
 
                 break;
             case Status.BestMapView:
                 {
-                    builder.AppendFormat(CultureInfo.InvariantCulture, ", {0}", dta(ReadBestView()));
+                    builder.AppendFormat(CultureInfo.InvariantCulture, ", {0}", FormatValue(ReadBestView()));
                 }
 
                 break;
@@ -221,7 +221,7 @@ internal class NoBestMapView : MessageBase
 {
     private IList<int>[] lengthsToUpdate;
 
-    public int CalculateSize()
+    public override int ComputeSize()
     {
         int binarySize__ = 12;
         return binarySize__;
@@ -305,7 +305,7 @@ internal class NameByRole : MessageBase
     private IList<int> cultureLengths;
     private IList<int> valueLengths;
 
-    public int CalculateSize()
+    public override int ComputeSize()
     {
         int binarySize__ = 12;
         if (RoleIds != null)
@@ -330,7 +330,7 @@ internal class NameByRole : MessageBase
 
         if (Names != null)
         {
-            binarySize__ += Names.CalculateSize();
+            binarySize__ += Names.ComputeSize();
         }
 
         return binarySize__;
@@ -463,47 +463,47 @@ internal class NameByRoleEntry : ViewBase<NameByRole>
 
     public int RoleId()
     {
-        if (dsv().RoleIds is null)
+        if (GetMessage().RoleIds is null)
         {
             return 0;
         }
 
-        if (dsv().RoleIds.Count <= dsx())
+        if (GetMessage().RoleIds.Count <= GetRowIndex())
         {
             return 0;
         }
 
-        return dsv().RoleIds[dsx()];
+        return GetMessage().RoleIds[GetRowIndex()];
     }
 
     private IList<int> ReadCulture()
     {
-        if (dsv().CultureIds is null)
+        if (GetMessage().CultureIds is null)
         {
             return null;
         }
 
         Segment segment = new Segment(0, 0);
-        if (dsv().CultureMode == VectorKind.PerItem)
+        if (GetMessage().CultureMode == VectorKind.OnePerRow)
         {
-            segment.SetOffset(dsx());
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
         }
-        else if (dsv().CultureMode == VectorKind.Shared)
+        else if (GetMessage().CultureMode == VectorKind.SingleRange)
         {
-            segment = dsv().CultureSlices[0];
+            segment = GetMessage().CultureSlices[0];
         }
-        else if (dsv().CultureMode != VectorKind.Empty)
+        else if (GetMessage().CultureMode != VectorKind.Empty)
         {
-            if (dsv().CultureSlices.Count <= dsx())
+            if (GetMessage().CultureSlices.Count <= GetRowIndex())
             {
                 return null;
             }
 
-            segment = dsv().CultureSlices[dsx()];
+            segment = GetMessage().CultureSlices[GetRowIndex()];
         }
 
-        return new RangeList<int>(dsv().CultureIds, segment);
+        return new RangeList<int>(GetMessage().CultureIds, segment);
     }
 
     public IList<int> Culture()
@@ -513,32 +513,32 @@ internal class NameByRoleEntry : ViewBase<NameByRole>
 
     private IList<NameValueEntry> ReadValue()
     {
-        if (dsv().Names is null)
+        if (GetMessage().Names is null)
         {
             return null;
         }
 
         Segment segment = new Segment(0, 0);
-        if (dsv().ValueMode == VectorKind.PerItem)
+        if (GetMessage().ValueMode == VectorKind.OnePerRow)
         {
-            segment.SetOffset(dsx());
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
         }
-        else if (dsv().ValueMode == VectorKind.Shared)
+        else if (GetMessage().ValueMode == VectorKind.SingleRange)
         {
-            segment = dsv().ValueSlices[0];
+            segment = GetMessage().ValueSlices[0];
         }
-        else if (dsv().ValueMode != VectorKind.Empty)
+        else if (GetMessage().ValueMode != VectorKind.Empty)
         {
-            if (dsv().ValueSlices.Count <= dsx())
+            if (GetMessage().ValueSlices.Count <= GetRowIndex())
             {
                 return null;
             }
 
-            segment = dsv().ValueSlices[dsx()];
+            segment = GetMessage().ValueSlices[GetRowIndex()];
         }
 
-        return new ChunkList<NameValueEntry, NameValue>(dsv().Names, segment);
+        return new ChunkList<NameValueEntry, NameValue>(GetMessage().Names, segment);
     }
 
     public IList<NameValueEntry> Value()
@@ -549,9 +549,9 @@ internal class NameByRoleEntry : ViewBase<NameByRole>
     public override string ToString()
     {
         StringBuilder builder = new StringBuilder();
-        builder.AppendFormat(CultureInfo.InvariantCulture, "RoleId: {0}", dta(RoleId()));
-        builder.AppendFormat(CultureInfo.InvariantCulture, ", Culture: {0}", dta(ReadCulture()));
-        builder.AppendFormat(CultureInfo.InvariantCulture, ", Value: {0}", dta(ReadValue()));
+        builder.AppendFormat(CultureInfo.InvariantCulture, "RoleId: {0}", FormatValue(RoleId()));
+        builder.AppendFormat(CultureInfo.InvariantCulture, ", Culture: {0}", FormatValue(ReadCulture()));
+        builder.AppendFormat(CultureInfo.InvariantCulture, ", Value: {0}", FormatValue(ReadValue()));
         return builder.ToString();
     }
 }
@@ -568,7 +568,7 @@ internal class NameValue : MessageBase
     private IList<int>[] lengthsToUpdate;
     public IList<string> Strings;
 
-    public int CalculateSize()
+    public override int ComputeSize()
     {
         int binarySize__ = 12;
         if (Kinds != null)
@@ -593,12 +593,12 @@ internal class NameValue : MessageBase
 
         if (Street != null)
         {
-            binarySize__ += Street.CalculateSize();
+            binarySize__ += Street.ComputeSize();
         }
 
         if (Shield != null)
         {
-            binarySize__ += Shield.CalculateSize();
+            binarySize__ += Shield.ComputeSize();
         }
 
         return binarySize__;
@@ -729,57 +729,57 @@ internal class NameValueEntry : ViewBase<NameValue>
 
     public Category Kind()
     {
-        if (dsv().Kinds.Count <= dsx())
+        if (GetMessage().Kinds.Count <= GetRowIndex())
         {
             return 0;
         }
 
-        return (Category)dsv().Kinds[dsx()];
+        return (Category)GetMessage().Kinds[GetRowIndex()];
     }
 
     public string EntityName()
     {
-        if (dsv().Kinds.Count <= dsx())
+        if (GetMessage().Kinds.Count <= GetRowIndex())
         {
             return null;
         }
 
-        if (dsv().Kinds[dsx()] != 1)
+        if (GetMessage().Kinds[GetRowIndex()] != 1)
         {
             return null;
         }
 
         Segment segment = new Segment(0, 0);
-        if (dsv().EntityMode == VectorKind.PerItem)
+        if (GetMessage().EntityMode == VectorKind.OnePerRow)
         {
-            segment.SetOffset(dsv().Offsets[dsx()]);
+            segment.SetOffset(GetMessage().Offsets[GetRowIndex()]);
             segment.SetCount(1);
         }
-        else if (dsv().EntityMode == VectorKind.Shared)
+        else if (GetMessage().EntityMode == VectorKind.SingleRange)
         {
-            segment = dsv().EntitySlices[0];
+            segment = GetMessage().EntitySlices[0];
         }
-        else if (dsv().EntityMode != VectorKind.Empty)
+        else if (GetMessage().EntityMode != VectorKind.Empty)
         {
-            segment = dsv().EntitySlices[dsv().Offsets[dsx()]];
+            segment = GetMessage().EntitySlices[GetMessage().Offsets[GetRowIndex()]];
         }
 
-        return new string(dsv().EntityChars, segment.Offset(), segment.Count());
+        return new string(GetMessage().EntityChars, segment.Offset(), segment.Count());
     }
 
     private LabelFormat ReadStreet()
     {
-        if (dsv().Kinds.Count <= dsx())
+        if (GetMessage().Kinds.Count <= GetRowIndex())
         {
             return null;
         }
 
-        if (dsv().Kinds[dsx()] != 2)
+        if (GetMessage().Kinds[GetRowIndex()] != 2)
         {
             return null;
         }
 
-        return new LabelFormat(dsv().Street, dsv().Offsets[dsx()]);
+        return new LabelFormat(GetMessage().Street, GetMessage().Offsets[GetRowIndex()]);
     }
 
     public LabelFormat Street()
@@ -789,17 +789,17 @@ internal class NameValueEntry : ViewBase<NameValue>
 
     private ShieldNameEntry ReadShield()
     {
-        if (dsv().Kinds.Count <= dsx())
+        if (GetMessage().Kinds.Count <= GetRowIndex())
         {
             return null;
         }
 
-        if (dsv().Kinds[dsx()] != 3)
+        if (GetMessage().Kinds[GetRowIndex()] != 3)
         {
             return null;
         }
 
-        return new ShieldNameEntry(dsv().Shield, dsv().Offsets[dsx()]);
+        return new ShieldNameEntry(GetMessage().Shield, GetMessage().Offsets[GetRowIndex()]);
     }
 
     public ShieldNameEntry Shield()
@@ -815,19 +815,19 @@ internal class NameValueEntry : ViewBase<NameValue>
         {
             case Category.EntityName:
                 {
-                    builder.AppendFormat(CultureInfo.InvariantCulture, ", {0}", dta(EntityName()));
+                    builder.AppendFormat(CultureInfo.InvariantCulture, ", {0}", FormatValue(EntityName()));
                 }
 
                 break;
             case Category.StreetName:
                 {
-                    builder.AppendFormat(CultureInfo.InvariantCulture, ", {0}", dta(ReadStreet()));
+                    builder.AppendFormat(CultureInfo.InvariantCulture, ", {0}", FormatValue(ReadStreet()));
                 }
 
                 break;
             case Category.ShieldName:
                 {
-                    builder.AppendFormat(CultureInfo.InvariantCulture, ", {0}", dta(ReadShield()));
+                    builder.AppendFormat(CultureInfo.InvariantCulture, ", {0}", FormatValue(ReadShield()));
                 }
 
                 break;
@@ -857,7 +857,7 @@ internal class ShieldName : MessageBase
     private IList<string> directionalParts;
     private IList<string> modifierParts;
 
-    public int CalculateSize()
+    public override int ComputeSize()
     {
         int binarySize__ = 12;
         if (NumericSlices != null)
@@ -1049,131 +1049,131 @@ internal class ShieldNameEntry : ViewBase<ShieldName>
 
     public string Numeric()
     {
-        if (dsv().NumericChars is null)
+        if (GetMessage().NumericChars is null)
         {
             return null;
         }
 
         Segment segment = new Segment(0, 0);
-        if (dsv().NumericMode == VectorKind.PerItem)
+        if (GetMessage().NumericMode == VectorKind.OnePerRow)
         {
-            segment.SetOffset(dsx());
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
         }
-        else if (dsv().NumericMode == VectorKind.Shared)
+        else if (GetMessage().NumericMode == VectorKind.SingleRange)
         {
-            segment = dsv().NumericSlices[0];
+            segment = GetMessage().NumericSlices[0];
         }
-        else if (dsv().NumericMode != VectorKind.Empty)
+        else if (GetMessage().NumericMode != VectorKind.Empty)
         {
-            if (dsv().NumericSlices.Count <= dsx())
+            if (GetMessage().NumericSlices.Count <= GetRowIndex())
             {
                 return null;
             }
 
-            segment = dsv().NumericSlices[dsx()];
+            segment = GetMessage().NumericSlices[GetRowIndex()];
         }
 
-        return new string(dsv().NumericChars, segment.Offset(), segment.Count());
+        return new string(GetMessage().NumericChars, segment.Offset(), segment.Count());
     }
 
     public string Prefix()
     {
-        if (dsv().PrefixChars is null)
+        if (GetMessage().PrefixChars is null)
         {
             return null;
         }
 
         Segment segment = new Segment(0, 0);
-        if (dsv().PrefixMode == VectorKind.PerItem)
+        if (GetMessage().PrefixMode == VectorKind.OnePerRow)
         {
-            segment.SetOffset(dsx());
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
         }
-        else if (dsv().PrefixMode == VectorKind.Shared)
+        else if (GetMessage().PrefixMode == VectorKind.SingleRange)
         {
-            segment = dsv().PrefixSlices[0];
+            segment = GetMessage().PrefixSlices[0];
         }
-        else if (dsv().PrefixMode != VectorKind.Empty)
+        else if (GetMessage().PrefixMode != VectorKind.Empty)
         {
-            if (dsv().PrefixSlices.Count <= dsx())
+            if (GetMessage().PrefixSlices.Count <= GetRowIndex())
             {
                 return null;
             }
 
-            segment = dsv().PrefixSlices[dsx()];
+            segment = GetMessage().PrefixSlices[GetRowIndex()];
         }
 
-        return new string(dsv().PrefixChars, segment.Offset(), segment.Count());
+        return new string(GetMessage().PrefixChars, segment.Offset(), segment.Count());
     }
 
     public string Directional()
     {
-        if (dsv().DirectionalChars is null)
+        if (GetMessage().DirectionalChars is null)
         {
             return null;
         }
 
         Segment segment = new Segment(0, 0);
-        if (dsv().DirectionalMode == VectorKind.PerItem)
+        if (GetMessage().DirectionalMode == VectorKind.OnePerRow)
         {
-            segment.SetOffset(dsx());
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
         }
-        else if (dsv().DirectionalMode == VectorKind.Shared)
+        else if (GetMessage().DirectionalMode == VectorKind.SingleRange)
         {
-            segment = dsv().DirectionalSlices[0];
+            segment = GetMessage().DirectionalSlices[0];
         }
-        else if (dsv().DirectionalMode != VectorKind.Empty)
+        else if (GetMessage().DirectionalMode != VectorKind.Empty)
         {
-            if (dsv().DirectionalSlices.Count <= dsx())
+            if (GetMessage().DirectionalSlices.Count <= GetRowIndex())
             {
                 return null;
             }
 
-            segment = dsv().DirectionalSlices[dsx()];
+            segment = GetMessage().DirectionalSlices[GetRowIndex()];
         }
 
-        return new string(dsv().DirectionalChars, segment.Offset(), segment.Count());
+        return new string(GetMessage().DirectionalChars, segment.Offset(), segment.Count());
     }
 
     public string Modifier()
     {
-        if (dsv().ModifierChars is null)
+        if (GetMessage().ModifierChars is null)
         {
             return null;
         }
 
         Segment segment = new Segment(0, 0);
-        if (dsv().ModifierMode == VectorKind.PerItem)
+        if (GetMessage().ModifierMode == VectorKind.OnePerRow)
         {
-            segment.SetOffset(dsx());
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
         }
-        else if (dsv().ModifierMode == VectorKind.Shared)
+        else if (GetMessage().ModifierMode == VectorKind.SingleRange)
         {
-            segment = dsv().ModifierSlices[0];
+            segment = GetMessage().ModifierSlices[0];
         }
-        else if (dsv().ModifierMode != VectorKind.Empty)
+        else if (GetMessage().ModifierMode != VectorKind.Empty)
         {
-            if (dsv().ModifierSlices.Count <= dsx())
+            if (GetMessage().ModifierSlices.Count <= GetRowIndex())
             {
                 return null;
             }
 
-            segment = dsv().ModifierSlices[dsx()];
+            segment = GetMessage().ModifierSlices[GetRowIndex()];
         }
 
-        return new string(dsv().ModifierChars, segment.Offset(), segment.Count());
+        return new string(GetMessage().ModifierChars, segment.Offset(), segment.Count());
     }
 
     public override string ToString()
     {
         StringBuilder builder = new StringBuilder();
-        builder.AppendFormat(CultureInfo.InvariantCulture, "Numeric: {0}", dta(Numeric()));
-        builder.AppendFormat(CultureInfo.InvariantCulture, ", Prefix: {0}", dta(Prefix()));
-        builder.AppendFormat(CultureInfo.InvariantCulture, ", Directional: {0}", dta(Directional()));
-        builder.AppendFormat(CultureInfo.InvariantCulture, ", Modifier: {0}", dta(Modifier()));
+        builder.AppendFormat(CultureInfo.InvariantCulture, "Numeric: {0}", FormatValue(Numeric()));
+        builder.AppendFormat(CultureInfo.InvariantCulture, ", Prefix: {0}", FormatValue(Prefix()));
+        builder.AppendFormat(CultureInfo.InvariantCulture, ", Directional: {0}", FormatValue(Directional()));
+        builder.AppendFormat(CultureInfo.InvariantCulture, ", Modifier: {0}", FormatValue(Modifier()));
         return builder.ToString();
     }
 }
@@ -1200,7 +1200,7 @@ internal class StreetName : MessageBase
     private IList<string> prefixParts;
     private IList<string> suffixParts;
 
-    public int CalculateSize()
+    public override int ComputeSize()
     {
         int binarySize__ = 12;
         if (BodySlices != null)

@@ -4,84 +4,84 @@ internal class Venue : ViewBase<VenueInfo> {
     internal Venue(VenueInfo source, int index) : base(source, index) {
     }
     public string VenueId() {
-        if (dsv().VenueIdChars == null) {
+        if (GetMessage().VenueIdChars == null) {
             return null;
         }
         Segment segment = new Segment(0, 0);
-        if (dsv().VenueIdKind == VectorKind.Identity) {
-            segment.SetOffset(dsx());
+        if (GetMessage().VenueIdKind == VectorKind.OnePerRow) {
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
-        } else if (dsv().VenueIdKind == VectorKind.Constant) {
-            segment = dsv().VenueIds[0];
-        } else if (dsv().VenueIdKind != VectorKind.Empty) {
-            if (dsv().VenueIds.Count <= dsx()) {
+        } else if (GetMessage().VenueIdKind == VectorKind.SingleRange) {
+            segment = GetMessage().VenueIds[0];
+        } else if (GetMessage().VenueIdKind != VectorKind.Empty) {
+            if (GetMessage().VenueIds.Count <= GetRowIndex()) {
                 return null;
             }
-            segment = dsv().VenueIds[dsx()];
+            segment = GetMessage().VenueIds[GetRowIndex()];
         }
-        return new string(dsv().VenueIdChars, segment.Offset(), segment.Count());
+        return new string(GetMessage().VenueIdChars, segment.Offset(), segment.Count());
     }
     public string LayoutName() {
-        if (dsv().LayoutNameChars == null) {
+        if (GetMessage().LayoutNameChars == null) {
             return null;
         }
         Segment segment = new Segment(0, 0);
-        if (dsv().LayoutNameKind == VectorKind.Identity) {
-            segment.SetOffset(dsx());
+        if (GetMessage().LayoutNameKind == VectorKind.OnePerRow) {
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
-        } else if (dsv().LayoutNameKind == VectorKind.Constant) {
-            segment = dsv().LayoutNames[0];
-        } else if (dsv().LayoutNameKind != VectorKind.Empty) {
-            if (dsv().LayoutNames.Count <= dsx()) {
+        } else if (GetMessage().LayoutNameKind == VectorKind.SingleRange) {
+            segment = GetMessage().LayoutNames[0];
+        } else if (GetMessage().LayoutNameKind != VectorKind.Empty) {
+            if (GetMessage().LayoutNames.Count <= GetRowIndex()) {
                 return null;
             }
-            segment = dsv().LayoutNames[dsx()];
+            segment = GetMessage().LayoutNames[GetRowIndex()];
         }
-        return new string(dsv().LayoutNameChars, segment.Offset(), segment.Count());
+        return new string(GetMessage().LayoutNameChars, segment.Offset(), segment.Count());
     }
     public int DrawingId() {
-        if (dsv().DrawingIds == null) {
+        if (GetMessage().DrawingIds == null) {
             return 0;
         }
-        if (dsv().DrawingIds.Count <= dsx()) {
+        if (GetMessage().DrawingIds.Count <= GetRowIndex()) {
             return 0;
         }
-        return dsv().DrawingIds[dsx()];
+        return GetMessage().DrawingIds[GetRowIndex()];
     }
     public string YellowPagesId() {
-        if (dsv().YellowPagesChars == null) {
+        if (GetMessage().YellowPagesChars == null) {
             return null;
         }
         Segment segment = new Segment(0, 0);
-        if (dsv().YellowPagesKind == VectorKind.Identity) {
-            segment.SetOffset(dsx());
+        if (GetMessage().YellowPagesKind == VectorKind.OnePerRow) {
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
-        } else if (dsv().YellowPagesKind == VectorKind.Constant) {
-            segment = dsv().YellowPagesIds[0];
-        } else if (dsv().YellowPagesKind != VectorKind.Empty) {
-            if (dsv().YellowPagesIds.Count <= dsx()) {
+        } else if (GetMessage().YellowPagesKind == VectorKind.SingleRange) {
+            segment = GetMessage().YellowPagesIds[0];
+        } else if (GetMessage().YellowPagesKind != VectorKind.Empty) {
+            if (GetMessage().YellowPagesIds.Count <= GetRowIndex()) {
                 return null;
             }
-            segment = dsv().YellowPagesIds[dsx()];
+            segment = GetMessage().YellowPagesIds[GetRowIndex()];
         }
-        return new string(dsv().YellowPagesChars, segment.Offset(), segment.Count());
+        return new string(GetMessage().YellowPagesChars, segment.Offset(), segment.Count());
     }
     private OutlineUnionAccessor GetOutline() {
-        if (dsv().Outline == null) {
+        if (GetMessage().Outline == null) {
             return null;
         }
-        return new OutlineUnionAccessor(dsv().Outline, dsx());
+        return new OutlineUnionAccessor(GetMessage().Outline, GetRowIndex());
     }
     public OutlineUnionAccessor Outline() {
         return GetOutline();
     }
     public override string ToString() {
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
-        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "VenueId: {0}", ViewBase<VenueInfo>.dta(VenueId()));
-        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", LayoutName: {0}", ViewBase<VenueInfo>.dta(LayoutName()));
-        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", DrawingId: {0}", ViewBase<VenueInfo>.dta(DrawingId()));
-        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", YellowPagesId: {0}", ViewBase<VenueInfo>.dta(YellowPagesId()));
-        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", Outline: {0}", ViewBase<VenueInfo>.dta(GetOutline()));
+        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "VenueId: {0}", ViewBase<VenueInfo>.FormatValue(VenueId()));
+        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", LayoutName: {0}", ViewBase<VenueInfo>.FormatValue(LayoutName()));
+        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", DrawingId: {0}", ViewBase<VenueInfo>.FormatValue(DrawingId()));
+        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", YellowPagesId: {0}", ViewBase<VenueInfo>.FormatValue(YellowPagesId()));
+        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", Outline: {0}", ViewBase<VenueInfo>.FormatValue(GetOutline()));
         return builder.ToString();
     }
 }
@@ -90,7 +90,7 @@ internal class OutlineUnion : MessageBase {
     internal System.Collections.Generic.IList<int> Offsets;
     public OutlinePolygon Outline;
     private System.Collections.Generic.IList<int>[] lengthsToUpdate;
-    public int ComputeSize() {
+    public override int ComputeSize() {
         int size = 12;
         if (TypeTags != null) {
             size += TypeTags.Count;
@@ -154,19 +154,19 @@ internal class OutlineUnionAccessor : ViewBase<OutlineUnion> {
     internal OutlineUnionAccessor(OutlineUnion source, int index) : base(source, index) {
     }
     public Mode ItemType() {
-        if (dsv().TypeTags.Count <= dsx()) {
+        if (GetMessage().TypeTags.Count <= GetRowIndex()) {
             return default(Mode);
         }
-        return (Mode)dsv().TypeTags[dsx()];
+        return (Mode)GetMessage().TypeTags[GetRowIndex()];
     }
     private OutlinePolygonAccessor GetPolygon() {
-        if (dsv().TypeTags.Count <= dsx()) {
+        if (GetMessage().TypeTags.Count <= GetRowIndex()) {
             return null;
         }
-        if (dsv().TypeTags[dsx()] != 1) {
+        if (GetMessage().TypeTags[GetRowIndex()] != 1) {
             return null;
         }
-        return new OutlinePolygonAccessor(dsv().Outline, dsv().Offsets[dsx()]);
+        return new OutlinePolygonAccessor(GetMessage().Outline, GetMessage().Offsets[GetRowIndex()]);
     }
     public OutlinePolygonAccessor Outline() {
         return GetPolygon();
@@ -175,7 +175,7 @@ internal class OutlineUnionAccessor : ViewBase<OutlineUnion> {
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
         builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "Type: {0}", ItemType());
         if (ItemType() == Mode.OutlinePolygon) {
-            builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", {0}", ViewBase<OutlineUnion>.dta(GetPolygon()));
+            builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", {0}", ViewBase<OutlineUnion>.FormatValue(GetPolygon()));
         }
         return builder.ToString();
     }
@@ -186,7 +186,7 @@ internal class OutlinePolygon : MessageBase {
     public OutlineRing Ring;
     private System.Collections.Generic.IList<int>[] lengthsToUpdate;
     private System.Collections.Generic.IList<int> ringLengths;
-    public int ComputeSize() {
+    public override int ComputeSize() {
         int size = 12;
         if (RingRefs != null) {
             size += RingRefs.Count * 8;
@@ -252,29 +252,29 @@ internal class OutlinePolygonAccessor : ViewBase<OutlinePolygon> {
     internal OutlinePolygonAccessor(OutlinePolygon source, int index) : base(source, index) {
     }
     private System.Collections.Generic.IList<OutlineRingAccessor> GetRings() {
-        if (dsv().Ring == null) {
+        if (GetMessage().Ring == null) {
             return null;
         }
         Segment segment = new Segment(0, 0);
-        if (dsv().RingRefsKind == VectorKind.Identity) {
-            segment.SetOffset(dsx());
+        if (GetMessage().RingRefsKind == VectorKind.OnePerRow) {
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
-        } else if (dsv().RingRefsKind == VectorKind.Constant) {
-            segment = dsv().RingRefs[0];
-        } else if (dsv().RingRefsKind != VectorKind.Empty) {
-            if (dsv().RingRefs.Count <= dsx()) {
+        } else if (GetMessage().RingRefsKind == VectorKind.SingleRange) {
+            segment = GetMessage().RingRefs[0];
+        } else if (GetMessage().RingRefsKind != VectorKind.Empty) {
+            if (GetMessage().RingRefs.Count <= GetRowIndex()) {
                 return null;
             }
-            segment = dsv().RingRefs[dsx()];
+            segment = GetMessage().RingRefs[GetRowIndex()];
         }
-        return new ChunkList<OutlineRingAccessor, OutlineRing>(dsv().Ring, segment);
+        return new ChunkList<OutlineRingAccessor, OutlineRing>(GetMessage().Ring, segment);
     }
     public System.Collections.Generic.IList<OutlineRingAccessor> Rings() {
         return GetRings();
     }
     public override string ToString() {
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
-        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "Ring: {0}", ViewBase<OutlinePolygon>.dta(GetRings()));
+        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "Ring: {0}", ViewBase<OutlinePolygon>.FormatValue(GetRings()));
         return builder.ToString();
     }
 }
@@ -284,7 +284,7 @@ internal class OutlineRing : MessageBase {
     internal System.Collections.Generic.IList<MortonPoint> Points;
     private System.Collections.Generic.IList<int>[] lengthsToUpdate;
     private System.Collections.Generic.IList<int> pointCounts;
-    public int ComputeSize() {
+    public override int ComputeSize() {
         int size = 12;
         if (PointRefs != null) {
             size += PointRefs.Count * 8;
@@ -346,29 +346,29 @@ internal class OutlineRingAccessor : ViewBase<OutlineRing> {
     internal OutlineRingAccessor(OutlineRing source, int index) : base(source, index) {
     }
     private System.Collections.Generic.IList<MortonPoint> GetPoints() {
-        if (dsv().Points == null) {
+        if (GetMessage().Points == null) {
             return null;
         }
         Segment segment = new Segment(0, 0);
-        if (dsv().PointRefsKind == VectorKind.Identity) {
-            segment.SetOffset(dsx());
+        if (GetMessage().PointRefsKind == VectorKind.OnePerRow) {
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
-        } else if (dsv().PointRefsKind == VectorKind.Constant) {
-            segment = dsv().PointRefs[0];
-        } else if (dsv().PointRefsKind != VectorKind.Empty) {
-            if (dsv().PointRefs.Count <= dsx()) {
+        } else if (GetMessage().PointRefsKind == VectorKind.SingleRange) {
+            segment = GetMessage().PointRefs[0];
+        } else if (GetMessage().PointRefsKind != VectorKind.Empty) {
+            if (GetMessage().PointRefs.Count <= GetRowIndex()) {
                 return null;
             }
-            segment = dsv().PointRefs[dsx()];
+            segment = GetMessage().PointRefs[GetRowIndex()];
         }
-        return new RangeList<MortonPoint>(dsv().Points, segment);
+        return new RangeList<MortonPoint>(GetMessage().Points, segment);
     }
     public System.Collections.Generic.IList<MortonPoint> Points() {
         return GetPoints();
     }
     public override string ToString() {
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
-        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "Point: {0}", ViewBase<OutlineRing>.dta(GetPoints()));
+        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "Point: {0}", ViewBase<OutlineRing>.FormatValue(GetPoints()));
         return builder.ToString();
     }
 }
@@ -377,7 +377,7 @@ internal class DisputantOption : MessageBase {
     internal System.Collections.Generic.IList<int> Offsets;
     public DisputantInfo Info;
     private System.Collections.Generic.IList<int>[] lengthsToUpdate;
-    public int ComputeSize() {
+    public override int ComputeSize() {
         int size = 12;
         if (TypeTags != null) {
             size += TypeTags.Count;
@@ -441,19 +441,19 @@ internal class DisputantOptionAccessor : ViewBase<DisputantOption> {
     internal DisputantOptionAccessor(DisputantOption source, int index) : base(source, index) {
     }
     public DisputantKind ItemType() {
-        if (dsv().TypeTags.Count <= dsx()) {
+        if (GetMessage().TypeTags.Count <= GetRowIndex()) {
             return default(DisputantKind);
         }
-        return (DisputantKind)dsv().TypeTags[dsx()];
+        return (DisputantKind)GetMessage().TypeTags[GetRowIndex()];
     }
     private DisputantInfoAccessor GetInfo() {
-        if (dsv().TypeTags.Count <= dsx()) {
+        if (GetMessage().TypeTags.Count <= GetRowIndex()) {
             return null;
         }
-        if (dsv().TypeTags[dsx()] != 1) {
+        if (GetMessage().TypeTags[GetRowIndex()] != 1) {
             return null;
         }
-        return new DisputantInfoAccessor(dsv().Info, dsv().Offsets[dsx()]);
+        return new DisputantInfoAccessor(GetMessage().Info, GetMessage().Offsets[GetRowIndex()]);
     }
     public DisputantInfoAccessor Info() {
         return GetInfo();
@@ -462,7 +462,7 @@ internal class DisputantOptionAccessor : ViewBase<DisputantOption> {
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
         builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "Type: {0}", ItemType());
         if (ItemType() == DisputantKind.DisputantInfo) {
-            builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", {0}", ViewBase<DisputantOption>.dta(GetInfo()));
+            builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", {0}", ViewBase<DisputantOption>.FormatValue(GetInfo()));
         }
         return builder.ToString();
     }
@@ -477,7 +477,7 @@ internal class DisputantInfo : MessageBase {
     private System.Collections.Generic.IList<int>[] lengthsToUpdate;
     private System.Collections.Generic.IList<string> sourceFilters;
     private System.Collections.Generic.IList<string> destinationFilters;
-    public int ComputeSize() {
+    public override int ComputeSize() {
         int size = 12;
         if (SourceFilterRefs != null) {
             size += SourceFilterRefs.Count * 8;
@@ -559,45 +559,45 @@ internal class DisputantInfoAccessor : ViewBase<DisputantInfo> {
     internal DisputantInfoAccessor(DisputantInfo source, int index) : base(source, index) {
     }
     public string SourceFilter() {
-        if (dsv().SourceFilterChars == null) {
+        if (GetMessage().SourceFilterChars == null) {
             return null;
         }
         Segment segment = new Segment(0, 0);
-        if (dsv().SourceFilterRefsKind == VectorKind.Identity) {
-            segment.SetOffset(dsx());
+        if (GetMessage().SourceFilterRefsKind == VectorKind.OnePerRow) {
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
-        } else if (dsv().SourceFilterRefsKind == VectorKind.Constant) {
-            segment = dsv().SourceFilterRefs[0];
-        } else if (dsv().SourceFilterRefsKind != VectorKind.Empty) {
-            if (dsv().SourceFilterRefs.Count <= dsx()) {
+        } else if (GetMessage().SourceFilterRefsKind == VectorKind.SingleRange) {
+            segment = GetMessage().SourceFilterRefs[0];
+        } else if (GetMessage().SourceFilterRefsKind != VectorKind.Empty) {
+            if (GetMessage().SourceFilterRefs.Count <= GetRowIndex()) {
                 return null;
             }
-            segment = dsv().SourceFilterRefs[dsx()];
+            segment = GetMessage().SourceFilterRefs[GetRowIndex()];
         }
-        return new string(dsv().SourceFilterChars, segment.Offset(), segment.Count());
+        return new string(GetMessage().SourceFilterChars, segment.Offset(), segment.Count());
     }
     public string DestinationFilter() {
-        if (dsv().DestinationFilterChars == null) {
+        if (GetMessage().DestinationFilterChars == null) {
             return null;
         }
         Segment segment = new Segment(0, 0);
-        if (dsv().DestinationFilterRefsKind == VectorKind.Identity) {
-            segment.SetOffset(dsx());
+        if (GetMessage().DestinationFilterRefsKind == VectorKind.OnePerRow) {
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
-        } else if (dsv().DestinationFilterRefsKind == VectorKind.Constant) {
-            segment = dsv().DestinationFilterRefs[0];
-        } else if (dsv().DestinationFilterRefsKind != VectorKind.Empty) {
-            if (dsv().DestinationFilterRefs.Count <= dsx()) {
+        } else if (GetMessage().DestinationFilterRefsKind == VectorKind.SingleRange) {
+            segment = GetMessage().DestinationFilterRefs[0];
+        } else if (GetMessage().DestinationFilterRefsKind != VectorKind.Empty) {
+            if (GetMessage().DestinationFilterRefs.Count <= GetRowIndex()) {
                 return null;
             }
-            segment = dsv().DestinationFilterRefs[dsx()];
+            segment = GetMessage().DestinationFilterRefs[GetRowIndex()];
         }
-        return new string(dsv().DestinationFilterChars, segment.Offset(), segment.Count());
+        return new string(GetMessage().DestinationFilterChars, segment.Offset(), segment.Count());
     }
     public override string ToString() {
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
-        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "AliasSourceFilter: {0}", ViewBase<DisputantInfo>.dta(SourceFilter()));
-        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", AliasDestinationFilter: {0}", ViewBase<DisputantInfo>.dta(DestinationFilter()));
+        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "AliasSourceFilter: {0}", ViewBase<DisputantInfo>.FormatValue(SourceFilter()));
+        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", AliasDestinationFilter: {0}", ViewBase<DisputantInfo>.FormatValue(DestinationFilter()));
         return builder.ToString();
     }
 }
@@ -605,7 +605,7 @@ internal class EntityProperty : MessageBase {
     internal System.Collections.Generic.IList<int> Ids;
     public EntityPropertyValue Value;
     private System.Collections.Generic.IList<int>[] lengthsToUpdate;
-    public int ComputeSize() {
+    public override int ComputeSize() {
         int size = 12;
         if (Ids != null) {
             size += Ids.Count * 4;
@@ -672,27 +672,27 @@ internal class EntityPropertyAccessor : ViewBase<EntityProperty> {
     internal EntityPropertyAccessor(EntityProperty source, int index) : base(source, index) {
     }
     public int Id() {
-        if (dsv().Ids == null) {
+        if (GetMessage().Ids == null) {
             return 0;
         }
-        if (dsv().Ids.Count <= dsx()) {
+        if (GetMessage().Ids.Count <= GetRowIndex()) {
             return 0;
         }
-        return dsv().Ids[dsx()];
+        return GetMessage().Ids[GetRowIndex()];
     }
     private EntityPropertyValueAccessor GetValue() {
-        if (dsv().Value == null) {
+        if (GetMessage().Value == null) {
             return null;
         }
-        return new EntityPropertyValueAccessor(dsv().Value, dsx());
+        return new EntityPropertyValueAccessor(GetMessage().Value, GetRowIndex());
     }
     public EntityPropertyValueAccessor Value() {
         return GetValue();
     }
     public override string ToString() {
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
-        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "Id: {0}", ViewBase<EntityProperty>.dta(Id()));
-        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", Value: {0}", ViewBase<EntityProperty>.dta(GetValue()));
+        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "Id: {0}", ViewBase<EntityProperty>.FormatValue(Id()));
+        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", Value: {0}", ViewBase<EntityProperty>.FormatValue(GetValue()));
         return builder.ToString();
     }
 }
@@ -705,7 +705,7 @@ internal class EntityPropertyValue : MessageBase {
     internal char[] StringChars;
     private System.Collections.Generic.IList<int>[] lengthsToUpdate;
     public System.Collections.Generic.IList<string> Strings;
-    public int ComputeSize() {
+    public override int ComputeSize() {
         int size = 12;
         if (TypeTags != null) {
             size += TypeTags.Count;
@@ -789,50 +789,50 @@ internal class EntityPropertyValueAccessor : ViewBase<EntityPropertyValue> {
     internal EntityPropertyValueAccessor(EntityPropertyValue source, int index) : base(source, index) {
     }
     public EntityPropertyValueKind ItemType() {
-        if (dsv().TypeTags.Count <= dsx()) {
+        if (GetMessage().TypeTags.Count <= GetRowIndex()) {
             return default(EntityPropertyValueKind);
         }
-        return (EntityPropertyValueKind)dsv().TypeTags[dsx()];
+        return (EntityPropertyValueKind)GetMessage().TypeTags[GetRowIndex()];
     }
     private BinEntityPropertyValueAccessor GetBin() {
-        if (dsv().TypeTags.Count <= dsx()) {
+        if (GetMessage().TypeTags.Count <= GetRowIndex()) {
             return null;
         }
-        if (dsv().TypeTags[dsx()] != 1) {
+        if (GetMessage().TypeTags[GetRowIndex()] != 1) {
             return null;
         }
-        return new BinEntityPropertyValueAccessor(dsv().Bin, dsv().Offsets[dsx()]);
+        return new BinEntityPropertyValueAccessor(GetMessage().Bin, GetMessage().Offsets[GetRowIndex()]);
     }
     public BinEntityPropertyValueAccessor Bin() {
         return GetBin();
     }
     public string String() {
-        if (dsv().TypeTags.Count <= dsx()) {
+        if (GetMessage().TypeTags.Count <= GetRowIndex()) {
             return null;
         }
-        if (dsv().TypeTags[dsx()] != 2) {
+        if (GetMessage().TypeTags[GetRowIndex()] != 2) {
             return null;
         }
         Segment segment = new Segment(0, 0);
-        if (dsv().StringRefsKind == VectorKind.Identity) {
-            segment.SetOffset(dsv().Offsets[dsx()]);
+        if (GetMessage().StringRefsKind == VectorKind.OnePerRow) {
+            segment.SetOffset(GetMessage().Offsets[GetRowIndex()]);
             segment.SetCount(1);
-        } else if (dsv().StringRefsKind == VectorKind.Constant) {
-            segment = dsv().StringRefs[0];
-        } else if (dsv().StringRefsKind != VectorKind.Empty) {
-            segment = dsv().StringRefs[dsv().Offsets[dsx()]];
+        } else if (GetMessage().StringRefsKind == VectorKind.SingleRange) {
+            segment = GetMessage().StringRefs[0];
+        } else if (GetMessage().StringRefsKind != VectorKind.Empty) {
+            segment = GetMessage().StringRefs[GetMessage().Offsets[GetRowIndex()]];
         }
-        return new string(dsv().StringChars, segment.Offset(), segment.Count());
+        return new string(GetMessage().StringChars, segment.Offset(), segment.Count());
     }
     public override string ToString() {
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
         builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "Type: {0}", ItemType());
         switch (ItemType()) {
         case EntityPropertyValueKind.BinEntityPropertyValue:
-            builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", {0}", ViewBase<EntityPropertyValue>.dta(GetBin()));
+            builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", {0}", ViewBase<EntityPropertyValue>.FormatValue(GetBin()));
             break;
         case EntityPropertyValueKind.StringEntityPropertyValue:
-            builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", {0}", ViewBase<EntityPropertyValue>.dta(String()));
+            builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", {0}", ViewBase<EntityPropertyValue>.FormatValue(String()));
             break;
         }
         return builder.ToString();
@@ -844,7 +844,7 @@ internal class BinEntityPropertyValue : MessageBase {
     internal System.Collections.Generic.IList<byte> Bytes;
     private System.Collections.Generic.IList<int>[] lengthsToUpdate;
     private System.Collections.Generic.IList<int> byteCounts;
-    public int ComputeSize() {
+    public override int ComputeSize() {
         int size = 12;
         if (BinRefs != null) {
             size += BinRefs.Count * 8;
@@ -906,29 +906,29 @@ internal class BinEntityPropertyValueAccessor : ViewBase<BinEntityPropertyValue>
     internal BinEntityPropertyValueAccessor(BinEntityPropertyValue source, int index) : base(source, index) {
     }
     private System.Collections.Generic.IList<byte> GetBytes() {
-        if (dsv().Bytes == null) {
+        if (GetMessage().Bytes == null) {
             return null;
         }
         Segment segment = new Segment(0, 0);
-        if (dsv().BinRefsKind == VectorKind.Identity) {
-            segment.SetOffset(dsx());
+        if (GetMessage().BinRefsKind == VectorKind.OnePerRow) {
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
-        } else if (dsv().BinRefsKind == VectorKind.Constant) {
-            segment = dsv().BinRefs[0];
-        } else if (dsv().BinRefsKind != VectorKind.Empty) {
-            if (dsv().BinRefs.Count <= dsx()) {
+        } else if (GetMessage().BinRefsKind == VectorKind.SingleRange) {
+            segment = GetMessage().BinRefs[0];
+        } else if (GetMessage().BinRefsKind != VectorKind.Empty) {
+            if (GetMessage().BinRefs.Count <= GetRowIndex()) {
                 return null;
             }
-            segment = dsv().BinRefs[dsx()];
+            segment = GetMessage().BinRefs[GetRowIndex()];
         }
-        return new RangeList<byte>(dsv().Bytes, segment);
+        return new RangeList<byte>(GetMessage().Bytes, segment);
     }
     public System.Collections.Generic.IList<byte> Bytes() {
         return GetBytes();
     }
     public override string ToString() {
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
-        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "BinValue: {0}", ViewBase<BinEntityPropertyValue>.dta(GetBytes()));
+        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "BinValue: {0}", ViewBase<BinEntityPropertyValue>.FormatValue(GetBytes()));
         return builder.ToString();
     }
 }

@@ -3,36 +3,36 @@ internal class RelationshipAccessor : ViewBase<Relationship>
     [System.Runtime.CompilerServices.SpecialName]
     public int TypeId()
     {
-        if (dsv().TypeIds == null)
+        if (GetMessage().TypeIds == null)
         {
             return 0;
         }
-        if (dsv().TypeIds.Count <= dsx())
+        if (GetMessage().TypeIds.Count <= GetRowIndex())
         {
             return 0;
         }
-        return dsv().TypeIds[(int) dsx()];
+        return GetMessage().TypeIds[(int) GetRowIndex()];
     }
 
     [System.Runtime.CompilerServices.SpecialName]
     public long Target()
     {
-        if (dsv().Targets == null)
+        if (GetMessage().Targets == null)
         {
             return 0L;
         }
-        if (dsv().Targets.Count <= dsx())
+        if (GetMessage().Targets.Count <= GetRowIndex())
         {
             return 0L;
         }
-        return dsv().Targets[(int) dsx()];
+        return GetMessage().Targets[(int) GetRowIndex()];
     }
 
     public override string ToString()
     {
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
-        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, "TypeId: {0}", ViewBase<Relationship>.dta(TypeId()));
-        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", Target: {0}", ViewBase<Relationship>.dta(Target()));
+        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, "TypeId: {0}", ViewBase<Relationship>.FormatValue(TypeId()));
+        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", Target: {0}", ViewBase<Relationship>.FormatValue(Target()));
         return builder.ToString();
     }
 

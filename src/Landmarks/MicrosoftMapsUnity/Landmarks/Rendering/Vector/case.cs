@@ -5,7 +5,7 @@ internal class Relationship : MessageBase
     internal System.Collections.Generic.IList<long> Targets;
     private System.Collections.Generic.IList<int>[] lengthsToUpdate;
 
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int size = 12;
         if (TypeIds != null)

@@ -3,29 +3,29 @@ internal class BuildingAccessor : ViewBase<Building>
     [System.Runtime.CompilerServices.SpecialName]
     private System.Collections.Generic.IList<RingView> GetRing()
     {
-        if (dsv().RingGeometry == null)
+        if (GetMessage().RingGeometry == null)
         {
             return null;
         }
         Segment segment = new Segment(0, 0);
-        if (dsv().RingOffsetsKind == VectorKind.HasZeroOrOneValue)
+        if (GetMessage().RingOffsetsKind == VectorKind.OnePerRow)
         {
-            segment.SetOffset(dsx());
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
         }
-        else if (dsv().RingOffsetsKind == VectorKind.HasExactlyOneValue)
+        else if (GetMessage().RingOffsetsKind == VectorKind.SingleRange)
         {
-            segment = dsv().RingOffsets[0];
+            segment = GetMessage().RingOffsets[0];
         }
-        else if (dsv().RingOffsetsKind != VectorKind.HasSomeValues)
+        else if (GetMessage().RingOffsetsKind != VectorKind.Empty)
         {
-            if (dsv().RingOffsets.Count <= dsx())
+            if (GetMessage().RingOffsets.Count <= GetRowIndex())
             {
                 return null;
             }
-            segment = dsv().RingOffsets[(int) dsx()];
+            segment = GetMessage().RingOffsets[(int) GetRowIndex()];
         }
-        return new ChunkList<RingView, Ring2>(dsv().RingGeometry, segment);
+        return new ChunkList<RingView, Ring2>(GetMessage().RingGeometry, segment);
     }
 
     public System.Collections.Generic.IList<RingView> Ring()
@@ -36,57 +36,57 @@ internal class BuildingAccessor : ViewBase<Building>
     [System.Runtime.CompilerServices.SpecialName]
     public short Height()
     {
-        if (dsv().Heights == null)
+        if (GetMessage().Heights == null)
         {
             return 0;
         }
-        if (dsv().Heights.Count <= dsx())
+        if (GetMessage().Heights.Count <= GetRowIndex())
         {
             return 0;
         }
-        return dsv().Heights[(int) dsx()];
+        return GetMessage().Heights[(int) GetRowIndex()];
     }
 
     [System.Runtime.CompilerServices.SpecialName]
     public MortonPoint Anchor()
     {
-        if (dsv().Anchors == null)
+        if (GetMessage().Anchors == null)
         {
             return default(MortonPoint);
         }
-        if (dsv().Anchors.Count <= dsx())
+        if (GetMessage().Anchors.Count <= GetRowIndex())
         {
             return default(MortonPoint);
         }
-        return dsv().Anchors[(int) dsx()];
+        return GetMessage().Anchors[(int) GetRowIndex()];
     }
 
     [System.Runtime.CompilerServices.SpecialName]
     private System.Collections.Generic.IList<byte> GetBuildingId()
     {
-        if (dsv().BuildingIdBytes == null)
+        if (GetMessage().BuildingIdBytes == null)
         {
             return null;
         }
         Segment segment = new Segment(0, 0);
-        if (dsv().BuildingIdsKind == VectorKind.HasZeroOrOneValue)
+        if (GetMessage().BuildingIdsKind == VectorKind.OnePerRow)
         {
-            segment.SetOffset(dsx());
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
         }
-        else if (dsv().BuildingIdsKind == VectorKind.HasExactlyOneValue)
+        else if (GetMessage().BuildingIdsKind == VectorKind.SingleRange)
         {
-            segment = dsv().BuildingIds[0];
+            segment = GetMessage().BuildingIds[0];
         }
-        else if (dsv().BuildingIdsKind != VectorKind.HasSomeValues)
+        else if (GetMessage().BuildingIdsKind != VectorKind.Empty)
         {
-            if (dsv().BuildingIds.Count <= dsx())
+            if (GetMessage().BuildingIds.Count <= GetRowIndex())
             {
                 return null;
             }
-            segment = dsv().BuildingIds[(int) dsx()];
+            segment = GetMessage().BuildingIds[(int) GetRowIndex()];
         }
-        return new RangeList<byte>(dsv().BuildingIdBytes, segment);
+        return new RangeList<byte>(GetMessage().BuildingIdBytes, segment);
     }
 
     public System.Collections.Generic.IList<byte> BuildingId()
@@ -97,10 +97,10 @@ internal class BuildingAccessor : ViewBase<Building>
     public override string ToString()
     {
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
-        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, "Ring: {0}", ViewBase<Building>.dta(GetRing()));
-        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", Height: {0}", ViewBase<Building>.dta(Height()));
-        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", Anchor: {0}", ViewBase<Building>.dta(Anchor()));
-        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", BuildingId: {0}", ViewBase<Building>.dta(GetBuildingId()));
+        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, "Ring: {0}", ViewBase<Building>.FormatValue(GetRing()));
+        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", Height: {0}", ViewBase<Building>.FormatValue(Height()));
+        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", Anchor: {0}", ViewBase<Building>.FormatValue(Anchor()));
+        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", BuildingId: {0}", ViewBase<Building>.FormatValue(GetBuildingId()));
         return builder.ToString();
     }
 

@@ -21,7 +21,7 @@ internal class Building : MessageBase
 
     private System.Collections.Generic.IList<int> buildingIdLengths;
 
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int size = 12;
         if (RingOffsets != null)

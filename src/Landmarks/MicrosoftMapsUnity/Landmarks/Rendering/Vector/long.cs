@@ -29,7 +29,7 @@ internal class VenueInfo : MessageBase
 
     private System.Collections.Generic.IList<string> pendingYellowPagesIds;
 
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int size = 12;
         if (VenueIds != null)

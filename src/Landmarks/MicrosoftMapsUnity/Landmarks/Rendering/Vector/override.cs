@@ -3,25 +3,25 @@ internal class VenueAccessor : ViewBase<OptionalVenue>
     [System.Runtime.CompilerServices.SpecialName]
     public Format Type()
     {
-        if (dsv().VenueTypes.Count <= dsx())
+        if (GetMessage().VenueTypes.Count <= GetRowIndex())
         {
             return default(Format);
         }
-        return (Format) dsv().VenueTypes[(int) dsx()];
+        return (Format) GetMessage().VenueTypes[(int) GetRowIndex()];
     }
 
     [System.Runtime.CompilerServices.SpecialName]
     private Venue GetVenue()
     {
-        if (dsv().VenueTypes.Count <= dsx())
+        if (GetMessage().VenueTypes.Count <= GetRowIndex())
         {
             return null;
         }
-        if (dsv().VenueTypes[(int) dsx()] != 1)
+        if (GetMessage().VenueTypes[(int) GetRowIndex()] != 1)
         {
             return null;
         }
-        return new Venue(dsv().Venue, dsv().VenueIndexes[(int) dsx()]);
+        return new Venue(GetMessage().Venue, GetMessage().VenueIndexes[(int) GetRowIndex()]);
     }
 
     public Venue Venue()
@@ -35,7 +35,7 @@ internal class VenueAccessor : ViewBase<OptionalVenue>
         builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, "Type: {0}", Type());
         if (Type() == Format.VenueInfo)
         {
-            builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", {0}", ViewBase<OptionalVenue>.dta(GetVenue()));
+            builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", {0}", ViewBase<OptionalVenue>.FormatValue(GetVenue()));
         }
         return builder.ToString();
     }

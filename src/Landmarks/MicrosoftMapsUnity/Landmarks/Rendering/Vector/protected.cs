@@ -7,7 +7,7 @@ internal class OptionalVenue : MessageBase
     public VenueInfo Venue;
     private System.Collections.Generic.IList<int>[] lengthsToUpdate;
 
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int size = 12;
         if (VenueTypes != null)

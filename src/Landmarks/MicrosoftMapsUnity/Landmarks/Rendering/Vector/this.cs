@@ -31,7 +31,7 @@ internal class LandmarkInfo : MessageBase
 
     private System.Collections.Generic.IList<string> pendingPhones;
 
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int size = 12;
         if (Sources != null)

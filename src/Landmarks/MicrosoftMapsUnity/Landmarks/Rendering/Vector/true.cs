@@ -7,7 +7,7 @@ internal class OptionalLandmark : MessageBase
     public LandmarkInfo Landmark;
     private System.Collections.Generic.IList<int>[] lengthsToUpdate;
 
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int size = 12;
         if (LandmarkTypes != null)

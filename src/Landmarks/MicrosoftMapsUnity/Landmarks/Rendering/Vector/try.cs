@@ -3,25 +3,25 @@ internal class LandmarkAccessor : ViewBase<OptionalLandmark>
     [System.Runtime.CompilerServices.SpecialName]
     public Direction Type()
     {
-        if (dsv().LandmarkTypes.Count <= dsx())
+        if (GetMessage().LandmarkTypes.Count <= GetRowIndex())
         {
             return default(Direction);
         }
-        return (Direction) dsv().LandmarkTypes[(int) dsx()];
+        return (Direction) GetMessage().LandmarkTypes[(int) GetRowIndex()];
     }
 
     [System.Runtime.CompilerServices.SpecialName]
     private LandmarkInfoAccessor GetLandmark()
     {
-        if (dsv().LandmarkTypes.Count <= dsx())
+        if (GetMessage().LandmarkTypes.Count <= GetRowIndex())
         {
             return null;
         }
-        if (dsv().LandmarkTypes[(int) dsx()] != 1)
+        if (GetMessage().LandmarkTypes[(int) GetRowIndex()] != 1)
         {
             return null;
         }
-        return new LandmarkInfoAccessor(dsv().Landmark, dsv().LandmarkIndexes[(int) dsx()]);
+        return new LandmarkInfoAccessor(GetMessage().Landmark, GetMessage().LandmarkIndexes[(int) GetRowIndex()]);
     }
 
     public LandmarkInfoAccessor Landmark()
@@ -35,7 +35,7 @@ internal class LandmarkAccessor : ViewBase<OptionalLandmark>
         builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, "Type: {0}", Type());
         if (Type() == Direction.LandmarkInfo)
         {
-            builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", {0}", ViewBase<OptionalLandmark>.dta(GetLandmark()));
+            builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", {0}", ViewBase<OptionalLandmark>.FormatValue(GetLandmark()));
         }
         return builder.ToString();
     }

@@ -3,138 +3,138 @@ internal class LandmarkInfoAccessor : ViewBase<LandmarkInfo>
     [System.Runtime.CompilerServices.SpecialName]
     public byte Source()
     {
-        if (dsv().Sources == null)
+        if (GetMessage().Sources == null)
         {
             return 0;
         }
-        if (dsv().Sources.Count <= dsx())
+        if (GetMessage().Sources.Count <= GetRowIndex())
         {
             return 0;
         }
-        return dsv().Sources[(int) dsx()];
+        return GetMessage().Sources[(int) GetRowIndex()];
     }
 
     [System.Runtime.CompilerServices.SpecialName]
     public int Category()
     {
-        if (dsv().Categories == null)
+        if (GetMessage().Categories == null)
         {
             return 0;
         }
-        if (dsv().Categories.Count <= dsx())
+        if (GetMessage().Categories.Count <= GetRowIndex())
         {
             return 0;
         }
-        return dsv().Categories[(int) dsx()];
+        return GetMessage().Categories[(int) GetRowIndex()];
     }
 
     [System.Runtime.CompilerServices.SpecialName]
     public string Blob()
     {
-        if (dsv().BlobChars == null)
+        if (GetMessage().BlobChars == null)
         {
             return null;
         }
         Segment segment = new Segment(0, 0);
-        if (dsv().BlobKind == VectorKind.HasZeroOrOneValue)
+        if (GetMessage().BlobKind == VectorKind.OnePerRow)
         {
-            segment.SetOffset(dsx());
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
         }
-        else if (dsv().BlobKind == VectorKind.HasExactlyOneValue)
+        else if (GetMessage().BlobKind == VectorKind.SingleRange)
         {
-            segment = dsv().BlobRefs[0];
+            segment = GetMessage().BlobRefs[0];
         }
-        else if (dsv().BlobKind != VectorKind.HasSomeValues)
+        else if (GetMessage().BlobKind != VectorKind.Empty)
         {
-            if (dsv().BlobRefs.Count <= dsx())
+            if (GetMessage().BlobRefs.Count <= GetRowIndex())
             {
                 return null;
             }
-            segment = dsv().BlobRefs[(int) dsx()];
+            segment = GetMessage().BlobRefs[(int) GetRowIndex()];
         }
-        return new string(dsv().BlobChars, segment.Offset(), segment.Count());
+        return new string(GetMessage().BlobChars, segment.Offset(), segment.Count());
     }
 
     [System.Runtime.CompilerServices.SpecialName]
     public string TransitJson()
     {
-        if (dsv().TransitJsonChars == null)
+        if (GetMessage().TransitJsonChars == null)
         {
             return null;
         }
         Segment segment = new Segment(0, 0);
-        if (dsv().TransitJsonKind == VectorKind.HasZeroOrOneValue)
+        if (GetMessage().TransitJsonKind == VectorKind.OnePerRow)
         {
-            segment.SetOffset(dsx());
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
         }
-        else if (dsv().TransitJsonKind == VectorKind.HasExactlyOneValue)
+        else if (GetMessage().TransitJsonKind == VectorKind.SingleRange)
         {
-            segment = dsv().TransitJsonRefs[0];
+            segment = GetMessage().TransitJsonRefs[0];
         }
-        else if (dsv().TransitJsonKind != VectorKind.HasSomeValues)
+        else if (GetMessage().TransitJsonKind != VectorKind.Empty)
         {
-            if (dsv().TransitJsonRefs.Count <= dsx())
+            if (GetMessage().TransitJsonRefs.Count <= GetRowIndex())
             {
                 return null;
             }
-            segment = dsv().TransitJsonRefs[(int) dsx()];
+            segment = GetMessage().TransitJsonRefs[(int) GetRowIndex()];
         }
-        return new string(dsv().TransitJsonChars, segment.Offset(), segment.Count());
+        return new string(GetMessage().TransitJsonChars, segment.Offset(), segment.Count());
     }
 
     [System.Runtime.CompilerServices.SpecialName]
     public int OrganizationId()
     {
-        if (dsv().OrganizationIds == null)
+        if (GetMessage().OrganizationIds == null)
         {
             return 0;
         }
-        if (dsv().OrganizationIds.Count <= dsx())
+        if (GetMessage().OrganizationIds.Count <= GetRowIndex())
         {
             return 0;
         }
-        return dsv().OrganizationIds[(int) dsx()];
+        return GetMessage().OrganizationIds[(int) GetRowIndex()];
     }
 
     [System.Runtime.CompilerServices.SpecialName]
     public string Phone()
     {
-        if (dsv().PhoneChars == null)
+        if (GetMessage().PhoneChars == null)
         {
             return null;
         }
         Segment segment = new Segment(0, 0);
-        if (dsv().PhoneKind == VectorKind.HasZeroOrOneValue)
+        if (GetMessage().PhoneKind == VectorKind.OnePerRow)
         {
-            segment.SetOffset(dsx());
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
         }
-        else if (dsv().PhoneKind == VectorKind.HasExactlyOneValue)
+        else if (GetMessage().PhoneKind == VectorKind.SingleRange)
         {
-            segment = dsv().PhoneRefs[0];
+            segment = GetMessage().PhoneRefs[0];
         }
-        else if (dsv().PhoneKind != VectorKind.HasSomeValues)
+        else if (GetMessage().PhoneKind != VectorKind.Empty)
         {
-            if (dsv().PhoneRefs.Count <= dsx())
+            if (GetMessage().PhoneRefs.Count <= GetRowIndex())
             {
                 return null;
             }
-            segment = dsv().PhoneRefs[(int) dsx()];
+            segment = GetMessage().PhoneRefs[(int) GetRowIndex()];
         }
-        return new string(dsv().PhoneChars, segment.Offset(), segment.Count());
+        return new string(GetMessage().PhoneChars, segment.Offset(), segment.Count());
     }
 
     public override string ToString()
     {
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
-        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, "Source: {0}", ViewBase<LandmarkInfo>.dta(Source()));
-        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", Category: {0}", ViewBase<LandmarkInfo>.dta(Category()));
-        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", Blob: {0}", ViewBase<LandmarkInfo>.dta(Blob()));
-        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", TransitJson: {0}", ViewBase<LandmarkInfo>.dta(TransitJson()));
-        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", OrganizationId: {0}", ViewBase<LandmarkInfo>.dta(OrganizationId()));
-        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", Phone: {0}", ViewBase<LandmarkInfo>.dta(Phone()));
+        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, "Source: {0}", ViewBase<LandmarkInfo>.FormatValue(Source()));
+        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", Category: {0}", ViewBase<LandmarkInfo>.FormatValue(Category()));
+        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", Blob: {0}", ViewBase<LandmarkInfo>.FormatValue(Blob()));
+        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", TransitJson: {0}", ViewBase<LandmarkInfo>.FormatValue(TransitJson()));
+        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", OrganizationId: {0}", ViewBase<LandmarkInfo>.FormatValue(OrganizationId()));
+        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", Phone: {0}", ViewBase<LandmarkInfo>.FormatValue(Phone()));
         return builder.ToString();
     }
 

@@ -3,29 +3,29 @@ internal class BuildingPosition : ViewBase<AnchoredExtrusion>
     [System.Runtime.CompilerServices.SpecialName]
     private System.Collections.Generic.IList<RingView> GetRing()
     {
-        if (dsv().Ring == null)
+        if (GetMessage().Ring == null)
         {
             return null;
         }
         Segment segment = new Segment(0, 0);
-        if (dsv().RingKind == VectorKind.HasZeroOrOneValue)
+        if (GetMessage().RingKind == VectorKind.OnePerRow)
         {
-            segment.SetOffset(dsx());
+            segment.SetOffset(GetRowIndex());
             segment.SetCount(1);
         }
-        else if (dsv().RingKind == VectorKind.HasExactlyOneValue)
+        else if (GetMessage().RingKind == VectorKind.SingleRange)
         {
-            segment = dsv().RingRanges[0];
+            segment = GetMessage().RingRanges[0];
         }
-        else if (dsv().RingKind != VectorKind.HasSomeValues)
+        else if (GetMessage().RingKind != VectorKind.Empty)
         {
-            if (dsv().RingRanges.Count <= dsx())
+            if (GetMessage().RingRanges.Count <= GetRowIndex())
             {
                 return null;
             }
-            segment = dsv().RingRanges[(int) dsx()];
+            segment = GetMessage().RingRanges[(int) GetRowIndex()];
         }
-        return new ChunkList<RingView, Ring2>(dsv().Ring, segment);
+        return new ChunkList<RingView, Ring2>(GetMessage().Ring, segment);
     }
 
     public System.Collections.Generic.IList<RingView> Ring()
@@ -36,37 +36,37 @@ internal class BuildingPosition : ViewBase<AnchoredExtrusion>
     [System.Runtime.CompilerServices.SpecialName]
     public short Height()
     {
-        if (dsv().Heights == null)
+        if (GetMessage().Heights == null)
         {
             return 0;
         }
-        if (dsv().Heights.Count <= dsx())
+        if (GetMessage().Heights.Count <= GetRowIndex())
         {
             return 0;
         }
-        return dsv().Heights[(int) dsx()];
+        return GetMessage().Heights[(int) GetRowIndex()];
     }
 
     [System.Runtime.CompilerServices.SpecialName]
     public MortonPoint Anchor()
     {
-        if (dsv().Anchors == null)
+        if (GetMessage().Anchors == null)
         {
             return default(MortonPoint);
         }
-        if (dsv().Anchors.Count <= dsx())
+        if (GetMessage().Anchors.Count <= GetRowIndex())
         {
             return default(MortonPoint);
         }
-        return dsv().Anchors[(int) dsx()];
+        return GetMessage().Anchors[(int) GetRowIndex()];
     }
 
     public override string ToString()
     {
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
-        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, "Ring: {0}", ViewBase<AnchoredExtrusion>.dta(GetRing()));
-        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", Height: {0}", ViewBase<AnchoredExtrusion>.dta(Height()));
-        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", Anchor: {0}", ViewBase<AnchoredExtrusion>.dta(Anchor()));
+        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, "Ring: {0}", ViewBase<AnchoredExtrusion>.FormatValue(GetRing()));
+        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", Height: {0}", ViewBase<AnchoredExtrusion>.FormatValue(Height()));
+        builder.AppendFormat((System.IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, ", Anchor: {0}", ViewBase<AnchoredExtrusion>.FormatValue(Anchor()));
         return builder.ToString();
     }
 

@@ -377,7 +377,7 @@ internal sealed class PrimitiveArrayWriter : IDisposable
         if (list == null)
             throw new ArgumentNullException(nameof(list));
 
-        WriteInt32Sequence(list.Select(segment => segment.Count));
+        WriteInt32Sequence(list.Select(segment => segment.Count()));
     }
 
     public void WriteIndexSequenceWithMode(IEnumerable<Segment> list, bool countsOnly)
@@ -391,8 +391,8 @@ internal sealed class PrimitiveArrayWriter : IDisposable
             return;
         }
 
-        WriteInt32Sequence(list.Select(segment => segment.Offset));
-        WriteInt32Sequence(list.Select(segment => segment.Count));
+        WriteInt32Sequence(list.Select(segment => segment.Offset()));
+        WriteInt32Sequence(list.Select(segment => segment.Count()));
     }
 
     public void WriteGridPositionSequence(IEnumerable<GridCell> list)

@@ -292,7 +292,7 @@ internal sealed partial class SchemaStreamReader : IDisposable
 
     public IList<Segment> ReadEncodedRangesChecked(out VectorKind type1)
     {
-        type1 = VectorKind.Null;
+        type1 = VectorKind.Empty;
         var rleStart = GetPosition();
 
         if (ReadVarUInt() == 0) return null;
@@ -301,7 +301,7 @@ internal sealed partial class SchemaStreamReader : IDisposable
         if (c1 == 1) return null;
         if (c1 == 2)
         {
-            type1 = VectorKind.Default;
+            type1 = VectorKind.OnePerRow;
             return null;
         }
 
@@ -360,7 +360,7 @@ internal sealed partial class SchemaStreamReader : IDisposable
 
     public IList<Segment> ReadRangeOrSingle(out VectorKind type1)
     {
-        type1 = VectorKind.Null;
+        type1 = VectorKind.Empty;
         var rleStart = GetPosition();
 
         var count = ReadVarUInt();
@@ -381,7 +381,7 @@ internal sealed partial class SchemaStreamReader : IDisposable
             {
                 if (c1 == 1 && c3 == 1) return null;
 
-                type1 = VectorKind.Single;
+                type1 = VectorKind.SingleRange;
                 return new[] { new Segment(c1 - 1, c3 - 1) };
             }
         }
@@ -412,8 +412,8 @@ internal sealed partial class SchemaStreamReader : IDisposable
         for (var j = 0; j < deltaValues.Length; j++)
         {
             var val = new GridCell((uint)deltaValues[j]);
-            int x = val.X();
-            int y = val.Y();
+            int x = val.X;
+            int y = val.Y;
             var sign1 = (x >> 1) ^ -(x & 1);
             var sign2 = (y >> 1) ^ -(y & 1);
             prev1 += sign1;
@@ -432,8 +432,8 @@ internal sealed partial class SchemaStreamReader : IDisposable
         for (var j = 0; j < deltaValues.Length; j++)
         {
             var val = new MortonPoint((ulong)deltaValues[j]);
-            long x = val.X();
-            long y = val.Y();
+            long x = val.X;
+            long y = val.Y;
             var sign1 = (x >> 1) ^ -(x & 1);
             var sign2 = (y >> 1) ^ -(y & 1);
             prev1 += sign1;

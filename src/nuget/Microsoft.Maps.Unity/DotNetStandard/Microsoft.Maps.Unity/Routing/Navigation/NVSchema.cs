@@ -20,7 +20,7 @@ internal class RoutingGraph
     private IList<int> edgeLengths;
     private IList<int> nodeLengths;
     private IList<int> signPostLengths;
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int size = 12;
         if (Versions != null)
@@ -178,7 +178,7 @@ internal class SignPostGroup
     public SignPostEntry SignPosts;
     private IList<int>[] lengthsToUpdate;
     private IList<int> signPostLengths;
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int size = 12;
         if (FromEdgeIds != null)
@@ -278,7 +278,7 @@ internal class SignPostEntry
     public SignPostInfo Infos;
     private IList<int>[] lengthsToUpdate;
     private IList<int> infoLengths;
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int size = 12;
         if (Keys != null)
@@ -378,7 +378,7 @@ internal class SignPostInfo
     internal char[] DelimitedData;
     private IList<int>[] lengthsToUpdate;
     private IList<string> pendingDelimitedData;
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int size = 12;
         if (Types != null)
@@ -483,7 +483,7 @@ internal class RoutingNode
     private IList<int>[] lengthsToUpdate;
     private IList<int> alterEgoLengths;
     private IList<int> turnTableLengths;
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int size = 12;
         if (NodeIds != null)
@@ -626,7 +626,7 @@ internal class RoutingEdge
     internal IList<long> DataBlob;
     internal IList<long> DataBlob2;
     private IList<int>[] lengthsToUpdate;
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int size = 12;
         if (EdgeIds != null)

@@ -16,41 +16,41 @@ internal class RoutingGraphView
     }
     public int Version()
     {
-        if (GetSource().Versions == null)
+        if (GetMessage().Versions == null)
         {
             return 0;
         }
-        if (GetSource().Versions.Count <= GetIndex())
+        if (GetMessage().Versions.Count <= GetRowIndex())
         {
             return 0;
         }
-        return GetSource().Versions[GetIndex()];
+        return GetMessage().Versions[GetRowIndex()];
     }
     private IList<EdgeView> EdgeList()
     {
-        if (GetSource().Edges == null)
+        if (GetMessage().Edges == null)
         {
             return null;
         }
         Segment range = new Segment(0, 0);
-        if (GetSource().EdgeRangeKind == VectorKind.OnePerRow)
+        if (GetMessage().EdgeRangeKind == VectorKind.OnePerRow)
         {
-            range.SetOffset(GetIndex());
+            range.SetOffset(GetRowIndex());
             range.SetCount(1);
         }
-        else if (GetSource().EdgeRangeKind == VectorKind.SingleRange)
+        else if (GetMessage().EdgeRangeKind == VectorKind.SingleRange)
         {
-            range = GetSource().EdgeRanges[0];
+            range = GetMessage().EdgeRanges[0];
         }
-        else if (GetSource().EdgeRangeKind != VectorKind.Empty)
+        else if (GetMessage().EdgeRangeKind != VectorKind.Empty)
         {
-            if (GetSource().EdgeRanges.Count <= GetIndex())
+            if (GetMessage().EdgeRanges.Count <= GetRowIndex())
             {
                 return null;
             }
-            range = GetSource().EdgeRanges[GetIndex()];
+            range = GetMessage().EdgeRanges[GetRowIndex()];
         }
-        return new ChunkList<EdgeView, RoutingEdge>(GetSource().Edges, range);
+        return new ChunkList<EdgeView, RoutingEdge>(GetMessage().Edges, range);
     }
     public IList<EdgeView> Edges()
     {
@@ -58,29 +58,29 @@ internal class RoutingGraphView
     }
     private IList<RoutingNodeView> NodeList()
     {
-        if (GetSource().Nodes == null)
+        if (GetMessage().Nodes == null)
         {
             return null;
         }
         Segment range = new Segment(0, 0);
-        if (GetSource().NodeRangeKind == VectorKind.OnePerRow)
+        if (GetMessage().NodeRangeKind == VectorKind.OnePerRow)
         {
-            range.SetOffset(GetIndex());
+            range.SetOffset(GetRowIndex());
             range.SetCount(1);
         }
-        else if (GetSource().NodeRangeKind == VectorKind.SingleRange)
+        else if (GetMessage().NodeRangeKind == VectorKind.SingleRange)
         {
-            range = GetSource().NodeRanges[0];
+            range = GetMessage().NodeRanges[0];
         }
-        else if (GetSource().NodeRangeKind != VectorKind.Empty)
+        else if (GetMessage().NodeRangeKind != VectorKind.Empty)
         {
-            if (GetSource().NodeRanges.Count <= GetIndex())
+            if (GetMessage().NodeRanges.Count <= GetRowIndex())
             {
                 return null;
             }
-            range = GetSource().NodeRanges[GetIndex()];
+            range = GetMessage().NodeRanges[GetRowIndex()];
         }
-        return new ChunkList<RoutingNodeView, RoutingNode>(GetSource().Nodes, range);
+        return new ChunkList<RoutingNodeView, RoutingNode>(GetMessage().Nodes, range);
     }
     public IList<RoutingNodeView> Nodes()
     {
@@ -88,29 +88,29 @@ internal class RoutingGraphView
     }
     private IList<SignPostGroupView> SignPostList()
     {
-        if (GetSource().SignPosts == null)
+        if (GetMessage().SignPosts == null)
         {
             return null;
         }
         Segment range = new Segment(0, 0);
-        if (GetSource().SignPostRangeKind == VectorKind.OnePerRow)
+        if (GetMessage().SignPostRangeKind == VectorKind.OnePerRow)
         {
-            range.SetOffset(GetIndex());
+            range.SetOffset(GetRowIndex());
             range.SetCount(1);
         }
-        else if (GetSource().SignPostRangeKind == VectorKind.SingleRange)
+        else if (GetMessage().SignPostRangeKind == VectorKind.SingleRange)
         {
-            range = GetSource().SignPostRanges[0];
+            range = GetMessage().SignPostRanges[0];
         }
-        else if (GetSource().SignPostRangeKind != VectorKind.Empty)
+        else if (GetMessage().SignPostRangeKind != VectorKind.Empty)
         {
-            if (GetSource().SignPostRanges.Count <= GetIndex())
+            if (GetMessage().SignPostRanges.Count <= GetRowIndex())
             {
                 return null;
             }
-            range = GetSource().SignPostRanges[GetIndex()];
+            range = GetMessage().SignPostRanges[GetRowIndex()];
         }
-        return new ChunkList<SignPostGroupView, SignPostGroup>(GetSource().SignPosts, range);
+        return new ChunkList<SignPostGroupView, SignPostGroup>(GetMessage().SignPosts, range);
     }
     public IList<SignPostGroupView> SignPosts()
     {
@@ -168,41 +168,41 @@ internal class SignPostGroupView
     }
     public int FromEdgeId()
     {
-        if (GetSource().FromEdgeIds == null)
+        if (GetMessage().FromEdgeIds == null)
         {
             return 0;
         }
-        if (GetSource().FromEdgeIds.Count <= GetIndex())
+        if (GetMessage().FromEdgeIds.Count <= GetRowIndex())
         {
             return 0;
         }
-        return GetSource().FromEdgeIds[GetIndex()];
+        return GetMessage().FromEdgeIds[GetRowIndex()];
     }
     private IList<SignPostEntryView> SignPostEntryList()
     {
-        if (GetSource().SignPosts == null)
+        if (GetMessage().SignPosts == null)
         {
             return null;
         }
         Segment range = new Segment(0, 0);
-        if (GetSource().SignPostRangeKind == VectorKind.OnePerRow)
+        if (GetMessage().SignPostRangeKind == VectorKind.OnePerRow)
         {
-            range.SetOffset(GetIndex());
+            range.SetOffset(GetRowIndex());
             range.SetCount(1);
         }
-        else if (GetSource().SignPostRangeKind == VectorKind.SingleRange)
+        else if (GetMessage().SignPostRangeKind == VectorKind.SingleRange)
         {
-            range = GetSource().SignPostRanges[0];
+            range = GetMessage().SignPostRanges[0];
         }
-        else if (GetSource().SignPostRangeKind != VectorKind.Empty)
+        else if (GetMessage().SignPostRangeKind != VectorKind.Empty)
         {
-            if (GetSource().SignPostRanges.Count <= GetIndex())
+            if (GetMessage().SignPostRanges.Count <= GetRowIndex())
             {
                 return null;
             }
-            range = GetSource().SignPostRanges[GetIndex()];
+            range = GetMessage().SignPostRanges[GetRowIndex()];
         }
-        return new ChunkList<SignPostEntryView, SignPostEntry>(GetSource().SignPosts, range);
+        return new ChunkList<SignPostEntryView, SignPostEntry>(GetMessage().SignPosts, range);
     }
     public IList<SignPostEntryView> SignPosts()
     {
@@ -228,41 +228,41 @@ internal class SignPostEntryView
     }
     public long Key()
     {
-        if (GetSource().Keys == null)
+        if (GetMessage().Keys == null)
         {
             return 0L;
         }
-        if (GetSource().Keys.Count <= GetIndex())
+        if (GetMessage().Keys.Count <= GetRowIndex())
         {
             return 0L;
         }
-        return GetSource().Keys[GetIndex()];
+        return GetMessage().Keys[GetRowIndex()];
     }
     private IList<SignPostInfoView> InfoList()
     {
-        if (GetSource().Infos == null)
+        if (GetMessage().Infos == null)
         {
             return null;
         }
         Segment range = new Segment(0, 0);
-        if (GetSource().InfoRangeKind == VectorKind.OnePerRow)
+        if (GetMessage().InfoRangeKind == VectorKind.OnePerRow)
         {
-            range.SetOffset(GetIndex());
+            range.SetOffset(GetRowIndex());
             range.SetCount(1);
         }
-        else if (GetSource().InfoRangeKind == VectorKind.SingleRange)
+        else if (GetMessage().InfoRangeKind == VectorKind.SingleRange)
         {
-            range = GetSource().InfoRanges[0];
+            range = GetMessage().InfoRanges[0];
         }
-        else if (GetSource().InfoRangeKind != VectorKind.Empty)
+        else if (GetMessage().InfoRangeKind != VectorKind.Empty)
         {
-            if (GetSource().InfoRanges.Count <= GetIndex())
+            if (GetMessage().InfoRanges.Count <= GetRowIndex())
             {
                 return null;
             }
-            range = GetSource().InfoRanges[GetIndex()];
+            range = GetMessage().InfoRanges[GetRowIndex()];
         }
-        return new ChunkList<SignPostInfoView, SignPostInfo>(GetSource().Infos, range);
+        return new ChunkList<SignPostInfoView, SignPostInfo>(GetMessage().Infos, range);
     }
     public IList<SignPostInfoView> Infos()
     {
@@ -288,41 +288,41 @@ internal class SignPostInfoView
     }
     public byte Type()
     {
-        if (GetSource().Types == null)
+        if (GetMessage().Types == null)
         {
             return 0;
         }
-        if (GetSource().Types.Count <= GetIndex())
+        if (GetMessage().Types.Count <= GetRowIndex())
         {
             return 0;
         }
-        return GetSource().Types[GetIndex()];
+        return GetMessage().Types[GetRowIndex()];
     }
     public string DelimitedData()
     {
-        if (GetSource().DelimitedData == null)
+        if (GetMessage().DelimitedData == null)
         {
             return null;
         }
         Segment range = new Segment(0, 0);
-        if (GetSource().DelimitedRangeKind == VectorKind.OnePerRow)
+        if (GetMessage().DelimitedRangeKind == VectorKind.OnePerRow)
         {
-            range.SetOffset(GetIndex());
+            range.SetOffset(GetRowIndex());
             range.SetCount(1);
         }
-        else if (GetSource().DelimitedRangeKind == VectorKind.SingleRange)
+        else if (GetMessage().DelimitedRangeKind == VectorKind.SingleRange)
         {
-            range = GetSource().DelimitedRanges[0];
+            range = GetMessage().DelimitedRanges[0];
         }
-        else if (GetSource().DelimitedRangeKind != VectorKind.Empty)
+        else if (GetMessage().DelimitedRangeKind != VectorKind.Empty)
         {
-            if (GetSource().DelimitedRanges.Count <= GetIndex())
+            if (GetMessage().DelimitedRanges.Count <= GetRowIndex())
             {
                 return null;
             }
-            range = GetSource().DelimitedRanges[GetIndex()];
+            range = GetMessage().DelimitedRanges[GetRowIndex()];
         }
-        return new string(GetSource().DelimitedData, range.Offset(), range.Count());
+        return new string(GetMessage().DelimitedData, range.Offset(), range.Count());
     }
     public override string ToString()
     {
@@ -344,53 +344,53 @@ internal class RoutingNodeView
     }
     public int NodeId()
     {
-        if (GetSource().NodeIds == null)
+        if (GetMessage().NodeIds == null)
         {
             return 0;
         }
-        if (GetSource().NodeIds.Count <= GetIndex())
+        if (GetMessage().NodeIds.Count <= GetRowIndex())
         {
             return 0;
         }
-        return GetSource().NodeIds[GetIndex()];
+        return GetMessage().NodeIds[GetRowIndex()];
     }
     public GridCell Coordinate()
     {
-        if (GetSource().Coordinates == null)
+        if (GetMessage().Coordinates == null)
         {
             return default(GridCell);
         }
-        if (GetSource().Coordinates.Count <= GetIndex())
+        if (GetMessage().Coordinates.Count <= GetRowIndex())
         {
             return default(GridCell);
         }
-        return GetSource().Coordinates[GetIndex()];
+        return GetMessage().Coordinates[GetRowIndex()];
     }
     private IList<long> AlterEgoList()
     {
-        if (GetSource().AlterEgoData == null)
+        if (GetMessage().AlterEgoData == null)
         {
             return null;
         }
         Segment range = new Segment(0, 0);
-        if (GetSource().AlterEgoRangeKind == VectorKind.OnePerRow)
+        if (GetMessage().AlterEgoRangeKind == VectorKind.OnePerRow)
         {
-            range.SetOffset(GetIndex());
+            range.SetOffset(GetRowIndex());
             range.SetCount(1);
         }
-        else if (GetSource().AlterEgoRangeKind == VectorKind.SingleRange)
+        else if (GetMessage().AlterEgoRangeKind == VectorKind.SingleRange)
         {
-            range = GetSource().AlterEgoRanges[0];
+            range = GetMessage().AlterEgoRanges[0];
         }
-        else if (GetSource().AlterEgoRangeKind != VectorKind.Empty)
+        else if (GetMessage().AlterEgoRangeKind != VectorKind.Empty)
         {
-            if (GetSource().AlterEgoRanges.Count <= GetIndex())
+            if (GetMessage().AlterEgoRanges.Count <= GetRowIndex())
             {
                 return null;
             }
-            range = GetSource().AlterEgoRanges[GetIndex()];
+            range = GetMessage().AlterEgoRanges[GetRowIndex()];
         }
-        return new RangeList<long>(GetSource().AlterEgoData, range);
+        return new RangeList<long>(GetMessage().AlterEgoData, range);
     }
     public IList<long> AlterEgos()
     {
@@ -398,29 +398,29 @@ internal class RoutingNodeView
     }
     private IList<int> TurnTableList()
     {
-        if (GetSource().TurnTableData == null)
+        if (GetMessage().TurnTableData == null)
         {
             return null;
         }
         Segment range = new Segment(0, 0);
-        if (GetSource().TurnTableRangeKind == VectorKind.OnePerRow)
+        if (GetMessage().TurnTableRangeKind == VectorKind.OnePerRow)
         {
-            range.SetOffset(GetIndex());
+            range.SetOffset(GetRowIndex());
             range.SetCount(1);
         }
-        else if (GetSource().TurnTableRangeKind == VectorKind.SingleRange)
+        else if (GetMessage().TurnTableRangeKind == VectorKind.SingleRange)
         {
-            range = GetSource().TurnTableRanges[0];
+            range = GetMessage().TurnTableRanges[0];
         }
-        else if (GetSource().TurnTableRangeKind != VectorKind.Empty)
+        else if (GetMessage().TurnTableRangeKind != VectorKind.Empty)
         {
-            if (GetSource().TurnTableRanges.Count <= GetIndex())
+            if (GetMessage().TurnTableRanges.Count <= GetRowIndex())
             {
                 return null;
             }
-            range = GetSource().TurnTableRanges[GetIndex()];
+            range = GetMessage().TurnTableRanges[GetRowIndex()];
         }
-        return new RangeList<int>(GetSource().TurnTableData, range);
+        return new RangeList<int>(GetMessage().TurnTableData, range);
     }
     public IList<int> TurnTable()
     {
