@@ -531,10 +531,10 @@ internal sealed class ColumnWriter : System.IDisposable
         int previousY = 0;
         foreach (GridCell cell in list)
         {
-            int deltaX = cell.X() - previousX;
-            int deltaY = cell.Y() - previousY;
-            previousX = cell.X();
-            previousY = cell.Y();
+            int deltaX = cell.X - previousX;
+            int deltaY = cell.Y - previousY;
+            previousX = cell.X;
+            previousY = cell.Y;
             deltaX = (deltaX << 1) ^ ((short)deltaX >> 16);
             deltaY = (deltaY << 1) ^ ((short)deltaY >> 16);
             encoded[index++] = (int)GridCell.Interleave((ushort)deltaX, (ushort)deltaY);
@@ -554,10 +554,10 @@ internal sealed class ColumnWriter : System.IDisposable
         long previousY = 0;
         foreach (MortonPoint point in list)
         {
-            long deltaX = point.X() - previousX;
-            long deltaY = point.Y() - previousY;
-            previousX = point.X();
-            previousY = point.Y();
+            long deltaX = point.X - previousX;
+            long deltaY = point.Y - previousY;
+            previousX = point.X;
+            previousY = point.Y;
             deltaX = (deltaX << 1) ^ ((int)deltaX >> 31);
             deltaY = (deltaY << 1) ^ ((int)deltaY >> 31);
             encoded[index++] = (long)MortonPoint.Interleave((uint)deltaX, (uint)deltaY);

@@ -1076,7 +1076,7 @@ class Entity : MessageBase
 		}
 		if (BestMapView != null)
 		{
-			size += BestMapView.CalculateSize();
+			size += BestMapView.ComputeSize();
 		}
 		if (Relationship != null)
 		{

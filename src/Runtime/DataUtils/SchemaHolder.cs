@@ -364,7 +364,7 @@ internal static class BinaryExtensions
         new Lazy<SchemaModel>(() =>
         {
             Assembly assembly = typeof(FullChunkHeaderList).GetTypeInfo().Assembly;
-            using (MemoryStream resourceText = new MemoryStream(EmbeddedDataBlob.GetEmbeddedBytes()))
+            using (MemoryStream resourceText = new MemoryStream(EmbeddedDataBlob.GetEmbeddedBytes))
             {
                 return SchemaModel.LoadSchema(resourceText, assembly);
             }

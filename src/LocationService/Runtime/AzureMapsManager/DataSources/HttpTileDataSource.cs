@@ -394,7 +394,7 @@ internal class BlockCache : GridChunkCache
         {
             foreach (var chunk in electronDataChunk.Parts())
             {
-                if (chunk.Kind() == MemberKind.Tile)
+                if (chunk.Kind() == MemberKind.FullChunkData)
                 {
                     var sectionInCache = FromFullChunk(chunk as FullChunkDataPart, this.maspDataProtocol);
                     chunkCache.AddNewEntryWithSize(
