@@ -3,7 +3,7 @@ internal class BestMapView : MessageBase
     internal System.Collections.Generic.IList<MortonPoint> LowerLeft;
     internal System.Collections.Generic.IList<MortonPoint> UpperRight;
     private System.Collections.Generic.IList<int>[] lengthsToUpdate;
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int size = 12;
         if (LowerLeft != null)
@@ -93,30 +93,30 @@ internal class BestMapViewCursor : ViewBase<BestMapView>
     {
         get
         {
-            if (GetSource().LowerLeft == null)
+            if (GetMessage().LowerLeft == null)
             {
                 return default(MortonPoint);
             }
-            if (GetSource().LowerLeft.Count <= GetIndex())
+            if (GetMessage().LowerLeft.Count <= GetRowIndex())
             {
                 return default(MortonPoint);
             }
-            return GetSource().LowerLeft[GetIndex()];
+            return GetMessage().LowerLeft[GetRowIndex()];
         }
     }
     public MortonPoint CurrentUpperRight
     {
         get
         {
-            if (GetSource().UpperRight == null)
+            if (GetMessage().UpperRight == null)
             {
                 return default(MortonPoint);
             }
-            if (GetSource().UpperRight.Count <= GetIndex())
+            if (GetMessage().UpperRight.Count <= GetRowIndex())
             {
                 return default(MortonPoint);
             }
-            return GetSource().UpperRight[GetIndex()];
+            return GetMessage().UpperRight[GetRowIndex()];
         }
     }
     public override string ToString()
@@ -531,10 +531,10 @@ internal sealed class ColumnWriter : System.IDisposable
         int previousY = 0;
         foreach (GridCell cell in list)
         {
-            int deltaX = cell.X() - previousX;
-            int deltaY = cell.Y() - previousY;
-            previousX = cell.X();
-            previousY = cell.Y();
+            int deltaX = cell.X - previousX;
+            int deltaY = cell.Y - previousY;
+            previousX = cell.X;
+            previousY = cell.Y;
             deltaX = (deltaX << 1) ^ ((short)deltaX >> 16);
             deltaY = (deltaY << 1) ^ ((short)deltaY >> 16);
             encoded[index++] = (int)GridCell.Interleave((ushort)deltaX, (ushort)deltaY);
@@ -554,10 +554,10 @@ internal sealed class ColumnWriter : System.IDisposable
         long previousY = 0;
         foreach (MortonPoint point in list)
         {
-            long deltaX = point.X() - previousX;
-            long deltaY = point.Y() - previousY;
-            previousX = point.X();
-            previousY = point.Y();
+            long deltaX = point.X - previousX;
+            long deltaY = point.Y - previousY;
+            previousX = point.X;
+            previousY = point.Y;
             deltaX = (deltaX << 1) ^ ((int)deltaX >> 31);
             deltaY = (deltaY << 1) ^ ((int)deltaY >> 31);
             encoded[index++] = (long)MortonPoint.Interleave((uint)deltaX, (uint)deltaY);
