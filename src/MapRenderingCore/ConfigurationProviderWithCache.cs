@@ -15,12 +15,12 @@ internal class FallbackConfigSource : IConfigurationSource
         this.configurationNetworkFetcher = configurationNetworkFetcher;
     }
 
-    public async Task<int> ExecuteAsync(CancellationToken cancellationToken = default(CancellationToken))
+    public async Task<int> GetLatestGenerationIdAsync(CancellationToken cancellationToken = default(CancellationToken))
     {
         return await Task.FromResult(0).ConfigureAwait(false);
     }
 
-    public async Task<int> ResolveAsync(int currentVersion, ServiceRequest request, CancellationToken cancellationToken = default(CancellationToken))
+    public async Task<int> GetGenerationIdAsync(int currentVersion, ServiceRequest request, CancellationToken cancellationToken = default(CancellationToken))
     {
         try
         {
@@ -30,9 +30,9 @@ internal class FallbackConfigSource : IConfigurationSource
         {
             if (this.configurationNetworkFetcher != null)
             {
-                int version = await this.configurationNetworkFetcher.ExecuteAsync(cancellationToken).ConfigureAwait(false);
+                int version = await this.configurationNetworkFetcher.GetLatestGenerationIdAsync(cancellationToken).ConfigureAwait(false);
 
-                return await this.configurationNetworkFetcher.ResolveAsync(version, request, cancellationToken).ConfigureAwait(false);
+                return await this.configurationNetworkFetcher.GetGenerationIdAsync(version, request, cancellationToken).ConfigureAwait(false);
             }
 
             // Rethrow the exception ...

@@ -176,7 +176,7 @@ internal sealed class ModelTileLoader : IDisposable
                         [GenerationsKey] = this.dataProvider.GetApiVersion(),
                     };
 
-                    this.sessionId = await this.generations.GetLongLastingSessionId(
+                    this.sessionId = await this.generations.GetVersionAsync(
                         new ServiceRequest(GenerationsEndpoint, requestAttributes),
                         token).ConfigureAwait(continueOnCapturedContext: false);
                     this.sessionFetched = this.sessionId.HasValue;

@@ -74,7 +74,7 @@ internal class TileDataLoader : TileDataProvider
         var assemblyName = new AssemblyName(assemblyName: internalName);
         var version = assemblyName.Version;
 
-        this.authProvider = this.GetRetriever().CreateAuthenticationProvider(
+        this.authProvider = this.GetRetriever().CreateRestRequest(
             StringDecoder.Decode(new byte[] { 1, 84, 86, 82, 89 }),
             version);
 
@@ -107,7 +107,7 @@ internal class TileDataLoader : TileDataProvider
             index: index,
             token: token).ConfigureAwait(continueOnCapturedContext: false);
 
-        var responseBytes = await tileResource.ReadBytesAsync(token).ConfigureAwait(continueOnCapturedContext: false);
+        var responseBytes = await tileResource.GetByteArrayAsync(token).ConfigureAwait(continueOnCapturedContext: false);
         return responseBytes;
     }
 
@@ -156,7 +156,7 @@ internal class TileDataLoader : TileDataProvider
             }
         }
 
-        var responseBytes = await tileResource.ReadBytesAsync(token).ConfigureAwait(continueOnCapturedContext: false);
+        var responseBytes = await tileResource.GetByteArrayAsync(token).ConfigureAwait(continueOnCapturedContext: false);
 
         return new TaggedBytes(responseBytes, productIds);
     }
@@ -186,7 +186,7 @@ internal class TileDataLoader : TileDataProvider
             { "attkey=attval", this.additionalRequestAttributes },
         };
 
-        var requestResponse = await this.GetRetriever().FetchApiResourceAsync<object>(
+        var requestResponse = await this.GetRetriever().SendWithParametersAsync<object>(
             ServiceConstants.TileEndpoint,
             this.GetSession(),
             additionalRequestAttributes,

@@ -30,8 +30,8 @@ internal class SessionClient : DataRetriever2 {
 
 		if (configuration.HasKey("configuration")) {
 			var reqConfigResult = await session.SendWithParametersAsync<object>("configuration", null, new Dictionary<string, object> {
-				{ "market", response.Region() },
-				{ "region", response.Segment() }
+				{ "market", response.Region },
+				{ "region", response.Segment }
 			}, cancellationToken).ConfigureAwait(false);
 			var keyResponse = ConfigurationReader.Parse(await reqConfigResult.ReadTextAsync(cancellationToken).ConfigureAwait(false));
 			configuration.Merge(keyResponse);
@@ -55,7 +55,7 @@ internal class SessionClient : DataRetriever2 {
 		return await GetStore().GetResultAsync(additionalHeaders, cancellationToken).ConfigureAwait(false);
 	}
 
-	public override async System.Threading.Tasks.Task<ContentSourceBase> SendAsync(string path, ClientSession? additionalHeaders = null, System.Threading.CancellationToken cancellationToken = default(System.Threading.CancellationToken)) {
+	public override async System.Threading.Tasks.Task<ContentSourceBase> SendRequestAsync(string path, ClientSession? additionalHeaders = null, System.Threading.CancellationToken cancellationToken = default(System.Threading.CancellationToken)) {
 		return await SendWithParametersAsync<object>(path, additionalHeaders, null, cancellationToken).ConfigureAwait(false);
 	}
 
@@ -65,9 +65,9 @@ internal class SessionClient : DataRetriever2 {
 			//base request parameters for use by subsequent requests in the session.
 			var session = await GetStore().GetResultAsync(additionalHeaders, cancellationToken).ConfigureAwait(false);
 			if (additionalHeaders == null) {
-				additionalHeaders = CreateHeaders("SessionDataRetreiver", version);
+				additionalHeaders = CreateRestRequest("SessionDataRetreiver", version);
 			}
-			additionalHeaders.SetHeader("x-BM-Key", session.Name());
+			additionalHeaders.SetHeader("x-BM-Key", session.Name);
 		}
 		return await BaseSendWithParametersAsync(path, additionalHeaders, queryString, cancellationToken).ConfigureAwait(false);
 	}

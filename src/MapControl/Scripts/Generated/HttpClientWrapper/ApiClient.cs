@@ -52,7 +52,7 @@ class ApiClient : DataRetriever
     }
 
     /// <inheritdoc/>
-    public override async Task<ContentSourceBase> SendRequestAsync<T>(string relativeUri, ClientSession restRequest = null,
+    public override async Task<ContentSourceBase> SendWithParametersAsync<T>(string relativeUri, ClientSession restRequest = null,
         Dictionary<string, T> queryParameters = null, CancellationToken cancellationToken = default(CancellationToken))
     {
         return await FetchResponseAsync<T>(relativeUri, restRequest, queryParameters, cancellationToken)

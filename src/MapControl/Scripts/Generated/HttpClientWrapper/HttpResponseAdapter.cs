@@ -36,14 +36,14 @@ class HttpResponseAdapter : ContentSourceBase
     }
 
     // <inheritdoc />
-    public override async Task<byte[]> ReadAsByteArrayAsync(CancellationToken cancellationToken = default(CancellationToken))
+    public override async Task<byte[]> GetByteArrayAsync(CancellationToken cancellationToken = default(CancellationToken))
     {
         return await _responseMessage.Content.ReadAsByteArrayAsync()
             .ConfigureAwait(false);
     }
 
     // <inheritdoc />
-    public override async Task<Stream> ReadAsStreamAsync(CancellationToken cancellationToken = default(CancellationToken))
+    public override async Task<Stream> GetStreamAsync(CancellationToken cancellationToken = default(CancellationToken))
     {
         return await _responseMessage.Content.ReadAsStreamAsync()
             .ConfigureAwait(false);

@@ -19,7 +19,7 @@ internal class TileClient : TileClientBase
     {
         m_source = source;
         var version = typeof(TileClient).Assembly.GetName().Version;
-        m_requestBuilder = Source.CreateSession(StringDecoder.Decode(new byte[] { 1, 86, 71, 108, 115, 90, 85, 78, 118, 100, 109, 86, 121, 89, 87, 100, 108, 84, 87, 70, 119, 99, 119, 61, 61 }), version);
+        m_requestBuilder = Source.CreateRestRequest(StringDecoder.Decode(new byte[] { 1, 86, 71, 108, 115, 90, 85, 78, 118, 100, 109, 86, 121, 89, 87, 100, 108, 84, 87, 70, 119, 99, 119, 61, 61 }), version);
     }
 
     private static readonly string UriMappingLevelName = StringDecoder.Decode(new byte[] { 1, 99, 51, 86, 105, 90, 71, 57, 116, 89, 87, 108, 117 });
@@ -45,7 +45,7 @@ internal class TileClient : TileClientBase
         if (options != null && options.Count > 0)
             parameters[UriMappingOptionsName] = options;
 
-        var asset = await Source.GetContentAsync<object>(UriMappingServiceName, RequestBuilder, parameters, cancellationToken).ConfigureAwait(false);
+        var asset = await Source.SendWithParametersAsync<object>(UriMappingServiceName, RequestBuilder, parameters, cancellationToken).ConfigureAwait(false);
         var stream = await asset.GetStreamAsync(cancellationToken).ConfigureAwait(false);
         return LevelIndex.ReadFrom(stream);
     }
@@ -62,8 +62,8 @@ internal class TileClient : TileClientBase
         if (options != null && options.Count > 0)
             parameters[UriMappingOptionsName] = options;
 
-        var asset = await Source.GetContentAsync<object>(UriMappingServiceName, RequestBuilder, parameters, cancellationToken).ConfigureAwait(false);
-        var bytes = await asset.GetBytesAsync(cancellationToken).ConfigureAwait(false);
+        var asset = await Source.SendWithParametersAsync<object>(UriMappingServiceName, RequestBuilder, parameters, cancellationToken).ConfigureAwait(false);
+        var bytes = await asset.GetByteArrayAsync(cancellationToken).ConfigureAwait(false);
         using (var stream = new MemoryStream(bytes))
         {
             return ReadMetadata(stream);
@@ -82,7 +82,7 @@ internal class TileClient : TileClientBase
         if (options != null && options.Count > 0)
             parameters[UriMappingOptionsName] = options;
 
-        var asset = await Source.GetContentAsync<object>(UriMappingServiceName, RequestBuilder, parameters, cancellationToken).ConfigureAwait(false);
+        var asset = await Source.SendWithParametersAsync<object>(UriMappingServiceName, RequestBuilder, parameters, cancellationToken).ConfigureAwait(false);
         var bytes = await asset.GetStreamAsync(cancellationToken).ConfigureAwait(false);
         return bytes;
     }

@@ -96,7 +96,7 @@ internal class TileImageryClient : IDisposable
         var imageryGenerationTask = new Lazy<Task<int>>(async () =>
         {
             var generation =
-                await sessionDataRetriever.GetServiceClient().GetAsync( new ServiceRequest( "image\\generation" ), default(CancellationToken) ).ConfigureAwait( false );
+                await sessionDataRetriever.GetGenerations().GetVersionAsync( new ServiceRequest( "image\\generation" ), default(CancellationToken) ).ConfigureAwait( false );
             return generation;
         });
 
@@ -272,7 +272,7 @@ internal class TileImageryClient : IDisposable
             var content = await _dataRetriever.SendWithParametersAsync<string>(ConfigStrings.ConfigValue08, null, parameters,
                 cancellationToken).ConfigureAwait(false);
 
-            rawDataBytes = await content.ReadAllBytesAsync(cancellationToken).ConfigureAwait(false);
+            rawDataBytes = await content.GetByteArrayAsync(cancellationToken).ConfigureAwait(false);
         }
         finally
         {

@@ -61,7 +61,7 @@ internal class ElevationTileClient : ITileDataProvider
         this.assetRetriever = retriever ?? throw new System.ArgumentNullException(nameof(retriever));
         var assemblyQualifiedName = typeof(ElevationTileClient).AssemblyQualifiedName;
         var elevationTilesAssemblyVersion = new AssemblyName(assemblyQualifiedName.Substring(assemblyQualifiedName.IndexOf(", ", StringComparison.Ordinal) + 2)).Version;
-        this.elevationTilesSession = retriever.GetSdkAssembly("ElevationTiles", elevationTilesAssemblyVersion);
+        this.elevationTilesSession = retriever.CreateRestRequest("ElevationTiles", elevationTilesAssemblyVersion);
     }
 
     /// <summary>
@@ -86,7 +86,7 @@ internal class ElevationTileClient : ITileDataProvider
             arguments.Add("attkey=attval", this.attributions);
         }
 
-        return await this.Retriever().FetchFusionResourceByKeyAsync<object>("elevation\\tile", this.elevationTilesSession, arguments, cancellationToken).ConfigureAwait(false);
+        return await this.Retriever().SendWithParametersAsync<object>("elevation\\tile", this.elevationTilesSession, arguments, cancellationToken).ConfigureAwait(false);
     }
 
     /// <summary> Download the tile as a stream, and await stream is ready.</summary>
@@ -97,7 +97,7 @@ internal class ElevationTileClient : ITileDataProvider
     /// <returns> ELEVATION_TILE finalized stream.</returns>
     public async Task<Stream> FetchTileStreamAsync(TileId tileId, int subdomainIndex, int tileGenerationId, CancellationToken cancellationToken = default)
     {
-        return await (await this.FetchTileInfoAsync(tileId, subdomainIndex, tileGenerationId, cancellationToken).ConfigureAwait(false)).AsStreamAsync(cancellationToken).ConfigureAwait(false);
+        return await (await this.FetchTileInfoAsync(tileId, subdomainIndex, tileGenerationId, cancellationToken).ConfigureAwait(false)).GetStreamAsync(cancellationToken).ConfigureAwait(false);
     }
 
     /// <summary>
@@ -110,6 +110,6 @@ internal class ElevationTileClient : ITileDataProvider
     /// <returns>Finalized memory buffer of the file.</returns>
     public async Task<byte[]> FetchTileBytesAsync(TileId tileId, int subdomainIndex, int tileGenerationId, CancellationToken cancellationToken = default)
     {
-        return await (await this.FetchTileInfoAsync(tileId, subdomainIndex, tileGenerationId, cancellationToken).ConfigureAwait(false)).AsBytesAsync(cancellationToken).ConfigureAwait(false);
+        return await (await this.FetchTileInfoAsync(tileId, subdomainIndex, tileGenerationId, cancellationToken).ConfigureAwait(false)).GetByteArrayAsync(cancellationToken).ConfigureAwait(false);
     }
 }

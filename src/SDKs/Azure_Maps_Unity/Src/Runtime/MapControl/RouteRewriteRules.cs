@@ -17,7 +17,7 @@ internal static class RouteRewriteRules
 
     private static ServiceRequest RewriteLanguage(ServiceRequest request)
     {
-        if (request.GetParameters().Contains(ApiConstants.LanguageParameter))
+        if (request.GetParameters() != null && request.GetParameters().Contains(ApiConstants.LanguageParameter))
         {
             var value = (string)request.GetParameters()[ApiConstants.LanguageParameter];
             if (value == ApiConstants.PrimaryLanguageValue)
@@ -46,7 +46,7 @@ internal static class RouteRewriteRules
 
     private static ServiceRequest RewriteLanguageFallback(ServiceRequest request)
     {
-        if (request.GetParameters().Contains(ApiConstants.LanguageFallbackParameter))
+        if (request.GetParameters() != null && request.GetParameters().Contains(ApiConstants.LanguageFallbackParameter))
         {
             var value = (string)request.GetParameters()[ApiConstants.LanguageFallbackParameter];
             if (value == ApiConstants.RegionalLanguageValue)

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 /// <summary>
 /// Retrieves map data generation IDs from the remote service.
 /// </summary>
-internal class GenerationDataClient : RemoteDataProviderBase
+internal class GenerationDataClient : IConfigurationSource
 {
     private readonly ClientSession session;
     private readonly DataRetriever dataRetriever;
@@ -34,7 +34,7 @@ internal class GenerationDataClient : RemoteDataProviderBase
         var versionSpecStart = qualifiedName.IndexOf(", ", StringComparison.OrdinalIgnoreCase) + 2;
         var version = new AssemblyName(qualifiedName.Substring(versionSpecStart)).Version;
 
-        session = RequestClient.CreateSession("RemoteGenerationDataProvider", version);
+        session = RequestClient.CreateRestRequest("RemoteGenerationDataProvider", version);
     }
 
     /// <summary>
@@ -55,7 +55,7 @@ internal class GenerationDataClient : RemoteDataProviderBase
             {
                 if (!generationIdRetrieved)
                 {
-                    var getIdAccess = await RequestClient.GetAccessInformationForApi("generation\\id", session, RemoteParameters, cancellationToken).ConfigureAwait(false);
+                    var getIdAccess = await RequestClient.SendWithParametersAsync("generation\\id", session, RemoteParameters, cancellationToken).ConfigureAwait(false);
                     var id = await getIdAccess.ReadTextAsync(cancellationToken).ConfigureAwait(false);
                     if (!int.TryParse(id, out var parsedId))
                     {
@@ -93,7 +93,7 @@ internal class GenerationDataClient : RemoteDataProviderBase
             generationParameters.Add("attkey=attval", request.UrlAttribute);
         }
 
-        var access = await RequestClient.GetAccessInformationForApi("generation\\specific", session, generationParameters, cancellationToken).ConfigureAwait(false);
+        var access = await RequestClient.SendWithParametersAsync("generation\\specific", session, generationParameters, cancellationToken).ConfigureAwait(false);
 
         var idString = await access.ReadTextAsync(cancellationToken).ConfigureAwait(false);
 

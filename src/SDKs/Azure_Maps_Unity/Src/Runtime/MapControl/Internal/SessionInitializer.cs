@@ -114,7 +114,7 @@ internal class SessionInitializer
         }
 
         var accessInfo = await client.GetStore().GetResultAsync(null, default(CancellationToken)).ConfigureAwait(false);
-        return accessInfo.Segment().ToUpperInvariant();
+        return accessInfo.Segment.ToUpperInvariant();
     }
 
     private ClientSettings CreateClientSettings()
@@ -134,7 +134,7 @@ internal class SessionInitializer
             sessionSettings.SetRewriteRules(RouteRewriteRules.RewriteRules);
             sessionSettings.SetRequestCounts(requestCounts);
 
-            return await SessionClient.CreateWithRetrieverAsync(
+            return await SessionClient.CreateAsync(
                 developerKey,
                 ApiConstants.ClientId,
                 ApiConstants.ClientName,

@@ -12,7 +12,7 @@ internal class ModuleFetcher : LoaderBase {
 		this.retriever = retriever;
 		string typeName = typeof(ModuleFetcher).AssemblyQualifiedName;
 		System.Version version = new AssemblyName(typeName.Substring(typeName.IndexOf(", ", System.StringComparison.Ordinal) + 2)).Version;
-		session = retriever.__n30051faba2341d0618683cea(StringDecoder.Decode(new byte[]{
+		session = retriever.CreateRestRequest(StringDecoder.Decode(new byte[]{
 			1,
 			84,
 			50,
@@ -64,7 +64,7 @@ internal class ModuleFetcher : LoaderBase {
 			108,
 			117
 		}), "0");
-		ContentSourceBase source = await retriever.__nd65c64a9f848e39d38f56082<object>(StringDecoder.Decode(new byte[]{
+		ContentSourceBase source = await retriever.SendWithParametersAsync<object>(StringDecoder.Decode(new byte[]{
 			1,
 			98,
 			50,
@@ -84,7 +84,7 @@ internal class ModuleFetcher : LoaderBase {
 			61
 		}), session, parameters, token).ConfigureAwait(false);
 		Dictionary<string, byte[]> entries;
-		using (Stream stream = await source.__ncdc8998acafd46ea235634e4(token).ConfigureAwait(false))
+		using (Stream stream = await source.GetStreamAsync(token).ConfigureAwait(false))
 		using (BinaryReader reader = new BinaryReader(stream)) {
 			entries = ArchiveReader.ReadEntries(reader);
 		}
@@ -175,7 +175,7 @@ internal class ModuleFetcher : LoaderBase {
 			61,
 			61
 		}), version);
-		ContentSourceBase source = await retriever.__nd65c64a9f848e39d38f56082<object>(StringDecoder.Decode(new byte[]{
+		ContentSourceBase source = await retriever.SendWithParametersAsync<object>(StringDecoder.Decode(new byte[]{
 			1,
 			98,
 			50,
@@ -194,7 +194,7 @@ internal class ModuleFetcher : LoaderBase {
 			73,
 			61
 		}), session, parameters, token).ConfigureAwait(false);
-		return new BinaryReader(await source.__ncdc8998acafd46ea235634e4(token).ConfigureAwait(false));
+		return new BinaryReader(await source.GetStreamAsync(token).ConfigureAwait(false));
 	}
 	public async Task<ChunkIndexMessage> GetResourceAsync(DataKind kind, int id, CancellationToken token = default) {
 		Dictionary<string, object> parameters = new Dictionary<string, object>();
@@ -239,7 +239,7 @@ internal class ModuleFetcher : LoaderBase {
 			108,
 			117
 		}), "0");
-		ContentSourceBase source = await retriever.__nd65c64a9f848e39d38f56082<object>(StringDecoder.Decode(new byte[]{
+		ContentSourceBase source = await retriever.SendWithParametersAsync<object>(StringDecoder.Decode(new byte[]{
 			1,
 			98,
 			50,
@@ -258,7 +258,7 @@ internal class ModuleFetcher : LoaderBase {
 			57,
 			117
 		}), session, parameters, token).ConfigureAwait(false);
-		return ChunkIndexMessage.ReadFrom(await source.__ncdc8998acafd46ea235634e4(token).ConfigureAwait(false));
+		return ChunkIndexMessage.ReadFrom(await source.GetStreamAsync(token).ConfigureAwait(false));
 	}
 	public async Task<DataIndexMessage> GetDocumentAsync(DataKind kind, int id, CancellationToken token = default) {
 		Dictionary<string, object> parameters = new Dictionary<string, object>();
@@ -315,7 +315,7 @@ internal class ModuleFetcher : LoaderBase {
 			108,
 			117
 		}), "0");
-		ContentSourceBase source = await retriever.__nd65c64a9f848e39d38f56082<object>(StringDecoder.Decode(new byte[]{
+		ContentSourceBase source = await retriever.SendWithParametersAsync<object>(StringDecoder.Decode(new byte[]{
 			1,
 			98,
 			50,
@@ -334,7 +334,7 @@ internal class ModuleFetcher : LoaderBase {
 			61,
 			61
 		}), session, parameters, token).ConfigureAwait(false);
-		return DataIndexMessage.ReadFrom(await source.__ncdc8998acafd46ea235634e4(token).ConfigureAwait(false));
+		return DataIndexMessage.ReadFrom(await source.GetStreamAsync(token).ConfigureAwait(false));
 	}
 	public async Task<ChunkResponseMessage> GetBundleAsync(DataKind kind, int id, TileKey context, CancellationToken token = default) {
 		Dictionary<string, object> parameters = new Dictionary<string, object>();
@@ -406,7 +406,7 @@ internal class ModuleFetcher : LoaderBase {
 			108,
 			117
 		}), "0");
-		ContentSourceBase source = await retriever.__nd65c64a9f848e39d38f56082<object>(StringDecoder.Decode(new byte[]{
+		ContentSourceBase source = await retriever.SendWithParametersAsync<object>(StringDecoder.Decode(new byte[]{
 			1,
 			98,
 			50,
@@ -425,6 +425,6 @@ internal class ModuleFetcher : LoaderBase {
 			61,
 			61
 		}), session, parameters, token).ConfigureAwait(false);
-		return ChunkResponseMessage.ReadFrom(await source.__ncdc8998acafd46ea235634e4(token).ConfigureAwait(false));
+		return ChunkResponseMessage.ReadFrom(await source.GetStreamAsync(token).ConfigureAwait(false));
 	}
 }

@@ -99,7 +99,7 @@ internal class MapSessionClient
         {
             this.resultReceived += value;
 
-            if (this.cachedResult.HasValue && this.cachedResult.Value.IsValid())
+            if (this.cachedResult.HasValue && this.cachedResult.Value.IsValid)
             {
                 value(this, new AccessInfoEventArgs(this.cachedResult.Value));
             }
@@ -130,7 +130,7 @@ internal class MapSessionClient
             {
                 try
                 {
-                    var response = await this.dataRetriever.RetrieveAsync<string>(
+                    var response = await this.dataRetriever.SendWithParametersAsync<string>(
                                                         this.logPath,
                                                         session,
                                                         new Dictionary<string, string>
@@ -156,7 +156,7 @@ internal class MapSessionClient
                         }
                     }
 
-                    if (!response.Headers().TryGetValue(StringDecoder.Decode(new byte[] { 1, 87, 67, 49, 67, 84, 83, 49, 66, 100, 88, 82, 111, 82, 88, 104, 119, 97, 88, 74, 108 }), out List<string> expires) || expires.Count <= 0)
+                    if (!response.Headers.TryGetValue(StringDecoder.Decode(new byte[] { 1, 87, 67, 49, 67, 84, 83, 49, 66, 100, 88, 82, 111, 82, 88, 104, 119, 97, 88, 74, 108 }), out List<string> expires) || expires.Count <= 0)
                     {
                         throw new InvalidOperationException(StringDecoder.Decode(new byte[] { 1, 82, 109, 70, 112, 98, 71, 86, 107, 73, 72, 82, 118, 73, 72, 90, 104, 98, 71, 108, 107, 89, 88, 82, 108, 73, 69, 74, 112, 98, 109, 99, 103, 84, 87, 70, 119, 99, 121, 66, 114, 90, 88, 107, 117, 73, 69, 108, 117, 100, 109, 70, 115, 97, 87, 81, 103, 99, 109, 86, 122, 99, 71, 57, 122, 90, 83, 66, 111, 90, 87, 70, 107, 90, 88, 74, 122, 76, 103, 61, 61 }));
                     }
@@ -171,7 +171,7 @@ internal class MapSessionClient
                         throw new InvalidOperationException(StringDecoder.Decode(new byte[] { 1, 82, 109, 70, 112, 98, 71, 86, 107, 73, 72, 82, 118, 73, 72, 90, 104, 98, 71, 108, 107, 89, 88, 82, 108, 73, 69, 74, 112, 98, 109, 99, 103, 84, 87, 70, 119, 99, 121, 66, 114, 90, 88, 107, 117, 73, 69, 108, 117, 100, 109, 70, 115, 97, 87, 81, 103, 99, 109, 86, 122, 99, 71, 57, 122, 90, 83, 66, 111, 90, 87, 70, 107, 90, 88, 73, 103, 100, 109, 70, 115, 100, 87, 86, 122, 76, 103, 61, 61 }));
                     }
 
-                    response.Headers().TryGetValue(StringDecoder.Decode(new byte[] { 1, 87, 67, 49, 71, 82, 67, 49, 78, 89, 88, 74, 114, 90, 88, 81, 61 }), out var headerValues);
+                    response.Headers.TryGetValue(StringDecoder.Decode(new byte[] { 1, 87, 67, 49, 71, 82, 67, 49, 78, 89, 88, 74, 114, 90, 88, 81, 61 }), out var headerValues);
 
                     var datacenter = string.Empty;
                     if (headerValues != null && headerValues.Count > 0)
@@ -235,7 +235,7 @@ internal class MapSessionClient
         {
             if (this.cachedResult.HasValue)
             {
-                return this.cachedResult.Value.IsValid();
+                return this.cachedResult.Value.IsValid;
             }
 
             return false;
