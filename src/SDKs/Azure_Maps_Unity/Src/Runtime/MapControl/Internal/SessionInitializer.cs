@@ -160,7 +160,13 @@ internal class SessionInitializer
     {
         var configurationUrl = configurationUrlTemplate;
         configurationUrl = configurationUrl.Replace("{environment}", "prod");
-        return ConfigurationReader.Parse(configurationTemplate.Replace("{configurationUrl}", configurationUrl));
+        var configuration = configurationTemplate.Replace("{configurationUrl}", configurationUrl);
+        if (Microsoft.Maps.Unity.MapSession.ServiceAddress != null)
+        {
+            // Point every service host at the configured address (e.g. the stand-in map service).
+            configuration = System.Text.RegularExpressions.Regex.Replace(configuration, "https://[^/\"]+", Microsoft.Maps.Unity.MapSession.ServiceAddress.GetLeftPart(UriPartial.Authority));
+        }
+        return ConfigurationReader.Parse(configuration);
     }
 
     private static MapSessionClient CreateSessionClient(string developerKey, DataRetriever retriever)
