@@ -166,9 +166,9 @@ internal class MeshTileSource : CachedElevationSource
         if (response.Labels != null && response.Labels.Count == 1 && response.Labels[0].Equals("232", StringComparison.Ordinal))
         {
             // In case the tile does not exist
-            if (!tree.ContainsTile(tileId))
+            if (!tree.ContainsKey(tileId))
             {
-                tree.Add(tileId, 0, 4L, true);
+                tree.AddNewEntryWithSize(tileId, 0, 4L, true);
                 CacheUpdated?.Invoke(this, null);
             }
 

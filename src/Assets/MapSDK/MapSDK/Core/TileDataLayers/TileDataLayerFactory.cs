@@ -198,7 +198,7 @@ internal abstract class TileCache<T0, T1> : TileLayerHandler, IDisposable where 
                 return;
             }
 
-            if (!tileUpdateCache.Contains(visibleTile) && hashTable.TryAdd(visibleTile, 0))
+            if (!tileUpdateCache.ContainsKey(visibleTile) && hashTable.TryAdd(visibleTile, 0))
             {
                 // Not a in cache already and just successfully added to ConcurrentHash. Add it to the queue.
                 if (sortNow)
@@ -228,7 +228,7 @@ internal abstract class TileCache<T0, T1> : TileLayerHandler, IDisposable where 
                 ConvertTile(result.GetTileId(), result.GetTileData(), out T1 layer, out long tileSizeInBytes);
                 try
                 {
-                    tileUpdateCache.Add(result.GetTileId(), layer, tileSizeInBytes, false);
+                    tileUpdateCache.AddNewEntryWithSize(result.GetTileId(), layer, tileSizeInBytes, false);
 
                     long lastUpdated = GetLastUpdatedHashTime();
                     SetLastUpdatedHashTime(lastUpdated + 1L);
@@ -376,7 +376,7 @@ internal abstract class TileCache<T0, T1> : TileLayerHandler, IDisposable where 
                 if (IsEnabled() &&
                     tileId.TryGetParent(out TileId parentTileId) &&
                     parentTileId.Value != 1L &&
-                    !tileUpdateCache.Contains(parentTileId) &&
+                    !tileUpdateCache.ContainsKey(parentTileId) &&
                     hashTable.TryAdd(parentTileId, 0))
                 {
                     awaitingDownloadTraffic.Add(parentTileId, cancellationTokenSource.Token);

@@ -348,7 +348,7 @@ internal sealed class EntityLoader : CacheEntry, IEntityCache, IDisposable
         }
 
         var entLookUpTable = new EntryList(tmpEntityLookup);
-        map.Put(metadataPart, entLookUpTable, entLookUpTable.GetByteSize(), false);
+        map.AddNewEntryWithSize(metadataPart, entLookUpTable, entLookUpTable.GetByteSize(), false);
 
         return true;
     }
@@ -428,13 +428,13 @@ internal sealed class EntityLoader : CacheEntry, IEntityCache, IDisposable
             EntityGrid ent = await this.host.LoadGridAsync(itemKey.GetIndex(), itemKey.GetKey(), gridKey, entityId, metrics, this.entityRollUpCache).ConfigureAwait(false);
             if (ent == null)
             {
-                this.entityGeometryCache.Put(gridKey, this.emptyGeometry, 0L, false);
+                this.entityGeometryCache.AddNewEntryWithSize(gridKey, this.emptyGeometry, 0L, false);
                 return null;
             }
 
             if (this.IsCachingEnabled() && ent.Size > this.maxGeometryCountToStore && !this.entityGeometryCache.ContainsKey(ent.GridKey))
             {
-                this.entityGeometryCache.Put(ent.GridKey, ent, ent.Size, false);
+                this.entityGeometryCache.AddNewEntryWithSize(ent.GridKey, ent, ent.Size, false);
             }
 
             if (mode.Value)

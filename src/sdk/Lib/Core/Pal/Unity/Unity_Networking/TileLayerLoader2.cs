@@ -387,7 +387,7 @@ internal sealed class TileLayerLoader2 : IDisposable
                         estimatedSize += feature.MemorySize;
                     }
 
-                    FeatureMap.Add(quadKey, features, estimatedSize, false);
+                    FeatureMap.AddNewEntryWithSize(quadKey, features, estimatedSize, false);
                 }
 
                 async Task ContinueFetch(Task parentTask)
