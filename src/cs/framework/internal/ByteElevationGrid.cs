@@ -40,7 +40,7 @@ internal class ByteElevationGrid : ElevationGrid
         minElevation = this.minElevation;
         maxElevation = this.maxElevation;
 
-        var normalizedElevationData = new NativeBuffer(this.rawNormalizedElevationData.Length);
+        var normalizedElevationData = new NativeBuffer(this.dataLengthInBytes);
 
         unsafe
         {
