@@ -128,7 +128,10 @@ internal static class PayloadDecoder
             using (TimingScope scope = TelemetryHub.StartScope(StringDecoder.Decode(new byte[] { 1, 84, 48, 82, 87, 85, 121, 49, 97, 99, 51, 82, 107, 82, 71, 86, 106, 98, 50, 49, 119, 99, 109, 86, 122, 99, 119, 61, 61 })))
             using (DecodeStream stream = new DecodeStream(new DecoderOptions(options)))
             {
-                return stream.Decode(new System.ArraySegment<byte>(data, offset + 1, data.Length - (offset + 1)));
+                using (NativeBuffer decoded = stream.Decode(new System.ArraySegment<byte>(data, offset + 1, data.Length - (offset + 1))))
+                {
+                    return decoded.ToArray();
+                }
             }
         }
         else if (header == 2)
@@ -177,95 +180,4 @@ internal static class PayloadDecoder
     }
     public static readonly int PayloadMaxLimit = 50000000;
     public static readonly byte[] LzmaDecoderProperties = new byte[] { 93, 0, 0, 2, 0 };
-}
-internal class ChunkItem : ViewBase<DataIndexEntry>
-{
-    public static System.Collections.Generic.IList<ChunkItem> ReadChunks(byte[] data, int offset, int count, SchemaModel schema)
-    {
-        if (schema == null)
-        {
-            throw new System.ArgumentNullException("schema");
-        }
-        using (System.IO.MemoryStream stream = new System.IO.MemoryStream(data, offset, count, false, true))
-        {
-            stream.ReadByte();
-            using (SchemaStreamReader reader = new SchemaStreamReader(stream, data, offset))
-            {
-                int length = reader.ReadVarUInt();
-                return new ChunkList<ChunkItem, DataIndexEntry>(DataIndexEntry.ReadEntry(reader, schema), new Segment(0, length));
-            }
-        }
-    }
-    public int ChunkId
-    {
-        get
-        {
-            if (GetSource().ChunkIds == null)
-            {
-                return 0;
-            }
-            if (GetSource().ChunkIds.Count <= GetIndex())
-            {
-                return 0;
-            }
-            return GetSource().ChunkIds[GetIndex()];
-        }
-    }
-    public int DataVersion
-    {
-        get
-        {
-            if (GetSource().DataVersions == null)
-            {
-                return 0;
-            }
-            if (GetSource().DataVersions.Count <= GetIndex())
-            {
-                return 0;
-            }
-            return GetSource().DataVersions[GetIndex()];
-        }
-    }
-    public override string ToString()
-    {
-        System.Text.StringBuilder builder = new System.Text.StringBuilder();
-        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "ChunkId: {0}", ViewBase<DataIndexEntry>.FormatValue(ChunkId));
-        builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ", DataVersion: {0}", ViewBase<DataIndexEntry>.FormatValue(DataVersion));
-        return builder.ToString();
-    }
-    public ChunkItem()
-    {
-    }
-    internal ChunkItem(DataIndexEntry populated, int offset) : base(populated, offset)
-    {
-    }
-    public static System.Collections.Generic.IList<ChunkItem> ReadChunksFromStream(System.IO.Stream stream, SchemaModel schema)
-    {
-        if (stream == null)
-        {
-            throw new System.ArgumentNullException("stream");
-        }
-        if (schema == null)
-        {
-            throw new System.ArgumentNullException("schema");
-        }
-        stream.ReadByte();
-        using (SchemaStreamReader reader = new SchemaStreamReader(stream))
-        {
-            int length = reader.ReadVarUInt();
-            return new ChunkList<ChunkItem, DataIndexEntry>(DataIndexEntry.ReadEntry(reader, schema), new Segment(0, length));
-        }
-    }
-    public static int GetCount(System.Collections.Generic.IList<ChunkItem> list)
-    {
-        if (list is ChunkList<ChunkItem, DataIndexEntry> chunks)
-        {
-            return chunks.SourceCount();
-        }
-        return 0;
-    }
-    public static DataIndexEntry CreateEmpty()
-    {
-        return DataIndexEntry.Create(System.Array.Empty<System.Collections.Generic.IList<int>>());
-    }
 }
