@@ -14,7 +14,7 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
     public static readonly byte[] defaultProperties = new byte[] { 93, 0, 0, 2, 0 };
     protected abstract Task PrepareAsync(CancellationToken p0 = default);
     public abstract Task<ItemKey> FetchChunkAsync(TileKey p0, int p1, CancellationToken p2 = default);
-    public abstract Task<EntityGrid> LoadGridAsync(int p0, TileKey p1, GridKey<Flag> p2, TileKey p3, PerfCounters p4, ChunkMap<long, DataSection> p5);
+    public abstract Task<EntityGrid> LoadEntityGridAsync(int p0, TileKey p1, GridKey<Flag> p2, TileKey p3, PerfCounters p4, ChunkMap<long, DataSection> p5);
     private bool _disposed;
     private string _cacheName;
     protected int referenceCount;
@@ -98,7 +98,7 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
         }
         if (counters != null)
         {
-            counters.ParseWatch().Start();
+            counters.ParseWatch.Start();
         }
         int num = cachedChunk.GetCount();
         int num2 = 0;
@@ -113,12 +113,12 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
                 if (item.Size() < 0 && Math.Abs(num2) != Math.Abs(item.Size()))
                 {
                     string mgv = "Grid ID {0} has a size of {1} which does not match the previous size of {2}";
-                    grid = gridKey.Grid();
+                    grid = gridKey.Grid;
                     throw new InvalidDataException(string.Format(mgv, grid.elv(), item.Size(), num2));
                 }
                 num2 = item.Size();
                 int num3 = item.GridId();
-                grid = gridKey.Grid();
+                grid = gridKey.Grid;
                 if (!num3.Equals(grid.elv()))
                 {
                     if (num2 > 0)
@@ -159,7 +159,7 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
                             features = FeatureRecord.FromBytes(wo.GetPayload(), wo.GetPayloadOffset(), wo.GetPayloadLength(), value);
                             break;
                         case BlockKind.Entities:
-                            if (gridKey.Options().Value())
+                            if (gridKey.Options.Value)
                             {
                                 entities = EntityRecord.FromBytes(wo.GetPayload(), wo.GetPayloadOffset(), wo.GetPayloadLength(), value);
                             }
@@ -203,14 +203,14 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
                         BufferPool().ReturnArrayWithSize(array2, array3);
                     }
                 }
-                return new EntityGrid(new GridKey<Flag>(by, gridLevel, gridKey.Options()), GetEncoding(), features, entities, array, blobs);
+                return new EntityGrid(new GridKey<Flag>(by, gridLevel, gridKey.Options), GetEncoding(), features, entities, array, blobs);
             }
         }
         finally
         {
             if (counters != null)
             {
-                counters.ParseWatch().Stop();
+                counters.ParseWatch.Stop();
             }
         }
         return null;
@@ -339,8 +339,8 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
             using (MemoryStream input = new MemoryStream(array))
             {
                 LzmaDecoder md = new LzmaDecoder();
-                md.__ndfd4a6deba9ca3d88f6f0ae1(defaultProperties);
-                md.__n0b62d5d958ca105f6470ed38(input, memoryStream, array.Length, bytesUsed, null);
+                md.SetDecoderProperties(defaultProperties);
+                md.Code(input, memoryStream, array.Length, bytesUsed, null);
             }
         }
     }

@@ -367,7 +367,7 @@ internal class BlockCache : GridChunkCache
     /// <param name="chunkOptions">The performance counters</param>
     /// <param name="chunkCache">The chunk cache</param>
     /// <returns>Returns the block</returns>
-    public override async Task<EntityGrid> RequestHttpBlockAsync(int chunkIndex, TileKey blockKey, GridKey<Flag> sink, TileKey boundingKey, PerfCounters chunkOptions, ChunkMap<long, DataSection> chunkCache)
+    public override async Task<EntityGrid> LoadEntityGridAsync(int chunkIndex, TileKey blockKey, GridKey<Flag> sink, TileKey boundingKey, PerfCounters chunkOptions, ChunkMap<long, DataSection> chunkCache)
     {
         if (chunkCache == null)
         {

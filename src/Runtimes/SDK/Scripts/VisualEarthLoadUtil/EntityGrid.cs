@@ -43,7 +43,7 @@ internal class EntityGrid : IEquatable<EntityGrid>
 		_sortedIndices = new int[array.Length];
 		for (int i = 0; i < array.Length; i++)
 		{
-			array[i] = Entities[i].Id;
+			array[i] = Entities[i].Id();
 			_sortedIndices[i] = i;
 		}
 

@@ -425,7 +425,7 @@ internal sealed class EntityLoader : CacheEntry, IEntityCache, IDisposable
                 metrics.ParseCount++;
             }
 
-            EntityGrid ent = await this.host.LoadGridAsync(itemKey.GetIndex(), itemKey.GetKey(), gridKey, entityId, metrics, this.entityRollUpCache).ConfigureAwait(false);
+            EntityGrid ent = await this.host.LoadEntityGridAsync(itemKey.GetIndex(), itemKey.GetKey(), gridKey, entityId, metrics, this.entityRollUpCache).ConfigureAwait(false);
             if (ent == null)
             {
                 this.entityGeometryCache.AddNewEntryWithSize(gridKey, this.emptyGeometry, 0L, false);
