@@ -45,6 +45,8 @@ internal class TileLayerIndex
 
                 MapDataLayersForLevels[idx] = layer.GetPeakLevel();
             }
+
+            prevLayerPeakLevel = peakLevel.Value;
         }
 
         // validie the set has no gaps
@@ -78,7 +80,7 @@ internal class TileLayerIndex
         return _stackedMapLayers;
     }
 
-    private readonly TileLevelOfDetail[] MapDataLayersForLevels = new TileLevelOfDetail[23];
+    private readonly TileLevelOfDetail[] MapDataLayersForLevels = new TileLevelOfDetail[24];
 
     private readonly Dictionary<TileLevelOfDetail, Dictionary<TileId, Dictionary<TileId, ElevationRange>>> layerToParentToNodes = new Dictionary<TileLevelOfDetail, Dictionary<TileId, Dictionary<TileId, ElevationRange>>>();
 

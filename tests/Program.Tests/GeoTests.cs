@@ -263,5 +263,11 @@ public class GeoTreeTests
 
         Assert.Throws<ArgumentException>(() => new TileLayerIndex(new[] { Layer(2, 2, 4), Layer(6, 6, 9) }));
         Assert.Throws<ArgumentException>(() => new TileLayerIndex(new[] { Layer(2, 2, 6), Layer(6, 6, 9) }));
+        Assert.Throws<ArgumentException>(() => new TileLayerIndex(new[] { Layer(2, 2, 3), Layer(2, 4, 5) }));
+
+        var deepest = new TileLayerIndex(new[] { Layer(20, 20, 23) });
+        var leaf = new TileId(new LatLon(1, 1), new TileLevelOfDetail(23));
+        deepest.AddTile(leaf, default);
+        Assert.Equal(leaf.GetParentAtLevelOfDetail(new TileLevelOfDetail(20)), deepest.TilesAtLevel(new TileLevelOfDetail(20)).Single().Key);
     }
 }
