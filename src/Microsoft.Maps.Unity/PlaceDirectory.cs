@@ -21,12 +21,12 @@ internal class PlaceDirectory
     public PlaceDirectory(OntologyItem xomlResult)
     {
         this.ontology = xomlResult;
-        this.placeNames = new BiDictionary<int, string>(((IEnumerable<EntityTypeDefinition>)this.ontology.EntityTypes()).Select(a => new Tuple<int, string>(a.TypeId(), a.TypeKeyName())));
-        this.relationshipNames = new BiDictionary<int, string>(((IEnumerable<NameIdPairItem>)this.ontology.RelationshipTypes()).Select(a => new Tuple<int, string>(a.Id(), a.KeyName())));
-        this.placesById = ((IEnumerable<EntityTypeDefinition>)this.ontology.EntityTypes()).ToDictionary(a => a.TypeId());
-        this.placesByName = ((IEnumerable<EntityTypeDefinition>)this.ontology.EntityTypes()).ToDictionary(a => a.TypeKeyName());
-        this.ancestorsById = ((IEnumerable<EntityTypeDefinition>)this.ontology.EntityTypes()).ToDictionary(a => a.TypeId(), new Func<EntityTypeDefinition, HashSet<int>>(this.GetAncestors));
-        this.nameRolesByKey = ((IEnumerable<NameIdPairItem>)this.ontology.NameRoles()).ToDictionary(a => a.KeyName());
+        this.placeNames = new BiDictionary<int, string>(((IEnumerable<EntityTypeDefinition>)this.ontology.EntityTypes()).Select(a => new Tuple<int, string>(a.TypeId, a.TypeKeyName)));
+        this.relationshipNames = new BiDictionary<int, string>(((IEnumerable<NameIdPairItem>)this.ontology.RelationshipTypes()).Select(a => new Tuple<int, string>(a.Id, a.KeyName)));
+        this.placesById = ((IEnumerable<EntityTypeDefinition>)this.ontology.EntityTypes()).ToDictionary(a => a.TypeId);
+        this.placesByName = ((IEnumerable<EntityTypeDefinition>)this.ontology.EntityTypes()).ToDictionary(a => a.TypeKeyName);
+        this.ancestorsById = ((IEnumerable<EntityTypeDefinition>)this.ontology.EntityTypes()).ToDictionary(a => a.TypeId, new Func<EntityTypeDefinition, HashSet<int>>(this.GetAncestors));
+        this.nameRolesByKey = ((IEnumerable<NameIdPairItem>)this.ontology.NameRoles()).ToDictionary(a => a.KeyName);
         this.relationTypes = this.BuildRelationTypes();
         this.defaultRelationType = this.GetRelationType(RelationTypeKey.Default);
     }
@@ -39,7 +39,7 @@ internal class PlaceDirectory
         }
         else
         {
-            return entity.TypeId();
+            return entity.TypeId;
         }
     }
 
@@ -61,12 +61,12 @@ internal class PlaceDirectory
         HashSet<int> relationships = new HashSet<int>();
         do
         {
-            relationships.Add(xomlEntity.TypeId());
-            if (xomlEntity.TypeId() == xomlEntity.ParentTypeId())
+            relationships.Add(xomlEntity.TypeId);
+            if (xomlEntity.TypeId == xomlEntity.ParentTypeId)
             {
                 return relationships;
             }
-            xomlEntity = this.FindPlace(xomlEntity.ParentTypeId());
+            xomlEntity = this.FindPlace(xomlEntity.ParentTypeId);
         }
         while (xomlEntity != null);
         return relationships;

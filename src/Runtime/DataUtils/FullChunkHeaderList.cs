@@ -436,6 +436,15 @@ internal sealed class ChunkDeltaPart : ChunkPart
         BinaryExtensions.WriteInt16(writer, Count());
         writer.Write(Data());
     }
+    public static ChunkDeltaPart ReadFrom(System.IO.BinaryReader reader)
+    {
+        ChunkDeltaPart part = new ChunkDeltaPart();
+        part.SetStart(reader.ReadVarInt32());
+        part.SetLength(reader.ReadVarInt32());
+        part.SetCount(reader.ReadVarInt16());
+        part.SetData(reader.ReadBytes(part.Length()));
+        return part;
+    }
 }
 internal sealed class DataIndexMessage : SerializableBase
 {
@@ -640,6 +649,14 @@ internal sealed class ChunkRangePart : ChunkPart
         BinaryExtensions.WriteVarInt32(writer, Size());
         writer.Write(Data());
     }
+    public static ChunkRangePart ReadFrom(System.IO.BinaryReader reader)
+    {
+        ChunkRangePart part = new ChunkRangePart();
+        part.SetOffset(reader.ReadVarInt32());
+        part.SetSize(reader.ReadVarInt32());
+        part.SetData(reader.ReadBytes(part.Size()));
+        return part;
+    }
 }
 internal sealed class ChunkCountPart : ChunkPart
 {
@@ -660,5 +677,11 @@ internal sealed class ChunkCountPart : ChunkPart
     public override void WritePayload(System.IO.BinaryWriter writer)
     {
         BinaryExtensions.WriteVarInt32(writer, Count());
+    }
+    public static ChunkCountPart ReadFrom(System.IO.BinaryReader reader)
+    {
+        ChunkCountPart part = new ChunkCountPart();
+        part.SetCount(reader.ReadVarInt32());
+        return part;
     }
 }
