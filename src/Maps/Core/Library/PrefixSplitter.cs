@@ -163,7 +163,7 @@ internal class PrefixSplitter
         }
 
         aliases = new int[types.Count];
-        byte[] counter = new byte[256];
+        int[] counter = new int[256];
         for (int type = 0; type < types.Count; ++type)
         {
             aliases[type] = counter[types[type]]++;
