@@ -247,4 +247,34 @@ public class SchemaTests
     {
         Assert.Equal(new[] { "world.cmf", "landmarks.cmf", "venuemaps.cmf" }, new[] { LabelSet.FirstLabel(), LabelSet.SecondLabel(), LabelSet.ThirdLabel() });
     }
+
+    [Fact]
+    public void PlaceDirectoryResolvesAncestorsRelationshipsAndNameRoles()
+    {
+        var schema = new SchemaModel();
+        Table(schema, "Ontology", "PrimitiveType", "EntityType", "NameRole", "RelationshipType");
+        Table(schema, "PrimitiveTypeDefinition", "TypeKeyName", "TypeId", "GeometryType");
+        Table(schema, "EntityTypeDefinition", "TypeKeyName", "TypeId", "ParentTypeId");
+        Table(schema, "NameIdPair", "KeyName", "Id");
+        var ontology = OntologyItem.CreateEmpty();
+        ontology.BeginRecord();
+        ontology.PrimitiveTypes.AddEntry("Road", 1, GeometryKind.Line);
+        ontology.EntityTypes.AddEntry("Place", 1, 1);
+        ontology.EntityTypes.AddEntry("City", 2, 1);
+        ontology.EntityTypes.AddEntry("Capital", 3, 2);
+        var roles = new[] { "MapDisplay", "ShieldDisplay1", "ShieldDisplay2", "ShieldDisplay3", "ShieldDisplay4", "ShieldDisplay5", "ShieldDisplay6" };
+        for (var i = 0; i < roles.Length; i++) ontology.NameRoles.AddEntry(roles[i], 10 + i);
+        ontology.RelationshipTypes.AddEntry("Contains", 5);
+        ontology.Finish();
+
+        var item = Assert.Single(OntologyItem.Read(Written(ontology.Serialize), schema));
+        var places = new PlaceDirectory(item);
+        Assert.Equal(new[] { "City", "Capital" }, places.FindRelatedPlaceNames("City").OrderBy(n => n.Length));
+        Assert.Null(places.FindRelatedPlaceNames("Lake"));
+        Assert.Equal(5, places.GetRelationshipId("Contains"));
+        Assert.Equal("Invalid Relationship Type", places.GetRelationshipName(9));
+        Assert.Equal("MapDisplay", places.DefaultRelationType().KeyName);
+        Assert.Equal(16, places.GetRelationType(RelationTypeKey.Variant6).Id);
+        Assert.Equal(GeometryKind.Line, item.PrimitiveTypes()[0].GeometryType);
+    }
 }
