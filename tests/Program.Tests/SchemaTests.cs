@@ -277,4 +277,34 @@ public class SchemaTests
         Assert.Equal(16, places.GetRelationType(RelationTypeKey.Variant6).Id);
         Assert.Equal(GeometryKind.Line, item.PrimitiveTypes()[0].GeometryType);
     }
+
+    [Fact]
+    public void ChunkResponsePartsReadBackWhatWritePayloadWrites()
+    {
+        var ms = new MemoryStream();
+        var w = new BinaryWriter(ms);
+        w.WriteVarInt32(300);
+        w.WriteVarInt32(7);
+        w.WriteInt16(4);
+        w.Write((byte)MemberKind.ChunkDelta);
+        w.WriteVarInt32(9); w.WriteVarInt32(2); w.WriteInt16(-3); w.Write(new byte[] { 1, 2 });
+        w.Write((byte)MemberKind.ChunkRange);
+        w.WriteVarInt32(128); w.WriteVarInt32(1); w.Write(new byte[] { 5 });
+        w.Write((byte)MemberKind.ChunkCount);
+        w.WriteVarInt32(70000);
+        w.Write((byte)MemberKind.FullChunkData);
+        w.WriteVarInt32(1); w.WriteVarInt32(2); w.Write(new byte[] { 8, 9, 10 });
+        var bytes = ms.ToArray();
+
+        var response = ChunkResponse.ReadFrom(new BinaryReader(new MemoryStream(bytes)));
+        Assert.Equal((ushort)300, response.Id());
+        var delta = Assert.IsType<ChunkDeltaPart>(response.Parts()[0]);
+        Assert.Equal((9, 2, (short)-3), (delta.Start(), delta.Length(), delta.Count()));
+        Assert.Equal(new byte[] { 5 }, Assert.IsType<ChunkRangePart>(response.Parts()[1]).Data());
+        Assert.Equal(70000, Assert.IsType<ChunkCountPart>(response.Parts()[2]).Count());
+        Assert.Equal(new byte[] { 9, 10 }, Assert.IsType<FullChunkDataPart>(response.Parts()[3]).DataBytes());
+        var again = new MemoryStream();
+        response.WriteTo(new BinaryWriter(again));
+        Assert.Equal(bytes, again.ToArray());
+    }
 }
