@@ -35,8 +35,6 @@ public class SchemaTests
         Assert.Equal(bytes.Length, r.BaseStream.Position);
     }
 
-    static SchemaModel Embedded() =>
-        SchemaModel.LoadSchema(new MemoryStream(EmbeddedDataBlob.GetEmbeddedBytes), typeof(RegionIndex).Assembly);
 
     static MemoryStream Written(Action<Stream> write)
     {
@@ -49,7 +47,7 @@ public class SchemaTests
     [Fact]
     public void EmbeddedSchemaReadsARegionIndexWrittenByItsBuilder()
     {
-        var schema = Embedded();
+        var schema = BinaryExtensions.GetSchema();
         Assert.Equal(new[] { "RegionId", "ParentRegionId", "NamePosition", "SizePosition", "RegionGrids" },
             schema.FindByName("RegionIndexEntry").GetFields().Select(f => f.GetLabel()));
         Assert.True(schema.FindByName("LanguageEntry").GetFields()[1].GetIsList());
@@ -71,6 +69,14 @@ public class SchemaTests
         Assert.Equal(new[] { "NorthAmerica", "America", "Europe" }, row.Languages()[0].RegionNames());
         Assert.Equal(new[] { 5, 5 }, row.RegionSizes()[0].RegionSizeValues());
         Assert.Equal("LanguageId: 1033, RegionNames: [NorthAmerica, America, Europe]", row.Languages()[0].ToString());
+
+        var headers = FullChunkHeaderList.CreateEmpty();
+        headers.Add(11, 4096, 2);
+        headers.Add(12, 10, -1);
+        headers.Finish();
+        var bytes = Written(headers.WriteTo).ToArray();
+        var read = FullChunkHeaderList.FromBytes(bytes, 0, bytes.Length, schema);
+        Assert.Equal(new[] { (11, 4096, (short)2), (12, 10, (short)-1) }, read.Select(h => (h.GridId(), h.Size(), h.SchemaId())));
     }
 
     // A schema table whose fields (and union children) are read by label in this order.
