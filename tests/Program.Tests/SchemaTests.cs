@@ -50,6 +50,8 @@ public class SchemaTests
         var schema = BinaryExtensions.GetSchema();
         Assert.Equal(new[] { "RegionId", "ParentRegionId", "NamePosition", "SizePosition", "RegionGrids" },
             schema.FindByName("RegionIndexEntry").GetFields().Select(f => f.GetLabel()));
+        Assert.Throws<InvalidDataException>(() => SchemaModel.LoadSchema(new MemoryStream(Encoding.ASCII.GetBytes("FOM\u0001")), null));
+        Assert.Null(schema.FindByName("Building"));
         Assert.True(schema.FindByName("LanguageEntry").GetFields()[1].GetIsList());
         Assert.Equal(typeof(string), schema.FindByName("LanguageEntry").GetFields()[1].GetValueType());
 

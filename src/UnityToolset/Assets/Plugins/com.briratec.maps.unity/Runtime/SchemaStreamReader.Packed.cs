@@ -10,10 +10,9 @@ internal sealed partial class SchemaStreamReader
         if (n == 0) return values;
 
         var bytes = ReadVarUInt();
-        var plane = new byte[n];
         while (bytes-- > 0)
         {
-            r.Read(plane, 0, n);
+            var plane = r.ReadBytes(n);
             for (var i = 0; i < n; i++) values[i] |= (ulong)plane[i] << (8 * bytes);
         }
 
