@@ -164,7 +164,7 @@ internal class MapSessionClient
                     DateTime expiration;
                     try
                     {
-                        expiration = DateTime.Parse(expires[0], CultureInfo.InvariantCulture);
+                        expiration = DateTime.Parse(expires[0], CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
                     }
                     catch (Exception)
                     {
