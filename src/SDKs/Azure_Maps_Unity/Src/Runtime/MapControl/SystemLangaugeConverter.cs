@@ -28,6 +28,6 @@ internal static class SystemLangaugeConverter
 
     public static int ToLcid(SystemLanguage language)
     {
-        return CultureInfo.GetCultureInfo(ToCultureName(language)).LCID;
+        return CultureInfo.CreateSpecificCulture(ToCultureName(language)).LCID;
     }
 }
