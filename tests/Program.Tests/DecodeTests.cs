@@ -52,6 +52,25 @@ public class DecodeTests
         Assert.Throws<InvalidOperationException>(() => PayloadDecoder.Decode(new byte[] { 9, 1 }, ChunkOptions.Default));
     }
 
+    // Job 5 (the sample blocks of DEM formats 5 and 6; ElevationDecoder.Decode itself waits for the codec part's DecompressByte).
+    [Fact]
+    public void BlockDecoderReadsUInt16AndFloatBlocksAtTheirOffsets()
+    {
+        ushort[] heights = { 0, 1000, 65535, 42 };
+        byte[] raw = new byte[8];
+        Buffer.BlockCopy(heights, 0, raw, 0, 8);
+        byte[] format5 = new byte[20].Concat(new byte[] { 2, 0, 2, 0 }).Concat(TaggedLzma(raw)).ToArray();
+        format5[0] = 5;
+        Assert.Equal(heights, new BlockDecoder(ChunkOptions.Default).DecompressUInt16(format5, out int w, out int h, 20));
+        Assert.Equal((2, 2), (w, h));
+        float[] meters = { -3.5f, 0f, 8848f, 1.25f };
+        byte[] block = new byte[16];
+        Buffer.BlockCopy(meters, 0, block, 0, 16);
+        byte[] format6 = new byte[12].Concat(new byte[] { 2, 0, 2, 0 }).Concat(TaggedZstd(block)).ToArray();
+        format6[0] = 6;
+        Assert.Equal(meters, new BlockDecoder(ChunkOptions.Default).DecompressFloat(format6, out w, out h, 12));
+    }
+
     // Job 6: the public factories and the grids' normalized range output.
     [Fact]
     public void ElevationTileFactoriesGiveRangeAndRows()

@@ -152,7 +152,7 @@ internal static class PayloadDecoder
         {
             throw new System.ArgumentNullException("data");
         }
-        if ((data[0] & 128) != 0)
+        if ((data[offset] & 128) != 0)
         {
             int headerLength = VarIntDecoder.ReadVarInt(data, offset, out uint size);
             if (size == 0)
@@ -165,8 +165,8 @@ internal static class PayloadDecoder
             }
             using (System.IO.MemoryStream output = new System.IO.MemoryStream(new byte[(int)size]))
             {
-                byte[] payload = new byte[data.Length - headerLength];
-                System.Array.Copy(data, headerLength, payload, 0, data.Length - headerLength);
+                byte[] payload = new byte[data.Length - (offset + headerLength)];
+                System.Array.Copy(data, offset + headerLength, payload, 0, payload.Length);
                 using (System.IO.MemoryStream input = new System.IO.MemoryStream(payload))
                 {
                     LzmaDecoder decoder = new LzmaDecoder();

@@ -27,7 +27,7 @@ internal static class ElevationDecoder
     /// <param name="compressor">The compressor. This is determined by asset metadata.</param>
     /// <returns>The Tile Data.</returns>
     /// <exception cref="NotImplementedException">Throws if the encoding type is not yet supported.</exception>
-    public static TileGrid Decode(TileId tileId, byte[] tileBytes, ChunkOptions compressor = ChunkOptions.None)
+    public static TileGrid Decode(TileId tileId, byte[] tileBytes, ChunkOptions compressor = ChunkOptions.Default)
     {
         if (tileBytes == null || tileBytes.Length == 0)
         {
