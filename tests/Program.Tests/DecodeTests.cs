@@ -52,6 +52,37 @@ public class DecodeTests
         Assert.Throws<InvalidOperationException>(() => PayloadDecoder.Decode(new byte[] { 9, 1 }, ChunkOptions.Default));
     }
 
+    // int32 count, count x (name, int32 length), then the payloads.
+    private static byte[] Archive(params (string Name, byte[] Data)[] entries)
+    {
+        var stream = new MemoryStream();
+        using (var writer = new BinaryWriter(stream))
+        {
+            writer.Write(entries.Length);
+            foreach (var entry in entries)
+            {
+                writer.Write(entry.Name);
+                writer.Write(entry.Data.Length);
+            }
+            foreach (var entry in entries)
+            {
+                writer.Write(entry.Data);
+            }
+        }
+        return stream.ToArray();
+    }
+
+    // Job 2: named-entry archives, also LZMA-packed.
+    [Fact]
+    public void ArchiveReaderReadsNamedEntries()
+    {
+        byte[] archive = Archive(("a.bin", Sample), ("empty", new byte[0]));
+        var entries = ArchiveReader.ReadDictionary(ArchiveReader.DecompressArchive(TaggedLzma(archive)));
+        Assert.Equal(new[] { "a.bin", "empty" }, entries.Keys);
+        Assert.Equal(Sample, entries["a.bin"]);
+        Assert.Empty(entries["empty"]);
+    }
+
     // Job 5 (the sample blocks of DEM formats 5 and 6; ElevationDecoder.Decode itself waits for the codec part's DecompressByte).
     [Fact]
     public void BlockDecoderReadsUInt16AndFloatBlocksAtTheirOffsets()
