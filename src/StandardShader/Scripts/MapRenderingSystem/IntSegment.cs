@@ -71,6 +71,16 @@ internal class IntSegment
         this.offset += (uint)offset;
     }
 
+    /// <summary>
+    /// Gets the value at the index past the offset.
+    /// </summary>
+    internal int Get(uint index) => array[this.offset + index];
+
+    /// <summary>
+    /// Sets the value at the index past the offset.
+    /// </summary>
+    internal void Set(uint index, int value) => array[this.offset + index] = value;
+
     #region Indexers
 
     /// <summary>

@@ -545,7 +545,7 @@ internal sealed class FrameDecoder : DecoderBase
     {
         int pattern = 0;
         TokenModel macroblockModel = m_Probabilities.MacroblockPatternModel;
-        int blocks = macroblockModel.ReadSymbol(m_Reader);
+        int blocks = macroblockModel.DecodeSymbol(m_Reader);
         macroblockModel.Discriminant += macroblockModel.DeltaTable.Get((uint)blocks);
 
         switch (blocks)
@@ -581,7 +581,7 @@ internal sealed class FrameDecoder : DecoderBase
         {
             if ((blocks & 1 << i) != 0)
             {
-                int symbol = blockModel.ReadSymbol(m_Reader);
+                int symbol = blockModel.DecodeSymbol(m_Reader);
                 uint code = (uint)(symbol + 1);
                 blockModel.Discriminant += blockModel.DeltaTable.Get((uint)symbol);
 
@@ -937,7 +937,7 @@ internal sealed class FrameDecoder : DecoderBase
             return 4;
         }
 
-        int symbol = model.ReadSymbol(m_Reader);
+        int symbol = model.DecodeSymbol(m_Reader);
         symbol += Tables.ContextOffsets[maxRun] * 5;
         int run = Tables.TokenLimits[symbol];
         uint extraBits = Tables.ExtraCounts[symbol];
@@ -960,7 +960,7 @@ internal sealed class FrameDecoder : DecoderBase
     {
         if (position < 15)
         {
-            symbol = model.ReadSymbol(m_Reader);
+            symbol = model.DecodeSymbol(m_Reader);
             model.Discriminant += model.DeltaTable.Get((uint)symbol);
             model.Discriminant2 += model.DeltaTable2.Get((uint)symbol);
             sign = -m_Reader.ReadBitsBuffered(1u);

@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.Numerics;
+using Xunit;
+
+public class CodecTests
+{
+    /// <summary>Writes bits most significant first, as the JPEG XR bit reader reads them.</summary>
+    private sealed class BitWriter
+    {
+        private readonly List<byte> bytes = new List<byte>();
+        private int used = 8;
+
+        public void Write(long value, int count)
+        {
+            for (int i = count - 1; i >= 0; i--)
+            {
+                if (used == 8)
+                {
+                    bytes.Add(0);
+                    used = 0;
+                }
+                bytes[bytes.Count - 1] |= (byte)(((value >> i) & 1) << (7 - used++));
+            }
+        }
+
+        public void Bytes(params byte[] values)
+        {
+            used = 8;
+            bytes.AddRange(values);
+        }
+
+        public byte[] ToArray() => bytes.ToArray();
+    }
+
+    /// <summary>
+    /// A DC-only gray JPEG XR codestream (no overlap, QP index 1) of 16x16 macroblocks each of one height,
+    /// given as macroblock DC residuals after the decoder's DC prediction.
+    /// </summary>
+    private static byte[] GrayDcOnlyStream(int width, int height, int[] residuals)
+    {
+        var w = new BitWriter();
+        w.Bytes((byte)'W', (byte)'M', (byte)'P', (byte)'H', (byte)'O', (byte)'T', (byte)'O', 0, 0x11, 0x00, 0x80, 0x03);
+        w.Write(width - 1, 16);
+        w.Write(height - 1, 16);
+        w.Write(0x03, 8);  // gray, scaled arithmetic, DC only
+        w.Write(0, 8);     // SHIFT_BITS
+        w.Write(1, 1);     // uniform DC quantizer
+        w.Write(1, 8);     // DC QP index
+        w.Bytes(0xFF, 0, 0, 1, 0); // SUBSEQUENT_BYTES escape, tile start code
+        int bits = 0;
+        foreach (int r in residuals)
+        {
+            int m = Math.Abs(r), high = m >> bits;
+            w.Write(high > 0 ? 1 : 0, 1);
+            if (high > 0)
+            {
+                WriteLevel(w, high + 1);
+            }
+            w.Write(m, bits);
+            if (m != 0)
+            {
+                w.Write(r < 0 ? 1 : 0, 1);
+            }
+            bits = high > 0 ? Math.Min(bits + 1, 15) : Math.Max(bits - 1, 0);
+        }
+        w.Bytes(0, 0, 0, 0);
+        return w.ToArray();
+    }
+
+    /// <summary>A level of the 7-symbol VLC in its first table: symbol s is s ones and a zero, 6 ones escapes.</summary>
+    private static void WriteLevel(BitWriter w, int level)
+    {
+        int[] bases = { 2, 3, 4, 6, 10, 14, 18 }, extra = { 0, 0, 1, 2, 2, 2 };
+        int s = Array.FindLastIndex(bases, b => b <= level);
+        if (s < 6)
+        {
+            w.Write((1 << (s + 1)) - 2, s + 1);
+            w.Write(level - bases[s], extra[s]);
+            return;
+        }
+        int n = 31 - BitOperations.LeadingZeroCount((uint)(level - 2));
+        w.Write(63, 6);
+        w.Write(n - 4, 4);
+        w.Write(level - 2 - (1 << n), n);
+    }
+
+    private static unsafe short[] DecodeFrame(byte[] stream)
+    {
+        fixed (byte* p = stream)
+        {
+            return new FrameDecoder().DecodeFrame(p, stream.Length, 0);
+        }
+    }
+
+    [Fact]
+    public void FrameDecoderGivesTheHeightsOfADcOnlyImage()
+    {
+        // Heights 10 | 10 over -20 | -17; a macroblock DC level is 64 times its height at QP index 1.
+        // The last block is predicted from the left one (its top neighbours agree).
+        short[] heights = DecodeFrame(GrayDcOnlyStream(32, 32, new[] { 640, 0, -1920, 192 }));
+
+        Assert.Equal(32 * 32, heights.Length);
+        for (int y = 0; y < 32; y++)
+        {
+            for (int x = 0; x < 32; x++)
+            {
+                Assert.Equal(y < 16 ? 10 : x < 16 ? -20 : -17, heights[y * 32 + x]);
+            }
+        }
+    }
+}
