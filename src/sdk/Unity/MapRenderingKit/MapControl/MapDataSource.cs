@@ -407,7 +407,7 @@ internal class TileImageryClient : IDisposable
                         switch (encoding)
                         {
                             case MeshEncoding.Dxt1:
-                                transcoder.SetFormat(BasisFormat.Dxt1);
+                                transcoder.SetFormat(BasisFormat.Bc1);
                                 break;
                             case MeshEncoding.Etc2:
                                 transcoder.SetFormat(BasisFormat.Etc2);
@@ -423,7 +423,7 @@ internal class TileImageryClient : IDisposable
                                 break;
                             default:
                                 encoding = MeshEncoding.Pvrtc;
-                                transcoder.SetFormat(BasisFormat.Pvrtc);
+                                transcoder.SetFormat(BasisFormat.Pvrtc14_4BppRgba);
                                 break;
                         }
 
