@@ -7,7 +7,7 @@ using Microsoft.Maps.Unity;
 
 internal class DataIndexEntry : MessageBase
 {
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int result12 = 12;
         if (ChunkIds != null)
@@ -127,7 +127,7 @@ internal class DataIndexEntry : MessageBase
 
 internal class FullChunkHeaderEntry : MessageBase
 {
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int result12 = 12;
         if (GridIds != null)
@@ -364,7 +364,7 @@ internal static class BinaryExtensions
         new Lazy<SchemaModel>(() =>
         {
             Assembly assembly = typeof(FullChunkHeaderList).GetTypeInfo().Assembly;
-            using (MemoryStream resourceText = new MemoryStream(EmbeddedDataBlob.GetEmbeddedBytes()))
+            using (MemoryStream resourceText = new MemoryStream(EmbeddedDataBlob.GetEmbeddedBytes))
             {
                 return SchemaModel.LoadSchema(resourceText, assembly);
             }

@@ -114,7 +114,7 @@ internal class SessionInitializer
         }
 
         var accessInfo = await client.GetStore().GetResultAsync(null, default(CancellationToken)).ConfigureAwait(false);
-        return accessInfo.Segment().ToUpperInvariant();
+        return accessInfo.Segment.ToUpperInvariant();
     }
 
     private ClientSettings CreateClientSettings()
@@ -134,7 +134,7 @@ internal class SessionInitializer
             sessionSettings.SetRewriteRules(RouteRewriteRules.RewriteRules);
             sessionSettings.SetRequestCounts(requestCounts);
 
-            return await SessionClient.CreateWithRetrieverAsync(
+            return await SessionClient.CreateAsync(
                 developerKey,
                 ApiConstants.ClientId,
                 ApiConstants.ClientName,
@@ -160,7 +160,13 @@ internal class SessionInitializer
     {
         var configurationUrl = configurationUrlTemplate;
         configurationUrl = configurationUrl.Replace("{environment}", "prod");
-        return ConfigurationReader.Parse(configurationTemplate.Replace("{configurationUrl}", configurationUrl));
+        var configuration = configurationTemplate.Replace("{configurationUrl}", configurationUrl);
+        if (Microsoft.Maps.Unity.MapSession.ServiceAddress != null)
+        {
+            // Point every service host at the configured address (e.g. the stand-in map service).
+            configuration = System.Text.RegularExpressions.Regex.Replace(configuration, "https://[^/\"]+", Microsoft.Maps.Unity.MapSession.ServiceAddress.GetLeftPart(UriPartial.Authority));
+        }
+        return ConfigurationReader.Parse(configuration);
     }
 
     private static MapSessionClient CreateSessionClient(string developerKey, DataRetriever retriever)
