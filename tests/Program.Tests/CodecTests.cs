@@ -34,19 +34,24 @@ public class CodecTests
     }
 
     /// <summary>
-    /// A DC-only gray JPEG XR codestream (no overlap, QP index 1) of 16x16 macroblocks each of one height,
-    /// given as macroblock DC residuals after the decoder's DC prediction.
+    /// A gray JPEG XR codestream (QP index 1) of 16x16 macroblocks each of one height, given as macroblock DC
+    /// residuals after the decoder's DC prediction; with lowpass, every macroblock codes an empty lowpass band.
     /// </summary>
-    private static byte[] GrayDcOnlyStream(int width, int height, int[] residuals)
+    private static byte[] GrayDcStream(int width, int height, int overlap, bool lowpass, int[] residuals)
     {
         var w = new BitWriter();
-        w.Bytes((byte)'W', (byte)'M', (byte)'P', (byte)'H', (byte)'O', (byte)'T', (byte)'O', 0, 0x11, 0x00, 0x80, 0x03);
+        w.Bytes((byte)'W', (byte)'M', (byte)'P', (byte)'H', (byte)'O', (byte)'T', (byte)'O', 0, 0x11, (byte)overlap, 0x80, 0x03);
         w.Write(width - 1, 16);
         w.Write(height - 1, 16);
-        w.Write(0x03, 8);  // gray, scaled arithmetic, DC only
+        w.Write(lowpass ? 2 : 3, 8); // gray, scaled arithmetic, no highpass or DC only
         w.Write(0, 8);     // SHIFT_BITS
         w.Write(1, 1);     // uniform DC quantizer
         w.Write(1, 8);     // DC QP index
+        if (lowpass)
+        {
+            w.Write(0b01, 2); // reserved, uniform lowpass quantizer
+            w.Write(1, 8);
+        }
         w.Bytes(0xFF, 0, 0, 1, 0); // SUBSEQUENT_BYTES escape, tile start code
         int bits = 0;
         foreach (int r in residuals)
@@ -63,6 +68,10 @@ public class CodecTests
                 w.Write(r < 0 ? 1 : 0, 1);
             }
             bits = high > 0 ? Math.Min(bits + 1, 15) : Math.Max(bits - 1, 0);
+            if (lowpass)
+            {
+                w.Write(0, 1); // no lowpass coefficients
+            }
         }
         w.Bytes(0, 0, 0, 0);
         return w.ToArray();
@@ -98,7 +107,7 @@ public class CodecTests
     {
         // Heights 10 | 10 over -20 | -17; a macroblock DC level is 64 times its height at QP index 1.
         // The last block is predicted from the left one (its top neighbours agree).
-        short[] heights = DecodeFrame(GrayDcOnlyStream(32, 32, new[] { 640, 0, -1920, 192 }));
+        short[] heights = DecodeFrame(GrayDcStream(32, 32, 0, false, new[] { 640, 0, -1920, 192 }));
 
         Assert.Equal(32 * 32, heights.Length);
         for (int y = 0; y < 32; y++)
@@ -108,5 +117,24 @@ public class CodecTests
                 Assert.Equal(y < 16 ? 10 : x < 16 ? -20 : -17, heights[y * 32 + x]);
             }
         }
+    }
+
+    [Fact]
+    public void OverlapFilteringKeepsAFlatImageFlat()
+    {
+        var residuals = new int[3 * 2];
+        residuals[0] = 64 * 7;
+        short[] heights = DecodeFrame(GrayDcStream(48, 32, 1, true, residuals));
+
+        Assert.All(heights, h => Assert.Equal(7, h));
+    }
+
+    [Fact]
+    public void ACorruptStartMarkerIsRefused()
+    {
+        byte[] stream = GrayDcStream(16, 16, 0, false, new[] { 64 });
+        stream[Array.IndexOf(stream, (byte)0xFF)] = 0;
+
+        Assert.Throws<ArgumentOutOfRangeException>(() => DecodeFrame(stream));
     }
 }

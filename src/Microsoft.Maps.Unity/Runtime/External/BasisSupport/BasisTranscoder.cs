@@ -40,13 +40,13 @@ internal class BasisTranscoder
         /// </summary>
         /// <param name="target">The target texture for the transcoded Basis data</param>
         /// <param name="nativeLoadOption"></param>
-        public BasisTranscoder(BasisFormat target, ChunkOptions nativeLoadOption = ChunkOptions.DEFAULT)
+        public BasisTranscoder(BasisFormat target, ChunkOptions nativeLoadOption = ChunkOptions.Default)
         {
             SetFormat(target);
             variant = NativeVariantSelector.Select(nativeLoadOption);
         }
 
-        public BasisTranscoder(ChunkOptions nativeLoadOption = ChunkOptions.DEFAULT)
+        public BasisTranscoder(ChunkOptions nativeLoadOption = ChunkOptions.Default)
         {
             SetFormat(BasisFormat.Pvrtc14_2BppRgba);
             variant = NativeVariantSelector.Select(nativeLoadOption);
