@@ -39,6 +39,17 @@ namespace MapService
             AddRoute(new FileRoute("/tiles/imggen", "generation/{g}/{imagetype}{&rest}.txt", "text/plain", "n"));
             AddRoute(new FileRoute("/REST/V1/MapControlConfiguration/unity/1.0.4.0", "configuration/{mkt}.json", "application/json", "environment", "region"));
             AddRoute(new FileRoute("/files/", "files/{path}", "application/octet-stream"));
+
+            // Map data, each file named by the request's parameters (the subdomain and session key pick no data).
+            AddRoute(new FileRoute("/tiles/image", "image/{genId}/{layers}/{language}-{region}/{tileId}", "application/octet-stream"));
+            AddRoute(new FileRoute("/tiles/model", "model/{genId}/{tf}/{tileId}", "application/octet-stream"));
+            AddRoute(new FileRoute("/tiles/elevation", "elevation/{genId}/{diu}/{tileId}", "application/octet-stream"));
+            AddRoute(new FileRoute("/tiles/coverage", "coverage/{genId}/{imageType}/{cm}/{tf}/{tileId}", "application/octet-stream"));
+            AddRoute(new FileRoute("/odvs/schema", "odvs/schema/{genId}", "application/octet-stream"));
+            AddRoute(new FileRoute("/odvs/header", "odvs/header/{genId}/{dataSource}/{gridId}", "application/octet-stream"));
+            AddRoute(new FileRoute("/odvs/version", "odvs/version/{dataTypeId}/{src}", "application/octet-stream"));
+            AddRoute(new FileRoute("/odvs/index", "odvs/index/{dataTypeId}/{dataVersion}", "application/octet-stream"));
+            AddRoute(new FileRoute("/odvs/chunk", "odvs/chunk/{dataTypeId}/{dataVersion}/{chunkId}", "application/octet-stream"));
         }
 
         public Uri BaseAddress { get; }

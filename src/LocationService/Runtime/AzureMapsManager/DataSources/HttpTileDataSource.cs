@@ -21,6 +21,8 @@ internal class BlockCache : GridChunkCache
         { DataKind.Terrain, StringDecoder.Decode(new byte[] { 1, 100, 87, 53, 112, 90, 109, 108, 108, 90, 67, 53, 109, 98, 72, 81, 61 }) },
         { DataKind.TerrainArm, StringDecoder.Decode(new byte[] { 1, 100, 87, 53, 112, 90, 109, 108, 108, 90, 67, 53, 109, 98, 72, 81, 61 }) },
         { DataKind.TerrainSp, StringDecoder.Decode(new byte[] { 1, 100, 87, 53, 112, 90, 109, 108, 108, 90, 67, 53, 109, 98, 72, 81, 61 }) },
+        { DataKind.Standard, StringDecoder.Decode(new byte[] { 1, 100, 87, 53, 112, 90, 109, 108, 108, 90, 67, 53, 109, 98, 72, 81, 61 }) },
+        { DataKind.Mobile, StringDecoder.Decode(new byte[] { 1, 100, 87, 53, 112, 90, 109, 108, 108, 90, 67, 53, 109, 98, 72, 81, 61 }) },
     };
 
     private Action<int> OnLayerChanged;

@@ -526,7 +526,7 @@ internal sealed class EntityLoader : CacheEntry, IEntityCache, IDisposable
         EntityGrid grid;
         if (!this.entityGeometryCache.TryGetValue(key, out grid) || ReferenceEquals(grid, this.emptyGeometry))
         {
-            return new EntityGrid(key, this.spatialDataSet, null, null, null, null);
+            return null;
         }
 
         return grid;

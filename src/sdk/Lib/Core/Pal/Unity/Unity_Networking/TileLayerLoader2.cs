@@ -311,7 +311,7 @@ internal sealed class TileLayerLoader2 : IDisposable
                                 try
                                 {
                                     ChunkOptions chunkOptions = Application.platform == RuntimePlatform.IPhonePlayer ? ChunkOptions.Compact : ChunkOptions.Default;
-                                    StorageOptions storageOptions = new StorageOptions();
+                                    Config storageOptions = new Config();
                                     storageOptions.SetConcurrencyLevel(3);
                                     DataKind dataKind = DataKind.Standard;
                                     if (isMobilePlatform)

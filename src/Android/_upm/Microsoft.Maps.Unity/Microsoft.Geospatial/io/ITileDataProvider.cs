@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks a provider of encoded mercator tiles.
+/// </summary>
+internal interface ITileDataProvider
+{
+}
