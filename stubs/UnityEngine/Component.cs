@@ -4,5 +4,11 @@ namespace UnityEngine
     public class Component : Object
     {
         public GameObject gameObject { get; set; }
+
+        public Transform transform => gameObject.transform;
+
+        public T GetComponent<T>() => gameObject.GetComponent<T>();
+
+        internal override void OnDestroyed() => gameObject?.RemoveComponent(this);
     }
 }

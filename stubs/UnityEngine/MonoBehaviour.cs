@@ -1,7 +1,7 @@
 // Stands in for Unity's UnityEngine.MonoBehaviour: the base of script components.
 namespace UnityEngine
 {
-    public class MonoBehaviour : Component
+    public class MonoBehaviour : Behaviour
     {
     }
 }

@@ -11,5 +11,7 @@ namespace UnityEngine
             this.x = x;
             this.y = y;
         }
+
+        public static Vector2 operator *(float d, Vector2 a) => new Vector2(d * a.x, d * a.y);
     }
 }

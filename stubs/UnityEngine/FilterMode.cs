@@ -1,0 +1,10 @@
+// Stands in for Unity's UnityEngine.FilterMode: how a texture is sampled.
+namespace UnityEngine
+{
+    public enum FilterMode
+    {
+        Point = 0,
+        Bilinear = 1,
+        Trilinear = 2
+    }
+}

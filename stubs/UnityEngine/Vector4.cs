@@ -1,0 +1,19 @@
+// Stands in for Unity's UnityEngine.Vector4 (a 4D vector of floats); only what the project calls.
+namespace UnityEngine
+{
+    public struct Vector4
+    {
+        public float x;
+        public float y;
+        public float z;
+        public float w;
+
+        public Vector4(float x, float y, float z, float w)
+        {
+            this.x = x;
+            this.y = y;
+            this.z = z;
+            this.w = w;
+        }
+    }
+}
