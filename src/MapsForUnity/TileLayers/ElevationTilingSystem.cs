@@ -247,15 +247,15 @@ internal class ModelTileLayerCache : CachedElevationSource
         if (layer != null)
         {
             TileModelData modelData = await layer.GetModelData(tileId, cancellationToken).ConfigureAwait(false);
-            return new TileCacheKey(new TileGeometry(modelData.GetGeometry().bua(), modelData.GetGeometry().bub(), modelData.GetGeometry().btz(), 0), new TileTextureData(modelData.GetTexture().buh(), modelData.GetTexture().bul(), modelData.GetTexture().bui(), modelData.GetTexture().buj(), modelData.GetTexture().buk()), modelData.GetCenter());
+            return new TileCacheKey(new TileGeometry(modelData.GetGeometry().GetVertices(), modelData.GetGeometry().GetVertexNormals(), modelData.GetGeometry().GetIndices(), 0), new TileTextureData(modelData.GetTexture().GetFormat(), modelData.GetTexture().GetData(), modelData.GetTexture().GetWidth(), modelData.GetTexture().GetHeight(), modelData.GetTexture().GetMipLevels()), modelData.GetCenter());
         }
         return default(TileCacheKey?);
     }
 
     protected override void ConvertTile(TileId tileId, TileCacheKey source, out TileRenderData tile, out long size)
     {
-        tile = new TileRenderData(tileId, source.Layer(), source.Tile(), source.Position());
-        size = tile.MemoryUsage();
-        source.Tile().ReleaseSource();
+        tile = new TileRenderData(tileId, source.Layer, source.Tile, source.Position);
+        size = tile.MemoryUsage;
+        source.Tile.ReleaseSource();
     }
 } // class ModelTileLayerCache : CachedElevationSource

@@ -110,7 +110,7 @@ internal class MeshTileSource : CachedElevationSource
     }
 
     /// <inheritdoc/>
-    public override bool IsExistenceCheckCachedSync(TileId tileId)
+    public override bool IsTileMissing(TileId tileId)
     {
         return this.tree.TryGetValue(tileId, out byte _);
     }
@@ -143,7 +143,7 @@ internal class MeshTileSource : CachedElevationSource
                 }
                 break;
             default:
-                originalImageFormat = MeshEncoding.Dxt;
+                originalImageFormat = MeshEncoding.Dxt1;
                 break;
         }
 

@@ -57,7 +57,7 @@ namespace Microsoft.Maps.Unity
 
             if(!mapRenderer.ElevationTileLayers.Contains(this))
             {
-                mapRenderer.ElevationTileLayers.bxt(this);
+                mapRenderer.ElevationTileLayers.AddLayer(this);
             }
         }
 
@@ -72,7 +72,7 @@ namespace Microsoft.Maps.Unity
                 throw new ArgumentNullException(nameof(mapRenderer));
             }
 
-            mapRenderer.ElevationTileLayers.bxv(this);
+            mapRenderer.ElevationTileLayers.RemoveLayer(this);
         }
     }
 

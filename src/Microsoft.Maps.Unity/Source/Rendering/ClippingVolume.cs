@@ -29,7 +29,7 @@ internal struct ClippingVolume
         planeUp = worldSpaceTransformOfPlane.up;
 
         this.origin = 0.5f * horizontalUnitSize;
-        this.scale = new Vector2(worldSpaceTransformOfPlane.lossyScale.x * this.HalfSize.x, worldSpaceTransformOfPlane.lossyScale.z * this.HalfSize.y);
+        this.scale = new Vector2(worldSpaceTransformOfPlane.lossyScale.x * this.origin.x, worldSpaceTransformOfPlane.lossyScale.z * this.origin.y);
         this.fadeDistance = worldSpaceTransformOfPlane.lossyScale.y * verticalFade;
     }
 

@@ -68,19 +68,19 @@ internal struct TileTextureData : System.IEquatable<TileTextureData>
     {
         switch (format)
         {
-            case MeshEncoding.DXT1:
+            case MeshEncoding.Dxt1:
                 return TextureFormat.DXT1;
-            case MeshEncoding.ETC_RGB4:
+            case MeshEncoding.Etc1:
                 return TextureFormat.ETC_RGB4;
             case MeshEncoding.RFloat:
                 return TextureFormat.RFloat;
-            case MeshEncoding.RGB24:
+            case MeshEncoding.Rgb24:
                 return TextureFormat.RGB24;
-            case MeshEncoding.RGB565:
+            case MeshEncoding.Rgb565:
                 return TextureFormat.RGB565;
-            case MeshEncoding.PVRTC_RGB4:
+            case MeshEncoding.Pvrtc:
                 return TextureFormat.PVRTC_RGB4;
-            case MeshEncoding.ASTC_4x4:
+            case MeshEncoding.Astc:
                 return TextureFormat.ASTC_4x4;
             default:
                 return TextureFormat.RGBA32;

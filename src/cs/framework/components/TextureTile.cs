@@ -57,7 +57,7 @@ namespace Microsoft.Maps.Unity
         public static TextureTile FromImageData(byte[] data)
         {
             var rawData = new RawTileData();
-            rawData.Bytes(data);
+            rawData.Bytes = data;
             return new TextureTile(rawData);
         }
 

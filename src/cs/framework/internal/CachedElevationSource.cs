@@ -42,7 +42,7 @@ internal abstract class CachedElevationSource : TileCache<TileCacheKey, TileRend
 
         do
         {
-            if (__nb7deef13d3b7bf6267e233ce(currentTileId))
+            if (IsTileMissing(currentTileId))
             {
                 parentTileId = currentTileId;
                 parentTile = null;

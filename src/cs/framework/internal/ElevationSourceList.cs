@@ -13,7 +13,7 @@ internal class ElevationSourceList : TileSourceList<CachedElevationSource, Model
                 continue;
             }
 
-            var hasData = elevData.__nb7deef13d3b7bf6267e233ce(tileId);
+            var hasData = elevData.IsTileMissing(tileId);
             if (!hasData && elevData.TryGetTile(tileId, out data))
             {
                 hasDataNotLoaded = false;

@@ -35,7 +35,7 @@ namespace Microsoft.Maps.Unity
             }
             if (!mapRenderer.bfg.Contains(this))
             {
-                mapRenderer.bfg.bxt(this);
+                mapRenderer.bfg.AddLayer(this);
             }
 
             // Don't show in hierarchy or Inspector.
@@ -50,7 +50,7 @@ namespace Microsoft.Maps.Unity
                 throw new ArgumentNullException(nameof(mapRenderer));
             }
 
-            mapRenderer.bfg.bxv(this);
+            mapRenderer.bfg.RemoveLayer(this);
         }
     }
 }

@@ -41,7 +41,7 @@ namespace Microsoft.Maps.Unity
             }
             if (!mapRenderer.TextureTileLayers.Contains(this))
             {
-                mapRenderer.TextureTileLayers.bxt(this);
+                mapRenderer.TextureTileLayers.AddLayer(this);
             }
         }
 
@@ -52,7 +52,7 @@ namespace Microsoft.Maps.Unity
                 throw new ArgumentNullException(nameof(mapRenderer));
             }
 
-            mapRenderer.TextureTileLayers.bxv(this);
+            mapRenderer.TextureTileLayers.RemoveLayer(this);
         }
     }
 

@@ -17,7 +17,7 @@ internal class TrafficTileLoader : ImagerySourceBase
         this.imageryClient = imageryClient;
     }
 
-    protected override async Task<TextureTile?> GetTexture(TileId tileId, CancellationToken cancellationToken = default)
+    protected override async Task<TextureTile?> LoadTextureTileAsync(TileId tileId, CancellationToken cancellationToken = default)
     {
         // Initialize the data source for usage.
         var client = await imageryClient.ConfigureAwait(false);
@@ -38,6 +38,6 @@ internal class TrafficTileLoader : ImagerySourceBase
             sessionKey,
             cancellationToken).ConfigureAwait(false);
 
-        return imageData == null ? new TextureTile?() : TextureTile.FromImageData(imageData.Value.kif());
+        return imageData == null ? new TextureTile?() : TextureTile.FromImageData(imageData.Value.ImageData);
     }
 }

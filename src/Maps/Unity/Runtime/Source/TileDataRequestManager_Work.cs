@@ -215,7 +215,7 @@ internal sealed class TileLayerLoader : IDisposable
             {
                 if (handler is MeshTileSource meshSource)
                 {
-                    meshSource.RemoveCacheUpdated(this.OnModelCacheUpdated);
+                    meshSource.CacheUpdated -= this.OnModelCacheUpdated;
                 }
 
                 handler.Shutdown();
@@ -290,7 +290,7 @@ internal sealed class TileLayerLoader : IDisposable
             {
                 if (handler is MeshTileSource meshSource)
                 {
-                    meshSource.RemoveCacheUpdated(this.OnModelCacheUpdated);
+                    meshSource.CacheUpdated -= this.OnModelCacheUpdated;
                 }
 
                 handler.Shutdown();
@@ -505,8 +505,8 @@ internal sealed class TileLayerLoader : IDisposable
         if (layer is DefaultModelTileLayer)
         {
             var meshSource = new MeshTileSource(this._imageryClientTask, this._concurrencySemaphore, this, this._keyValidator, this._sessionInitializer.IsMobilePlatform());
-            meshSource.RemoveCacheUpdated(this.OnModelCacheUpdated);
-            meshSource.AddCacheUpdated(this.OnModelCacheUpdated);
+            meshSource.CacheUpdated -= this.OnModelCacheUpdated;
+            meshSource.CacheUpdated += this.OnModelCacheUpdated;
             handler = meshSource;
         }
         else
