@@ -9,7 +9,7 @@ using System.IO;
 /// </summary>
 internal class CoverageMap : MessageBase
 {
-    public int ComputeSize()
+    public override int ComputeSize()
     {
         int result12 = 12;
         if (ElevationMaximums != null)
@@ -138,43 +138,43 @@ internal class CoverageMapEntry : ViewBase<CoverageMap>
 
     public float ElevationMaximum()
     {
-        if (Data().ElevationMaximums == null)
+        if (GetMessage().ElevationMaximums == null)
         {
             return 0;
         }
-        else if (Data().ElevationMaximums.Count <= Index())
+        else if (GetMessage().ElevationMaximums.Count <= GetRowIndex())
         {
             return 0;
         }
-        return Data().ElevationMaximums[Index()];
+        return GetMessage().ElevationMaximums[GetRowIndex()];
     }
 
 
     public float ElevationMinimum()
     {
-        if (Data().ElevationMinimums == null)
+        if (GetMessage().ElevationMinimums == null)
         {
             return 0;
         }
-        else if (Data().ElevationMinimums.Count <= Index())
+        else if (GetMessage().ElevationMinimums.Count <= GetRowIndex())
         {
             return 0;
         }
-        return Data().ElevationMinimums[Index()];
+        return GetMessage().ElevationMinimums[GetRowIndex()];
     }
 
 
     public byte TextureResolution()
     {
-        if (Data().TextureResolutions == null)
+        if (GetMessage().TextureResolutions == null)
         {
             return 0;
         }
-        else if (Data().TextureResolutions.Count <= Index())
+        else if (GetMessage().TextureResolutions.Count <= GetRowIndex())
         {
             return 0;
         }
-        return Data().TextureResolutions[Index()];
+        return GetMessage().TextureResolutions[GetRowIndex()];
     }
 
 

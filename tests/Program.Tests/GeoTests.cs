@@ -271,3 +271,53 @@ public class GeoTreeTests
         Assert.Equal(leaf.GetParentAtLevelOfDetail(new TileLevelOfDetail(20)), deepest.TilesAtLevel(new TileLevelOfDetail(20)).Single().Key);
     }
 }
+
+public class GeoCoverageMapTests
+{
+    private static SchemaModel CoverageSchema()
+    {
+        ModelField Field(int size, string label) => new ModelField(size, false, false, true, false, label, null);
+        return new SchemaModel { new ModelTable("CoverageMap", true, new List<ModelField> { Field(4, "ElevationMaximum"), Field(4, "ElevationMinimum"), Field(1, "TextureResolution") }) };
+    }
+
+    // 9. Coverage-map file: TileLayerIndex -> MapDataSerializer (TileQuadTreeWriter) -> TileMapReader
+    [Fact]
+    public void CoverageMapFileRoundTripsTilesAndElevationRanges()
+    {
+        var index = new TileLayerIndex(new[] { new TileLevelRange(new TileLevelOfDetail(0), new TileLevelOfDetail(0), new TileLevelOfDetail(4)) });
+        var expected = new Dictionary<string, ElevationRange>
+        {
+            ["0"] = new ElevationRange(-10, 4000, 1),
+            ["0123"] = new ElevationRange(-5.5f, 10.25f, 2),
+            ["013"] = new ElevationRange(0, 100, 3),
+            ["3"] = new ElevationRange(1, 2, 4),
+        };
+        foreach (var pair in expected)
+        {
+            index.AddTile(TileId.Parse(pair.Key), pair.Value);
+        }
+
+        var group = index.TilesAtLevel(new TileLevelOfDetail(0)).Single();
+        var bytes = MapDataSerializer.WriteMapFile(group.Key, 0, 4, group.Value);
+        var reader = MapDataSerializer.Deserialize(bytes, CoverageSchema());
+
+        Assert.Equal(new TileId(1), reader.Header().Tile());
+        Assert.True(reader.HasMetadata(TileId.Parse("013")));
+        Assert.False(reader.HasMetadata(TileId.Parse("01")));
+        Assert.Null(reader.GetMetadata(TileId.Parse("2")));
+        Assert.Equal(10.25f, reader.GetMetadata(TileId.Parse("0123")).Value.ElevationMaximum());
+        var entries = reader.Entries().ToList();
+        Assert.Equal(expected.Keys.OrderBy(k => k), entries.Select(e => e.Key.ToKey()));
+        foreach (var entry in entries)
+        {
+            var range = expected[entry.Key.ToKey()];
+            Assert.Equal(range.ElevationMinimum(), entry.Value.ElevationMinimum());
+            Assert.Equal(range.ElevationMaximum(), entry.Value.ElevationMaximum());
+            Assert.Equal(range.TextureResolution(), entry.Value.TextureResolution());
+        }
+
+        Assert.Equal(bytes, MapDataSerializer.Serialize(reader));
+        bytes[0] ^= 1;
+        Assert.Throws<InvalidDataException>(() => MapDataSerializer.Deserialize(bytes, CoverageSchema()));
+    }
+}
