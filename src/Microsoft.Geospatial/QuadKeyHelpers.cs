@@ -120,7 +120,7 @@ internal static class GridIds
             return 1;
         }
 
-        if (gridRow < 0 || gridRow > (1 << levelOfDetail) - 1 - 1)
+        if (gridRow < 0 || gridRow > (1 << levelOfDetail - 1) - 1)
         {
             throw new ArgumentOutOfRangeException("gridRow");
         }

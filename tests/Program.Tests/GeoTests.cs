@@ -31,6 +31,19 @@ public class GeoTests
         Assert.Equal(tile, read);
     }
 
+    [Fact]
+    public void InvalidTileIdsAndLevelsAreRejected()
+    {
+        Assert.Equal(TileId.Null, TileId.Parse("Null"));
+        Assert.Equal("Null", TileId.Null.ToKey());
+        Assert.Throws<ArgumentOutOfRangeException>(() => new TileId(2));
+        Assert.Throws<ArgumentOutOfRangeException>(() => TileId.Parse("0123012301230123012301230"));
+        Assert.False(TileId.Parse(new string('3', 23)).TryGetChildren(out _));
+        Assert.Throws<ArgumentOutOfRangeException>(() => TileId.Parse("01").GetParentAtLevelOfDetail(new TileLevelOfDetail(3)));
+        Assert.Throws<ArgumentOutOfRangeException>(() => GridIds.ToGridId(2, 0, 2));
+        Assert.False(GridIds.TryParseGridKey("2", out _));
+    }
+
     // 2. Tile <-> lat/lon, Mercator, pixels, bounds and borders
     [Fact]
     public void TilePositionsBoundsAndBordersAgreeWithTheLocation()
@@ -85,6 +98,13 @@ public class GeoTests
         Assert.Equal(new GeoBoundingBox(new LatLon(-3, 2), new LatLon(1, 4)), geo);
         Assert.True(geo.Intersects(new GeoBoundingBox(new LatLon(0, 3), new LatLon(5, 5))));
         Assert.Equal(geo.BottomLeft.LongitudeInDegrees, geo.ToMercatorBoundingBox().ToGeoBoundingBox().BottomLeft.LongitudeInDegrees, 9);
+
+        var wide = new MercatorBoundingBox(new MercatorCoordinate(-0.6, -0.1), new MercatorCoordinate(0.6, 0.1)).ToGeoBoundingBox();
+        Assert.Equal(-180, wide.BottomLeft.LongitudeInDegrees);
+        Assert.Equal(180, wide.TopRight.LongitudeInDegrees);
+        var padded = new MercatorBoundingBox(new MercatorCoordinate(0.4, -0.1), new MercatorCoordinate(0.6, 0.1)).ToGeoBoundingBox();
+        Assert.True(padded.Intersects(new LatLon(0, -170)));
+        Assert.False(padded.Intersects(new LatLon(0, 0)));
 
         var lla = new LatLonAltBoundingBoxBuilder(new[] { new LatLonAlt(0, 0, 0), new LatLonAlt(10, 10, 100) }).ToBoundingBox();
         Assert.True(lla.Contains(new LatLonAlt(5, 5, 50)));
