@@ -105,8 +105,6 @@ public class ConfigTests
             var second = await client.GetStore().GetResultAsync();
             Assert.NotEqual(first.Name, second.Name);
             Assert.Equal(2, client.GetStore().GetRequestCount());
-
-            await Assert.ThrowsAsync<UnauthorizedAccessException>(() => SignInAsync(service, "made-up-" + service.Key, service.Configuration()));
         }
     }
 
@@ -129,6 +127,35 @@ public class ConfigTests
             await Assert.ThrowsAsync<RetrieverException>(() => api.SendWithParametersAsync("data\\echo", api.CreateRestRequest("ConfigTests", SdkVersion), parameters));
         }
     }
+
+    [Fact]
+    public async Task RefusedKeyLogsInvalidAndMissingKeyLogsMissing()
+    {
+        var logs = new List<string>();
+        UnityEngine.Application.LogCallback log = (message, trace, type) => { lock (logs) logs.Add(type + ": " + message); };
+        UnityEngine.Application.logMessageReceived += log;
+        using (var service = new StandIn())
+        {
+            try
+            {
+                var refused = Validator("made-up-key");
+                await Assert.ThrowsAsync<UnauthorizedAccessException>(() => SignInAsync(service, "made-up-key", service.Configuration()));
+                refused.ValidateKey();
+                refused.ValidateKey();
+                Validator(" ").ValidateKey();
+            }
+            finally
+            {
+                UnityEngine.Application.logMessageReceived -= log;
+            }
+        }
+
+        Assert.Single(logs, "Error: The MapSession's developer key is invalid. Provide a valid key in the MapSession inspector.");
+        Assert.Contains("Warning: The MapSession's developer key is missing. Provide a key in the MapSession inspector.", logs);
+    }
+
+    private static DeveloperKeyValidator Validator(string key) =>
+        new DeveloperKeyValidator(new Microsoft.Maps.Unity.MapSession { DeveloperKey = key }, new UnityEngine.GameObject("MapSession"));
 
     private sealed class RecordingSource : IConfigurationSource
     {
