@@ -83,23 +83,36 @@ public class DecodeTests
         Assert.Empty(entries["empty"]);
     }
 
-    // Job 5 (the sample blocks of DEM formats 5 and 6; ElevationDecoder.Decode itself waits for the codec part's DecompressByte).
+    // Job 5: DEM tiles, format 5 (16-bit normalized between min and max) and 6 (float meters).
     [Fact]
-    public void BlockDecoderReadsUInt16AndFloatBlocksAtTheirOffsets()
+    public void ElevationDecoderReadsNormalizedAndFloatTiles()
     {
-        ushort[] heights = { 0, 1000, 65535, 42 };
+        ushort[] heights = { 0, 65535, 32768, 13107 };
         byte[] raw = new byte[8];
         Buffer.BlockCopy(heights, 0, raw, 0, 8);
         byte[] format5 = new byte[20].Concat(new byte[] { 2, 0, 2, 0 }).Concat(TaggedLzma(raw)).ToArray();
         format5[0] = 5;
-        Assert.Equal(heights, new BlockDecoder(ChunkOptions.Default).DecompressUInt16(format5, out int w, out int h, 20));
-        Assert.Equal((2, 2), (w, h));
+        BitConverter.GetBytes(-100f).CopyTo(format5, 4);
+        BitConverter.GetBytes(1210f).CopyTo(format5, 8);
+        format5[12] = 2;
+        format5[14] = 2;
+        TileGrid normalized = ElevationDecoder.Decode(Tile(12), format5);
+        Assert.IsType<NormalizedElevationTile>(normalized);
+        Assert.Equal(new[] { -100f, 1210f, 555.01f, 162f }, normalized.GetSamples().Select(v => (float)Math.Round(v, 2)));
+        Assert.Equal(1210f, normalized.GetValue(0, 1));
+
         float[] meters = { -3.5f, 0f, 8848f, 1.25f };
         byte[] block = new byte[16];
         Buffer.BlockCopy(meters, 0, block, 0, 16);
         byte[] format6 = new byte[12].Concat(new byte[] { 2, 0, 2, 0 }).Concat(TaggedZstd(block)).ToArray();
         format6[0] = 6;
-        Assert.Equal(meters, new BlockDecoder(ChunkOptions.Default).DecompressFloat(format6, out w, out h, 12));
+        format6[4] = 2;
+        format6[6] = 2;
+        TileGrid floats = ElevationDecoder.Decode(Tile(12), format6);
+        Assert.Equal(meters, floats.GetSamples());
+        Assert.False(floats.TryGetValue(out _));
+        format6[4] = 3;
+        Assert.Throws<InvalidDataException>(() => ElevationDecoder.Decode(Tile(12), format6));
     }
 
     // Job 6: the public factories and the grids' normalized range output.
