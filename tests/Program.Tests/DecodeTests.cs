@@ -83,6 +83,27 @@ public class DecodeTests
         Assert.Empty(entries["empty"]);
     }
 
+    // Job 2: the FLT file rebuilt from an archive.
+    [Fact]
+    public void BinaryDataFileRebuildsFltFromArchive()
+    {
+        byte[] schema = { 1, 2, 3 };
+        byte[] ontology = Sample;
+        byte[] archive = Archive(("ScaleRanges", new byte[] { (byte)'1', (byte)'|', (byte)'9' }), ("CMF.ont", ontology),
+            ("Schema.ont", schema), ("BucketVersion", new byte[] { (byte)'2', (byte)'.', (byte)'5' }));
+        using var reader = BinaryDataFile.OpenReader(new BinaryReader(new MemoryStream(archive)), "unified.flt");
+        Assert.Equal("1|9", reader.ReadString());
+        Assert.Equal(3UL, reader.ReadUInt64());
+        Assert.Equal(schema, reader.ReadBytes(3));
+        byte[] deflated = reader.ReadBytes((int)reader.ReadUInt32());
+        var inflated = new MemoryStream();
+        new System.IO.Compression.DeflateStream(new MemoryStream(deflated), System.IO.Compression.CompressionMode.Decompress).CopyTo(inflated);
+        Assert.Equal(ontology, inflated.ToArray());
+        Assert.Equal("2.5", reader.ReadString());
+        Assert.Equal(LabelSet.FirstLabel(), reader.ReadString());
+        Assert.Throws<KeyNotFoundException>(() => BinaryDataFile.OpenReader(new BinaryReader(new MemoryStream(archive)), "other.flt"));
+    }
+
     // Job 5: DEM tiles, format 5 (16-bit normalized between min and max) and 6 (float meters).
     [Fact]
     public void ElevationDecoderReadsNormalizedAndFloatTiles()
