@@ -104,6 +104,86 @@ public class DecodeTests
         Assert.Throws<KeyNotFoundException>(() => BinaryDataFile.OpenReader(new BinaryReader(new MemoryStream(archive)), "other.flt"));
     }
 
+    private sealed class TestCache : GridChunkCache
+    {
+        public TestCache(SchemaModel schema)
+        {
+            SetSchemas(new Dictionary<int, SchemaModel> { [2] = schema });
+            SetUsePool(true);
+        }
+
+        protected override System.Threading.Tasks.Task PrepareAsync(System.Threading.CancellationToken p0 = default) => throw new NotSupportedException();
+        public override System.Threading.Tasks.Task<ItemKey> FetchChunkAsync(TileKey p0, int p1, System.Threading.CancellationToken p2 = default) => throw new NotSupportedException();
+        public override System.Threading.Tasks.Task<EntityGrid> LoadEntityGridAsync(int p0, TileKey p1, GridKey<Flag> p2, TileKey p3, PerfCounters p4, ChunkMap<long, DataSection> p5) => throw new NotSupportedException();
+
+        public EntityGrid Build(FullChunkDataPart part, int grid) => BuildChunk(FromFullChunk(part, ChunkOptions.Default), 3, new GridKey<Flag>(new TileKey(grid), 0, Flag.Unset), new PerfCounters(), ChunkOptions.Default);
+    }
+
+    private static byte[] Records(params (BlockKind Kind, byte[] Payload)[] records)
+    {
+        var stream = new MemoryStream();
+        using (var writer = new BinaryWriter(stream))
+        {
+            writer.Write(records.Length);
+            foreach (var record in records)
+            {
+                writer.Write((int)record.Kind);
+                writer.Write(record.Payload.Length);
+                writer.Write(record.Payload);
+            }
+        }
+        return stream.ToArray();
+    }
+
+    // Job 3: an entity grid built from a cached section of two grid chunks.
+    [Fact]
+    public void GridChunkCacheBuildsTheRequestedGrid()
+    {
+        var schema = new SchemaModel();
+        var fields = new List<ModelField>();
+        var entity = new ModelTable("Entity", false, fields);
+        fields.Add(new ModelField(0, false, false, false, false, "Id", entity));
+        schema.Add(entity);
+        var ids = new MemoryStream();
+        using (var columns = new ColumnWriter(ids))
+        {
+            columns.WriteByte(1);
+            columns.WriteVarUInt(2);
+            columns.WriteVarUInt(0);
+            columns.WriteInt64s(new long[] { 9, 5 });
+        }
+        var blobs = new MemoryStream();
+        using (var writer = new BinaryWriter(blobs))
+        {
+            writer.Write(1);
+            writer.Write(77L);
+            writer.Write(2);
+            writer.Write(new byte[] { 6, 6 });
+        }
+        byte[] other = new byte[] { 2 }.Concat(Records((BlockKind.RawData, new byte[] { 1 }))).ToArray();
+        byte[] wanted = TaggedLzma(Records((BlockKind.Features, ids.ToArray()), (BlockKind.Entities, new byte[] { 0xFF }),
+            (BlockKind.RawData, new byte[] { 7, 8, 9 }), (BlockKind.Blobs, blobs.ToArray())));
+        var headers = FullChunkHeaderList.CreateEmpty();
+        headers.Add(11, other.Length, 2);
+        headers.Add(12, wanted.Length, 2);
+        headers.Finish();
+        var headerBytes = new MemoryStream();
+        headerBytes.WriteByte(2);
+        headers.WriteTo(headerBytes);
+        var part = new FullChunkDataPart();
+        part.SetHeaderBytes(headerBytes.ToArray());
+        part.SetDataBytes(other.Concat(wanted).ToArray());
+
+        EntityGrid grid = new TestCache(schema).Build(part, 12);
+        Assert.Equal(new TileKey(12), grid.GridKey.Grid);
+        Assert.Equal(5L, grid.FindEntity(5).Id());
+        Assert.Empty(grid.Components); // entities are read only when the grid key's flag is set
+        Assert.Equal(new byte[] { 7, 8, 9 }, grid.Trailer);
+        Assert.Equal(77L, grid.Blobs[0].Position);
+        Assert.Equal(new byte[] { 6, 6 }, grid.Blobs[0].Payload);
+        Assert.Null(new TestCache(schema).Build(part, 13));
+    }
+
     // Job 5: DEM tiles, format 5 (16-bit normalized between min and max) and 6 (float meters).
     [Fact]
     public void ElevationDecoderReadsNormalizedAndFloatTiles()
