@@ -537,7 +537,7 @@ internal class ModelSerializer
         ushort num = 0;
         foreach (Frame frame in frames)
         {
-            if (mesh.GetTexture().GetBody().ToBytes().SequenceEqual(frame.GetBody().ToBytes()))
+            if (mesh.GetTexture().GetBody().ToArray().SequenceEqual(frame.GetBody().ToArray()))
             {
                 break;
             }
