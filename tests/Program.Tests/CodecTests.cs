@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Numerics;
+using Microsoft.Geospatial;
 using Xunit;
 
 public class CodecTests
@@ -102,19 +103,32 @@ public class CodecTests
         }
     }
 
-    [Fact]
-    public void FrameDecoderGivesTheHeightsOfADcOnlyImage()
+    /// <summary>A heightmap (KMV) tile: format 4, width, height, minimum height, codestream size, codestream.</summary>
+    private static byte[] Tile(int width, int height, int minimum, byte[] stream)
     {
-        // Heights 10 | 10 over -20 | -17; a macroblock DC level is 64 times its height at QP index 1.
-        // The last block is predicted from the left one (its top neighbours agree).
-        short[] heights = DecodeFrame(GrayDcStream(32, 32, 0, false, new[] { 640, 0, -1920, 192 }));
+        var tile = new List<byte> { 4 };
+        foreach (int value in new[] { width, height, minimum, stream.Length })
+        {
+            tile.AddRange(BitConverter.GetBytes(value));
+        }
+        tile.AddRange(stream);
+        return tile.ToArray();
+    }
+
+    [Fact]
+    public void TileReaderGivesTheHeightsOfADcOnlyTile()
+    {
+        // Heights 10 | 10 over -20 | -17 above the minimum; a macroblock DC level is 64 times its height at
+        // QP index 1. The last macroblock is predicted from the left one (its top neighbours agree).
+        byte[] stream = GrayDcStream(32, 32, 0, false, new[] { 640, 0, -1920, 192 });
+        float[] heights = TileReader.ReadTile(TileId.Parse("0231"), Tile(32, 32, 100, stream)).GetSamples();
 
         Assert.Equal(32 * 32, heights.Length);
         for (int y = 0; y < 32; y++)
         {
             for (int x = 0; x < 32; x++)
             {
-                Assert.Equal(y < 16 ? 10 : x < 16 ? -20 : -17, heights[y * 32 + x]);
+                Assert.Equal(y < 16 ? 110 : x < 16 ? 80 : 83, heights[y * 32 + x]);
             }
         }
     }
