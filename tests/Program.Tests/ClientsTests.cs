@@ -64,4 +64,34 @@ public class ClientsTests
             Assert.Equal(tile, response.GetBytes());
         }
     }
+
+    // Job 5 (HTTP layer): the schema archive of archives, a header archive and a chunk message, each read by ModuleFetcher.
+    [Fact]
+    public async Task VectorSchemaHeaderAndChunkAreFetched()
+    {
+        using (var service = new StandIn())
+        {
+            var client = await SignInAsync(service);
+            byte[] module = DecodeTests.TaggedLzma(DecodeTests.Archive(("Schema.ont", EmbeddedDataBlob.GetEmbeddedBytes)));
+            Put(service, "odvs/schema/21", DecodeTests.Archive(("5", module)));
+            Put(service, "odvs/header/21/ds_basemap_headmob/2", new byte[] { 42, 43 });
+            var part = new FullChunkDataPart();
+            part.SetHeaderBytes(new byte[] { 1 });
+            part.SetDataBytes(new byte[] { 2, 3 });
+            var chunk = new ChunkResponse();
+            chunk.SetParts(new ChunkPart[] { part });
+            var message = new MemoryStream();
+            message.WriteByte(1);
+            chunk.WriteTo(new BinaryWriter(message));
+            Put(service, "odvs/chunk/" + (int)DataKind.Standard + "/8/1234", message.ToArray());
+
+            var fetcher = new ModuleFetcher(client);
+            var modules = await fetcher.GetModulesAsync(21);
+            Assert.Equal(new[] { 5 }, modules.Keys);
+            Assert.NotNull(modules[5].FindByName("FullChunkHeaderEntry"));
+            Assert.Equal(new byte[] { 42, 43 }, (await fetcher.FetchPayloadAsync(21, "2", "ds_basemap_headmob")).ReadBytes(3));
+            var bundle = await fetcher.GetBundleAsync(DataKind.Standard, 8, new TileKey(1234));
+            Assert.Equal(new byte[] { 2, 3 }, ((FullChunkDataPart)Assert.Single(Assert.Single(bundle.Chunks()).Parts())).DataBytes());
+        }
+    }
 }

@@ -23,7 +23,7 @@ public class DecodeTests
     }
 
     // Tag byte with bit 7 and the size as a varint (6 bits, 0x40 = more, then 7-bit groups), then the LZMA stream.
-    private static byte[] TaggedLzma(byte[] data)
+    internal static byte[] TaggedLzma(byte[] data)
     {
         var header = new List<byte> { (byte)(0x80 | (data.Length & 63) | (data.Length >= 64 ? 0x40 : 0)) };
         for (int rest = data.Length >> 6; rest > 0; rest >>= 7)
@@ -53,7 +53,7 @@ public class DecodeTests
     }
 
     // int32 count, count x (name, int32 length), then the payloads.
-    private static byte[] Archive(params (string Name, byte[] Data)[] entries)
+    internal static byte[] Archive(params (string Name, byte[] Data)[] entries)
     {
         var stream = new MemoryStream();
         using (var writer = new BinaryWriter(stream))
