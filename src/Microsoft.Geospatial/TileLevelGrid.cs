@@ -10,6 +10,11 @@ internal readonly struct TileLevelGrid
         this.levelOfDetail = levelOfDetail;
     }
 
+    public short GetLevelOfDetail()
+    {
+        return levelOfDetail;
+    }
+
     public IntPoint GetGridSize()
     {
         if (levelOfDetail == 0)

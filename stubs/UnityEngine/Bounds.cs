@@ -12,5 +12,13 @@ namespace UnityEngine
             this.center = center;
             this.size = size;
         }
+
+        public static bool operator ==(Bounds a, Bounds b) => a.Equals(b);
+
+        public static bool operator !=(Bounds a, Bounds b) => !a.Equals(b);
+
+        public override bool Equals(object other) => base.Equals(other);
+
+        public override int GetHashCode() => base.GetHashCode();
     }
 }

@@ -34,7 +34,7 @@ namespace UnityEngine
 
         public bool activeSelf { get; private set; } = true;
 
-        public bool activeInHierarchy => activeSelf;
+        public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public void SetActive(bool value) => activeSelf = value;
 
@@ -112,8 +112,47 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>A copy of the object, its components (field by field; they get Awake and OnEnable) and its children, under parent.</summary>
+        internal GameObject Clone(Transform parent)
+        {
+            var copy = new GameObject(name + "(Clone)") { layer = layer, hideFlags = hideFlags, activeSelf = activeSelf };
+            copy.transform.localPosition = transform.localPosition;
+            copy.transform.localScale = transform.localScale;
+            copy.transform.SetParent(parent, false);
+            foreach (Component component in components)
+            {
+                if (component != transform)
+                {
+                    var clone = (Component)component.Copy();
+                    clone.gameObject = copy;
+                    copy.components.Add(clone);
+                }
+            }
+            foreach (Component component in copy.components.ToArray())
+            {
+                if (component != copy.transform)
+                {
+                    copy.Send(component, "Awake");
+                    if (component is Behaviour behaviour && behaviour.enabled && copy.activeInHierarchy)
+                    {
+                        copy.Send(component, "OnEnable");
+                    }
+                }
+            }
+            foreach (Transform child in transform.children.ToArray())
+            {
+                child.gameObject.Clone(copy.transform);
+            }
+            return copy;
+        }
+
         internal override void OnDestroyed()
         {
+            foreach (Transform child in transform.children.ToArray())
+            {
+                Destroy(child.gameObject);
+            }
+            transform.SetParent(null, false);
             foreach (Component component in components.ToArray())
             {
                 Destroy(component);

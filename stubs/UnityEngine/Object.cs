@@ -24,6 +24,21 @@ namespace UnityEngine
 
         public static void DestroyImmediate(Object obj) => Destroy(obj);
 
+        /// <summary>Copies the GameObject of original (or original itself, a GameObject) under parent; returns the copy of original.</summary>
+        public static T Instantiate<T>(T original, Transform parent) where T : Object
+        {
+            GameObject source = original as GameObject ?? ((Component)(Object)original).gameObject;
+            GameObject copy = source.Clone(parent);
+            if (original is GameObject)
+            {
+                return (T)(Object)copy;
+            }
+            Component[] sourceComponents = source.GetComponents<Component>();
+            return (T)(Object)copy.GetComponents<Component>()[System.Array.IndexOf(sourceComponents, original)];
+        }
+
+        internal Object Copy() => (Object)MemberwiseClone();
+
         /// <summary>The live components of type T on every GameObject.</summary>
         public static T[] FindObjectsOfType<T>() where T : Object
         {

@@ -111,7 +111,7 @@ namespace Microsoft.Maps.Unity
             manager.Clear();
         }
 
-        internal void AddLabels(TileEventHub<TileKey, List<MapFeature>> featuresByTile, GameObject tileContainer)
+        internal void AddLabels(ChunkMap<TileKey, List<MapFeature>> featuresByTile, GameObject tileContainer)
         {
             if (_mapLabelPrefab == null)
             {

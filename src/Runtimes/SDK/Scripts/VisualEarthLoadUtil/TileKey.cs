@@ -29,6 +29,14 @@ internal readonly struct TileKey : IEquatable<TileKey>
         return result;
     }
 
+    /// <summary>
+    /// Whether the cell contains the other one at a deeper level.
+    /// </summary>
+    public bool IsAncestorOf(TileKey other)
+    {
+        return GridIds.IsParentGridId(QuadTileId, other.QuadTileId);
+    }
+
     public bool Equals(TileKey other)
     {
         return QuadTileId == other.QuadTileId;

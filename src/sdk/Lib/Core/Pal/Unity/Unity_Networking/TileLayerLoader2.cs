@@ -259,13 +259,13 @@ internal sealed class TileLayerLoader2 : IDisposable
             GeometryCursor geometry = record.GetGeometry();
             FeatureRecord feature = null;
 
-            if (geometry.Type == GeometryKind.Primitive)
+            if (geometry.Type() == GeometryKind.Point)
             {
-                if (record.EntityGridId == grid.GridKey.Grid.QuadTileId)
+                if (record.EntityGridId() == grid.GridKey.Grid.QuadTileId)
                 {
                     try
                     {
-                        feature = grid.FindEntity(record.EntityId);
+                        feature = grid.FindEntity(record.EntityId());
                     }
                     catch (Exception error)
                     {
@@ -347,7 +347,7 @@ internal sealed class TileLayerLoader2 : IDisposable
                     Dictionary<TileKey, EntityGrid> grids = new Dictionary<TileKey, EntityGrid>();
                     foreach (EntityRecord merge in merges)
                     {
-                        TileKey mergeQuadKey = new TileKey(merge.EntityGridId);
+                        TileKey mergeQuadKey = new TileKey(merge.EntityGridId());
                         EntityGrid mergeGrid;
                         if (grids.ContainsKey(mergeQuadKey))
                         {
@@ -363,7 +363,7 @@ internal sealed class TileLayerLoader2 : IDisposable
                         FeatureRecord featureToMerge = null;
                         try
                         {
-                            featureToMerge = mergeGrid.FindEntity(merge.EntityId);
+                            featureToMerge = mergeGrid.FindEntity(merge.EntityId());
                         }
                         catch (Exception error)
                         {

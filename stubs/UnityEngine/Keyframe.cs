@@ -1,0 +1,16 @@
+// Stands in for Unity's UnityEngine.Keyframe: one point (time, value) of an AnimationCurve.
+namespace UnityEngine
+{
+    public struct Keyframe
+    {
+        public Keyframe(float time, float value)
+        {
+            this.time = time;
+            this.value = value;
+        }
+
+        public float time { get; set; }
+
+        public float value { get; set; }
+    }
+}
