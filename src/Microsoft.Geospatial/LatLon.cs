@@ -102,6 +102,16 @@ namespace Microsoft.Geospatial
             }
         }
 
+        public static bool operator ==(LatLon left, LatLon right)
+        {
+            return left.Equals(right);
+        }
+
+        public static bool operator !=(LatLon left, LatLon right)
+        {
+            return !left.Equals(right);
+        }
+
         public override string ToString()
         {
             return $"{{Lat={this.LatitudeInDegrees}, Lon={this.LongitudeInDegrees}}}";
