@@ -315,4 +315,23 @@ public class SchemaTests
         response.WriteTo(new BinaryWriter(again));
         Assert.Equal(bytes, again.ToArray());
     }
+
+    [Fact]
+    public void PlainEntriesRoundTripThroughTheirTables()
+    {
+        var schema = BinaryExtensions.GetSchema();
+        var chunks = new[] { new ChunkInfo(), new ChunkInfo() };
+        chunks[0].SetChunkId(5);
+        chunks[0].SetDataVersion(2);
+        chunks[1].SetChunkId(-9);
+        var chunkBytes = ChunkInfo.SerializeAll(chunks);
+        Assert.Equal(chunks, ChunkItem.ReadChunks(chunkBytes, 0, chunkBytes.Length, schema).Select(c => new ChunkInfo(c)));
+
+        var grids = new[] { new GridEntry(), new GridEntry() };
+        grids[0].SetGridId(77);
+        grids[1].SetSchemaId(3);
+        grids[1].SetSize(1 << 20);
+        var gridBytes = GridEntry.ToBytes(grids);
+        Assert.Equal(grids, FullChunkHeaderList.FromBytes(gridBytes, 0, gridBytes.Length, schema).Select(g => new GridEntry(g)));
+    }
 }
