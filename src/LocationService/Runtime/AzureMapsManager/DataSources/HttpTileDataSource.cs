@@ -376,7 +376,7 @@ internal class BlockCache : GridChunkCache
             throw new ArgumentNullException(nameof(chunkCache));
         }
 
-        long uniqueIdForData = ((long)chunkIndex << 32) | blockKey.GetIndex();
+        long uniqueIdForData = ((long)chunkIndex << 32) | blockKey.QuadTileId;
 
         try
         {

@@ -283,7 +283,7 @@ internal sealed class EntityLoader : CacheEntry, IEntityCache, IDisposable
         }
 
         // binary search for the record that contains the input position
-        var key = new IndexEntry(position.Ticks, 0, 0);
+        var key = new IndexEntry(position.Ticks(), 0, 0);
 
         int locInEntityLookUpGeom = entLookupGeometryForTile.GetEntries().BinarySearch(key, new EntryComparer());
 
@@ -371,21 +371,21 @@ internal sealed class EntityLoader : CacheEntry, IEntityCache, IDisposable
 
             if (partId != 0)
             {
-                if (this.GetName().Equals(LabelSet.FirstLabel, StringComparison.Ordinal))
+                if (this.GetName().Equals(LabelSet.FirstLabel(), StringComparison.Ordinal))
                 {
                     metadataPartsFromVDBG.Add(partId);
                 }
-                else if (this.GetName().Equals(LabelSet.SecondLabel, StringComparison.Ordinal))
+                else if (this.GetName().Equals(LabelSet.SecondLabel(), StringComparison.Ordinal))
                 {
                     metadataPartsFromMOOD.Add(partId);
                 }
             }
 
-            if (partId == 0 && this.GetName().Equals(LabelSet.FirstLabel, StringComparison.Ordinal) && metadataPartsFromVDBG.Count != 0)
+            if (partId == 0 && this.GetName().Equals(LabelSet.FirstLabel(), StringComparison.Ordinal) && metadataPartsFromVDBG.Count != 0)
             {
                 partId = metadataPartsFromVDBG.Max();
             }
-            else if (partId == 0 && this.GetName().Equals(LabelSet.SecondLabel, StringComparison.Ordinal) && metadataPartsFromMOOD.Count != 0)
+            else if (partId == 0 && this.GetName().Equals(LabelSet.SecondLabel(), StringComparison.Ordinal) && metadataPartsFromMOOD.Count != 0)
             {
                 partId = metadataPartsFromMOOD.Max();
             }
