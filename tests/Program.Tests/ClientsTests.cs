@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
 using Microsoft.Geospatial;
 using Xunit;
@@ -92,6 +94,111 @@ public class ClientsTests
             Assert.Equal(new byte[] { 42, 43 }, (await fetcher.FetchPayloadAsync(21, "2", "ds_basemap_headmob")).ReadBytes(3));
             var bundle = await fetcher.GetBundleAsync(DataKind.Standard, 8, new TileKey(1234));
             Assert.Equal(new byte[] { 2, 3 }, ((FullChunkDataPart)Assert.Single(Assert.Single(bundle.Chunks()).Parts())).DataBytes());
+        }
+    }
+    // A schema file in the layout SchemaModel.LoadSchema reads ("ONTG"): tables of untyped fields, each given as its name
+    // then its field names. The code has no schema writer.
+    private static byte[] Schema(params string[][] tables)
+    {
+        int fields = tables.Sum(t => t.Length - 1);
+        var stream = new MemoryStream();
+        var w = new BinaryWriter(stream);
+        void Bools(bool value, int count)
+        {
+            w.Write(count);
+            for (int i = 0; i < count; i += 8)
+            {
+                w.Write((byte)(value ? 0xFF << Math.Max(0, 8 - (count - i)) : 0));
+            }
+        }
+
+        void Ints(int[] ints)
+        {
+            w.Write(ints.Length);
+            Array.ForEach(ints, w.Write);
+        }
+
+        w.Write(Encoding.ASCII.GetBytes("ONTG"));
+        w.Write((byte)1);
+        w.Write("test");
+        w.Write(tables.Sum(t => t.Length));
+        Array.ForEach(tables.SelectMany(t => t).ToArray(), w.Write);
+        w.Write(0);
+        Bools(false, tables.Length);
+        Bools(false, tables.Length);
+        Bools(false, fields);
+        Bools(true, fields);
+        Bools(false, fields);
+        Bools(false, fields);
+        Bools(false, 0);
+        Ints(tables.Select(t => t.Length - 1).ToArray());
+        Ints(new int[0]);
+        Ints(new int[0]);
+        Ints(new int[fields]);
+        Ints(new int[0]);
+        return stream.ToArray();
+    }
+
+    private static byte[] Written(Action<Stream> write)
+    {
+        var stream = new MemoryStream();
+        write(stream);
+        return stream.ToArray();
+    }
+
+    // Job 5: BlockCache loads the header (FLT) and schemas, EntityLoader locates an entity through the lookup grid of the chunk
+    // that the data index names, fetched and decoded.
+    [Fact]
+    public async Task VectorEntityIsLocatedThroughTheChunkOfItsLookupGrid()
+    {
+        using (var service = new StandIn())
+        {
+            var client = await SignInAsync(service);
+            Put(service, "generation/7/rvfo&ds=ds_basemap.txt", Encoding.ASCII.GetBytes("30"));
+            Put(service, "generation/7/odvs&ods=ods_schema.txt", Encoding.ASCII.GetBytes("31"));
+            var ontology = OntologyItem.CreateEmpty();
+            ontology.BeginRecord();
+            foreach (string role in new[] { "MapDisplay", "ShieldDisplay1", "ShieldDisplay2", "ShieldDisplay3", "ShieldDisplay4", "ShieldDisplay5", "ShieldDisplay6" })
+            {
+                ontology.NameRoles.AddEntry(role, role.Length);
+            }
+
+            ontology.Finish();
+            byte[] ontologySchema = Schema(new[] { "Ontology", "PrimitiveType", "EntityType", "NameRole", "RelationshipType" },
+                new[] { "PrimitiveTypeDefinition", "TypeKeyName", "TypeId", "GeometryType" }, new[] { "EntityTypeDefinition", "TypeKeyName", "TypeId", "ParentTypeId" }, new[] { "NameIdPair", "KeyName", "Id" });
+            Put(service, "odvs/header/30/ds_basemap_headmob/2", DecodeTests.Archive(("ScaleRanges", Encoding.ASCII.GetBytes("1|10|2")),
+                ("CMF.ont", Written(ontology.Serialize)), ("Schema.ont", ontologySchema), ("BucketVersion", Encoding.ASCII.GetBytes("2.5"))));
+            Put(service, "odvs/schema/31", DecodeTests.Archive(("2", DecodeTests.TaggedLzma(DecodeTests.Archive(("Schema.ont", EmbeddedDataBlob.GetEmbeddedBytes))))));
+
+            // The data index of part 8 maps the lookup grid to chunk version 40.
+            const int lookupGrid = 134260768;
+            var chunks = DataIndexEntry.Create();
+            chunks.Add(lookupGrid, 40);
+            var index = new DataIndexResponse { DataIndexFom = new byte[] { 2 }.Concat(Written(chunks.WriteTo)).ToArray() };
+            index.SetDataVersion(8);
+            Put(service, "odvs/index/6/8", new byte[] { 1 }.Concat(Written(s => index.WriteTo(new BinaryWriter(s)))).ToArray());
+
+            // The lookup grid's raw data: part 0 of 1, one row (position key 1000 -> entity grid 4242, ordinal 3).
+            byte[] lookup = Written(s => { var w = new BinaryWriter(s); w.Write((short)0); w.Write((short)1); w.Write(1); w.Write(1000L); w.Write(4242); w.Write(3); });
+            byte[] grid = new byte[] { 2 }.Concat(DecodeTests.Records((BlockKind.RawData, lookup))).ToArray();
+            var headers = FullChunkHeaderList.CreateEmpty();
+            headers.Add(lookupGrid, grid.Length, 2);
+            headers.Finish();
+            var part = new FullChunkDataPart();
+            part.SetHeaderBytes(new byte[] { 2 }.Concat(Written(headers.WriteTo)).ToArray());
+            part.SetDataBytes(grid);
+            var chunk = new ChunkResponse();
+            chunk.SetParts(new ChunkPart[] { part });
+            Put(service, "odvs/chunk/6/40/" + lookupGrid, new byte[] { 1 }.Concat(Written(s => chunk.WriteTo(new BinaryWriter(s)))).ToArray());
+
+            var cache = await BlockCache.CreateAsync(client, new Config { PackageName = "vector", OwnerId = 8 }, DataKind.Standard);
+            var loader = (EntityLoader)cache.TryGetSegment(LabelSet.FirstLabel());
+            var found = await loader.LocateAsync(new Stamp(1000));
+            Assert.Equal((true, new TileKey(4242), 3), (found.Item1, found.Item2, found.Item4));
+
+            // Job 6: a position the lookup table lacks, and a grid the data index lacks.
+            Assert.False((await loader.LocateAsync(new Stamp(999))).Item1);
+            Assert.Null(await loader.FetchEntryAsync(new TileKey(5), Flag.Unset, null, 0));
         }
     }
 }

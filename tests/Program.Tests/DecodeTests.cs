@@ -119,7 +119,7 @@ public class DecodeTests
         public EntityGrid Build(FullChunkDataPart part, int grid) => BuildChunk(FromFullChunk(part, ChunkOptions.Default), 3, new GridKey<Flag>(new TileKey(grid), 0, Flag.Unset), new PerfCounters(), ChunkOptions.Default);
     }
 
-    private static byte[] Records(params (BlockKind Kind, byte[] Payload)[] records)
+    internal static byte[] Records(params (BlockKind Kind, byte[] Payload)[] records)
     {
         var stream = new MemoryStream();
         using (var writer = new BinaryWriter(stream))

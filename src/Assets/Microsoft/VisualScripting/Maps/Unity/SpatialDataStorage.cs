@@ -296,7 +296,7 @@ internal sealed class EntityLoader : CacheEntry, IEntityCache, IDisposable
         ent = new TileKey(record.GetLength());
         entOrdinal = record.GetIndex();
 
-        return new Tuple<bool, TileKey, int, int, int>(false, ent, 0, entOrdinal, metadataStartPart);
+        return new Tuple<bool, TileKey, int, int, int>(true, ent, 0, entOrdinal, metadataStartPart);
     }
 
     /// <summary>Requests all parts of the entity lookup table and stores them in the given map.</summary>
