@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -137,6 +138,33 @@ public class ClientsTests
         Ints(new int[fields]);
         Ints(new int[0]);
         return stream.ToArray();
+    }
+
+    // Job 4: the coverage map says which tiles exist and their elevation range, through its level index, schema and tiles.
+    [Fact]
+    public async Task CoverageMapAnswersWhetherATileExistsAndItsRange()
+    {
+        using (var service = new StandIn())
+        {
+            var client = await SignInAsync(service);
+            Put(service, "generation/7/cm&cm=dem&tf=hrdtm&cmt=dem.txt", Encoding.ASCII.GetBytes("3"));
+            string folder = "coverage/3/dem/dem/hrdtm/";
+            var level = new LevelInfo { LevelOfDetail = 1, Format = "cm", QuadkeyPrefix = "", Top = 1, Bottom = 4 };
+            Put(service, folder + "2", ((MemoryStream)new LevelIndex(new[] { level }).ToStream()).ToArray());
+            Put(service, folder + "3", Schema(new[] { "CoverageMap", "ElevationMaximum", "ElevationMinimum", "TextureResolution" }));
+            var ranges = new Dictionary<TileId, ElevationRange> { [TileId.Parse("0")] = new ElevationRange(0, 900, 1), [TileId.Parse("012")] = new ElevationRange(-5, 80, 2) };
+            Put(service, folder + "00", MapDataSerializer.WriteMapFile(TileId.Parse("0"), 0, 3, ranges));
+
+            using (var coverage = new TileCoverageMap(client, new CoverageMapType("dem", "hrdtm")))
+            {
+                Assert.True(await coverage.ContainsTileAsync(TileId.Parse("012")));
+                Assert.False(await coverage.ContainsTileAsync(TileId.Parse("013")));
+                Assert.Equal(80f, (await coverage.GetTileInfoAsync(TileId.Parse("012"))).Value.ElevationMaximum());
+
+                // Job 6: a tile outside every level of the index has no covering tile and no range.
+                Assert.Null(await coverage.GetTileInfoAsync(TileId.Parse("01230")));
+            }
+        }
     }
 
     private static byte[] Written(Action<Stream> write)
