@@ -112,9 +112,23 @@ namespace UnityEngine
             }
         }
 
+        // Like Unity, every script gets OnDisable, then every script gets OnDestroy; they still find each other meanwhile.
         internal override void OnDestroyed()
         {
-            foreach (Component component in components.ToArray())
+            Component[] all = components.ToArray();
+            foreach (Component component in all)
+            {
+                if (component is Behaviour behaviour && behaviour.enabled && activeInHierarchy)
+                {
+                    Send(component, "OnDisable");
+                }
+            }
+            foreach (Component component in all)
+            {
+                Send(component, "OnDestroy");
+            }
+            components.Clear();
+            foreach (Component component in all)
             {
                 Destroy(component);
             }

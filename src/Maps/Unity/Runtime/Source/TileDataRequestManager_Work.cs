@@ -180,8 +180,8 @@ internal sealed class TileLayerLoader : IDisposable
         if (!this._isDisposed)
         {
             this._imageryClientTask?.Dispose();
-            this._concurrencySemaphore?.Dispose();
             this.Cancel();
+            this._concurrencySemaphore?.Dispose();
             this._cancellationTokenSource?.Dispose();
             this._isDisposed = true;
         }
@@ -603,6 +603,9 @@ internal sealed class TileLayerLoader : IDisposable
             await this.LoadSnapshotAsync(snapshot, this._cancellationTokenSource.Token).ConfigureAwait(false);
         }
         catch (OperationCanceledException)
+        {
+        }
+        catch (ObjectDisposedException)
         {
         }
         catch (ThreadAbortException)

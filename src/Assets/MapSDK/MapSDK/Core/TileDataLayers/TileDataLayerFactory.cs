@@ -276,6 +276,12 @@ internal abstract class TileCache<T0, T1> : TileLayerHandler, IDisposable where 
     }
 
     /// <inheritdoc />
+    public override long byc()
+    {
+        return tileUpdateCache.GetKeys().Length;
+    }
+
+    /// <inheritdoc />
     public override bool ContainsTile(TileId tileId)
     {
         return false;
