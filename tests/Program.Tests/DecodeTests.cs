@@ -23,7 +23,7 @@ public class DecodeTests
     }
 
     // Tag byte with bit 7 and the size as a varint (6 bits, 0x40 = more, then 7-bit groups), then the LZMA stream.
-    private static byte[] TaggedLzma(byte[] data)
+    internal static byte[] TaggedLzma(byte[] data)
     {
         var header = new List<byte> { (byte)(0x80 | (data.Length & 63) | (data.Length >= 64 ? 0x40 : 0)) };
         for (int rest = data.Length >> 6; rest > 0; rest >>= 7)
@@ -53,7 +53,7 @@ public class DecodeTests
     }
 
     // int32 count, count x (name, int32 length), then the payloads.
-    private static byte[] Archive(params (string Name, byte[] Data)[] entries)
+    internal static byte[] Archive(params (string Name, byte[] Data)[] entries)
     {
         var stream = new MemoryStream();
         using (var writer = new BinaryWriter(stream))
@@ -83,23 +83,137 @@ public class DecodeTests
         Assert.Empty(entries["empty"]);
     }
 
-    // Job 5 (the sample blocks of DEM formats 5 and 6; ElevationDecoder.Decode itself waits for the codec part's DecompressByte).
+    // Job 2: the FLT file rebuilt from an archive.
     [Fact]
-    public void BlockDecoderReadsUInt16AndFloatBlocksAtTheirOffsets()
+    public void BinaryDataFileRebuildsFltFromArchive()
     {
-        ushort[] heights = { 0, 1000, 65535, 42 };
+        byte[] schema = { 1, 2, 3 };
+        byte[] ontology = Sample;
+        byte[] archive = Archive(("ScaleRanges", new byte[] { (byte)'1', (byte)'|', (byte)'9' }), ("CMF.ont", ontology),
+            ("Schema.ont", schema), ("BucketVersion", new byte[] { (byte)'2', (byte)'.', (byte)'5' }));
+        using var reader = BinaryDataFile.OpenReader(new BinaryReader(new MemoryStream(archive)), "unified.flt");
+        Assert.Equal("1|9", reader.ReadString());
+        Assert.Equal(3UL, reader.ReadUInt64());
+        Assert.Equal(schema, reader.ReadBytes(3));
+        byte[] deflated = reader.ReadBytes((int)reader.ReadUInt32());
+        var inflated = new MemoryStream();
+        new System.IO.Compression.DeflateStream(new MemoryStream(deflated), System.IO.Compression.CompressionMode.Decompress).CopyTo(inflated);
+        Assert.Equal(ontology, inflated.ToArray());
+        Assert.Equal("2.5", reader.ReadString());
+        Assert.Equal(LabelSet.FirstLabel(), reader.ReadString());
+        Assert.Throws<KeyNotFoundException>(() => BinaryDataFile.OpenReader(new BinaryReader(new MemoryStream(archive)), "other.flt"));
+    }
+
+    private sealed class TestCache : GridChunkCache
+    {
+        public TestCache(SchemaModel schema)
+        {
+            SetSchemas(new Dictionary<int, SchemaModel> { [2] = schema });
+            SetUsePool(true);
+        }
+
+        protected override System.Threading.Tasks.Task PrepareAsync(System.Threading.CancellationToken p0 = default) => throw new NotSupportedException();
+        public override System.Threading.Tasks.Task<ItemKey> FetchChunkAsync(TileKey p0, int p1, System.Threading.CancellationToken p2 = default) => throw new NotSupportedException();
+        public override System.Threading.Tasks.Task<EntityGrid> LoadEntityGridAsync(int p0, TileKey p1, GridKey<Flag> p2, TileKey p3, PerfCounters p4, ChunkMap<long, DataSection> p5) => throw new NotSupportedException();
+
+        public EntityGrid Build(FullChunkDataPart part, int grid) => BuildChunk(FromFullChunk(part, ChunkOptions.Default), 3, new GridKey<Flag>(new TileKey(grid), 0, Flag.Unset), new PerfCounters(), ChunkOptions.Default);
+    }
+
+    private static byte[] Records(params (BlockKind Kind, byte[] Payload)[] records)
+    {
+        var stream = new MemoryStream();
+        using (var writer = new BinaryWriter(stream))
+        {
+            writer.Write(records.Length);
+            foreach (var record in records)
+            {
+                writer.Write((int)record.Kind);
+                writer.Write(record.Payload.Length);
+                writer.Write(record.Payload);
+            }
+        }
+        return stream.ToArray();
+    }
+
+    // Job 3: an entity grid built from a cached section of two grid chunks.
+    [Fact]
+    public void GridChunkCacheBuildsTheRequestedGrid()
+    {
+        var schema = new SchemaModel();
+        var fields = new List<ModelField>();
+        var entity = new ModelTable("Entity", false, fields);
+        fields.Add(new ModelField(0, false, false, false, false, "Id", entity));
+        schema.Add(entity);
+        var ids = new MemoryStream();
+        using (var columns = new ColumnWriter(ids))
+        {
+            columns.WriteByte(1);
+            columns.WriteVarUInt(2);
+            columns.WriteVarUInt(0);
+            columns.WriteInt64s(new long[] { 9, 5 });
+        }
+        var blobs = new MemoryStream();
+        using (var writer = new BinaryWriter(blobs))
+        {
+            writer.Write(1);
+            writer.Write(77L);
+            writer.Write(2);
+            writer.Write(new byte[] { 6, 6 });
+        }
+        byte[] other = new byte[] { 2 }.Concat(Records((BlockKind.RawData, new byte[] { 1 }))).ToArray();
+        byte[] wanted = TaggedLzma(Records((BlockKind.Features, ids.ToArray()), (BlockKind.Entities, new byte[] { 0xFF }),
+            (BlockKind.RawData, new byte[] { 7, 8, 9 }), (BlockKind.Blobs, blobs.ToArray())));
+        var headers = FullChunkHeaderList.CreateEmpty();
+        headers.Add(11, other.Length, 2);
+        headers.Add(12, wanted.Length, 2);
+        headers.Finish();
+        var headerBytes = new MemoryStream();
+        headerBytes.WriteByte(2);
+        headers.WriteTo(headerBytes);
+        var part = new FullChunkDataPart();
+        part.SetHeaderBytes(headerBytes.ToArray());
+        part.SetDataBytes(other.Concat(wanted).ToArray());
+
+        EntityGrid grid = new TestCache(schema).Build(part, 12);
+        Assert.Equal(new TileKey(12), grid.GridKey.Grid);
+        Assert.Equal(5L, grid.FindEntity(5).Id());
+        Assert.Empty(grid.Components); // entities are read only when the grid key's flag is set
+        Assert.Equal(new byte[] { 7, 8, 9 }, grid.Trailer);
+        Assert.Equal(77L, grid.Blobs[0].Position);
+        Assert.Equal(new byte[] { 6, 6 }, grid.Blobs[0].Payload);
+        Assert.Null(new TestCache(schema).Build(part, 13));
+    }
+
+    // Job 5: DEM tiles, format 5 (16-bit normalized between min and max) and 6 (float meters).
+    [Fact]
+    public void ElevationDecoderReadsNormalizedAndFloatTiles()
+    {
+        ushort[] heights = { 0, 65535, 32768, 13107 };
         byte[] raw = new byte[8];
         Buffer.BlockCopy(heights, 0, raw, 0, 8);
         byte[] format5 = new byte[20].Concat(new byte[] { 2, 0, 2, 0 }).Concat(TaggedLzma(raw)).ToArray();
         format5[0] = 5;
-        Assert.Equal(heights, new BlockDecoder(ChunkOptions.Default).DecompressUInt16(format5, out int w, out int h, 20));
-        Assert.Equal((2, 2), (w, h));
+        BitConverter.GetBytes(-100f).CopyTo(format5, 4);
+        BitConverter.GetBytes(1210f).CopyTo(format5, 8);
+        format5[12] = 2;
+        format5[14] = 2;
+        TileGrid normalized = ElevationDecoder.Decode(Tile(12), format5);
+        Assert.IsType<NormalizedElevationTile>(normalized);
+        Assert.Equal(new[] { -100f, 1210f, 555.01f, 162f }, normalized.GetSamples().Select(v => (float)Math.Round(v, 2)));
+        Assert.Equal(1210f, normalized.GetValue(0, 1));
+
         float[] meters = { -3.5f, 0f, 8848f, 1.25f };
         byte[] block = new byte[16];
         Buffer.BlockCopy(meters, 0, block, 0, 16);
         byte[] format6 = new byte[12].Concat(new byte[] { 2, 0, 2, 0 }).Concat(TaggedZstd(block)).ToArray();
         format6[0] = 6;
-        Assert.Equal(meters, new BlockDecoder(ChunkOptions.Default).DecompressFloat(format6, out w, out h, 12));
+        format6[4] = 2;
+        format6[6] = 2;
+        TileGrid floats = ElevationDecoder.Decode(Tile(12), format6);
+        Assert.Equal(meters, floats.GetSamples());
+        Assert.False(floats.TryGetValue(out _));
+        format6[4] = 3;
+        Assert.Throws<InvalidDataException>(() => ElevationDecoder.Decode(Tile(12), format6));
     }
 
     // Job 6: the public factories and the grids' normalized range output.
@@ -144,6 +258,21 @@ public class DecodeTests
         Assert.True(west.GetAlpha() > 0);
         Assert.Equal(0, east.GetRed());
         Assert.True(east.GetAlpha() > 0);
+    }
+
+    // The mip chain of 4x4 blocks (BC1) the Basis transcoder sizes and turns upside down.
+    [Fact]
+    public unsafe void MipChainSizesAndFlipsEachLevel()
+    {
+        MipChain.CalculateMipLayout(8, 8, out int bytes, out int mips);
+        Assert.Equal((56, 4), (bytes, mips));
+        byte[] chain = Enumerable.Range(0, 56).Select(i => (byte)i).ToArray();
+        fixed (byte* data = chain)
+        {
+            MipChain.ProcessTexture((IntPtr)data, chain.Length, 8, 8);
+        }
+        Assert.Equal(new byte[] { 16, 17, 18, 19, 23, 22, 21, 20 }, chain.Take(8));
+        Assert.Equal(new byte[] { 32, 33, 34, 35, 39, 38, 37, 36, 40, 41, 42, 43, 45, 44, 46, 47, 48, 49, 50, 51, 52, 53, 54, 55 }, chain.Skip(32));
     }
 
     // Job 8: the cache drops the least recently used item when over size, and tells the handler.

@@ -31,6 +31,19 @@ public class GeoTests
         Assert.Equal(tile, read);
     }
 
+    [Fact]
+    public void InvalidTileIdsAndLevelsAreRejected()
+    {
+        Assert.Equal(TileId.Null, TileId.Parse("Null"));
+        Assert.Equal("Null", TileId.Null.ToKey());
+        Assert.Throws<ArgumentOutOfRangeException>(() => new TileId(2));
+        Assert.Throws<ArgumentOutOfRangeException>(() => TileId.Parse("0123012301230123012301230"));
+        Assert.False(TileId.Parse(new string('3', 23)).TryGetChildren(out _));
+        Assert.Throws<ArgumentOutOfRangeException>(() => TileId.Parse("01").GetParentAtLevelOfDetail(new TileLevelOfDetail(3)));
+        Assert.Throws<ArgumentOutOfRangeException>(() => GridIds.ToGridId(2, 0, 2));
+        Assert.False(GridIds.TryParseGridKey("2", out _));
+    }
+
     // 2. Tile <-> lat/lon, Mercator, pixels, bounds and borders
     [Fact]
     public void TilePositionsBoundsAndBordersAgreeWithTheLocation()
@@ -85,6 +98,13 @@ public class GeoTests
         Assert.Equal(new GeoBoundingBox(new LatLon(-3, 2), new LatLon(1, 4)), geo);
         Assert.True(geo.Intersects(new GeoBoundingBox(new LatLon(0, 3), new LatLon(5, 5))));
         Assert.Equal(geo.BottomLeft.LongitudeInDegrees, geo.ToMercatorBoundingBox().ToGeoBoundingBox().BottomLeft.LongitudeInDegrees, 9);
+
+        var wide = new MercatorBoundingBox(new MercatorCoordinate(-0.6, -0.1), new MercatorCoordinate(0.6, 0.1)).ToGeoBoundingBox();
+        Assert.Equal(-180, wide.BottomLeft.LongitudeInDegrees);
+        Assert.Equal(180, wide.TopRight.LongitudeInDegrees);
+        var padded = new MercatorBoundingBox(new MercatorCoordinate(0.4, -0.1), new MercatorCoordinate(0.6, 0.1)).ToGeoBoundingBox();
+        Assert.True(padded.Intersects(new LatLon(0, -170)));
+        Assert.False(padded.Intersects(new LatLon(0, 0)));
 
         var lla = new LatLonAltBoundingBoxBuilder(new[] { new LatLonAlt(0, 0, 0), new LatLonAlt(10, 10, 100) }).ToBoundingBox();
         Assert.True(lla.Contains(new LatLonAlt(5, 5, 50)));
@@ -269,5 +289,55 @@ public class GeoTreeTests
         var leaf = new TileId(new LatLon(1, 1), new TileLevelOfDetail(23));
         deepest.AddTile(leaf, default);
         Assert.Equal(leaf.GetParentAtLevelOfDetail(new TileLevelOfDetail(20)), deepest.TilesAtLevel(new TileLevelOfDetail(20)).Single().Key);
+    }
+}
+
+public class GeoCoverageMapTests
+{
+    private static SchemaModel CoverageSchema()
+    {
+        ModelField Field(int size, string label) => new ModelField(size, false, false, true, false, label, null);
+        return new SchemaModel { new ModelTable("CoverageMap", true, new List<ModelField> { Field(4, "ElevationMaximum"), Field(4, "ElevationMinimum"), Field(1, "TextureResolution") }) };
+    }
+
+    // 9. Coverage-map file: TileLayerIndex -> MapDataSerializer (TileQuadTreeWriter) -> TileMapReader
+    [Fact]
+    public void CoverageMapFileRoundTripsTilesAndElevationRanges()
+    {
+        var index = new TileLayerIndex(new[] { new TileLevelRange(new TileLevelOfDetail(0), new TileLevelOfDetail(0), new TileLevelOfDetail(4)) });
+        var expected = new Dictionary<string, ElevationRange>
+        {
+            ["0"] = new ElevationRange(-10, 4000, 1),
+            ["0123"] = new ElevationRange(-5.5f, 10.25f, 2),
+            ["013"] = new ElevationRange(0, 100, 3),
+            ["3"] = new ElevationRange(1, 2, 4),
+        };
+        foreach (var pair in expected)
+        {
+            index.AddTile(TileId.Parse(pair.Key), pair.Value);
+        }
+
+        var group = index.TilesAtLevel(new TileLevelOfDetail(0)).Single();
+        var bytes = MapDataSerializer.WriteMapFile(group.Key, 0, 4, group.Value);
+        var reader = MapDataSerializer.Deserialize(bytes, CoverageSchema());
+
+        Assert.Equal(new TileId(1), reader.Header().Tile());
+        Assert.True(reader.HasMetadata(TileId.Parse("013")));
+        Assert.False(reader.HasMetadata(TileId.Parse("01")));
+        Assert.Null(reader.GetMetadata(TileId.Parse("2")));
+        Assert.Equal(10.25f, reader.GetMetadata(TileId.Parse("0123")).Value.ElevationMaximum());
+        var entries = reader.Entries().ToList();
+        Assert.Equal(expected.Keys.OrderBy(k => k), entries.Select(e => e.Key.ToKey()));
+        foreach (var entry in entries)
+        {
+            var range = expected[entry.Key.ToKey()];
+            Assert.Equal(range.ElevationMinimum(), entry.Value.ElevationMinimum());
+            Assert.Equal(range.ElevationMaximum(), entry.Value.ElevationMaximum());
+            Assert.Equal(range.TextureResolution(), entry.Value.TextureResolution());
+        }
+
+        Assert.Equal(bytes, MapDataSerializer.Serialize(reader));
+        bytes[0] ^= 1;
+        Assert.Throws<InvalidDataException>(() => MapDataSerializer.Deserialize(bytes, CoverageSchema()));
     }
 }
