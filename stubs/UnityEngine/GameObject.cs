@@ -146,6 +146,7 @@ namespace UnityEngine
             return copy;
         }
 
+        // Like Unity, every script gets OnDisable, then every script gets OnDestroy; they still find each other meanwhile.
         internal override void OnDestroyed()
         {
             foreach (Transform child in transform.children.ToArray())
@@ -153,7 +154,20 @@ namespace UnityEngine
                 Destroy(child.gameObject);
             }
             transform.SetParent(null, false);
-            foreach (Component component in components.ToArray())
+            Component[] all = components.ToArray();
+            foreach (Component component in all)
+            {
+                if (component is Behaviour behaviour && behaviour.enabled && activeInHierarchy)
+                {
+                    Send(component, "OnDisable");
+                }
+            }
+            foreach (Component component in all)
+            {
+                Send(component, "OnDestroy");
+            }
+            components.Clear();
+            foreach (Component component in all)
             {
                 Destroy(component);
             }
