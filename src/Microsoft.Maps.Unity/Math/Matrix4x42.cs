@@ -25,6 +25,23 @@ public struct Matrix4x42 : IEquatable<Matrix4x42>
         M41 = m41; M42 = m42; M43 = m43; M44 = m44;
     }
 
+    /// <summary>The element at a row and column (0..3), the fields being laid out row by row.</summary>
+    public unsafe double GetElement(int row, int column)
+    {
+        fixed (double* m = &M11)
+        {
+            return m[row * 4 + column];
+        }
+    }
+
+    public unsafe void SetElement(int row, int column, double value)
+    {
+        fixed (double* m = &M11)
+        {
+            m[row * 4 + column] = value;
+        }
+    }
+
     public static Matrix4x42 CreateTranslation(Vector3D position)
     {
         return new Matrix4x42(1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, position.X, position.Y, position.Z, 1);

@@ -386,7 +386,7 @@ internal class TileImageryClient : IDisposable
         {
             Frame frame = scene.GetTextures()[0];
 
-            if (frame.GetFrameKind() == FrameKind.Basis)
+            if (frame.GetFrameKind() == Frame.FrameKind.Basis)
             {
                 int basisWidth;
                 int basisHeight;
