@@ -123,9 +123,9 @@ internal class ModelSerializer
             flags |= AddMeshBuffers(mesh2, ref buffers, ref record);
             SectionRecord nextRecord = new SectionRecord();
             nextRecord.SetItemIndex(num2 + 1);
-            nextRecord.SetIndexBase((record.GetIndexCount() == 0) ? 0 : (record.GetIndexCount() + 1));
-            nextRecord.SetPolyBase((record.GetPolyCount() == 0) ? 0 : (record.GetPolyCount() + 1));
-            nextRecord.SetFaceBase((record.GetFaceCount() == 0) ? 0 : (record.GetFaceCount() + 1));
+            nextRecord.SetIndexBase(record.GetIndexCount() + 1);
+            nextRecord.SetPolyBase(record.GetPolyCount() + 1);
+            nextRecord.SetFaceBase(record.GetFaceCount() + 1);
             nextRecord.SetVertexBase(record.GetVertexCount() + 1);
             list.Add(record);
             record = nextRecord;
