@@ -151,4 +151,52 @@ public class CodecTests
 
         Assert.Throws<ArgumentOutOfRangeException>(() => DecodeFrame(stream));
     }
+
+    [Fact]
+    public void DemFormat4DecodesTheSameCodestream()
+    {
+        byte[] stream = GrayDcStream(16, 16, 0, false, new[] { 64 * 12 });
+
+        TileGrid tile = ElevationDecoder.Decode(TileId.Parse("0231"), Tile(16, 16, -5, stream));
+
+        Assert.All(tile.GetSamples(), h => Assert.Equal(7, h));
+        Assert.Throws<System.IO.InvalidDataException>(() => ElevationDecoder.Decode(TileId.Parse("0231"), Tile(16, 32, -5, stream)));
+    }
+
+    /// <summary>A .basis file of one slice: the 77-byte header, the slice description right after it, 4 data bytes.</summary>
+    private static byte[] BasisFile(int width, int height)
+    {
+        var file = new byte[104];
+        file[0] = (byte)'s';
+        file[1] = (byte)'B';
+        file[2] = 0x13;
+        file[4] = 77;
+        BitConverter.GetBytes(104 - 77).CopyTo(file, 8);
+        file[14] = 1;
+        file[65] = 77;
+        BitConverter.GetBytes((ushort)width).CopyTo(file, 82);
+        BitConverter.GetBytes((ushort)height).CopyTo(file, 84);
+        file[90] = 100;
+        file[94] = 4;
+        return file;
+    }
+
+    [Fact]
+    public void BasisHeaderGivesTheImageSize()
+    {
+        BasisTranscoder.ReadHeader(BasisFile(640, 480), out int width, out int height);
+
+        Assert.Equal((640, 480), (width, height));
+        Assert.Throws<ArgumentException>(() => BasisTranscoder.ReadHeader(new byte[85], out width, out height));
+    }
+
+    [Fact]
+    public void TranscodeEndsInTheTranscodersErrorMessage()
+    {
+        // The native stand-in checks the file and answers that it cannot transcode the level.
+        var transcoder = new BasisTranscoder(BasisFormat.Bc1);
+
+        var error = Assert.Throws<InvalidOperationException>(() => transcoder.Transcode(BasisFile(64, 64), true, out int mips));
+        Assert.Equal(TranscodeErrorMessages.GetErrorMessage(TranscodeResult.BASIS_TRANSCODE_MAIN_TRANSCODE_LABEL), error.Message);
+    }
 }
