@@ -1,5 +1,5 @@
 /// <summary>
-/// Options of a <see cref="DecodeStream"/>.
+/// Options of a <see cref="DecodeStream"/>: the load option of the decoder, which the managed Zstandard decoder does not need.
 /// </summary>
 internal sealed class DecoderOptions
 {
@@ -8,10 +8,5 @@ internal sealed class DecoderOptions
     public DecoderOptions(ChunkOptions options)
     {
         this.options = options;
-    }
-
-    public ChunkOptions GetOptions()
-    {
-        return options;
     }
 }
