@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Geospatial;
 
 /// <summary>
@@ -50,12 +51,8 @@ internal sealed class MapFeature
             {
                 continue;
             }
-            string value = null;
-            foreach (NameValueEntry name in entry.Value())
-            {
-                value = value ?? name.EntityName();
-            }
-            if (entry.Culture().Contains(lcid))
+            string value = entry.Value().Select(name => name.EntityName()).FirstOrDefault(name => name != null);
+            if (entry.Culture().Any(culture => culture == lcid))
             {
                 return value;
             }
