@@ -313,6 +313,7 @@ internal sealed class TileLayerLoader2 : IDisposable
                                     ChunkOptions chunkOptions = Application.platform == RuntimePlatform.IPhonePlayer ? ChunkOptions.Compact : ChunkOptions.Default;
                                     Config storageOptions = new Config();
                                     storageOptions.SetConcurrencyLevel(3);
+                                    storageOptions.UseDataIndex = true;
                                     DataKind dataKind = DataKind.Standard;
                                     if (isMobilePlatform)
                                     {
