@@ -129,23 +129,29 @@ public class ConfigTests
     }
 
     [Fact]
-    public async Task RefusedKeyLogsInvalidAndMissingKeyLogsMissing()
+    public async Task SessionInitializerSignsInOrReportsTheKey()
     {
         var logs = new List<string>();
         UnityEngine.Application.LogCallback log = (message, trace, type) => { lock (logs) logs.Add(type + ": " + message); };
         UnityEngine.Application.logMessageReceived += log;
         using (var service = new StandIn())
         {
+            Microsoft.Maps.Unity.MapSession.ServiceAddress = service.Host.BaseAddress;
             try
             {
-                var refused = Validator("made-up-key");
-                await Assert.ThrowsAsync<UnauthorizedAccessException>(() => SignInAsync(service, "made-up-key", service.Configuration()));
-                refused.ValidateKey();
-                refused.ValidateKey();
-                Validator(" ").ValidateKey();
+                var accepted = new SessionInitializer(service.Key, Validator(service.Key), "us");
+                Assert.NotNull(await accepted.WaitForClientAsync());
+                Assert.Equal("US", await accepted.GetSessionKeyAsync());
+
+                var refusedValidator = Validator("made-up-key");
+                Assert.Null(await new SessionInitializer("made-up-key", refusedValidator, "us").WaitForClientAsync());
+                refusedValidator.ValidateKey();
+
+                Assert.Null(await new SessionInitializer(" ", Validator(" "), "us").WaitForClientAsync());
             }
             finally
             {
+                Microsoft.Maps.Unity.MapSession.ServiceAddress = null;
                 UnityEngine.Application.logMessageReceived -= log;
             }
         }
