@@ -1,13 +1,185 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Example;
 using Microsoft.Geospatial;
 using Microsoft.Maps.Unity;
 using UnityEngine;
 using Xunit;
 
-/// <summary> The map renderer, its tile layers and render helpers. </summary>
+/// <summary> Scenes share MapSession.ServiceAddress and the log: these tests run alone, after the parallel ones. </summary>
+[CollectionDefinition("MapSession", DisableParallelization = true)]
+public class MapSessionCollection
+{
+}
+
+/// <summary> The map renderer and its tile layers in a scene run frame by frame against the example's stand-in service, and the render helpers. </summary>
 [Collection("MapSession")]
 public class RendererTests
 {
+    private static readonly LatLon Seattle = new LatLon(47.6, -122.3);
+    private const string InvalidKey = "The MapSession's developer key is invalid. Provide a valid key in the MapSession inspector.";
+
+    /// <summary> Sends Update until, after a frame, the condition holds (at most 10 s). </summary>
+    private static void RunUntil(GameObject map, Func<bool> done)
+    {
+        DateTime end = DateTime.UtcNow.AddSeconds(10);
+        do
+        {
+            map.SendMessage("Update");
+            Thread.Sleep(10);
+        }
+        while (!done() && DateTime.UtcNow < end);
+    }
+
+    private static bool AllTexturesLoaded(MapRendererBase renderer)
+    {
+        var targets = new List<TextureTileTarget>();
+        return renderer.VisibleTileIds.Count > 0 && renderer.VisibleTileIds.All(tileId =>
+        {
+            renderer.TileLayerLoader.UpdateTexture(tileId, null, targets);
+            return targets.Count > 0 && targets.All(t => t.SourceTileId == tileId);
+        });
+    }
+
+    private static bool AllElevationLoaded(MapRendererBase renderer)
+    {
+        var loaded = renderer.TileLayerLoader.GetTileInfos(renderer.MercatorBoundingBox).Select(e => e.bnn()).ToList();
+        return renderer.VisibleTileIds.Count > 0 && renderer.VisibleTileIds.All(loaded.Contains);
+    }
+
+    private static GameObject CustomMap(string key, out MapRendererBase renderer)
+    {
+        var map = new GameObject("Map");
+        map.AddComponent<MapSession>().DeveloperKey = key;
+        renderer = map.AddComponent<MapRendererBase>();
+        renderer.Center = Seattle;
+        renderer.ZoomLevel = 11f;
+        map.AddComponent<CheckerTextureTileLayer>();
+        map.AddComponent<RampElevationTileLayer>();
+        map.SendMessage("Start");
+        return map;
+    }
+
+    // Job 1: the default layer's imagery of the view comes from the stand-in and is applied beside the custom layers; the
+    // loader answers for the tiles.
+    [Fact]
+    public void DefaultImageryLoadsFromTheServiceBesideTheCustomLayers()
+    {
+        using (var service = new StandInService())
+        {
+            var map = Scene.Build(service.Key, Seattle, 11f);
+            var renderer = map.GetComponent<MapRendererBase>();
+            var targets = new List<TextureTileTarget>();
+            RunUntil(map, () => AllElevationLoaded(renderer) && renderer.VisibleTileIds.All(tileId =>
+            {
+                renderer.TileLayerLoader.UpdateTexture(tileId, null, targets);
+                return targets.Count == 2;
+            }));
+
+            renderer.TileLayerLoader.UpdateTexture(renderer.VisibleTileIds[0], null, targets);
+            Assert.Equal(StandInService.Png, targets[0].Texture.GetRawTextureData());
+            Assert.Equal(TextureFormat.RGBA32, targets[1].Texture.format);
+            Assert.True(renderer.TileLayerLoader.TryGetTileInfo(renderer.VisibleTileIds[0], out TextureTileEntry elevation));
+            Assert.Equal(renderer.VisibleTileIds[0], elevation.bnn());
+            Assert.InRange(renderer.TileLayerLoader.CachedTileCount(), renderer.VisibleTileIds.Count, 40);
+            Assert.False(renderer.TileLayerLoader.TryGetTileEntry(renderer.VisibleTileIds[0], out _, out _));
+            UnityEngine.Object.Destroy(map);
+        }
+    }
+
+    // Job 2: custom layers register with the renderer when Unity wakes them, their tiles load, and a destroyed layer unregisters.
+    [Fact]
+    public void CustomLayersRegisterLoadAndUnregister()
+    {
+        using (var service = new StandInService())
+        {
+            var map = CustomMap(service.Key, out MapRendererBase renderer);
+            var checker = map.GetComponent<CheckerTextureTileLayer>();
+            Assert.True(renderer.TextureTileLayers.Contains(checker));
+            Assert.True(renderer.ElevationTileLayers.Contains(map.GetComponent<RampElevationTileLayer>()));
+
+            RunUntil(map, () => AllTexturesLoaded(renderer) && AllElevationLoaded(renderer));
+            Assert.Equal(9, renderer.VisibleTileIds.Count);
+            Assert.True(AllTexturesLoaded(renderer));
+            TextureTileEntry entry = renderer.TileLayerLoader.GetTileInfos(renderer.MercatorBoundingBox).Last();
+            Assert.InRange(entry.MinHeight(), 630f, 650f);
+            Assert.Equal(RampElevationTileLayer.Size, entry.Texture().width);
+
+            UnityEngine.Object.Destroy(checker);
+            Assert.False(renderer.TextureTileLayers.Contains(checker));
+            var targets = new List<TextureTileTarget>();
+            RunUntil(map, () =>
+            {
+                renderer.TileLayerLoader.UpdateTexture(renderer.VisibleTileIds[0], null, targets);
+                return targets.Count == 0;
+            });
+            Assert.Empty(targets);
+            UnityEngine.Object.Destroy(map);
+        }
+    }
+
+    // Job 3: moving the view loads the new view's tiles, drops old ones from a cache over budget, and raises MapPropertiesChanged.
+    [Fact]
+    public void MovingTheViewLoadsNewTilesAndEvictsOld()
+    {
+        using (var service = new StandInService())
+        {
+            var map = CustomMap(service.Key, out MapRendererBase renderer);
+            int raised = 0;
+            renderer.MapPropertiesChanged += (sender, e) => raised++;
+
+            // The handlers' caches take the budget when the first frame creates them: room for 40 elevation tiles, fewer than both views ask for.
+            CacheManager.ConfigureQueryCacheSize(40 * 17 * 17 * 4);
+            map.SendMessage("Update");
+            CacheManager.ConfigureQueryCacheSize(ChunkMap<object, object>.DefaultMaxSize);
+
+            RunUntil(map, () => AllElevationLoaded(renderer));
+            Assert.Equal(1, raised);
+            List<TileId> before = renderer.VisibleTileIds.ToList();
+
+            // The two views and the level 1-2 tiles kept for fallback make 46 elevation tiles: the cache ends full.
+            renderer.Center = new LatLon(-33.9, 18.4);
+            RunUntil(map, () => AllTexturesLoaded(renderer) && AllElevationLoaded(renderer) && renderer.TileLayerLoader.CachedTileCount() == 40);
+            Assert.Equal(2, raised);
+            Assert.Empty(before.Intersect(renderer.VisibleTileIds));
+            Assert.True(AllElevationLoaded(renderer));
+            Assert.Equal(40, renderer.TileLayerLoader.CachedTileCount());
+            UnityEngine.Object.Destroy(map);
+        }
+    }
+
+    // Job 4: a key the service refuses: the invalid-key error is logged, the default layers load nothing, the custom ones load.
+    [Fact]
+    public void RefusedKeyLogsTheErrorAndOnlyCustomLayersLoad()
+    {
+        var errors = new List<string>();
+        Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error) { lock (errors) { errors.Add(text); } } };
+        Application.logMessageReceived += log;
+        try
+        {
+            using (var service = new StandInService())
+            {
+                var map = Scene.Build("made-up-" + service.Key, Seattle, 11f);
+                var renderer = map.GetComponent<MapRendererBase>();
+                RunUntil(map, () => AllTexturesLoaded(renderer) && AllElevationLoaded(renderer) && errors.Contains(InvalidKey));
+                Assert.Contains(InvalidKey, errors);
+
+                var targets = new List<TextureTileTarget>();
+                renderer.TileLayerLoader.UpdateTexture(renderer.VisibleTileIds[0], null, targets);
+                Assert.Equal(TextureFormat.RGBA32, Assert.Single(targets).Texture.format);
+                Assert.All(renderer.TileLayerLoader.GetTileInfos(renderer.MercatorBoundingBox), e => Assert.Equal(RampElevationTileLayer.Size, e.Texture().width));
+                Assert.False(renderer.TileLayerLoader.TryGetTileEntryOnly(renderer.VisibleTileIds[0], out _));
+                UnityEngine.Object.Destroy(map);
+            }
+        }
+        finally
+        {
+            Application.logMessageReceived -= log;
+        }
+    }
+
     private sealed class FixedCache : MapDataCacheBase
     {
         protected override long ComputeCacheSizeInBytes() => 300L * 1024 * 1024;
@@ -39,46 +211,52 @@ public class RendererTests
         }
     }
 
-    // Job 6: the render helpers: a child tile drawn from its parent's texture through the UV transform, a mesh built with
-    // texture data, an image texture, and the clipping box set on a material.
+    // Job 6: the render helpers on a loaded tile: its texture drawn on a child through the UV transform, a mesh built with
+    // its texture data, an image texture, and the clipping box set on a material.
     [Fact]
     public void RenderHelpersBuildMeshTextureAndClipping()
     {
-        TileId parent = TileId.Parse("0212300213");
-        TileId child = parent.GetChild(TileQuadrant.Southeast);
-        Assert.True(child.TryGetUvTransform(parent, out float scale, out Vector2 origin));
-        Assert.Equal(0.5f, scale);
-        Assert.Equal(0.5f, origin.x);
+        using (var service = new StandInService())
+        {
+            var map = CustomMap(service.Key, out MapRendererBase renderer);
+            RunUntil(map, () => AllTexturesLoaded(renderer));
+            TileId loaded = renderer.VisibleTileIds[0];
+            TileId child = loaded.GetChild(TileQuadrant.Southeast);
+            var targets = new List<TextureTileTarget>();
+            renderer.TileLayerLoader.UpdateTexture(child, null, targets);
+            Assert.Equal(loaded, targets[0].SourceTileId);
+            Assert.True(child.TryGetUvTransform(targets[0].SourceTileId, out float scale, out Vector2 origin));
+            Assert.Equal(0.5f, scale);
+            Assert.Equal(0.5f, origin.x);
 
-        var pixels = new byte[8 * 8 * 4];
-        pixels[5] = 7;
-        var geometry = new TileGeometry(
-            new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 0, 1), new Vector3(0, 0, 1) },
-            new List<Vector3> { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 1, 0), new Vector3(0, 1, 0) },
-            new List<int> { 0, 2, 1, 0, 3, 2 }, 0);
-        TileMeshBuilder.BuildMesh(child, geometry, new TileTextureData(TextureFormat.RGBA32, pixels, 8, 8, 1), true, false, 2, HideFlags.HideAndDontSave,
-            out Mesh mesh, out MeshCounts counts, out Texture2D texture, out long imageSize);
-        Assert.Equal(4, counts.VertexCount);
-        Assert.Equal(6, mesh.triangles.Length);
-        Assert.Equal(1f, mesh.normals[0].y, 3);
-        Assert.Equal(new Vector3(1, 0, 1).ToString(), mesh.bounds.size.ToString());
-        Assert.Equal(pixels, texture.GetRawTextureData());
-        Assert.Equal(pixels.Length, imageSize);
+            byte[] pixels = targets[0].Texture.GetRawTextureData();
+            var geometry = new TileGeometry(
+                new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 0, 1), new Vector3(0, 0, 1) },
+                new List<Vector3> { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 1, 0), new Vector3(0, 1, 0) },
+                new List<int> { 0, 2, 1, 0, 3, 2 }, 0);
+            TileMeshBuilder.BuildMesh(child, geometry, new TileTextureData(TextureFormat.RGBA32, pixels, 8, 8, 1), true, false, 2, HideFlags.HideAndDontSave,
+                out Mesh mesh, out MeshCounts counts, out Texture2D texture, out long imageSize);
+            Assert.Equal(4, counts.VertexCount);
+            Assert.Equal(6, mesh.triangles.Length);
+            Assert.Equal(1f, mesh.normals[0].y, 3);
+            Assert.Equal(new Vector3(1, 0, 1).ToString(), mesh.bounds.size.ToString());
+            Assert.Equal(pixels, texture.GetRawTextureData());
+            Assert.Equal(pixels.Length, imageSize);
 
-        byte[] png = { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R', 0, 0, 0, 2, 0, 0, 0, 3, 8, 6, 0, 0, 0 };
-        Texture2D image = TileTextureFactory.CreateTextureFromImage(child, new RawTileData { Bytes = png }, true, false, true, HideFlags.None);
-        Assert.Equal(2, image.width);
-        Assert.Equal(3, image.height);
-        Assert.Equal(FilterMode.Trilinear, image.filterMode);
+            byte[] png = { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R', 0, 0, 0, 2, 0, 0, 0, 3, 8, 6, 0, 0, 0 };
+            Texture2D image = TileTextureFactory.CreateTextureFromImage(child, new RawTileData { Bytes = png }, true, false, true, HideFlags.None);
+            Assert.Equal(2, image.width);
+            Assert.Equal(3, image.height);
+            Assert.Equal(FilterMode.Trilinear, image.filterMode);
 
-        var plane = new GameObject("Plane");
-        plane.transform.position = new Vector3(1, 2, 3);
-        plane.transform.localScale = new Vector3(2, 1, 2);
-        var material = new Material();
-        new ClippingVolume(plane.transform, new Vector2(1, 1), 0.5f).ApplyToMaterial(material, new Vector3(5, 0, 0), 1f, new Color(1, 1, 1, 1), false);
-        Assert.Equal(3f, material.GetVector(Shader.PropertyToID("_ClippingVolumePosition")).z);
-        Assert.Equal(-1f, material.GetVectorArray(Shader.PropertyToID("_ClippingVolumeNormals"))[0].x);
-        Assert.Equal(0.5f, material.GetVector(Shader.PropertyToID("_ClippingVolumeSize")).z);
-        UnityEngine.Object.Destroy(plane);
+            map.transform.position = new Vector3(1, 2, 3);
+            map.transform.localScale = new Vector3(2, 1, 2);
+            var material = new Material();
+            new ClippingVolume(map.transform, new Vector2(1, 1), 0.5f).ApplyToMaterial(material, new Vector3(5, 0, 0), 1f, new Color(1, 1, 1, 1), false);
+            Assert.Equal(3f, material.GetVector(Shader.PropertyToID("_ClippingVolumePosition")).z);
+            Assert.Equal(-1f, material.GetVectorArray(Shader.PropertyToID("_ClippingVolumeNormals"))[0].x);
+            Assert.Equal(0.5f, material.GetVector(Shader.PropertyToID("_ClippingVolumeSize")).z);
+            UnityEngine.Object.Destroy(map);
+        }
     }
 }

@@ -360,6 +360,10 @@ internal abstract class TileCache<T0, T1> : TileLayerHandler, IDisposable where 
         {
             // Nothing. This is OK.
         }
+        catch (ObjectDisposedException)
+        {
+            // The loader was disposed while this worker was stopping.
+        }
         catch (System.Exception except)
         {
             if (except.ToString().StartsWith("System.Threading.ThreadAbortException", StringComparison.Ordinal) == false)
