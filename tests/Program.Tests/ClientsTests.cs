@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Microsoft.Geospatial;
+using Microsoft.Geospatial.VectorMath;
 using Xunit;
 
 /// <summary> The map data clients against the stand-in service, with data files made by the project's own writers. </summary>
@@ -34,37 +35,98 @@ public class ClientsTests
         File.WriteAllBytes(file, content);
     }
 
-    // Job 3: an elevation tile is fetched for the generation of its product (here looked up through imggen).
+    // A 1x1 PNG, as imagery tiles are served.
+    private static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==");
+
+    // Job 1: the imagery tile of a tile id, layer and language is the file the service holds for them.
     [Fact]
-    public async Task ElevationTileIsFetchedForItsGeneration()
+    public async Task ImageryTileComesBackForItsLayerAndLanguage()
     {
         using (var service = new StandIn())
         {
             var client = await SignInAsync(service);
-            Put(service, "generation/7/elevation&diu=hrdtm.txt", System.Text.Encoding.ASCII.GetBytes("9"));
-            var tile = new byte[] { 1, 2, 3, 4 };
-            Put(service, "elevation/9/hrdtm/0231", tile);
-            using (var loader = new ElevationTileLoader2(client, "hrdtm", ChunkOptions.Default))
+            client.GetConfiguration().Set("image\\layers\\aerial", "a");
+            Put(service, "generation/7/image/generation.txt", Encoding.ASCII.GetBytes("4"));
+            Put(service, "image/4/a/fr-FR/0231", Png);
+            Put(service, "image/4/a/en-US/0231", new byte[0]);
+            using (var imagery = await TileImageryClient.CreateAsync(client))
             {
-                Assert.Equal(tile, await loader.GetTileBytesAsync(TileId.Parse("0231")));
+                Assert.Equal(Png, (await imagery.GetTileDataAsync(TileId.Parse("0231"), "image\\layers\\aerial", null, "fr", "FR")).Value.ImageData);
 
-                // Job 6: a tile the service lacks ends in the retriever's error.
-                await Assert.ThrowsAsync<RetrieverException>(() => loader.GetTileBytesAsync(TileId.Parse("0232")));
+                // Job 6: an empty answer is the client's "no tile".
+                Assert.Null(await imagery.GetTileDataAsync(TileId.Parse("0231"), "image\\layers\\aerial"));
             }
         }
     }
 
-    // Job 2 (fetch): the model tile's bytes come back with the product ids of its response.
+    private static NativeBuffer Native(byte[] bytes)
+    {
+        var buffer = new NativeBuffer(bytes.Length);
+        System.Runtime.InteropServices.Marshal.Copy(bytes, 0, (IntPtr)buffer, bytes.Length);
+        return buffer;
+    }
+
+    // A one-triangle model (right-handed, as the service's files are) whose texture is the given frame, gzip-compressed by ModelSerializer.
+    private static byte[] Model(Frame texture)
+    {
+        var mesh = new Mesh2(Handedness.RightHanded);
+        mesh.SetRawVertices(new[] { new Vector3F(0, 0, 0), new Vector3F(1, 0, 0), new Vector3F(0, 1, 0) });
+        mesh.SetColors(new[] { new Vector2F(0, 0), new Vector2F(1, 0), new Vector2F(0, 1) });
+        mesh.SetTriangleIndices(new List<int> { 0, 1, 2 });
+        var scene = new MeshScene(Handedness.RightHanded);
+        scene.AddMeshes(new[] { mesh });
+        scene.GetTextures().Add(texture);
+        return new ModelSerializer(scene).Compress(Handedness.RightHanded);
+    }
+
+    // Job 2: a model tile is fetched and parsed, and rendered to a mesh and RGB texture (its 4x4 DXT1 block, in a PKM header,
+    // one red colour); a Basis texture goes to the transcoder stand-in, which cannot transcode it.
     [Fact]
-    public async Task ModelTileBytesAreFetched()
+    public async Task ModelTileIsParsedAndRendered()
     {
         using (var service = new StandIn())
         {
             var client = await SignInAsync(service);
-            var tile = new byte[] { 5, 6, 7 };
-            Put(service, "model/12/3dv3/0123", tile);
-            var response = await new TileDataLoader(client).GetTileResponseAsync(TileId.Parse("0123"), 1, 12);
-            Assert.Equal(tile, response.GetBytes());
+            Put(service, "generation/7/mtx&tf=3dv3.txt", Encoding.ASCII.GetBytes("12"));
+            byte[] pkm = Encoding.ASCII.GetBytes("PKM 10").Concat(new byte[] { 0, 0, 0, 4, 0, 4, 0, 4, 0, 4, 0x00, 0xF8, 0x00, 0xF8, 0, 0, 0, 0 }).ToArray();
+            Put(service, "model/12/3dv3/0123", Model(new Frame(Frame.FrameFlags.None, Frame.FrameKind.Texture, Native(pkm), null)));
+            Put(service, "model/12/3dv3/0122", Model(new Frame(Frame.FrameFlags.None, Frame.FrameKind.Basis, Native(CodecTests.BasisFile(4, 4)), null)));
+
+            using (var loader = new ModelTileLoader(client))
+            using (var scene = await loader.GetModelTileAsync(TileId.Parse("0123")))
+            {
+                Assert.Equal(3, Assert.Single(scene.GetMeshes()).GetRawVertices().Length);
+            }
+
+            using (var imagery = await TileImageryClient.CreateAsync(client))
+            {
+                TileRenderKey tile = await imagery.RenderTileAsync(TileId.Parse("0123"), false, MeshEncoding.Etc1);
+                Assert.Equal(new List<int> { 1, 0, 2 }, tile.Mesh.Indices); // turned into the default left-handed space
+                Assert.Equal((MeshEncoding.Rgb24, 4, 4), (tile.Layer.Style, tile.Layer.Column, tile.Layer.Row));
+                Assert.Equal(new byte[] { 255, 0, 0 }, tile.Layer.Source.ToArray().Take(3));
+                await Assert.ThrowsAsync<InvalidOperationException>(() => imagery.RenderTileAsync(TileId.Parse("0122")));
+            }
+        }
+    }
+
+    // Job 3: an elevation tile is fetched for the generation of its product and decoded (format 6: float meters, stored).
+    [Fact]
+    public async Task ElevationTileIsFetchedAndDecoded()
+    {
+        using (var service = new StandIn())
+        {
+            var client = await SignInAsync(service);
+            Put(service, "generation/7/elevation&diu=hrdtm.txt", Encoding.ASCII.GetBytes("9"));
+            float[] meters = { -3.5f, 0f, 8848f, 1.25f };
+            byte[] tile = new byte[] { 6, 0, 0, 0, 2, 0, 2, 0, 0, 0, 0, 0, 2, 0, 2, 0, 2 }.Concat(meters.SelectMany(BitConverter.GetBytes)).ToArray();
+            Put(service, "elevation/9/hrdtm/0231", tile);
+            using (var imagery = await TileImageryClient.CreateAsync(client))
+            {
+                Assert.Equal(meters, (await imagery.GetTileAsync(TileId.Parse("0231"))).GetSamples());
+
+                // Job 6: a tile the service lacks ends in the retriever's error.
+                await Assert.ThrowsAsync<RetrieverException>(() => imagery.GetTileAsync(TileId.Parse("0232")));
+            }
         }
     }
 

@@ -164,7 +164,7 @@ public class CodecTests
     }
 
     /// <summary>A .basis file of one slice: the 77-byte header, the slice description right after it, 4 data bytes.</summary>
-    private static byte[] BasisFile(int width, int height)
+    internal static byte[] BasisFile(int width, int height)
     {
         var file = new byte[104];
         file[0] = (byte)'s';
