@@ -16,7 +16,5 @@ namespace UnityEngine
         public Vector4 GetVector(int nameID) => properties.GetVector(nameID);
 
         public Vector4[] GetVectorArray(int nameID) => properties.GetVectorArray(nameID);
-
-        public float GetFloat(int nameID) => properties.GetFloat(nameID);
     }
 }

@@ -18,9 +18,5 @@ namespace UnityEngine
         public Vector4 GetVector(int nameID) => values.TryGetValue(nameID, out object v) ? (Vector4)v : default(Vector4);
 
         public Vector4[] GetVectorArray(int nameID) => values.TryGetValue(nameID, out object v) ? (Vector4[])v : null;
-
-        public float GetFloat(int nameID) => values.TryGetValue(nameID, out object v) ? (float)v : 0f;
-
-        public Color GetColor(int nameID) => values.TryGetValue(nameID, out object v) ? (Color)v : default(Color);
     }
 }

@@ -26,8 +26,6 @@ namespace UnityEngine
 
         public Bounds bounds { get; private set; }
 
-        public bool isReadable { get; private set; } = true;
-
         public void SetTriangles(List<int> triangles, int submesh) => triangleArray = triangles.ToArray();
 
         public void SetUVs(int channel, List<Vector3> uvs) => uv = new List<Vector3>(uvs);
@@ -52,7 +50,9 @@ namespace UnityEngine
             normals = sums;
         }
 
-        public void UploadMeshData(bool markNoLongerReadable) => isReadable = !markNoLongerReadable;
+        public void UploadMeshData(bool markNoLongerReadable)
+        {
+        }
 
         private void RecalculateBounds()
         {

@@ -19,7 +19,6 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
             format = textureFormat;
-            mipmapCount = mipChain ? 1 + (int)Math.Log(Math.Max(width, height), 2) : 1;
         }
 
         public int width { get; private set; }
@@ -28,15 +27,11 @@ namespace UnityEngine
 
         public TextureFormat format { get; }
 
-        public int mipmapCount { get; }
-
         public FilterMode filterMode { get; set; }
 
         public TextureWrapMode wrapMode { get; set; }
 
         public int anisoLevel { get; set; }
-
-        public bool isReadable { get; private set; } = true;
 
         public byte[] GetRawTextureData() => (byte[])data.Clone();
 
@@ -58,11 +53,12 @@ namespace UnityEngine
             width = w;
             height = h;
             data = (byte[])bytes.Clone();
-            isReadable = !markNonReadable;
             return true;
         }
 
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) => isReadable = !makeNoLongerReadable;
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
+        {
+        }
 
         private static bool TryReadImageSize(byte[] b, out int w, out int h)
         {
