@@ -26,14 +26,17 @@ namespace Example
         }
     }
 
-    /// <summary> A ramp: heights rise from west to east, 0 m at longitude -180 to 4000 m at +180, on 17x17 samples. </summary>
+    /// <summary>
+    /// A ramp: heights rise from west to east, 0 m at longitude -180 to 4000 m at +180, on 17x17 samples; only tiles of level
+    /// 11 and finer have it (the layers below fill the rest).
+    /// </summary>
     public class RampElevationTileLayer : ElevationTileLayer
     {
         public const int Size = 17;
 
         public override Task<bool> HasElevationTile(TileId tileId, CancellationToken cancellationToken = default)
         {
-            return Task.FromResult(true);
+            return Task.FromResult(tileId.CalculateLevelOfDetail().Value >= 11);
         }
 
         public override Task<ElevationTile> GetElevationTileData(TileId tileId, CancellationToken cancellationToken = default)

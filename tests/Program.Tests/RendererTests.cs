@@ -62,8 +62,8 @@ public class RendererTests
         return map;
     }
 
-    // Job 1: the default layer's imagery of the view comes from the stand-in and is applied beside the custom layers; the
-    // loader answers for the tiles.
+    // Job 1: the default layers' imagery and elevation come from the stand-in and are applied beside the custom layers (whose
+    // elevation covers only the view's level); the loader answers for the tiles.
     [Fact]
     public void DefaultImageryLoadsFromTheServiceBesideTheCustomLayers()
     {
@@ -72,7 +72,7 @@ public class RendererTests
             var map = Scene.Build(service.Key, Seattle, 11f);
             var renderer = map.GetComponent<MapRendererBase>();
             var targets = new List<TextureTileTarget>();
-            RunUntil(map, () => AllElevationLoaded(renderer) && renderer.VisibleTileIds.All(tileId =>
+            RunUntil(map, () => AllElevationLoaded(renderer) && renderer.TileLayerLoader.GetTileInfos(renderer.MercatorBoundingBox).Count > 9 && renderer.VisibleTileIds.All(tileId =>
             {
                 renderer.TileLayerLoader.UpdateTexture(tileId, null, targets);
                 return targets.Count == 2;
@@ -82,8 +82,10 @@ public class RendererTests
             Assert.Equal(StandInService.Png, targets[0].Texture.GetRawTextureData());
             Assert.Equal(TextureFormat.RGBA32, targets[1].Texture.format);
             Assert.True(renderer.TileLayerLoader.TryGetTileInfo(renderer.VisibleTileIds[0], out TextureTileEntry elevation));
-            Assert.Equal(renderer.VisibleTileIds[0], elevation.bnn());
-            Assert.InRange(renderer.TileLayerLoader.CachedTileCount(), renderer.VisibleTileIds.Count, 40);
+            Assert.Equal((renderer.VisibleTileIds[0], RampElevationTileLayer.Size), (elevation.bnn(), elevation.Texture().width));
+            TextureTileEntry fill = renderer.TileLayerLoader.GetTileInfos(renderer.MercatorBoundingBox).First(e => e.bnn().CalculateLevelOfDetail().Value == 10);
+            Assert.Equal((2, 100f, 300f), (fill.Texture().width, fill.MinHeight(), fill.HeightRange()));
+            Assert.True(renderer.TileLayerLoader.CachedTileCount() > renderer.VisibleTileIds.Count);
             Assert.False(renderer.TileLayerLoader.TryGetTileEntry(renderer.VisibleTileIds[0], out _, out _));
             UnityEngine.Object.Destroy(map);
         }
@@ -130,8 +132,8 @@ public class RendererTests
             int raised = 0;
             renderer.MapPropertiesChanged += (sender, e) => raised++;
 
-            // The handlers' caches take the budget when the first frame creates them: room for 40 elevation tiles, fewer than both views ask for.
-            CacheManager.ConfigureQueryCacheSize(40 * 17 * 17 * 4);
+            // The handlers' caches take the budget when the first frame creates them: room for 12 elevation tiles, fewer than both views ask for.
+            CacheManager.ConfigureQueryCacheSize(12 * 17 * 17 * 4);
             map.SendMessage("Update");
             CacheManager.ConfigureQueryCacheSize(ChunkMap<object, object>.DefaultMaxSize);
 
@@ -139,13 +141,13 @@ public class RendererTests
             Assert.Equal(1, raised);
             List<TileId> before = renderer.VisibleTileIds.ToList();
 
-            // The two views and the level 1-2 tiles kept for fallback make 46 elevation tiles: the cache ends full.
+            // The two views make 18 elevation tiles: the cache ends full, with the new view's.
             renderer.Center = new LatLon(-33.9, 18.4);
-            RunUntil(map, () => AllTexturesLoaded(renderer) && AllElevationLoaded(renderer) && renderer.TileLayerLoader.CachedTileCount() == 40);
+            RunUntil(map, () => AllTexturesLoaded(renderer) && AllElevationLoaded(renderer) && renderer.TileLayerLoader.CachedTileCount() == 12);
             Assert.Equal(2, raised);
             Assert.Empty(before.Intersect(renderer.VisibleTileIds));
             Assert.True(AllElevationLoaded(renderer));
-            Assert.Equal(40, renderer.TileLayerLoader.CachedTileCount());
+            Assert.Equal(12, renderer.TileLayerLoader.CachedTileCount());
             UnityEngine.Object.Destroy(map);
         }
     }
