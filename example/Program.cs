@@ -23,6 +23,13 @@ namespace Example
                 int frames = Scene.RunUntilIdle(map, TimeSpan.FromSeconds(60));
                 Console.WriteLine("Loader idle after " + frames + " frames.");
                 Scene.Print(map.GetComponent<MapRendererBase>());
+
+                // Zoom in to the level where the service has 3D models.
+                map.GetComponent<MapRendererBase>().ZoomLevel = 13f;
+                frames = Scene.RunUntilIdle(map, TimeSpan.FromSeconds(60));
+                Console.WriteLine();
+                Console.WriteLine("Zoomed in; loader idle after " + frames + " frames.");
+                Scene.Print(map.GetComponent<MapRendererBase>());
                 UnityEngine.Object.Destroy(map);
             }
 

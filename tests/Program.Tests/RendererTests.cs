@@ -62,10 +62,10 @@ public class RendererTests
         return map;
     }
 
-    // Job 1: the default layers' imagery and elevation come from the stand-in and are applied beside the custom layers (whose
-    // elevation covers only the view's level); the loader answers for the tiles.
+    // Job 1: the default layers' imagery, elevation and models come from the stand-in and are applied beside the custom layers
+    // (whose elevation covers only level 11 and finer); the loader answers for the tiles.
     [Fact]
-    public void DefaultImageryLoadsFromTheServiceBesideTheCustomLayers()
+    public void DefaultLayersLoadFromTheServiceBesideTheCustomLayers()
     {
         using (var service = new StandInService())
         {
@@ -87,6 +87,12 @@ public class RendererTests
             Assert.Equal((2, 100f, 300f), (fill.Texture().width, fill.MinHeight(), fill.HeightRange()));
             Assert.True(renderer.TileLayerLoader.CachedTileCount() > renderer.VisibleTileIds.Count);
             Assert.False(renderer.TileLayerLoader.TryGetTileEntry(renderer.VisibleTileIds[0], out _, out _));
+
+            // At level 13 the service has models: each visible tile gets its mesh and DXT1 texture.
+            renderer.ZoomLevel = 13f;
+            TileRenderData model = null;
+            RunUntil(map, () => renderer.VisibleTileIds.All(tileId => renderer.TileLayerLoader.TryGetTileEntry(tileId, out model, out _)));
+            Assert.Equal((3, TextureFormat.DXT1, 30f), (model.Mesh.vertices.Length, model.Texture.format, model.Bounds.size.z));
             UnityEngine.Object.Destroy(map);
         }
     }
