@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Microsoft.Geospatial;
+using Microsoft.Geospatial.VectorMath;
 using Microsoft.Maps.Unity;
 using SharpCompress.Compressors.LZMA;
 using Xunit;
@@ -182,6 +183,47 @@ public class DecodeTests
         Assert.Equal(77L, grid.Blobs[0].Position);
         Assert.Equal(new byte[] { 6, 6 }, grid.Blobs[0].Payload);
         Assert.Null(new TestCache(schema).Build(part, 13));
+    }
+
+    private static MeshScene TwoMeshScene()
+    {
+        var scene = new MeshScene(Handedness.RightHanded);
+        var square = new Mesh2(Handedness.RightHanded, new[] { new Vector3D(0, 0, 0), new Vector3D(1, 0, 0), new Vector3D(1, 1, 0), new Vector3D(0, 1, 0) }, new Vector3D(10, 0, 0));
+        square.SetTriangleIndices(new List<int> { 0, 1, 2, 0, 2, 3 });
+        square.SetTriangleStrips(new List<List<int>> { new List<int> { 0, 1, 3, 2 } });
+        var strip = new Mesh2(Handedness.RightHanded, new[] { new Vector3D(0, 0, 1), new Vector3D(2, 0, 1), new Vector3D(0, 2, 1) }, new Vector3D(0, 0, 0));
+        strip.SetTriangleStrips(new List<List<int>> { new List<int> { 0, 1, 2 } });
+        strip.SetTriangleIndices(new List<int> { 2, 1, 0 });
+        scene.AddMeshes(new[] { square, strip });
+        return scene;
+    }
+
+    // Job 4: model tiles written by ModelSerializer and read back raw, gzip-wrapped, .lzma-wrapped and zstd-tagged.
+    [Fact]
+    public void ModelReaderLoadsWhatModelSerializerWrote()
+    {
+        MeshScene written = TwoMeshScene();
+        var serializer = new ModelSerializer(written);
+        byte[] raw = serializer.Serialize(Handedness.RightHanded);
+        var lzmaFile = new MemoryStream();
+        var encoder = new LzmaStream(new LzmaEncoderProperties(false, 1 << 16), false, lzmaFile);
+        encoder.Write(raw, 0, raw.Length);
+        encoder.Dispose();
+        byte[] lzma = encoder.Properties.Concat(BitConverter.GetBytes((long)raw.Length)).Concat(lzmaFile.ToArray()).ToArray();
+        foreach (byte[] input in new[] { raw, serializer.Compress(Handedness.RightHanded), lzma, TaggedZstd(raw) })
+        {
+            MeshScene read = ModelReader.Load(input);
+            Assert.Equal(2, read.GetMeshes().Count);
+            for (int i = 0; i < 2; i++)
+            {
+                Mesh2 expected = written.GetMeshes()[i], actual = read.GetMeshes()[i];
+                Assert.Equal(expected.GetWorldVertices(), actual.GetWorldVertices());
+                Assert.Equal(expected.GetTriangleIndices(), actual.GetTriangleIndices());
+                Assert.Equal(expected.GetTriangleStrips(), actual.GetTriangleStrips());
+            }
+        }
+        // triangulated, the strip becomes a triangle list ahead of the mesh's own triangles
+        Assert.Equal(new[] { 0, 1, 2, 2, 1, 0 }, ModelReader.Load(raw, ChunkOptions.Default, true).GetMeshes()[1].GetTriangleIndices());
     }
 
     // Job 5: DEM tiles, format 5 (16-bit normalized between min and max) and 6 (float meters).
