@@ -1,9 +1,11 @@
 // Does Unity's part for the map: starts the stand-in map service with a data folder, builds a scene (map session,
 // renderer, default and custom tile layers), calls the components' lifecycle methods as Unity would (Awake and OnEnable
-// when a component is added, then Start, then Update each frame) until the tile loader is idle, and prints what loaded.
+// when a component is added, then Start, then Update each frame, then the continuations posted to the main thread) until
+// the tile loader is idle (and the labels are shown), and prints what loaded.
 // Usage: dotnet run --project example [-- --bad-key]
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading;
 using Microsoft.Geospatial;
@@ -19,10 +21,14 @@ namespace Example
             using (var service = new StandInService())
             {
                 Console.WriteLine("Stand-in map service on " + service.Host.BaseAddress + " serving " + service.DataFolder);
+                SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
                 var map = Scene.Build(args.Contains("--bad-key") ? "not-" + service.Key : service.Key, new LatLon(47.6, -122.3), 11f);
+                MapLabelLayer labels = Scene.AddLabelLayer(map);
                 int frames = Scene.RunUntilIdle(map, TimeSpan.FromSeconds(60));
                 Console.WriteLine("Loader idle after " + frames + " frames.");
+                Scene.RunUntil(map, () => Scene.ShownLabels(labels).Any(), TimeSpan.FromSeconds(args.Contains("--bad-key") ? 1 : 10));
                 Scene.Print(map.GetComponent<MapRendererBase>());
+                Scene.PrintLabels(labels);
 
                 // Zoom in to the level where the service has 3D models.
                 map.GetComponent<MapRendererBase>().ZoomLevel = 13f;
@@ -58,21 +64,54 @@ namespace Example
             return map;
         }
 
+        /// <summary> A label layer beside the renderer, with a prefab whose labels grow from 1 at zoom level 5 to 3 at 15. </summary>
+        public static MapLabelLayer AddLabelLayer(GameObject map)
+        {
+            var prefab = new GameObject("Label").AddComponent<MapLabel>();
+            prefab.ScaleCurve = new AnimationCurve(new Keyframe(5f, 1f), new Keyframe(15f, 3f));
+            var layer = map.AddComponent<MapLabelLayer>();
+            layer.MapLabelPrefab = prefab;
+            return layer;
+        }
+
         /// <summary> Sends Update each frame (about 60 a second) until the renderer's tile loader is idle. </summary>
         public static int RunUntilIdle(GameObject map, TimeSpan timeout)
         {
             var renderer = map.GetComponent<MapRendererBase>();
+            return RunUntil(map, () => renderer.TileLayerLoader.IsIdle(), timeout);
+        }
+
+        /// <summary> Sends Update each frame, then runs what was posted to the main thread, until done holds after a frame. </summary>
+        public static int RunUntil(GameObject map, Func<bool> done, TimeSpan timeout)
+        {
             DateTime end = DateTime.UtcNow + timeout;
             int frames = 0;
             do
             {
                 map.SendMessage("Update");
+                (SynchronizationContext.Current as MainThreadContext)?.RunPosted();
                 frames++;
                 Thread.Sleep(16);
             }
-            while (!renderer.TileLayerLoader.IsIdle() && DateTime.UtcNow < end);
+            while (!done() && DateTime.UtcNow < end);
             map.SendMessage("Update");
             return frames;
+        }
+
+        /// <summary> The labels the layer shows. </summary>
+        public static IEnumerable<MapLabel> ShownLabels(MapLabelLayer layer)
+        {
+            return layer.GetLabelRoot().transform.GetComponentsInChildren<MapLabel>().Where(label => label.gameObject.activeInHierarchy);
+        }
+
+        public static void PrintLabels(MapLabelLayer layer)
+        {
+            List<MapLabel> shown = ShownLabels(layer).ToList();
+            Console.WriteLine("Labels shown: " + shown.Count);
+            foreach (MapLabel label in shown)
+            {
+                Console.WriteLine("  " + label.gameObject.name + " at " + label.transform.localPosition + ", scale " + label.transform.localScale.x.ToString("F2"));
+            }
         }
 
         public static void Print(MapRendererBase renderer)
@@ -107,6 +146,24 @@ namespace Example
                 }
             }
             Console.WriteLine("Model tiles in view: " + models);
+        }
+    }
+
+    /// <summary>
+    /// Unity's main-thread SynchronizationContext: what is posted to it runs in the frame loop, after Update.
+    /// </summary>
+    public sealed class MainThreadContext : SynchronizationContext
+    {
+        private readonly ConcurrentQueue<(SendOrPostCallback Callback, object State)> posted = new ConcurrentQueue<(SendOrPostCallback, object)>();
+
+        public override void Post(SendOrPostCallback d, object state) => posted.Enqueue((d, state));
+
+        public void RunPosted()
+        {
+            while (posted.TryDequeue(out var item))
+            {
+                item.Callback(item.State);
+            }
         }
     }
 }

@@ -18,6 +18,8 @@ namespace Microsoft.Maps.Unity
         private bool hasViewChanged = true;
         private readonly List<TileId> visibleTileIds = new List<TileId>();
         private TileLayerLoader tileLayerLoader;
+        private TileLayerLoader2 tileLayerLoader2;
+        private bool haveLabelTilesChanged;
 
         internal ModelTileLayerList bfg = new ModelTileLayerList();
 
@@ -73,6 +75,11 @@ namespace Microsoft.Maps.Unity
             var sessionInitializer = new SessionInitializer(mapSession?.DeveloperKey, keyValidator, null);
             tileLayerLoader = new TileLayerLoader(sessionInitializer, keyValidator, new TileSelector());
 
+            // The features of the labels, for the label layer (a component the user may add beside the map).
+            tileLayerLoader2 = new TileLayerLoader2(sessionInitializer, SystemLanguage.English);
+            tileLayerLoader2.Loaded += (sender, tileKey) => { haveLabelTilesChanged = true; GetComponent<MapLabelLayer>()?.OnTileAdded(sender, tileKey); };
+            tileLayerLoader2.Unloaded += (sender, tileKey) => { haveLabelTilesChanged = true; GetComponent<MapLabelLayer>()?.OnTileRemoved(sender, tileKey); };
+
             // The built-in 3D models: the layer is internal, so the map adds it.
             if (GetComponent<ModelTileLayer>() == null)
             {
@@ -107,16 +114,55 @@ namespace Microsoft.Maps.Unity
                 0);
             tileLayerLoader.Drain();
 
+            MapLabelLayer mapLabelLayer = GetComponent<MapLabelLayer>();
+            if (mapLabelLayer != null && mapLabelLayer.enabled)
+            {
+                tileLayerLoader2.UpdateTiles(visibleTileIds, MercatorBoundingBox);
+                mapLabelLayer.AddLabels(tileLayerLoader2.FeatureMap, mapLabelLayer.GetLabelRoot());
+            }
+
             if (viewChanged)
             {
                 MapPropertiesChanged?.Invoke(this, EventArgs.Empty);
             }
+            else if (haveLabelTilesChanged && mapLabelLayer != null && mapLabelLayer.enabled)
+            {
+                // New labels are shown or hidden as the view would show them.
+                mapLabelLayer.UpdateLabelVisibility(this, EventArgs.Empty);
+            }
+            haveLabelTilesChanged = false;
+        }
+
+        /// <summary>
+        /// Places the pinnables in the map's local space, where the map's area spans -0.5 to 0.5 along x (east) and z (north),
+        /// on the ground (y = 0: the map has no terrain heights).
+        /// </summary>
+        internal void TrackAndPositionPinnables(IReadOnlyList<IPinnable> pinnables)
+        {
+            MercatorBoundingBox box = MercatorBoundingBox;
+            foreach (IPinnable pinnable in pinnables)
+            {
+                MercatorCoordinate position = pinnable.MercatorCoordinate;
+                pinnable.PositionInMapLocalSpace = new Vector3(
+                    (float)((position.X - box.Center.X) / box.Width), 0f, (float)((position.Y - box.Center.Y) / box.Height));
+                pinnable.HasBeenFullyPositioned = true;
+            }
+        }
+
+        /// <summary>
+        /// The pinnable is no longer placed by the map.
+        /// </summary>
+        internal void UntrackPinnable(IPinnable pinnable)
+        {
+            pinnable.HasBeenFullyPositioned = false;
         }
 
         private void OnDestroy()
         {
             tileLayerLoader?.Dispose();
             tileLayerLoader = null;
+            tileLayerLoader2?.Dispose();
+            tileLayerLoader2 = null;
         }
     }
 }
