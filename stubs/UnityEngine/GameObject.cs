@@ -128,6 +128,10 @@ namespace UnityEngine
                     copy.components.Add(clone);
                 }
             }
+            foreach (Transform child in transform.children.ToArray())
+            {
+                child.gameObject.Clone(copy.transform);
+            }
             foreach (Component component in copy.components.ToArray())
             {
                 if (component != copy.transform)
@@ -138,10 +142,6 @@ namespace UnityEngine
                         copy.Send(component, "OnEnable");
                     }
                 }
-            }
-            foreach (Transform child in transform.children.ToArray())
-            {
-                child.gameObject.Clone(copy.transform);
             }
             return copy;
         }

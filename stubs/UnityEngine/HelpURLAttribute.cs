@@ -8,9 +8,6 @@ namespace UnityEngine
     {
         public HelpURLAttribute(string url)
         {
-            URL = url;
         }
-
-        public string URL { get; }
     }
 }
