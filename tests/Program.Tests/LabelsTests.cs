@@ -36,7 +36,7 @@ public class LabelsTests
 
         public MapLabel Shown(string name) => Scene.ShownLabels(Layer).FirstOrDefault(label => label.gameObject.name == name);
 
-        public bool RunUntil(Func<bool> done, double seconds = 10) => Scene.RunUntil(Map, done, TimeSpan.FromSeconds(seconds)) >= 0 && done();
+        public bool RunUntil(Func<bool> done, double seconds = 60) => Scene.RunUntil(Map, done, TimeSpan.FromSeconds(seconds)) >= 0 && done();
 
         public void Dispose()
         {

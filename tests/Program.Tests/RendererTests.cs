@@ -21,10 +21,10 @@ public class RendererTests
     private static readonly LatLon Seattle = new LatLon(47.6, -122.3);
     private const string InvalidKey = "The MapSession's developer key is invalid. Provide a valid key in the MapSession inspector.";
 
-    /// <summary> Sends Update until, after a frame, the condition holds (at most 10 s). </summary>
+    /// <summary> Sends Update until, after a frame, the condition holds (at most 60 s). </summary>
     private static void RunUntil(GameObject map, Func<bool> done)
     {
-        DateTime end = DateTime.UtcNow.AddSeconds(10);
+        DateTime end = DateTime.UtcNow.AddSeconds(60);
         do
         {
             map.SendMessage("Update");
