@@ -392,6 +392,8 @@ internal class Matrix
             if (row != i)
             {
                 Matrix.SwapRows(copy, result, permutations, row, i);
+                Matrix.ScaleRow(copy, i, -1);
+                Matrix.ScaleRow(result, i, -1);
             }
 
             // Set the column values below d to 0 for all columns

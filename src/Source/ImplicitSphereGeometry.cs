@@ -436,7 +436,7 @@ public struct Quaternion : IEquatable<Quaternion>
     /// <returns> Returns an instance of Quaternion. </returns>
     public Quaternion Inverse()
     {
-        double mag = 1d / this.Length();
+        double mag = 1d / Dot(this, this);
 
         return new Quaternion(-this.X * mag, -this.Y * mag, -this.Z * mag, this.W * mag);
     }

@@ -144,6 +144,22 @@ public class CodecTests
     }
 
     [Fact]
+    public void AFirstOrderCoefficientDecodesToARamp()
+    {
+        // Across the 16 blocks of a macroblock: the block DCs of its first row.
+        var macroblock = new int[256];
+        macroblock[32] = 2000;
+        BitMasks.InverseLowpassTransform(macroblock, 0);
+        Assert.True(macroblock[0] > macroblock[64] && macroblock[64] > macroblock[128] && macroblock[128] > macroblock[192]);
+
+        // Inside a block: its first row of pixels.
+        var block = new int[16];
+        block[10] = 160;
+        BitMasks.InverseBlockTransform(block, 0);
+        Assert.Equal(new[] { 75, 30, -30, -75 }, new[] { block[0], block[1], block[5], block[4] });
+    }
+
+    [Fact]
     public void ACorruptStartMarkerIsRefused()
     {
         byte[] stream = GrayDcStream(16, 16, 0, false, new[] { 64 });

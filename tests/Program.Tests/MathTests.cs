@@ -28,6 +28,8 @@ public class MathTests
         for (int r = 0; r < 3; r++)
             for (int c = 0; c < 3; c++)
                 Assert.Equal(r == c ? 1.0 : 0.0, product.GetValue(r, c), 9);
+        // The elimination swaps rows here, and each swap turns the sign.
+        Assert.Equal(-43, m.Determinant, 9);
 
         var m4 = new Matrix4x42(2, 0, 0, 0, 1, 3, 0, 0, 0, 1, 4, 1, 5, 6, 7, 1);
         Matrix4x42 i4 = m4 * Matrix4x42.Invert(m4);
@@ -156,6 +158,11 @@ public class MathTests
         Near(V(h, h, 0), Quaternion.Rotate(V(1, 0, 0), Quaternion.Slerp(Quaternion.Identity, quarter, 0.5)));
         // The opposite sign of the same rotation still takes the short way.
         Near(V(h, h, 0), Quaternion.Rotate(V(1, 0, 0), Quaternion.Slerp(Quaternion.Identity, quarter * -1.0, 0.5)));
+
+        // Not of unit length: q times its inverse is still the identity.
+        Quaternion one = new Quaternion(1, 2, 3, 4) * new Quaternion(1, 2, 3, 4).Inverse();
+        Assert.Equal(1, one.W, 9);
+        Assert.Equal(1, one.Length(), 9);
     }
 
     // ---- Planes ----

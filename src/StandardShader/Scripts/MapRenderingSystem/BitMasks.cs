@@ -81,9 +81,9 @@ internal static class BitMasks
     /// </summary>
     private static void Rotate(ref int x, ref int y)
     {
-        x += (y * 3 + 8) >> 4;
-        y -= (x * 3 + 4) >> 3;
-        x += (y * 3 + 8) >> 4;
+        x -= (y * 3 + 8) >> 4;
+        y += (x * 3 + 4) >> 3;
+        x -= (y * 3 + 8) >> 4;
     }
 
     /// <summary>
