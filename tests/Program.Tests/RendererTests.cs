@@ -188,6 +188,26 @@ public class RendererTests
         }
     }
 
+    // A map without a MapSession logs the missing-key warning.
+    [Fact]
+    public void AMapWithoutASessionWarnsOfTheMissingKey()
+    {
+        var warnings = new List<string>();
+        Application.LogCallback log = (text, stack, type) => { if (type == LogType.Warning) { lock (warnings) { warnings.Add(text); } } };
+        Application.logMessageReceived += log;
+        try
+        {
+            var map = new GameObject("Map");
+            map.AddComponent<MapRendererBase>();
+            Assert.Contains("The MapSession's developer key is missing. Provide a key in the MapSession inspector.", warnings);
+            UnityEngine.Object.Destroy(map);
+        }
+        finally
+        {
+            Application.logMessageReceived -= log;
+        }
+    }
+
     private sealed class FixedCache : MapDataCacheBase
     {
         protected override long ComputeCacheSizeInBytes() => 300L * 1024 * 1024;

@@ -66,7 +66,7 @@ internal class DeveloperKeyValidator
 
         var onMainThread = UnityTaskFactory.IsOnMainThread();
 
-        if (!string.IsNullOrWhiteSpace(mapSession.DeveloperKey))
+        if (!string.IsNullOrWhiteSpace(mapSession?.DeveloperKey))
         {
             if (onMainThread && (mapSession != null))
             {
