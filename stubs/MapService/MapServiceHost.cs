@@ -41,7 +41,7 @@ namespace MapService
             AddRoute(new FileRoute("/files/", "files/{path}", "application/octet-stream"));
 
             // Map data, each file named by the request's parameters (the subdomain and session key pick no data).
-            AddRoute(new FileRoute("/tiles/image", "image/{genId}/{layers}/{language}-{region}/{tileId}", "application/octet-stream"));
+            AddRoute(new FileRoute("/tiles/image", "image/{genId}/{layers}/{language}-{region}/{tileId}{&rest}", "application/octet-stream", "subdomain", "key"));
             AddRoute(new FileRoute("/tiles/model", "model/{genId}/{tf}/{tileId}", "application/octet-stream"));
             AddRoute(new FileRoute("/tiles/elevation", "elevation/{genId}/{diu}/{tileId}", "application/octet-stream"));
             AddRoute(new FileRoute("/tiles/coverage", "coverage/{genId}/{imageType}/{cm}/{tf}/{tileId}", "application/octet-stream"));

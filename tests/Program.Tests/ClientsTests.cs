@@ -55,6 +55,14 @@ public class ClientsTests
 
                 // Job 6: an empty answer is the client's "no tile".
                 Assert.Null(await imagery.GetTileDataAsync(TileId.Parse("0231"), "image\\layers\\aerial"));
+
+                // A style's parameters choose the file too.
+                client.GetConfiguration().Set("image\\tile", client.GetConfiguration().Get("image\\tile") + "&{styleKey}={styleValue}");
+                client.GetConfiguration().Set("image\\styles\\key", "st");
+                client.GetConfiguration().Set("image\\styles\\dark", "dark");
+                Put(service, "image/4/a/en-US/0231&st=dark", Png);
+                var style = new Dictionary<string, string> { { "styleKey", "image\\styles\\key" }, { "styleValue", "image\\styles\\dark" } };
+                Assert.Equal(Png, (await imagery.GetTileDataAsync(TileId.Parse("0231"), "image\\layers\\aerial", style)).Value.ImageData);
             }
         }
     }

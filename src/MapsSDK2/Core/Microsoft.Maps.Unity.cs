@@ -6,6 +6,7 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Linq;
+using UnityEngine;
 
 class Primitive : MessageBase
 {
