@@ -48,6 +48,9 @@ public class DecodeTests
     {
         Assert.Equal(Sample, PayloadDecoder.Decode(TaggedLzma(Sample), ChunkOptions.Default));
         Assert.Equal(Sample, PayloadDecoder.Decode(TaggedZstd(Sample), ChunkOptions.Default));
+        var streamed = new MemoryStream(); // a frame without content size
+        using (var zstd = new ZstdSharp.CompressionStream(streamed)) zstd.Write(Sample);
+        Assert.Equal(Sample, PayloadDecoder.Decode(new byte[] { 4 }.Concat(streamed.ToArray()).ToArray(), ChunkOptions.Default));
         Assert.Equal(Sample, PayloadDecoder.DecodeWithMethod(new byte[] { 2 }.Concat(Sample).ToArray(), 0, Sample.Length + 1, ChunkOptions.Default, out CompressionMethod method));
         Assert.Equal(CompressionMethod.Uncompressed, method);
         Assert.Throws<InvalidOperationException>(() => PayloadDecoder.Decode(new byte[] { 9, 1 }, ChunkOptions.Default));
@@ -136,7 +139,7 @@ public class DecodeTests
         return stream.ToArray();
     }
 
-    // Job 3: an entity grid built from a cached section of two grid chunks.
+    // Job 3: an entity grid built from a cached section of three grid chunks.
     [Fact]
     public void GridChunkCacheBuildsTheRequestedGrid()
     {
@@ -162,9 +165,11 @@ public class DecodeTests
             writer.Write(new byte[] { 6, 6 });
         }
         byte[] other = new byte[] { 2 }.Concat(Records((BlockKind.RawData, new byte[] { 1 }))).ToArray();
+        byte[] zstd = TaggedZstd(Records((BlockKind.RawData, new byte[] { 4 })));
         byte[] wanted = TaggedLzma(Records((BlockKind.Features, ids.ToArray()), (BlockKind.Entities, new byte[] { 0xFF }),
             (BlockKind.RawData, new byte[] { 7, 8, 9 }), (BlockKind.Blobs, blobs.ToArray())));
         var headers = FullChunkHeaderList.CreateEmpty();
+        headers.Add(10, zstd.Length, 2);
         headers.Add(11, other.Length, 2);
         headers.Add(12, wanted.Length, 2);
         headers.Finish();
@@ -173,7 +178,7 @@ public class DecodeTests
         headers.WriteTo(headerBytes);
         var part = new FullChunkDataPart();
         part.SetHeaderBytes(headerBytes.ToArray());
-        part.SetDataBytes(other.Concat(wanted).ToArray());
+        part.SetDataBytes(zstd.Concat(other).Concat(wanted).ToArray());
 
         EntityGrid grid = new TestCache(schema).Build(part, 12);
         Assert.Equal(new TileKey(12), grid.GridKey.Grid);
@@ -183,6 +188,7 @@ public class DecodeTests
         Assert.Equal(77L, grid.Blobs[0].Position);
         Assert.Equal(new byte[] { 6, 6 }, grid.Blobs[0].Payload);
         Assert.Null(new TestCache(schema).Build(part, 13));
+        Assert.Equal(new byte[] { 4 }, new TestCache(schema).Build(part, 10).Trailer); // a zstd chunk with chunks after it
     }
 
     private static MeshScene TwoMeshScene()

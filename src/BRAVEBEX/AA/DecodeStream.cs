@@ -11,16 +11,40 @@ internal sealed class DecodeStream : IDisposable
     {
     }
 
-    /// <summary>Returns the content size written in the frame header.</summary>
-    public static ulong egx(ArraySegment<byte> source, ChunkOptions options)
+    /// <summary>Returns the source cut to its first frame.</summary>
+    private static unsafe ArraySegment<byte> Frame(ArraySegment<byte> source)
     {
-        return ZstdSharp.Decompressor.GetDecompressedSize(source);
+        fixed (byte* p = source.AsSpan())
+        {
+            nuint size = ZstdSharp.Unsafe.Methods.ZSTD_findFrameCompressedSize(p, (nuint)source.Count);
+            return ZstdSharp.Unsafe.Methods.ZSTD_isError(size) ? source : source.Slice(0, (int)size);
+        }
     }
 
-    /// <summary>Decodes a frame into a new native buffer sized from the frame header.</summary>
+    /// <summary>Returns the content size of the first frame: from its header, or by decoding it when the header does not state it.</summary>
+    public static unsafe ulong egx(ArraySegment<byte> source, ChunkOptions options)
+    {
+        source = Frame(source);
+        fixed (byte* p = source.AsSpan())
+        {
+            if (ZstdSharp.Unsafe.Methods.ZSTD_getFrameContentSize(p, (nuint)source.Count) != ulong.MaxValue) // ZSTD_CONTENTSIZE_UNKNOWN
+            {
+                return ZstdSharp.Decompressor.GetDecompressedSize(source);
+            }
+        }
+        using var decoded = new System.IO.MemoryStream();
+        using (var stream = new ZstdSharp.DecompressionStream(new System.IO.MemoryStream(source.Array, source.Offset, source.Count)))
+        {
+            stream.CopyTo(decoded);
+        }
+        return (ulong)decoded.Length;
+    }
+
+    /// <summary>Decodes the first frame into a new native buffer of its content size.</summary>
     public NativeBuffer Decode(ArraySegment<byte> source)
     {
-        NativeBuffer buffer = new NativeBuffer((int)ZstdSharp.Decompressor.GetDecompressedSize(source));
+        source = Frame(source);
+        NativeBuffer buffer = new NativeBuffer((int)egx(source, default));
         try
         {
             unsafe
@@ -36,10 +60,10 @@ internal sealed class DecodeStream : IDisposable
         }
     }
 
-    /// <summary>Decodes a frame into the destination and returns the number of bytes written.</summary>
+    /// <summary>Decodes the first frame into the destination and returns the number of bytes written.</summary>
     public int eha(ArraySegment<byte> source, ArraySegment<byte> destination, bool p2)
     {
-        return decompressor.Unwrap(source, destination);
+        return decompressor.Unwrap(Frame(source), destination);
     }
 
     public void Dispose()
