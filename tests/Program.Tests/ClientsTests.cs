@@ -109,6 +109,28 @@ public class ClientsTests
         }
     }
 
+    // An 8x8 DXT1 model texture with mipmaps: top blocks a red/black checker, bottom blocks blue. Each level is made from
+    // the one above and turned upside down like level 0: 4x4 blue over dark red, 2x2 the same, 1x1 their average.
+    [Fact]
+    public async Task ModelTextureMipLevelsAreAveraged()
+    {
+        using (var service = new StandIn())
+        {
+            var client = await SignInAsync(service);
+            Put(service, "generation/7/mtx&tf=3dv3.txt", Encoding.ASCII.GetBytes("12"));
+            byte[] checker = { 0x00, 0xF8, 0, 0, 0x44, 0x11, 0x44, 0x11 }, blue = { 0x1F, 0, 0, 0, 0, 0, 0, 0 };
+            byte[] pkm = Encoding.ASCII.GetBytes("PKM 10").Concat(new byte[] { 0, 0, 0, 8, 0, 8, 0, 8, 0, 8 }).Concat(checker).Concat(checker).Concat(blue).Concat(blue).ToArray();
+            Put(service, "model/12/3dv3/0123", Model(new Frame(Frame.FrameFlags.None, Frame.FrameKind.Texture, Native(pkm), null)));
+            using (var imagery = await TileImageryClient.CreateAsync(client))
+            {
+                TileRenderKey tile = await imagery.RenderTileAsync(TileId.Parse("0123"), true, MeshEncoding.Dxt1);
+                Assert.Equal(4, tile.Layer.Level);
+                Assert.Equal(new byte[] { 0x00, 0x80, 0x1F, 0, 0x55, 0x55, 0, 0, 0x00, 0x80, 0x1F, 0, 0x55, 0, 0x55, 0x55, 0x10, 0x40, 0x10, 0x40, 0, 0, 0, 0 },
+                    tile.Layer.Source.ToArray().Skip(32));
+            }
+        }
+    }
+
     // Job 3: an elevation tile is fetched for the generation of its product and decoded (format 6: float meters, stored).
     [Fact]
     public async Task ElevationTileIsFetchedAndDecoded()

@@ -302,7 +302,7 @@ public class DecodeTests
         Assert.True(east.GetAlpha() > 0);
     }
 
-    // The mip chain of 4x4 blocks (BC1) the Basis transcoder sizes and turns upside down.
+    // The mip chain of 4x4 blocks (BC1) the Basis transcoder sizes and turns upside down (levels 1..3 are made anew from level 0: ClientsTests).
     [Fact]
     public unsafe void MipChainSizesAndFlipsEachLevel()
     {
@@ -314,7 +314,6 @@ public class DecodeTests
             MipChain.ProcessTexture((IntPtr)data, chain.Length, 8, 8);
         }
         Assert.Equal(new byte[] { 16, 17, 18, 19, 23, 22, 21, 20 }, chain.Take(8));
-        Assert.Equal(new byte[] { 32, 33, 34, 35, 39, 38, 37, 36, 40, 41, 42, 43, 45, 44, 46, 47, 48, 49, 50, 51, 52, 53, 54, 55 }, chain.Skip(32));
     }
 
     // Job 8: the cache drops the least recently used item when over size, and tells the handler.
