@@ -138,10 +138,9 @@ public class RendererTests
             int raised = 0;
             renderer.MapPropertiesChanged += (sender, e) => raised++;
 
-            // The handlers' caches take the budget when the first frame creates them: room for 12 elevation tiles, fewer than both views ask for.
-            CacheManager.ConfigureQueryCacheSize(12 * 17 * 17 * 4);
+            // A cache component that wakes after the first frame made the caches, then refreshed: room for 12 elevation tiles, fewer than both views ask for.
             map.SendMessage("Update");
-            CacheManager.ConfigureQueryCacheSize(ChunkMap<object, object>.DefaultMaxSize);
+            map.AddComponent<SizedCache>().Resize(12 * 17 * 17 * 4);
 
             RunUntil(map, () => AllElevationLoaded(renderer));
             Assert.Equal(1, raised);
@@ -155,6 +154,7 @@ public class RendererTests
             Assert.True(AllElevationLoaded(renderer));
             Assert.Equal(12, renderer.TileLayerLoader.CachedTileCount());
             UnityEngine.Object.Destroy(map);
+            CacheManager.ConfigureQueryCacheSize(ChunkMap<object, object>.DefaultMaxSize);
         }
     }
 
@@ -264,6 +264,38 @@ public class RendererTests
             Assert.Equal(3f, material.GetVector(Shader.PropertyToID("_ClippingVolumePosition")).z);
             Assert.Equal(-1f, material.GetVectorArray(Shader.PropertyToID("_ClippingVolumeNormals"))[0].x);
             Assert.Equal(0.5f, material.GetVector(Shader.PropertyToID("_ClippingVolumeSize")).z);
+            UnityEngine.Object.Destroy(map);
+        }
+    }
+
+    private sealed class SizedCache : MapDataCacheBase
+    {
+        private long size = 1024 * 1024;
+
+        protected override long ComputeCacheSizeInBytes() => size;
+
+        public void Resize(long bytes)
+        {
+            size = bytes;
+            Refresh();
+        }
+    }
+
+    // Zoomed out below level 2 the view stops at the world's poles and shows the four level-1 tiles, south and north of the equator.
+    [Fact]
+    public void ZoomedOutViewStaysInsideTheWorld()
+    {
+        using (var service = new StandInService())
+        {
+            var map = CustomMap(service.Key, out MapRendererBase renderer);
+            renderer.Center = new LatLon(-33.87, 151.21);
+            renderer.ZoomLevel = 1.5f;
+            RunUntil(map, () => AllTexturesLoaded(renderer));
+            Assert.Equal(4, renderer.VisibleTileIds.Count);
+            Assert.True(AllTexturesLoaded(renderer));
+            renderer.Center = Seattle;
+            map.SendMessage("Update");
+            Assert.Equal(4, renderer.VisibleTileIds.Count);
             UnityEngine.Object.Destroy(map);
         }
     }

@@ -95,9 +95,10 @@ namespace Microsoft.Maps.Unity
                 hasViewChanged = false;
                 double halfSize = 1.0 / (1 << TileLod.Value);
                 MercatorCoordinate mercatorCenter = center.ToMercatorCoordinate();
+                double edgeY = LatLon.Wgs84LatitudeToMercator(MercatorCoordinate.MaximumLatitudeInRadians);
                 MercatorBoundingBox = new MercatorBoundingBox(
-                    new MercatorCoordinate(mercatorCenter.X - halfSize, mercatorCenter.Y - halfSize),
-                    new MercatorCoordinate(mercatorCenter.X + halfSize, mercatorCenter.Y + halfSize));
+                    new MercatorCoordinate(mercatorCenter.X - halfSize, Math.Max(-edgeY, mercatorCenter.Y - halfSize)),
+                    new MercatorCoordinate(mercatorCenter.X + halfSize, Math.Min(edgeY, mercatorCenter.Y + halfSize)));
                 MercatorBoundingCircle = new MercatorBoundingCircle(mercatorCenter, halfSize);
             }
 

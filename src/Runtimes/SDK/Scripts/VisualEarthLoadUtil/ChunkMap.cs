@@ -20,7 +20,7 @@ internal sealed class ChunkMap<K, V> : IDisposable
     private readonly Dictionary<K, LinkedListNode<Entry>> entries = new Dictionary<K, LinkedListNode<Entry>>();
     private readonly LinkedList<Entry> recency = new LinkedList<Entry>();
     private readonly TileEventHub<K, V> itemRemoved = new TileEventHub<K, V>();
-    private readonly long maxSize = Microsoft.Maps.Unity.CacheManager.QueryCacheSize;
+    private long maxSize => Microsoft.Maps.Unity.CacheManager.QueryCacheSize;
     private long currentSize;
     private string name;
 
