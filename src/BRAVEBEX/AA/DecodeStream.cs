@@ -21,35 +21,52 @@ internal sealed class DecodeStream : IDisposable
         }
     }
 
-    /// <summary>Returns the content size of the first frame: from its header, or by decoding it when the header does not state it.</summary>
-    public static unsafe ulong egx(ArraySegment<byte> source, ChunkOptions options)
+    /// <summary>Whether the frame's header states its content size.</summary>
+    private static unsafe bool HasContentSize(ArraySegment<byte> frame)
     {
-        source = Frame(source);
-        fixed (byte* p = source.AsSpan())
+        fixed (byte* p = frame.AsSpan())
         {
-            if (ZstdSharp.Unsafe.Methods.ZSTD_getFrameContentSize(p, (nuint)source.Count) != ulong.MaxValue) // ZSTD_CONTENTSIZE_UNKNOWN
-            {
-                return ZstdSharp.Decompressor.GetDecompressedSize(source);
-            }
+            return ZstdSharp.Unsafe.Methods.ZSTD_getFrameContentSize(p, (nuint)frame.Count) != ulong.MaxValue; // ZSTD_CONTENTSIZE_UNKNOWN
         }
+    }
+
+    /// <summary>Decodes a frame whose header does not state its content size, by streaming it.</summary>
+    private static byte[] DecodeUnsized(ArraySegment<byte> frame)
+    {
         using var decoded = new System.IO.MemoryStream();
-        using (var stream = new ZstdSharp.DecompressionStream(new System.IO.MemoryStream(source.Array, source.Offset, source.Count)))
+        using (var stream = new ZstdSharp.DecompressionStream(new System.IO.MemoryStream(frame.Array, frame.Offset, frame.Count)))
         {
             stream.CopyTo(decoded);
         }
-        return (ulong)decoded.Length;
+        return decoded.ToArray();
+    }
+
+    /// <summary>Returns the content size of the first frame: from its header, or by decoding it when the header does not state it.</summary>
+    public static ulong egx(ArraySegment<byte> source, ChunkOptions options)
+    {
+        source = Frame(source);
+        return HasContentSize(source) ? ZstdSharp.Decompressor.GetDecompressedSize(source) : (ulong)DecodeUnsized(source).Length;
     }
 
     /// <summary>Decodes the first frame into a new native buffer of its content size.</summary>
     public NativeBuffer Decode(ArraySegment<byte> source)
     {
         source = Frame(source);
-        NativeBuffer buffer = new NativeBuffer((int)egx(source, default));
+        byte[] unsized = HasContentSize(source) ? null : DecodeUnsized(source);
+        NativeBuffer buffer = new NativeBuffer(unsized?.Length ?? (int)ZstdSharp.Decompressor.GetDecompressedSize(source));
         try
         {
             unsafe
             {
-                decompressor.Unwrap(source, new Span<byte>((void*)(IntPtr)buffer, buffer.GetSize()));
+                var destination = new Span<byte>((void*)(IntPtr)buffer, buffer.GetSize());
+                if (unsized != null)
+                {
+                    unsized.CopyTo(destination);
+                }
+                else
+                {
+                    decompressor.Unwrap(source, destination);
+                }
             }
             return buffer;
         }
