@@ -208,9 +208,17 @@ public class RendererTests
         }
     }
 
-    private sealed class FixedCache : MapDataCacheBase
+    private sealed class SizedCache : MapDataCacheBase
     {
-        protected override long ComputeCacheSizeInBytes() => 300L * 1024 * 1024;
+        private long size = 300L * 1024 * 1024;
+
+        protected override long ComputeCacheSizeInBytes() => size;
+
+        public void Resize(long bytes)
+        {
+            size = bytes;
+            Refresh();
+        }
     }
 
     // Job 5: a cache component's size reaches the cache budget; a second one logs the warning.
@@ -224,10 +232,10 @@ public class RendererTests
         var second = new GameObject("Cache2");
         try
         {
-            first.AddComponent<FixedCache>();
+            first.AddComponent<SizedCache>();
             Assert.Equal(300L * 1024 * 1024, CacheManager.QueryCacheSize);
             Assert.DoesNotContain(warnings, w => w.StartsWith("Multiple MapDataCache"));
-            second.AddComponent<FixedCache>();
+            second.AddComponent<SizedCache>();
             Assert.Contains(warnings, w => w.StartsWith("Multiple MapDataCache"));
         }
         finally
@@ -285,19 +293,6 @@ public class RendererTests
             Assert.Equal(-1f, material.GetVectorArray(Shader.PropertyToID("_ClippingVolumeNormals"))[0].x);
             Assert.Equal(0.5f, material.GetVector(Shader.PropertyToID("_ClippingVolumeSize")).z);
             UnityEngine.Object.Destroy(map);
-        }
-    }
-
-    private sealed class SizedCache : MapDataCacheBase
-    {
-        private long size = 1024 * 1024;
-
-        protected override long ComputeCacheSizeInBytes() => size;
-
-        public void Resize(long bytes)
-        {
-            size = bytes;
-            Refresh();
         }
     }
 
