@@ -158,6 +158,19 @@ public class RendererTests
         }
     }
 
+    // A map destroyed right after it starts, before its session can have answered, throws nothing.
+    [Fact]
+    public void AMapDestroyedWhileItsSessionStartsThrowsNothing()
+    {
+        using (var service = new StandInService())
+        {
+            var map = CustomMap(service.Key, out _);
+            map.SendMessage("Update");
+            map.SendMessage("Update");
+            UnityEngine.Object.Destroy(map);
+        }
+    }
+
     // Job 4: a key the service refuses: the invalid-key error is logged, the default layers load nothing, the custom ones load.
     [Fact]
     public void RefusedKeyLogsTheErrorAndOnlyCustomLayersLoad()

@@ -179,7 +179,11 @@ internal sealed class TileLayerLoader : IDisposable
     {
         if (!this._isDisposed)
         {
-            this._imageryClientTask?.Dispose();
+            if (this._imageryClientTask?.IsCompleted == true)
+            {
+                this._imageryClientTask.Dispose();
+            }
+
             this.Cancel();
             this._concurrencySemaphore?.Dispose();
             this._cancellationTokenSource?.Dispose();
