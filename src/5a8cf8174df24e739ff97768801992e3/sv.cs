@@ -65,7 +65,7 @@ internal class MeshScene : IDisposable
     /// </summary>
     public Tuple<Vector3D, Vector3D> GetBounds()
     {
-        if (GetMeshes() == null)
+        if (GetMeshes() == null || GetMeshes().Count == 0)
         {
             return new System.Tuple<Vector3D, Vector3D>(new Vector3D(0.0, 0.0, 0.0), new Vector3D(0.0, 0.0, 0.0));
         }
