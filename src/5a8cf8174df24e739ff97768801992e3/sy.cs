@@ -346,7 +346,8 @@ internal class Mesh2 : IDisposable
             return;
         }
 
-        var outputRenderedIndices = new System.Collections.Generic.List<int>(initialNumberOfIndices);
+        var outputRenderedIndices = new System.Collections.Generic.List<int>(initialNumberOfIndices + this.GetTriangleIndices().Count);
+        outputRenderedIndices.AddRange(this.GetTriangleIndices());
 
         foreach (var adjacencyList in this.GetTriangleStrips())
         {
