@@ -644,7 +644,7 @@ internal class SceneLoader
             int indexCount = (int) reader.ReadUInt32();
             if (triangulate)
             {
-                List<int> triangles = new List<int>(3 * indexCount - 2);
+                List<int> triangles = new List<int>(Math.Max(0, 3 * indexCount - 2));
                 if (indexCount > 2)
                 {
                     int first = (int) reader.ReadUInt32();
