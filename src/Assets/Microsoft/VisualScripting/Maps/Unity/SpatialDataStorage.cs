@@ -373,21 +373,21 @@ internal sealed class EntityLoader : CacheEntry, IEntityCache, IDisposable
             {
                 if (this.GetName().Equals(LabelSet.FirstLabel(), StringComparison.Ordinal))
                 {
-                    metadataPartsFromVDBG.Add(partId);
+                    lock (metadataPartsFromVDBG) { metadataPartsFromVDBG.Add(partId); }
                 }
                 else if (this.GetName().Equals(LabelSet.SecondLabel(), StringComparison.Ordinal))
                 {
-                    metadataPartsFromMOOD.Add(partId);
+                    lock (metadataPartsFromMOOD) { metadataPartsFromMOOD.Add(partId); }
                 }
             }
 
             if (partId == 0 && this.GetName().Equals(LabelSet.FirstLabel(), StringComparison.Ordinal) && metadataPartsFromVDBG.Count != 0)
             {
-                partId = metadataPartsFromVDBG.Max();
+                lock (metadataPartsFromVDBG) { partId = metadataPartsFromVDBG.Max(); }
             }
             else if (partId == 0 && this.GetName().Equals(LabelSet.SecondLabel(), StringComparison.Ordinal) && metadataPartsFromMOOD.Count != 0)
             {
-                partId = metadataPartsFromMOOD.Max();
+                lock (metadataPartsFromMOOD) { partId = metadataPartsFromMOOD.Max(); }
             }
 
             if (partId == 0)
