@@ -105,7 +105,7 @@ internal struct Rgb565Color2 : IEquatable<Rgb565Color2>
     {
         return new Rgb565Color2((ushort)((((r * 249 + 1014) >> 11) & 0x1F) << 11 |
                                      (((g * 253 + 505) >> 10) & 0x3F) << 5 |
-                                     ((b * 249 + 1014) >> 10) & 0x1F));
+                                     ((b * 249 + 1014) >> 11) & 0x1F));
     }
 
     public Rgb565Color2(ushort value)
