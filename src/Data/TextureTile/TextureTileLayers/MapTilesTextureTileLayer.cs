@@ -273,7 +273,7 @@ internal class MeshTileSource : CachedElevationSource
             }
         }
 
-        while (lo <= hi && !lastTestSucess)
+        while (lo < hi && !lastTestSucess)
         {
             int mid = (lo + hi) / 2;
             lastTestIndex = mid * 3;
