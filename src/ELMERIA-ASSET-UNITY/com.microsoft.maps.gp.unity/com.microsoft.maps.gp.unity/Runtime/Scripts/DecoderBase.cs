@@ -207,14 +207,22 @@ internal abstract unsafe class DecoderBase
     }
 
     /// <summary>
-    /// Reads a quantizer of the image plane: COMPONENT_MODE when there are several channels, then one QP index.
+    /// Reads a quantizer of the image plane: COMPONENT_MODE when there are several channels, then its QP indices,
+    /// returning the first.
     /// </summary>
     private byte ReadQuantizer(BitReader reader)
     {
+        int mode = 0;
         if (ChannelCount != 1u)
         {
-            reader.ReadBitsBuffered(2u);
+            mode = reader.ReadBitsBuffered(2u);
         }
-        return (byte)reader.ReadBitsBuffered(8u);
+        byte index = (byte)reader.ReadBitsBuffered(8u);
+        int extra = mode == 1 ? 1 : mode == 2 ? (int)ChannelCount - 1 : 0;
+        for (int i = 0; i < extra; i++)
+        {
+            reader.ReadBitsBuffered(8u);
+        }
+        return index;
     }
 }
