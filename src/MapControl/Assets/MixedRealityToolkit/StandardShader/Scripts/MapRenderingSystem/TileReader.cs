@@ -45,6 +45,9 @@ internal sealed class TileReader
         catch (IOException)
         {
         }
+        catch (ArgumentException)
+        {
+        }
 
         return null;
     }
