@@ -369,6 +369,7 @@ internal static class GeometryHelpers {
             return null;
         }
 
+        ring = new System.Collections.Generic.List<Vector2D>(ring);
         bool reversed = IsClockwise(ring);
         if (reversed)
         {
