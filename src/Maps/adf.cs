@@ -225,6 +225,11 @@ internal class TileMapReader
     {
         int Metadata = 0;
 
+        if (this.Header() == null)
+        {
+            yield break;
+        }
+
         // check root for special cases
         QuadtreeNode rootFlags = this.FindNode(this.Header().Tile());
         if (rootFlags != null && rootFlags.NodeType != 0 && rootFlags.HasData)
