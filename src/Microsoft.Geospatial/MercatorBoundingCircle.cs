@@ -67,13 +67,13 @@ namespace Microsoft.Geospatial
             this.center = center.Wrap();
             this.radius = radius;
             this.radiusSquared = radius * radius;
-            this.crossesAntimeridian = (center.X + radius > 0.5) || (center.X - radius < -0.5);
+            this.crossesAntimeridian = (this.center.X + radius > 0.5) || (this.center.X - radius < -0.5);
             if (this.crossesAntimeridian)
             {
                 this.mirroredCenter =
-                    center.X > 0
-                        ? new MercatorCoordinate(center.X - 1, center.Y)
-                        : new MercatorCoordinate(center.X + 1, center.Y);
+                    this.center.X > 0
+                        ? new MercatorCoordinate(this.center.X - 1, this.center.Y)
+                        : new MercatorCoordinate(this.center.X + 1, this.center.Y);
             }
             else
             {
