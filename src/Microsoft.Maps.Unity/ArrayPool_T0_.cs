@@ -81,6 +81,8 @@ internal sealed class ArrayPool<T0>
 
     private void SetCurrentBytes(long value) => this.currentBytes = value;
 
+    private long ByteSize(T0[] array) => (long)array.Length * Math.Max((int)this.elementSize, 1);
+
     public long MaxBytes()
     {
         return this.maxBytes;
@@ -167,7 +169,7 @@ internal sealed class ArrayPool<T0>
             }
             if (matchingElement != null)
             {
-                this.SetCurrentBytes(this.CurrentBytes() - matchingElement.Length);
+                this.SetCurrentBytes(this.CurrentBytes() - this.ByteSize(matchingElement));
                 this.pool.RemoveAt(maxIndex);
                 return matchingElement;
             }
@@ -209,7 +211,7 @@ internal sealed class ArrayPool<T0>
 
         lock (testForReassignment)
         {
-            this.SetCurrentBytes(this.CurrentBytes() + cacheTarget.Length);
+            this.SetCurrentBytes(this.CurrentBytes() + this.ByteSize(cacheTarget));
             this.pool.Add(cacheTarget);
             if (this.CurrentBytes() > this.maxBytes)
             {
@@ -228,7 +230,7 @@ internal sealed class ArrayPool<T0>
 
         lock (testForReassignment)
         {
-            this.SetCurrentBytes(this.CurrentBytes() + cacheTarget.Length);
+            this.SetCurrentBytes(this.CurrentBytes() + this.ByteSize(cacheTarget));
             this.pool.Add(cacheTarget);
             if (this.CurrentBytes() > this.maxBytes)
             {
@@ -243,7 +245,7 @@ internal sealed class ArrayPool<T0>
         int removeCount = 0;
         while (this.CurrentBytes() > maxSizeBytes && remainingCount > 0)
         {
-            this.SetCurrentBytes(this.CurrentBytes() - this.pool[removeCount].Length);
+            this.SetCurrentBytes(this.CurrentBytes() - this.ByteSize(this.pool[removeCount]));
             remainingCount--;
             removeCount++;
         }
