@@ -43,12 +43,12 @@ internal class PiecewiseSeries : IEquatable<PiecewiseSeries>
         int i = 0;
         for (; i < this.segmentKinds.Length; i++)
         {
-            builder.Append(this.breakpoints[i]);
+            builder.Append(this.breakpoints[i].ToString("R", CultureInfo.InvariantCulture));
             builder.Append('|');
             builder.Append(this.segmentKinds[i]);
             builder.Append('|');
         }
-        builder.Append(this.breakpoints[i]);
+        builder.Append(this.breakpoints[i].ToString("R", CultureInfo.InvariantCulture));
         return builder.ToString();
     }
 
@@ -89,7 +89,16 @@ internal class PiecewiseSeries : IEquatable<PiecewiseSeries>
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        int hash = 17;
+        foreach (double b in this.breakpoints)
+        {
+            hash = unchecked(hash * 31 + (b == 0.0 ? 0 : b.GetHashCode()));
+        }
+        foreach (byte k in this.segmentKinds)
+        {
+            hash = unchecked(hash * 31 + k);
+        }
+        return hash;
     }
 
     public override bool Equals(object obj)
