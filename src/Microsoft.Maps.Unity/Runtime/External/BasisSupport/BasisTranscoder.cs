@@ -262,7 +262,7 @@ internal class BasisTranscoder
                 case BasisFormat.Pvrtc14_4BppRgba:
                     return width * height / 2 + HeaderSize;
                 case BasisFormat.Pvrtc14_2BppRgba:
-                    return width * height + HeaderSize;
+                    return width * height / 4 + HeaderSize;
                 case BasisFormat.Rgb565:
                     return width * height * 2;
                 case BasisFormat.Rgba32:
