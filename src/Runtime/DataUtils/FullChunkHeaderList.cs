@@ -532,7 +532,7 @@ internal sealed class ChunkResponseMessage : SerializableBase
     public static ChunkResponseMessage ReadFrom(System.IO.BinaryReader reader)
     {
         ChunkResponseMessage message = new ChunkResponseMessage();
-        byte chunkCount = reader.ReadByte();
+        int chunkCount = reader.ReadVarInt32();
         message.SetChunks(new ChunkResponse[chunkCount]);
         for (int i = 0; i < message.Chunks().Length; i++)
         {
