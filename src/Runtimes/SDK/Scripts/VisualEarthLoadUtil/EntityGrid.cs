@@ -80,7 +80,7 @@ internal class EntityGrid : IEquatable<EntityGrid>
 
 	public bool Equals(EntityGrid other)
 	{
-		return other != null && GridKey == other.GridKey;
+		return other != null && GridKey.Equals(other.GridKey);
 	}
 
 	public override int GetHashCode()
