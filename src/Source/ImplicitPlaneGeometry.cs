@@ -7,7 +7,7 @@ using Microsoft.Geospatial.VectorMath;
 /// </summary>
 internal struct Plane2 : IEquatable<Plane2>
 {
-    private const float Precision = 1E-14F;
+    private const float Precision = 1E-6F;
     private readonly float a;
     private readonly float b;
     private readonly float c;
