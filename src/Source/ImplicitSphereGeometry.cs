@@ -228,12 +228,42 @@ public struct Quaternion : IEquatable<Quaternion>
     {
         Quaternion q = Quaternion.Identity;
 
-        q.W = Math.Sqrt(1d + m.M11 + m.M22 + m.M33) / 2d;
+        if (m.M11 + m.M22 + m.M33 > 0d)
+        {
+            q.W = Math.Sqrt(1d + m.M11 + m.M22 + m.M33) / 2d;
 
-        double t = q.W * 4;
-        q.X = (m.M23 - m.M32) / t;
-        q.Y = (m.M31 - m.M13) / t;
-        q.Z = (m.M12 - m.M21) / t;
+            double t = q.W * 4;
+            q.X = (m.M23 - m.M32) / t;
+            q.Y = (m.M31 - m.M13) / t;
+            q.Z = (m.M12 - m.M21) / t;
+        }
+        else if (m.M11 >= m.M22 && m.M11 >= m.M33)
+        {
+            q.X = Math.Sqrt(1d + m.M11 - m.M22 - m.M33) / 2d;
+
+            double t = q.X * 4;
+            q.W = (m.M23 - m.M32) / t;
+            q.Y = (m.M12 + m.M21) / t;
+            q.Z = (m.M31 + m.M13) / t;
+        }
+        else if (m.M22 >= m.M33)
+        {
+            q.Y = Math.Sqrt(1d - m.M11 + m.M22 - m.M33) / 2d;
+
+            double t = q.Y * 4;
+            q.W = (m.M31 - m.M13) / t;
+            q.X = (m.M12 + m.M21) / t;
+            q.Z = (m.M23 + m.M32) / t;
+        }
+        else
+        {
+            q.Z = Math.Sqrt(1d - m.M11 - m.M22 + m.M33) / 2d;
+
+            double t = q.Z * 4;
+            q.W = (m.M12 - m.M21) / t;
+            q.X = (m.M31 + m.M13) / t;
+            q.Y = (m.M23 + m.M32) / t;
+        }
 
         return q;
     }
