@@ -86,6 +86,8 @@ internal class RasterGrid
         fillFromY.Add(y);
 
         byte baseColor = valueGrid[x, y];
+        if (baseColor == newColor)
+            return;
         valueGrid[x, y] = newColor;
 
         for (var i = 0; i < fillFromX.Count; i++)
