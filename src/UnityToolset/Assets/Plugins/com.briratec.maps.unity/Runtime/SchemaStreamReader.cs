@@ -47,7 +47,7 @@ internal sealed partial class SchemaStreamReader : IDisposable
 
     public byte ReadByte()
     {
-        r.Read(b1, 0, 1);
+        if (r.Read(b1, 0, 1) != 1) throw new EndOfStreamException();
         return b1[0];
     }
 
