@@ -333,6 +333,7 @@ class TileQuadTreeWriter
     public void Finish()
     {
         Root.Optimize();
+        Root.ComputeSize();
     }
 
     public ulong GetEncodedLength()
