@@ -34,7 +34,7 @@ internal sealed class TileCache2<K, V> : IDisposable
         {
             if (!entries.TryGetValue(key, out load))
             {
-                load = loader(context, key, cancellationToken);
+                load = loader(context, key, CancellationToken.None);
                 entries[key] = load;
             }
         }
