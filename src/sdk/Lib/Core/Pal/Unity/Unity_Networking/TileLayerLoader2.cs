@@ -393,7 +393,14 @@ internal sealed class TileLayerLoader2 : IDisposable
 
                 async Task ContinueFetch(Task parentTask)
                 {
-                    await parentTask.ConfigureAwait(true);
+                    try
+                    {
+                        await parentTask.ConfigureAwait(true);
+                    }
+                    catch (Exception error)
+                    {
+                        Debug.LogException(error);
+                    }
                     if (StateMap.TryGetValue(quadKey, out TileState quadState))
                     {
                         if (quadState == TileState.Loading)
