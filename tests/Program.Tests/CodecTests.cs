@@ -131,6 +131,9 @@ public class CodecTests
                 Assert.Equal(y < 16 ? 110 : x < 16 ? 80 : 83, heights[y * 32 + x]);
             }
         }
+
+        // Shorter than its header: no tile.
+        Assert.Null(TileReader.ReadTile(TileId.Parse("0231"), new byte[] { 4, 32, 0, 0, 0 }));
     }
 
     [Fact]

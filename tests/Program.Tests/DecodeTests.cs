@@ -230,6 +230,11 @@ public class DecodeTests
         }
         // triangulated, the strip becomes a triangle list ahead of the mesh's own triangles
         Assert.Equal(new[] { 0, 1, 2, 2, 1, 0 }, ModelReader.Load(raw, ChunkOptions.Default, true).GetMeshes()[1].GetTriangleIndices());
+
+        // Strips converted in place keep the triangles a mesh already had; an empty scene has the zero box.
+        written.PurgeDegenerateFaces();
+        Assert.Equal(new[] { 0, 1, 2, 0, 2, 3, 0, 1, 3, 3, 1, 2 }, written.GetMeshes()[0].GetTriangleIndices());
+        Assert.Equal(new Vector3D(0, 0, 0), new MeshScene(Handedness.RightHanded).GetBounds().Item2);
     }
 
     // Job 5: DEM tiles, format 5 (16-bit normalized between min and max) and 6 (float meters).

@@ -87,6 +87,8 @@ public class GeoTests
     {
         var circle = new MercatorBoundingCircle(new MercatorCoordinate(0.49, 0), 0.05);
         Assert.True(circle.Intersects(new MercatorCoordinate(-0.49, 0)));
+        // A centre given past the antimeridian is wrapped first.
+        Assert.True(new MercatorBoundingCircle(new MercatorCoordinate(1.49, 0), 0.05).Intersects(new MercatorCoordinate(-0.49, 0)));
         Assert.True(circle.Contains(new MercatorBoundingBox(new MercatorCoordinate(0.48, -0.01), new MercatorCoordinate(0.5, 0.01))));
         Assert.False(circle.Contains(TileId.Parse("1").ToMercatorBoundingBox()));
         Assert.True(circle.Intersects(TileId.Parse("0").ToMercatorBoundingBox()));
@@ -328,6 +330,7 @@ public class GeoCoverageMapTests
         Assert.Equal(10.25f, reader.GetMetadata(TileId.Parse("0123")).Value.ElevationMaximum());
         var entries = reader.Entries().ToList();
         Assert.Equal(expected.Keys.OrderBy(k => k), entries.Select(e => e.Key.ToKey()));
+        Assert.Empty(MapDataSerializer.Deserialize(new byte[0], CoverageSchema()).Entries());
         foreach (var entry in entries)
         {
             var range = expected[entry.Key.ToKey()];

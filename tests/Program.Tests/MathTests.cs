@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using Microsoft.Geospatial.VectorMath;
@@ -153,6 +154,8 @@ public class MathTests
         // Row-vector rotation matrix by +90 degrees about Z: x -> y.
         Quaternion fromMatrix = Quaternion.FromMatrix(new Matrix4x42(0, 1, 0, 0, -1, 0, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1));
         Near(V(0, 1, 0), Quaternion.Rotate(V(1, 0, 0), fromMatrix));
+        // A half turn about X (trace -1) still converts.
+        Near(V(0, -1, 0), Quaternion.Rotate(V(0, 1, 0), Quaternion.FromMatrix(new Matrix4x42(1, 0, 0, 0, 0, -1, 0, 0, 0, 0, -1, 0, 0, 0, 0, 1))));
 
         double h = Math.Sqrt(0.5);
         Near(V(h, h, 0), Quaternion.Rotate(V(1, 0, 0), Quaternion.Slerp(Quaternion.Identity, quarter, 0.5)));
@@ -200,6 +203,8 @@ public class MathTests
         Assert.True(Plane2.TryIntersectPlanes(fx, fy, new Plane2(0, 0, 1, 3), out Vector3F fp));
         Assert.True(fp.WithinTolerance(new Vector3F(1, 2, 3), 1e-6f));
         Assert.False(Plane2.TryIntersectLine(fx, new Plane2(2, 0, 0, 5), out _));
+        // Parallel but for float rounding: no line.
+        Assert.False(Plane2.TryIntersectLine(fx, new Plane2(1, 1e-7f, 0, 5), out _));
     }
 
     // ---- Boxes ----
@@ -306,6 +311,7 @@ public class MathTests
         for (int i = 0; i < indices.Count; i += 3)
             area += Math.Abs(GeometryHelpers.TriangleArea(original[indices[i]], original[indices[i + 1]], original[indices[i + 2]]));
         Assert.Equal(3, area, 12);
+        Assert.Equal(original, ring);
         Assert.Null(GeometryHelpers.Triangulate(new List<Vector2D> { P(0, 0), P(1, 1) }));
     }
 
@@ -394,6 +400,11 @@ public class MathTests
 
         Assert.Equal(1, pool.PooledCount());
         Assert.Equal(7, pool.RentArray(7, true).Length);
+
+        // The limit counts bytes: five more 240 KB arrays overflow the 1 MB pool.
+        for (int i = 0; i < 5; i++)
+            pool.Return(new double[30000]);
+        Assert.True(pool.PooledCount() < 6);
     }
 
     [Fact]
@@ -402,6 +413,17 @@ public class MathTests
         var series = new PiecewiseSeries("0|1|2.5|0|10");
         Assert.Equal("0|1|2.5|0|10", series.ToString());
         Assert.Equal(series, new PiecewiseSeries(series.ToString()));
+        Assert.Contains(new PiecewiseSeries("0|1|2.5|0|10"), new HashSet<PiecewiseSeries> { series });
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.Equal("0|1|2.5|0|10", series.ToString());
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
         Assert.NotEqual(series, new PiecewiseSeries("0|1|2.5|1|10"));
         Assert.Throws<ArgumentException>(() => new PiecewiseSeries("0|1"));
     }

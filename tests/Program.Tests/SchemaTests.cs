@@ -314,6 +314,17 @@ public class SchemaTests
         var again = new MemoryStream();
         response.WriteTo(new BinaryWriter(again));
         Assert.Equal(bytes, again.ToArray());
+
+        // A message of 128 chunks: its count is a var-int, as SerializeTo writes it.
+        var message = new MemoryStream();
+        var mw = new BinaryWriter(message);
+        mw.WriteVarInt32(128);
+        for (int i = 0; i < 128; i++)
+        {
+            mw.WriteVarInt32(i); mw.WriteVarInt32(1); mw.WriteInt16(0);
+        }
+        message.Position = 0;
+        Assert.Equal((ushort)127, ChunkResponseMessage.ReadFrom(new BinaryReader(message)).Chunks()[127].Id());
     }
 
     [Fact]
