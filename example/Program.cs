@@ -133,7 +133,7 @@ namespace Example
             Console.WriteLine("Elevation tiles in view: " + elevation.Count + " (" + loader.CachedTileCount() + " cached)");
             foreach (TextureTileEntry entry in elevation)
             {
-                Console.WriteLine("  " + entry.bnn().ToKey() + ": " + entry.MinHeight().ToString("F0") + " m to " + (entry.MinHeight() + entry.HeightRange()).ToString("F0") + " m, heightmap " + entry.Texture().width + "x" + entry.Texture().height + " " + entry.Texture().format);
+                Console.WriteLine("  " + entry.Tile().ToKey() + ": " + entry.MinHeight().ToString("F0") + " m to " + (entry.MinHeight() + entry.HeightRange()).ToString("F0") + " m, heightmap " + entry.Texture().width + "x" + entry.Texture().height + " " + entry.Texture().format);
             }
 
             int models = 0;

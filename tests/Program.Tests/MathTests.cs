@@ -317,11 +317,11 @@ public class MathTests
 
     // ---- Swept sphere ----
 
-    private sealed class Floor : ajj, ajh
+    private sealed class Floor : ISweptSphereIntersector, IHitSource
     {
         public readonly Plane3D Plane = Plane3D.FromPointNormal(Vector3D.Zero, Vector3D.UnitZ);
 
-        bool ajj.__nd69d982d7d7c644614787bca(SweptSphere sphere, HitList hits)
+        bool ISweptSphereIntersector.IntersectSweptSphere(SweptSphere sphere, HitList hits)
         {
             if (!sphere.TryIntersectPlane(Plane, out double t))
                 return false;

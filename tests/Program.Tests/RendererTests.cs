@@ -45,7 +45,7 @@ public class RendererTests
 
     private static bool AllElevationLoaded(MapRendererBase renderer)
     {
-        var loaded = renderer.TileLayerLoader.GetTileInfos(renderer.MercatorBoundingBox).Select(e => e.bnn()).ToList();
+        var loaded = renderer.TileLayerLoader.GetTileInfos(renderer.MercatorBoundingBox).Select(e => e.Tile()).ToList();
         return renderer.VisibleTileIds.Count > 0 && renderer.VisibleTileIds.All(loaded.Contains);
     }
 
@@ -82,8 +82,8 @@ public class RendererTests
             Assert.Equal(StandInService.Png, targets[0].Texture.GetRawTextureData());
             Assert.Equal(TextureFormat.RGBA32, targets[1].Texture.format);
             Assert.True(renderer.TileLayerLoader.TryGetTileInfo(renderer.VisibleTileIds[0], out TextureTileEntry elevation));
-            Assert.Equal((renderer.VisibleTileIds[0], RampElevationTileLayer.Size), (elevation.bnn(), elevation.Texture().width));
-            TextureTileEntry fill = renderer.TileLayerLoader.GetTileInfos(renderer.MercatorBoundingBox).First(e => e.bnn().CalculateLevelOfDetail().Value == 10);
+            Assert.Equal((renderer.VisibleTileIds[0], RampElevationTileLayer.Size), (elevation.Tile(), elevation.Texture().width));
+            TextureTileEntry fill = renderer.TileLayerLoader.GetTileInfos(renderer.MercatorBoundingBox).First(e => e.Tile().CalculateLevelOfDetail().Value == 10);
             Assert.Equal((2, 100f, 300f), (fill.Texture().width, fill.MinHeight(), fill.HeightRange()));
             Assert.True(renderer.TileLayerLoader.CachedTileCount() > renderer.VisibleTileIds.Count);
             Assert.False(renderer.TileLayerLoader.TryGetTileEntry(renderer.VisibleTileIds[0], out _, out _));

@@ -42,7 +42,7 @@ internal sealed class DecodeStream : IDisposable
     }
 
     /// <summary>Returns the content size of the first frame: from its header, or by decoding it when the header does not state it.</summary>
-    public static ulong egx(ArraySegment<byte> source, ChunkOptions options)
+    public static ulong GetDecompressedSize(ArraySegment<byte> source, ChunkOptions options)
     {
         source = Frame(source);
         return HasContentSize(source) ? ZstdSharp.Decompressor.GetDecompressedSize(source) : (ulong)DecodeUnsized(source).Length;
@@ -78,7 +78,7 @@ internal sealed class DecodeStream : IDisposable
     }
 
     /// <summary>Decodes the first frame into the destination and returns the number of bytes written.</summary>
-    public int eha(ArraySegment<byte> source, ArraySegment<byte> destination, bool p2)
+    public int DecodeTo(ArraySegment<byte> source, ArraySegment<byte> destination, bool p2)
     {
         return decompressor.Unwrap(Frame(source), destination);
     }

@@ -19,11 +19,11 @@ internal abstract class ElevationTileCache : TileCache<LoadedElevationTile, Text
     private const int MaxKnownTiles = 1800;
     protected override void ApplyTile(TextureTileEntry tile)
     {
-        tile.bny();
+        tile.Release();
     }
 
     private readonly ConcurrentDictionary<TileId, bool> knownTiles = new ConcurrentDictionary<TileId, bool>(4, InitialCapacity);
-    private readonly cn comparer = new cn();
+    private readonly TextureTileEntryComparer comparer = new TextureTileEntryComparer();
 
     internal static float GetGroundResolution(TileLevelOfDetail levelOfDetail)
     {
@@ -129,7 +129,7 @@ internal class ElevationTileCacheList : TileSourceList<ElevationTileCache, Eleva
         long answer = 0;
         foreach(ElevationTileCache tile in this)
         {
-            answer += tile?.byc() ?? 0;
+            answer += tile?.CachedTileCount() ?? 0;
         }
         return answer;
     } // long TotalSize()
@@ -164,15 +164,15 @@ internal class ElevationTileCacheList : TileSourceList<ElevationTileCache, Eleva
 
                 foreach(TextureTileEntry pay in pays)
                 {
-                    if(pay.bnu().Intersects(in bounds) && !tilesById.ContainsKey(pay.bnn()))
+                    if(pay.Bounds().Intersects(in bounds) && !tilesById.ContainsKey(pay.Tile()))
                     {
-                        tilesById.Add(pay.bnn(), pay);
+                        tilesById.Add(pay.Tile(), pay);
                     }
                 }
             }
         }
         List<TextureTileEntry> answer = tilesById.Values.ToList();
-        answer.Sort(new cn());
+        answer.Sort(new TextureTileEntryComparer());
         return answer;
     }
 } // class ElevationTileCacheList : TileSourceList<ElevationTileCache, ElevationTileLayer>
@@ -217,7 +217,7 @@ internal class ElevationTileLayerCache : ElevationTileCache
     {
         Texture2D firstTier = TileTextureFactory.CreateTextureFromSource(tileId, source.Data(), TileTextureFactory.IsTextureFormatSupported, source.Tile().DataSource().Width(), source.Tile().DataSource().Height(), HideFlags.HideAndDontSave, 0, false);
         tile = new TextureTileEntry(tileId, source.Tile().LevelOfDetail, source.Tile().DataSource().Width(), source.Tile().DataSource().Height(), source.Data(), firstTier, source.Scale(), source.MinHeight(), source.HeightRange());
-        size = tile.bnx();
+        size = tile.SizeInBytes();
     }
 } // class ElevationTileLayerCache : ElevationTileCache
 

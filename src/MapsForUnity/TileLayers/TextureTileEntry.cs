@@ -31,7 +31,7 @@ internal class TextureTileEntry
     }
 
     /// <summary>Releases the texture and the native heights.</summary>
-    public void bny()
+    public void Release()
     {
         Object.Destroy(texture);
         texture = null;
@@ -39,12 +39,12 @@ internal class TextureTileEntry
         data = null;
     }
 
-    public MercatorBoundingBox bnu() => tileId.ToMercatorBoundingBox();
+    public MercatorBoundingBox Bounds() => tileId.ToMercatorBoundingBox();
 
-    public TileId bnn() => tileId;
+    public TileId Tile() => tileId;
 
     /// <summary>Size in bytes.</summary>
-    public long bnx() => (long)width * height * 4;
+    public long SizeInBytes() => (long)width * height * 4;
 
     public Texture2D Texture() => texture;
 
@@ -58,10 +58,10 @@ internal class TextureTileEntry
 /// <summary>
 /// Orders elevation tiles by tile id, coarser levels first.
 /// </summary>
-internal sealed class cn : IComparer<TextureTileEntry>
+internal sealed class TextureTileEntryComparer : IComparer<TextureTileEntry>
 {
     public int Compare(TextureTileEntry x, TextureTileEntry y)
     {
-        return TileComparer.Instance.Compare(x.bnn(), y.bnn());
+        return TileComparer.Instance.Compare(x.Tile(), y.Tile());
     }
 }

@@ -125,7 +125,7 @@ namespace Microsoft.Geospatial.VectorMath
         }
 
         /// <summary>Transforms a direction or normal by the matrix, without the translation.</summary>
-        public static Vector3D lyv(Vector3D v, Matrix4x42 m)
+        public static Vector3D TransformNormal(Vector3D v, Matrix4x42 m)
         {
             return new Vector3D(
                 v.X * m.M11 + v.Y * m.M21 + v.Z * m.M31,

@@ -7,7 +7,7 @@ internal sealed class HitList : IEnumerable<SweepIntersection>, IEnumerable
 {
     private readonly bool returnAll;
 
-    private readonly Predicate<ajh> filter;
+    private readonly Predicate<IHitSource> filter;
 
     private SourceScope scope;
 
@@ -33,7 +33,7 @@ internal sealed class HitList : IEnumerable<SweepIntersection>, IEnumerable
         this.returnAll = returnAll;
     }
 
-    public HitList(Predicate<ajh> filter, bool returnAll)
+    public HitList(Predicate<IHitSource> filter, bool returnAll)
     {
         this.filter = filter;
         this.returnAll = returnAll;
@@ -44,7 +44,7 @@ internal sealed class HitList : IEnumerable<SweepIntersection>, IEnumerable
         hits.Clear();
     }
 
-    public bool Accepts(ajh source)
+    public bool Accepts(IHitSource source)
     {
         if (filter != null)
         {
@@ -54,7 +54,7 @@ internal sealed class HitList : IEnumerable<SweepIntersection>, IEnumerable
         return true;
     }
 
-    public SweepIntersection AddSweepHit(Vector3D point, double distance, Vector3D sweepPosition, Plane3D plane, int face, RayBoxHit result, ajh source)
+    public SweepIntersection AddSweepHit(Vector3D point, double distance, Vector3D sweepPosition, Plane3D plane, int face, RayBoxHit result, IHitSource source)
     {
         SweepIntersection item;
         if (filter == null || filter(source))
@@ -71,7 +71,7 @@ internal sealed class HitList : IEnumerable<SweepIntersection>, IEnumerable
         return item;
     }
 
-    public SweepIntersection AddHit(Vector3D point, double distance, Vector3D sweepPosition, int face, RayBoxHit result, ajh source)
+    public SweepIntersection AddHit(Vector3D point, double distance, Vector3D sweepPosition, int face, RayBoxHit result, IHitSource source)
     {
         SweepIntersection item;
         if (filter == null || filter(source))
@@ -88,7 +88,7 @@ internal sealed class HitList : IEnumerable<SweepIntersection>, IEnumerable
         return item;
     }
 
-    public bool TryAddHit(SweepIntersection intersection, ajh source)
+    public bool TryAddHit(SweepIntersection intersection, IHitSource source)
     {
         if (intersection == null)
         {

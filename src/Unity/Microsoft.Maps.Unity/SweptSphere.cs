@@ -48,17 +48,17 @@ internal struct SweptSphere : IEquatable<SweptSphere>
 
     public static SweptSphere Transform(SweptSphere sweptSphere, Matrix4x42 matrix)
     {
-        return new SweptSphere(BoundingSphere.Transform(sweptSphere.Sphere(), matrix), Vector3D.lyv(sweptSphere.Sweep(), matrix));
+        return new SweptSphere(BoundingSphere.Transform(sweptSphere.Sphere(), matrix), Vector3D.TransformNormal(sweptSphere.Sweep(), matrix));
     }
 
-    public bool ResolveCollision(ajj intersector, ref Vector3D position, ref Vector3D destination, Collection<SweepResult> results)
+    public bool ResolveCollision(ISweptSphereIntersector intersector, ref Vector3D position, ref Vector3D destination, Collection<SweepResult> results)
     {
         HitList hits = new HitList(true);
         object sourceKey = hits.PushSourceKey(intersector ?? throw new ArgumentNullException("intersector"));
         SweepIntersection first, second;
         try
         {
-            if (!intersector.__nd69d982d7d7c644614787bca(this, hits))
+            if (!intersector.IntersectSweptSphere(this, hits))
             {
                 destination = Sphere().GetCenter() + Sweep();
                 return false;

@@ -250,7 +250,7 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
         }
         if (b == 4)
         {
-            return (int)DecodeStream.egx(new ArraySegment<byte>(data, position + 1, data.Length - (position + 1)), alloc);
+            return (int)DecodeStream.GetDecompressedSize(new ArraySegment<byte>(data, position + 1, data.Length - (position + 1)), alloc);
         }
         if (b == 3)
         {
@@ -300,7 +300,7 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
                 {
                     using TimingScope z = TelemetryHub.StartScope(StringDecoder.Decode(new byte[] { 1, 85, 108, 90, 71, 76, 86, 112, 122, 100, 71, 82, 69, 90, 87, 78, 118, 98, 88, 66, 121, 90, 88, 78, 122 }));
                     using DecodeStream pqVar = new DecodeStream(new DecoderOptions(memory));
-                    pqVar.eha(new ArraySegment<byte>(array, num2 + 1, array.Length - (num2 + 1)), new ArraySegment<byte>(buffer), true);
+                    pqVar.DecodeTo(new ArraySegment<byte>(array, num2 + 1, array.Length - (num2 + 1)), new ArraySegment<byte>(buffer), true);
                 }
                 return buffer;
             }

@@ -47,7 +47,7 @@ namespace Microsoft.Maps.Unity
         public static TextureTile FromUrl(Uri uri)
         {
             var uriSource = new UriTileSource();
-            uriSource.cgj(uri);
+            uriSource.SetUri(uri);
             return new TextureTile(uriSource);
         }
 
@@ -97,7 +97,7 @@ namespace Microsoft.Maps.Unity
             TextureTile tileItem;
             tileItem = default(TextureTile);
             var textureSource = new Texture2DSource();
-            textureSource.cgg(texture);
+            textureSource.SetTexture(texture);
             tileItem.SetSource(textureSource);
             return tileItem;
         }

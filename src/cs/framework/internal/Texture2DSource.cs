@@ -9,5 +9,5 @@ internal class Texture2DSource : TileImageSource
 
     public Texture2D GetTexture() => texture;
 
-    public void cgg(Texture2D value) => texture = value;
+    public void SetTexture(Texture2D value) => texture = value;
 }

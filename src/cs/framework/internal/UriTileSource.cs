@@ -9,5 +9,5 @@ internal class UriTileSource : TileImageSource
 
     public Uri GetUri() => uri;
 
-    public void cgj(Uri value) => uri = value;
+    public void SetUri(Uri value) => uri = value;
 }

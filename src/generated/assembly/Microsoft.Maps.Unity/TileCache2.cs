@@ -8,26 +8,26 @@ using System.Threading.Tasks;
 /// </summary>
 internal sealed class TileCache2<K, V> : IDisposable
 {
-    public delegate Task<TileResult<K, V>> pd(TileContext context, K key, CancellationToken cancellationToken);
+    public delegate Task<TileResult<K, V>> TileLoader(TileContext context, K key, CancellationToken cancellationToken);
 
-    private readonly pd loader;
+    private readonly TileLoader loader;
     private readonly TileContext context = new TileContext();
     private readonly Dictionary<K, Task<TileResult<K, V>>> entries = new Dictionary<K, Task<TileResult<K, V>>>();
     private string name;
 
-    public TileCache2(pd loader)
+    public TileCache2(TileLoader loader)
     {
         this.loader = loader;
     }
 
     /// <summary> Sets the name of the cache. </summary>
-    public void ede(string value)
+    public void SetName(string value)
     {
         name = value;
     }
 
     /// <summary> Gets the value of the key, loading it on a miss. </summary>
-    public async Task<V> efi(K key, CancellationToken cancellationToken)
+    public async Task<V> GetAsync(K key, CancellationToken cancellationToken)
     {
         Task<TileResult<K, V>> load;
         lock (entries)

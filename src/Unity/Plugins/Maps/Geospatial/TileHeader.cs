@@ -18,9 +18,9 @@ internal class TileHeader
     public static TileHeader Create(TileId prefix, byte minLength, byte maxLength, EncodingMode flags)
     {
         var header = new TileHeader();
-        header.joh(prefix);
-        header.job(minLength);
-        header.jod(maxLength);
+        header.SetTile(prefix);
+        header.SetMinLength(minLength);
+        header.SetMaxLength(maxLength);
         header.flags = flags;
         return header;
     }
@@ -50,7 +50,7 @@ internal class TileHeader
         return tile;
     }
 
-    public void joh(TileId value)
+    public void SetTile(TileId value)
     {
         tile = value;
     }
@@ -60,7 +60,7 @@ internal class TileHeader
         return minLength;
     }
 
-    public void job(byte value)
+    public void SetMinLength(byte value)
     {
         minLength = value;
     }
@@ -70,7 +70,7 @@ internal class TileHeader
         return maxLength;
     }
 
-    public void jod(byte value)
+    public void SetMaxLength(byte value)
     {
         maxLength = value;
     }

@@ -276,7 +276,7 @@ internal abstract class TileCache<T0, T1> : TileLayerHandler, IDisposable where 
     }
 
     /// <inheritdoc />
-    public override long byc()
+    public override long CachedTileCount()
     {
         return tileUpdateCache.GetKeys().Length;
     }

@@ -39,7 +39,7 @@ internal abstract class TileLayerHandler
     public abstract bool ContainsTile(TileId tileId);
 
     /// <summary>Number of tiles in the cache.</summary>
-    public virtual long byc()
+    public virtual long CachedTileCount()
     {
         return 0;
     }

@@ -1,6 +1,6 @@
 /// <summary>
 /// The source of a hit recorded in a <see cref="HitList"/>.
 /// </summary>
-internal interface ajh
+internal interface IHitSource
 {
 }
