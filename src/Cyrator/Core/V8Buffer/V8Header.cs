@@ -298,9 +298,9 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
                 }
                 else
                 {
-                    using TimingScope z = TelemetryHub.StartScope(StringDecoder.Decode(new byte[] { 1, 85, 108, 90, 71, 76, 86, 112, 122, 100, 71, 82, 69, 90, 87, 78, 118, 98, 88, 66, 121, 90, 88, 78, 122 }));
-                    using DecodeStream pqVar = new DecodeStream(new DecoderOptions(memory));
-                    pqVar.DecodeTo(new ArraySegment<byte>(array, num2 + 1, array.Length - (num2 + 1)), new ArraySegment<byte>(buffer), true);
+                    using TimingScope scope = TelemetryHub.StartScope(StringDecoder.Decode(new byte[] { 1, 85, 108, 90, 71, 76, 86, 112, 122, 100, 71, 82, 69, 90, 87, 78, 118, 98, 88, 66, 121, 90, 88, 78, 122 }));
+                    using DecodeStream decoder = new DecodeStream(new DecoderOptions(memory));
+                    decoder.DecodeTo(new ArraySegment<byte>(array, num2 + 1, array.Length - (num2 + 1)), new ArraySegment<byte>(buffer), true);
                 }
                 return buffer;
             }
