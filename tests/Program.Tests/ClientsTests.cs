@@ -38,7 +38,7 @@ public class ClientsTests
     // A 1x1 PNG, as imagery tiles are served.
     private static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==");
 
-    // Job 1: the imagery tile of a tile id, layer and language is the file the service holds for them.
+    // The imagery tile of a tile id, layer and language is the file the service holds for them.
     [Fact]
     public async Task ImageryTileComesBackForItsLayerAndLanguage()
     {
@@ -53,7 +53,7 @@ public class ClientsTests
             {
                 Assert.Equal(Png, (await imagery.GetTileDataAsync(TileId.Parse("0231"), "image\\layers\\aerial", null, "fr", "FR")).Value.ImageData);
 
-                // Job 6: an empty answer is the client's "no tile".
+                // An empty answer is the client's "no tile".
                 Assert.Null(await imagery.GetTileDataAsync(TileId.Parse("0231"), "image\\layers\\aerial"));
 
                 // A style's parameters choose the file too.
@@ -87,7 +87,7 @@ public class ClientsTests
         return new ModelSerializer(scene).Compress(Handedness.RightHanded);
     }
 
-    // Job 2: a model tile is fetched and parsed, and rendered to a mesh and RGB texture (its 4x4 DXT1 block, in a PKM header,
+    // A model tile is fetched and parsed, and rendered to a mesh and RGB texture (its 4x4 DXT1 block, in a PKM header,
     // one red colour); a Basis texture goes to the transcoder stand-in, which cannot transcode it.
     [Fact]
     public async Task ModelTileIsParsedAndRendered()
@@ -139,7 +139,7 @@ public class ClientsTests
         }
     }
 
-    // Job 3: an elevation tile is fetched for the generation of its product and decoded (format 6: float meters, stored).
+    // An elevation tile is fetched for the generation of its product and decoded (format 6: float meters, stored).
     [Fact]
     public async Task ElevationTileIsFetchedAndDecoded()
     {
@@ -154,13 +154,13 @@ public class ClientsTests
             {
                 Assert.Equal(meters, (await imagery.GetTileAsync(TileId.Parse("0231"))).GetSamples());
 
-                // Job 6: a tile the service lacks ends in the retriever's error.
+                // A tile the service lacks ends in the retriever's error.
                 await Assert.ThrowsAsync<RetrieverException>(() => imagery.GetTileAsync(TileId.Parse("0232")));
             }
         }
     }
 
-    // Job 5 (HTTP layer): the schema archive of archives, a header archive and a chunk message, each read by ModuleFetcher.
+    // HTTP layer: the schema archive of archives, a header archive and a chunk message, each read by ModuleFetcher.
     [Fact]
     public async Task VectorSchemaHeaderAndChunkAreFetched()
     {
@@ -232,7 +232,7 @@ public class ClientsTests
         return stream.ToArray();
     }
 
-    // Job 4: the coverage map says which tiles exist and their elevation range, through its level index, schema and tiles.
+    // The coverage map says which tiles exist and their elevation range, through its level index, schema and tiles.
     [Fact]
     public async Task CoverageMapAnswersWhetherATileExistsAndItsRange()
     {
@@ -253,7 +253,7 @@ public class ClientsTests
                 Assert.False(await coverage.ContainsTileAsync(TileId.Parse("013")));
                 Assert.Equal(80f, (await coverage.GetTileInfoAsync(TileId.Parse("012"))).Value.ElevationMaximum());
 
-                // Job 6: a tile outside every level of the index has no covering tile and no range.
+                // A tile outside every level of the index has no covering tile and no range.
                 Assert.Null(await coverage.GetTileInfoAsync(TileId.Parse("01230")));
             }
         }
@@ -266,7 +266,7 @@ public class ClientsTests
         return stream.ToArray();
     }
 
-    // Job 5: BlockCache loads the header (FLT) and schemas, EntityLoader locates an entity through the lookup grid of the chunk
+    // BlockCache loads the header (FLT) and schemas, EntityLoader locates an entity through the lookup grid of the chunk
     // that the data index names, fetched and decoded.
     [Fact]
     public async Task VectorEntityIsLocatedThroughTheChunkOfItsLookupGrid()
@@ -316,7 +316,7 @@ public class ClientsTests
             var found = await loader.LocateAsync(new Stamp(1000));
             Assert.Equal((true, new TileKey(4242), 3), (found.Item1, found.Item2, found.Item4));
 
-            // Job 6: a position the lookup table lacks, and a grid the data index lacks.
+            // A position the lookup table lacks, and a grid the data index lacks.
             Assert.False((await loader.LocateAsync(new Stamp(999))).Item1);
             Assert.Null(await loader.FetchEntryAsync(new TileKey(5), Flag.Unset, null, 0));
         }

@@ -42,7 +42,7 @@ public class DecodeTests
 
     private static TileId Tile(int level) => new TileId(new LatLon(47.6, -122.3), new TileLevelOfDetail(level));
 
-    // Job 1: tagged payloads.
+    // Tagged payloads.
     [Fact]
     public void PayloadDecoderUnpacksLzmaZstdAndStored()
     {
@@ -76,7 +76,7 @@ public class DecodeTests
         return stream.ToArray();
     }
 
-    // Job 2: named-entry archives, also LZMA-packed.
+    // Named-entry archives, also LZMA-packed.
     [Fact]
     public void ArchiveReaderReadsNamedEntries()
     {
@@ -87,7 +87,7 @@ public class DecodeTests
         Assert.Empty(entries["empty"]);
     }
 
-    // Job 2: the FLT file rebuilt from an archive.
+    // The FLT file rebuilt from an archive.
     [Fact]
     public void BinaryDataFileRebuildsFltFromArchive()
     {
@@ -139,7 +139,7 @@ public class DecodeTests
         return stream.ToArray();
     }
 
-    // Job 3: an entity grid built from a cached section of three grid chunks.
+    // An entity grid built from a cached section of three grid chunks.
     [Fact]
     public void GridChunkCacheBuildsTheRequestedGrid()
     {
@@ -204,7 +204,7 @@ public class DecodeTests
         return scene;
     }
 
-    // Job 4: model tiles written by ModelSerializer and read back raw, gzip-wrapped, .lzma-wrapped and zstd-tagged.
+    // Model tiles written by ModelSerializer and read back raw, gzip-wrapped, .lzma-wrapped and zstd-tagged.
     [Fact]
     public void ModelReaderLoadsWhatModelSerializerWrote()
     {
@@ -237,7 +237,7 @@ public class DecodeTests
         Assert.Equal(new Vector3D(0, 0, 0), new MeshScene(Handedness.RightHanded).GetBounds().Item2);
     }
 
-    // Job 5: DEM tiles, format 5 (16-bit normalized between min and max) and 6 (float meters).
+    // DEM tiles, format 5 (16-bit normalized between min and max) and 6 (float meters).
     [Fact]
     public void ElevationDecoderReadsNormalizedAndFloatTiles()
     {
@@ -269,7 +269,7 @@ public class DecodeTests
         Assert.Throws<InvalidDataException>(() => ElevationDecoder.Decode(Tile(12), format6));
     }
 
-    // Job 6: the public factories and the grids' normalized range output.
+    // The public factories and the grids' normalized range output.
     [Fact]
     public void ElevationTileFactoriesGiveRangeAndRows()
     {
@@ -291,7 +291,7 @@ public class DecodeTests
         Assert.Throws<ArgumentException>(() => ElevationTile.FromNormalizedData(Tile(10), 2, 3, 0f, 1f, new ushort[6]));
     }
 
-    // Job 7: a ridge running north-south, lit from the west.
+    // A ridge running north-south, lit from the west.
     [Fact]
     public void HillshadeLightsFacesTowardTheLight()
     {
@@ -327,7 +327,7 @@ public class DecodeTests
         Assert.Equal(new byte[] { 16, 17, 18, 19, 23, 22, 21, 20 }, chain.Take(8));
     }
 
-    // Job 8: the cache drops the least recently used item when over size, and tells the handler.
+    // The cache drops the least recently used item when over size, and tells the handler.
     [Fact]
     public void ChunkMapEvictsBySizeAndReportsRemoved()
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 public class GeoTests
 {
-    // 1. Tile addressing
+    // Tile addressing
     [Fact]
     public void TileIdParsesFormatsWalksTheTreeAndRoundTripsBinary()
     {
@@ -44,7 +44,7 @@ public class GeoTests
         Assert.False(GridIds.TryParseGridKey("2", out _));
     }
 
-    // 2. Tile <-> lat/lon, Mercator, pixels, bounds and borders
+    // Tile <-> lat/lon, Mercator, pixels, bounds and borders
     [Fact]
     public void TilePositionsBoundsAndBordersAgreeWithTheLocation()
     {
@@ -68,7 +68,7 @@ public class GeoTests
         Assert.Equal(-90, TileId.Parse("0").CalculateCenter().LongitudeInDegrees, 9);
     }
 
-    // 3. Coverage by box (antimeridian) and polygon
+    // Coverage by box (antimeridian) and polygon
     [Fact]
     public void CoveredTilesWrapTheAntimeridianAndFollowAPolygon()
     {
@@ -81,7 +81,7 @@ public class GeoTests
         Assert.Equal(new[] { "122" }, overlapping.Select(t => t.ToKey()));
     }
 
-    // 4. Mercator boxes/circles, geo boxes and builder, lat/lon/alt boxes
+    // Mercator boxes/circles, geo boxes and builder, lat/lon/alt boxes
     [Fact]
     public void BoxesAndCirclesIntersectAndContain()
     {
@@ -113,7 +113,7 @@ public class GeoTests
         Assert.False(lla.Contains(new LatLonAlt(5, 5, 150)));
     }
 
-    // 5. WGS84
+    // WGS84
     [Fact]
     public void Wgs84RoundTripsAndGivesNormalAndHorizon()
     {
@@ -130,7 +130,7 @@ public class GeoTests
         Assert.Equal(Math.Sqrt(2 * Wgs84Datum.MajorRadiusInMeters * 1000 + 1000.0 * 1000), Wgs84Datum.GetApproximateDistanceToHorizon(new LatLonAlt(0, 0, 1000)), 0);
     }
 
-    // 6. Grid ids and TileKey
+    // Grid ids and TileKey
     [Fact]
     public void GridIdsAndTileKeysWalkToTheRoot()
     {
@@ -149,7 +149,7 @@ public class GeoTests
         Assert.Equal(new IntPoint(8, 4), GridIds.LevelInfos[3]);
     }
 
-    // 7. Morton codes and the Mercator integer grid
+    // Morton codes and the Mercator integer grid
     [Fact]
     public void MortonCodesInterleaveAndTheGridMapsMercator()
     {
@@ -167,7 +167,7 @@ public class GeoTests
         Assert.Equal(0, context.ToLatLons(new[] { new GridCell(8192, 8192) }).Single().LatitudeInDegrees, 9);
     }
 
-    // 8. 16-bit elevation encoding
+    // 16-bit elevation encoding
     [Fact]
     public void ElevationEncodingRoundTripsAndMapsSeaLevel()
     {
@@ -183,7 +183,7 @@ public class GeoTests
         Assert.Equal(ElevationEncoding.MissingValue, ElevationEncoding.EncodeElevation(double.NaN));
     }
 
-    // 10. Offline level index
+    // Offline level index
     [Fact]
     public void LevelIndexReadsAndWritesItsLines()
     {
@@ -196,7 +196,7 @@ public class GeoTests
         Assert.Throws<InvalidDataException>(() => new LevelInfo().ParseLine("LOD=8;QuadkeyPrefix=04;Top=9"));
     }
 
-    // 11. Parent-to-child texture sub-rectangle
+    // Parent-to-child texture sub-rectangle
     [Fact]
     public void ChildTileMapsToASubRectangleOfItsParent()
     {
@@ -247,7 +247,7 @@ public class GeoTreeTests
         return root.GetChild((ulong)tile.Value, (byte)shift);
     }
 
-    // 9 (tree half). The quadtree written by TileQuadTreeWriter is read back by QuadtreeNode with the same tiles and data offsets.
+    // The quadtree written by TileQuadTreeWriter is read back by QuadtreeNode with the same tiles and data offsets.
     [Theory]
     [InlineData((byte)EncodingMode.Packed)]
     [InlineData((byte)EncodingMode.SerializedSize)]
@@ -302,7 +302,7 @@ public class GeoCoverageMapTests
         return new SchemaModel { new ModelTable("CoverageMap", true, new List<ModelField> { Field(4, "ElevationMaximum"), Field(4, "ElevationMinimum"), Field(1, "TextureResolution") }) };
     }
 
-    // 9. Coverage-map file: TileLayerIndex -> MapDataSerializer (TileQuadTreeWriter) -> TileMapReader
+    // Coverage-map file: TileLayerIndex -> MapDataSerializer (TileQuadTreeWriter) -> TileMapReader
     [Fact]
     public void CoverageMapFileRoundTripsTilesAndElevationRanges()
     {

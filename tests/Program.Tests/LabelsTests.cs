@@ -46,7 +46,7 @@ public class LabelsTests
         }
     }
 
-    // Job 1: the features of the visible tiles become labels under the label root, at their positions in the map.
+    // The features of the visible tiles become labels under the label root, at their positions in the map.
     [Fact]
     public void LabelsAppearForTheFeaturesOfTheVisibleTiles()
     {
@@ -62,7 +62,7 @@ public class LabelsTests
         }
     }
 
-    // Job 2: a label that leaves the view, or whose tile level is not the one the map lays out, is hidden and untracked;
+    // A label that leaves the view, or whose tile level is not the one the map lays out, is hidden and untracked;
     // the view moved back shows it again.
     [Fact]
     public void LabelsOutsideTheViewOrLevelAreHiddenAndShownAgain()
@@ -91,7 +91,7 @@ public class LabelsTests
         }
     }
 
-    // Job 3: a label's scale is its curve's value at the zoom level.
+    // A label's scale is its curve's value at the zoom level.
     [Fact]
     public void LabelsScaleWithZoomThroughTheirCurve()
     {
@@ -105,7 +105,7 @@ public class LabelsTests
         }
     }
 
-    // Job 4: without a prefab the layer warns once and makes no label.
+    // Without a prefab the layer warns once and makes no label.
     [Fact]
     public void WithoutAPrefabTheWarningIsLoggedOnceAndNoLabelMade()
     {
@@ -127,7 +127,7 @@ public class LabelsTests
         }
     }
 
-    // Job 5: the layer disabled deactivates its label root; destroyed, it destroys the root and its labels.
+    // The layer disabled deactivates its label root; destroyed, it destroys the root and its labels.
     [Fact]
     public void DisabledThenDestroyedTheLayerDeactivatesThenDestroysItsRoot()
     {

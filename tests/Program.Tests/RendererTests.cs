@@ -62,7 +62,7 @@ public class RendererTests
         return map;
     }
 
-    // Job 1: the default layers' imagery, elevation and models come from the stand-in and are applied beside the custom layers
+    // The default layers' imagery, elevation and models come from the stand-in and are applied beside the custom layers
     // (whose elevation covers only level 11 and finer); the loader answers for the tiles.
     [Fact]
     public void DefaultLayersLoadFromTheServiceBesideTheCustomLayers()
@@ -97,7 +97,7 @@ public class RendererTests
         }
     }
 
-    // Job 2: custom layers register with the renderer when Unity wakes them, their tiles load, and a destroyed layer unregisters.
+    // Custom layers register with the renderer when Unity wakes them, their tiles load, and a destroyed layer unregisters.
     [Fact]
     public void CustomLayersRegisterLoadAndUnregister()
     {
@@ -128,7 +128,7 @@ public class RendererTests
         }
     }
 
-    // Job 3: moving the view loads the new view's tiles, drops old ones from a cache over budget, and raises MapPropertiesChanged.
+    // Moving the view loads the new view's tiles, drops old ones from a cache over budget, and raises MapPropertiesChanged.
     [Fact]
     public void MovingTheViewLoadsNewTilesAndEvictsOld()
     {
@@ -171,7 +171,7 @@ public class RendererTests
         }
     }
 
-    // Job 4: a key the service refuses: the invalid-key error is logged, the default layers load nothing, the custom ones load.
+    // A key the service refuses: the invalid-key error is logged, the default layers load nothing, the custom ones load.
     [Fact]
     public void RefusedKeyLogsTheErrorAndOnlyCustomLayersLoad()
     {
@@ -234,7 +234,7 @@ public class RendererTests
         }
     }
 
-    // Job 5: a cache component's size reaches the cache budget; a second one logs the warning.
+    // A cache component's size reaches the cache budget; a second one logs the warning.
     [Fact]
     public void MapDataCacheSetsTheBudgetAndWarnsWhenTwo()
     {
@@ -260,7 +260,7 @@ public class RendererTests
         }
     }
 
-    // Job 6: the render helpers on a loaded tile: its texture drawn on a child through the UV transform, a mesh built with
+    // The render helpers on a loaded tile: its texture drawn on a child through the UV transform, a mesh built with
     // its texture data, an image texture, and the clipping box set on a material.
     [Fact]
     public void RenderHelpersBuildMeshTextureAndClipping()
