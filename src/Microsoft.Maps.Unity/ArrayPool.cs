@@ -90,9 +90,7 @@ internal sealed class ArrayPool<T0>
 
     public void SetMaxBytes(long value)
     {
-        List<T0[]> testForReassignment = this.pool;
-
-        lock (testForReassignment)
+        lock (this.pool)
         {
             this.maxBytes = value;
             if (this.CurrentBytes() > this.maxBytes)
@@ -125,9 +123,7 @@ internal sealed class ArrayPool<T0>
         {
             return new T0[minLength];
         }
-        List<T0[]> testForReassignment = this.pool;
-
-        lock (testForReassignment)
+        lock (this.pool)
         {
             int maxIndex = -1;
             if (exactSize)
@@ -207,9 +203,7 @@ internal sealed class ArrayPool<T0>
         {
             return;
         }
-        List<T0[]> testForReassignment = this.pool;
-
-        lock (testForReassignment)
+        lock (this.pool)
         {
             this.SetCurrentBytes(this.CurrentBytes() + this.ByteSize(cacheTarget));
             this.pool.Add(cacheTarget);
@@ -226,9 +220,7 @@ internal sealed class ArrayPool<T0>
         {
             return;
         }
-        List<T0[]> testForReassignment = this.pool;
-
-        lock (testForReassignment)
+        lock (this.pool)
         {
             this.SetCurrentBytes(this.CurrentBytes() + this.ByteSize(cacheTarget));
             this.pool.Add(cacheTarget);
