@@ -16,23 +16,23 @@ internal class StreetSearchIndex : MessageBase
 
     public override int ComputeSize()
     {
-        int num = 12;
+        int size = 12;
         if (Version != null)
         {
-            num += Version.Count * 2;
+            size += Version.Count * 2;
         }
 
         if (BlobRanges != null)
         {
-            num += BlobRanges.Count * 8;
+            size += BlobRanges.Count * 8;
         }
 
         if (BlobData != null)
         {
-            num += BlobData.Count;
+            size += BlobData.Count;
         }
 
-        return num;
+        return size;
     }
 
     internal static StreetSearchIndex Read(SchemaStreamReader reader, SchemaModel schema)
@@ -51,7 +51,7 @@ internal class StreetSearchIndex : MessageBase
 
         foreach (ModelField field in table.GetFields())
         {
-            int num = reader.ReadVarUInt();
+            int fieldLength = reader.ReadVarUInt();
             switch (field.GetLabel())
             {
             case "SearchIndexBlob":
@@ -62,7 +62,7 @@ internal class StreetSearchIndex : MessageBase
                 result.Version = reader.ReadDeltaInt16Array();
                 break;
             default:
-                reader.SkipBytes(num);
+                reader.SkipBytes(fieldLength);
                 break;
             }
         }
@@ -97,11 +97,10 @@ internal class StreetSearchIndex : MessageBase
 
     public void AddEntry(short version, global::System.Collections.Generic.IList<byte> blob)
     {
-        global::System.Collections.Generic.IList<int>[] array = lengthsToUpdate;
-        foreach (global::System.Collections.Generic.IList<int> obj in array)
+        foreach (global::System.Collections.Generic.IList<int> lengths in lengthsToUpdate)
         {
-            int index = obj.Count - 1;
-            obj[index] = obj[index] + 1;
+            int index = lengths.Count - 1;
+            lengths[index] = lengths[index] + 1;
         }
 
         EntryCount++;
@@ -221,9 +220,9 @@ internal class StreetSearchIndexView : ViewBase<StreetSearchIndex>
 
         stream.ReadByte();
         using SchemaStreamReader reader = new SchemaStreamReader(stream);
-        int num = reader.ReadVarUInt();
+        int entryCount = reader.ReadVarUInt();
         StreetSearchIndex sourceIndex = StreetSearchIndex.Read(reader, schema);
-        return new ChunkList<StreetSearchIndexView, StreetSearchIndex>(sourceIndex, new Segment(0, num));
+        return new ChunkList<StreetSearchIndexView, StreetSearchIndex>(sourceIndex, new Segment(0, entryCount));
     }
 
     public static int GetCount(global::System.Collections.Generic.IList<StreetSearchIndexView> list)
@@ -239,8 +238,8 @@ internal class StreetSearchIndexView : ViewBase<StreetSearchIndex>
 
     public static StreetSearchIndex CreateEmpty()
     {
-        global::System.Collections.Generic.IList<int>[] array = new global::System.Collections.Generic.IList<int>[0];
-        return StreetSearchIndex.Create(array);
+        global::System.Collections.Generic.IList<int>[] noLengthsToUpdate = new global::System.Collections.Generic.IList<int>[0];
+        return StreetSearchIndex.Create(noLengthsToUpdate);
     }
 }
 internal class PlaceSearchIndex : MessageBase
@@ -261,23 +260,23 @@ internal class PlaceSearchIndex : MessageBase
 
     public override int ComputeSize()
     {
-        int num = 12;
+        int size = 12;
         if (Version != null)
         {
-            num += Version.Count * 2;
+            size += Version.Count * 2;
         }
 
         if (BlobRanges != null)
         {
-            num += BlobRanges.Count * 8;
+            size += BlobRanges.Count * 8;
         }
 
         if (BlobData != null)
         {
-            num += BlobData.Count;
+            size += BlobData.Count;
         }
 
-        return num;
+        return size;
     }
 
     internal static PlaceSearchIndex Read(SchemaStreamReader reader, SchemaModel schema)
@@ -296,7 +295,7 @@ internal class PlaceSearchIndex : MessageBase
 
         foreach (ModelField field in table.GetFields())
         {
-            int num = reader.ReadVarUInt();
+            int fieldLength = reader.ReadVarUInt();
             switch (field.GetLabel())
             {
             case "SearchIndexBlob":
@@ -307,7 +306,7 @@ internal class PlaceSearchIndex : MessageBase
                 result.Version = reader.ReadDeltaInt16Array();
                 break;
             default:
-                reader.SkipBytes(num);
+                reader.SkipBytes(fieldLength);
                 break;
             }
         }
@@ -342,11 +341,10 @@ internal class PlaceSearchIndex : MessageBase
 
     public void AddEntry(short version, global::System.Collections.Generic.IList<byte> blob)
     {
-        global::System.Collections.Generic.IList<int>[] array = lengthsToUpdate;
-        foreach (global::System.Collections.Generic.IList<int> obj in array)
+        foreach (global::System.Collections.Generic.IList<int> lengths in lengthsToUpdate)
         {
-            int index = obj.Count - 1;
-            obj[index] = obj[index] + 1;
+            int index = lengths.Count - 1;
+            lengths[index] = lengths[index] + 1;
         }
 
         EntryCount++;
@@ -466,9 +464,9 @@ internal class PlaceSearchIndexView : ViewBase<PlaceSearchIndex>
 
         stream.ReadByte();
         using SchemaStreamReader reader = new SchemaStreamReader(stream);
-        int num = reader.ReadVarUInt();
+        int entryCount = reader.ReadVarUInt();
         PlaceSearchIndex sourceIndex = PlaceSearchIndex.Read(reader, schema);
-        return new ChunkList<PlaceSearchIndexView, PlaceSearchIndex>(sourceIndex, new Segment(0, num));
+        return new ChunkList<PlaceSearchIndexView, PlaceSearchIndex>(sourceIndex, new Segment(0, entryCount));
     }
 
     public static int GetCount(global::System.Collections.Generic.IList<PlaceSearchIndexView> list)
@@ -484,8 +482,8 @@ internal class PlaceSearchIndexView : ViewBase<PlaceSearchIndex>
 
     public static PlaceSearchIndex CreateEmpty()
     {
-        global::System.Collections.Generic.IList<int>[] array = new global::System.Collections.Generic.IList<int>[0];
-        return PlaceSearchIndex.Create(array);
+        global::System.Collections.Generic.IList<int>[] noLengthsToUpdate = new global::System.Collections.Generic.IList<int>[0];
+        return PlaceSearchIndex.Create(noLengthsToUpdate);
     }
 }
 internal class AddressRange : MessageBase
@@ -502,18 +500,18 @@ internal class AddressRange : MessageBase
 
     public override int ComputeSize()
     {
-        int num = 12;
+        int size = 12;
         if (BlobRanges != null)
         {
-            num += BlobRanges.Count * 8;
+            size += BlobRanges.Count * 8;
         }
 
         if (BlobData != null)
         {
-            num += BlobData.Count;
+            size += BlobData.Count;
         }
 
-        return num;
+        return size;
     }
 
     internal static AddressRange Read(SchemaStreamReader reader, SchemaModel schema)
@@ -532,7 +530,7 @@ internal class AddressRange : MessageBase
 
         foreach (ModelField field in table.GetFields())
         {
-            int num = reader.ReadVarUInt();
+            int fieldLength = reader.ReadVarUInt();
             if (field.GetLabel() == "ByteAddressRange")
             {
                 result.BlobRanges = reader.ReadEncodedRangesChecked(out result.BlobKind);
@@ -540,7 +538,7 @@ internal class AddressRange : MessageBase
             }
             else
             {
-                reader.SkipBytes(num);
+                reader.SkipBytes(fieldLength);
             }
         }
 
@@ -564,11 +562,10 @@ internal class AddressRange : MessageBase
 
     public void AddEntry(global::System.Collections.Generic.IList<byte> blob)
     {
-        global::System.Collections.Generic.IList<int>[] array = lengthsToUpdate;
-        foreach (global::System.Collections.Generic.IList<int> obj in array)
+        foreach (global::System.Collections.Generic.IList<int> lengths in lengthsToUpdate)
         {
-            int index = obj.Count - 1;
-            obj[index] = obj[index] + 1;
+            int index = lengths.Count - 1;
+            lengths[index] = lengths[index] + 1;
         }
 
         for (int i = 0; i < blob.Count; i++)
@@ -664,18 +661,18 @@ internal class Polygon : MessageBase
 
     public override int ComputeSize()
     {
-        int num = 12;
+        int size = 12;
         if (RingRanges != null)
         {
-            num += RingRanges.Count * 8;
+            size += RingRanges.Count * 8;
         }
 
         if (Ring != null)
         {
-            num += Ring.ComputeSize();
+            size += Ring.ComputeSize();
         }
 
-        return num;
+        return size;
     }
 
     internal static Polygon Read(SchemaStreamReader reader, SchemaModel schema)
@@ -694,7 +691,7 @@ internal class Polygon : MessageBase
 
         foreach (ModelField field in table.GetFields())
         {
-            int num = reader.ReadVarUInt();
+            int fieldLength = reader.ReadVarUInt();
             if (field.GetLabel() == "Ring")
             {
                 result.RingRanges = reader.ReadEncodedRangesChecked(out result.RingKind);
@@ -702,7 +699,7 @@ internal class Polygon : MessageBase
             }
             else
             {
-                reader.SkipBytes(num);
+                reader.SkipBytes(fieldLength);
             }
         }
 
@@ -725,11 +722,10 @@ internal class Polygon : MessageBase
 
     public void AddEntry()
     {
-        global::System.Collections.Generic.IList<int>[] array = lengthsToUpdate;
-        foreach (global::System.Collections.Generic.IList<int> obj in array)
+        foreach (global::System.Collections.Generic.IList<int> lengths in lengthsToUpdate)
         {
-            int index = obj.Count - 1;
-            obj[index] = obj[index] + 1;
+            int index = lengths.Count - 1;
+            lengths[index] = lengths[index] + 1;
         }
 
         ringLengths.Add(0);
@@ -829,28 +825,28 @@ internal class Ring2 : MessageBase
 
     public override int ComputeSize()
     {
-        int num = 12;
+        int size = 12;
         if (Points != null)
         {
-            num += Points.Count * 8;
+            size += Points.Count * 8;
         }
 
         if (PointData != null)
         {
-            num += PointData.Count * 4;
+            size += PointData.Count * 4;
         }
 
         if (IsGeneratedRanges != null)
         {
-            num += IsGeneratedRanges.Count * 8;
+            size += IsGeneratedRanges.Count * 8;
         }
 
         if (IsGeneratedData != null)
         {
-            num += IsGeneratedData.Count;
+            size += IsGeneratedData.Count;
         }
 
-        return num;
+        return size;
     }
 
     internal static Ring2 Read(SchemaStreamReader reader, SchemaModel schema)
@@ -869,7 +865,7 @@ internal class Ring2 : MessageBase
 
         foreach (ModelField field in table.GetFields())
         {
-            int num = reader.ReadVarUInt();
+            int fieldLength = reader.ReadVarUInt();
             switch (field.GetLabel())
             {
             case "Point":
@@ -881,7 +877,7 @@ internal class Ring2 : MessageBase
                 result.IsGeneratedData = reader.ReadBoolArray();
                 break;
             default:
-                reader.SkipBytes(num);
+                reader.SkipBytes(fieldLength);
                 break;
             }
         }
@@ -909,11 +905,10 @@ internal class Ring2 : MessageBase
 
     public void AddPoints(global::System.Collections.Generic.IList<GridCell> points, global::System.Collections.Generic.IList<bool> isGenerated)
     {
-        global::System.Collections.Generic.IList<int>[] array = lengthsToUpdate;
-        foreach (global::System.Collections.Generic.IList<int> obj in array)
+        foreach (global::System.Collections.Generic.IList<int> lengths in lengthsToUpdate)
         {
-            int index = obj.Count - 1;
-            obj[index] = obj[index] + 1;
+            int index = lengths.Count - 1;
+            lengths[index] = lengths[index] + 1;
         }
 
         for (int i = 0; i < points.Count; i++)
@@ -1062,23 +1057,23 @@ internal class Extrusion : MessageBase
 
     public override int ComputeSize()
     {
-        int num = 12;
+        int size = 12;
         if (RingRanges != null)
         {
-            num += RingRanges.Count * 8;
+            size += RingRanges.Count * 8;
         }
 
         if (Heights != null)
         {
-            num += Heights.Count * 2;
+            size += Heights.Count * 2;
         }
 
         if (Ring != null)
         {
-            num += Ring.ComputeSize();
+            size += Ring.ComputeSize();
         }
 
-        return num;
+        return size;
     }
 
     internal static Extrusion Read(SchemaStreamReader reader, SchemaModel schema)
@@ -1097,7 +1092,7 @@ internal class Extrusion : MessageBase
 
         foreach (ModelField field in table.GetFields())
         {
-            int num = reader.ReadVarUInt();
+            int fieldLength = reader.ReadVarUInt();
             switch (field.GetLabel())
             {
             case "Ring":
@@ -1108,7 +1103,7 @@ internal class Extrusion : MessageBase
                 result.Heights = reader.ReadDeltaInt16Array();
                 break;
             default:
-                reader.SkipBytes(num);
+                reader.SkipBytes(fieldLength);
                 break;
             }
         }
@@ -1134,11 +1129,10 @@ internal class Extrusion : MessageBase
 
     public void AddHeight(short height)
     {
-        global::System.Collections.Generic.IList<int>[] array = lengthsToUpdate;
-        foreach (global::System.Collections.Generic.IList<int> obj in array)
+        foreach (global::System.Collections.Generic.IList<int> lengths in lengthsToUpdate)
         {
-            int index = obj.Count - 1;
-            obj[index] = obj[index] + 1;
+            int index = lengths.Count - 1;
+            lengths[index] = lengths[index] + 1;
         }
 
         Heights.Add(height);
@@ -1257,28 +1251,28 @@ internal class AnchoredExtrusion : MessageBase
 
     public override int ComputeSize()
     {
-        int num = 12;
+        int size = 12;
         if (RingRanges != null)
         {
-            num += RingRanges.Count * 8;
+            size += RingRanges.Count * 8;
         }
 
         if (Heights != null)
         {
-            num += Heights.Count * 2;
+            size += Heights.Count * 2;
         }
 
         if (Anchors != null)
         {
-            num += Anchors.Count * 8;
+            size += Anchors.Count * 8;
         }
 
         if (Ring != null)
         {
-            num += Ring.ComputeSize();
+            size += Ring.ComputeSize();
         }
 
-        return num;
+        return size;
     }
 
     internal static AnchoredExtrusion Read(SchemaStreamReader reader, SchemaModel schema)
@@ -1297,7 +1291,7 @@ internal class AnchoredExtrusion : MessageBase
 
         foreach (ModelField field in table.GetFields())
         {
-            int num = reader.ReadVarUInt();
+            int fieldLength = reader.ReadVarUInt();
             switch (field.GetLabel())
             {
             case "Ring":
@@ -1311,7 +1305,7 @@ internal class AnchoredExtrusion : MessageBase
                 result.Anchors = reader.ReadUIntPairs();
                 break;
             default:
-                reader.SkipBytes(num);
+                reader.SkipBytes(fieldLength);
                 break;
             }
         }
@@ -1339,11 +1333,10 @@ internal class AnchoredExtrusion : MessageBase
 
     public void AddEntry(short height, MortonPoint anchor)
     {
-        global::System.Collections.Generic.IList<int>[] array = lengthsToUpdate;
-        foreach (global::System.Collections.Generic.IList<int> obj in array)
+        foreach (global::System.Collections.Generic.IList<int> lengths in lengthsToUpdate)
         {
-            int index = obj.Count - 1;
-            obj[index] = obj[index] + 1;
+            int index = lengths.Count - 1;
+            lengths[index] = lengths[index] + 1;
         }
 
         Heights.Add(height);
