@@ -92,61 +92,61 @@ internal class ModelSerializer
         WriteTiles(stream, 256, WriteMetadata, model.GetBounds(), 0);
         WriteTiles(stream, 257, WriteCentroid, model.GetOrigin(), 0);
         WriteTiles(stream, 768, WriteSRID, model.GetName(), 0);
-        ushort num2 = ushort.MaxValue;
-        WriteTiles(stream, 512, WriteSinglePropertyBag, model.GetMetadata(), num2);
-        num2 = 0;
+        ushort meshIndex = ushort.MaxValue;
+        WriteTiles(stream, 512, WriteSinglePropertyBag, model.GetMetadata(), meshIndex);
+        meshIndex = 0;
         foreach (Mesh2 mesh in model.GetMeshes())
         {
             if (!mesh.IsValid())
             {
                 throw new ModelLoadException();
             }
-            WriteTiles(stream, 512, WriteSinglePropertyBag, mesh.GetProperties(), num2);
-            num2++;
+            WriteTiles(stream, 512, WriteSinglePropertyBag, mesh.GetProperties(), meshIndex);
+            meshIndex++;
         }
         WriteTiles(stream, 1024, WriteTransform, model.GetRotation(), 0);
-        num2 = 0;
+        meshIndex = 0;
         MeshBuffers buffers = new MeshBuffers();
-        List<SectionRecord> list = new List<SectionRecord>();
+        List<SectionRecord> records = new List<SectionRecord>();
         SectionRecord record = new SectionRecord();
         ushort flags = 0;
         foreach (Frame frame in model.GetTextures())
         {
             frames.Add(frame);
         }
-        foreach (Mesh2 mesh2 in model.GetMeshes())
+        foreach (Mesh2 mesh in model.GetMeshes())
         {
-            if (mesh2.GetTexture() != null)
+            if (mesh.GetTexture() != null)
             {
-                frames.Add(mesh2.GetTexture());
+                frames.Add(mesh.GetTexture());
             }
-            flags |= AddMeshBuffers(mesh2, ref buffers, ref record);
+            flags |= AddMeshBuffers(mesh, ref buffers, ref record);
             SectionRecord nextRecord = new SectionRecord();
-            nextRecord.SetItemIndex(num2 + 1);
+            nextRecord.SetItemIndex(meshIndex + 1);
             nextRecord.SetIndexBase(record.GetIndexCount() + 1);
             nextRecord.SetPolyBase(record.GetPolyCount() + 1);
             nextRecord.SetFaceBase(record.GetFaceCount() + 1);
             nextRecord.SetVertexBase(record.GetVertexCount() + 1);
-            list.Add(record);
+            records.Add(record);
             record = nextRecord;
-            WriteTiles(stream, 1536, WriteGeometry, mesh2.GetMaterial(), num2);
-            num2++;
+            WriteTiles(stream, 1536, WriteGeometry, mesh.GetMaterial(), meshIndex);
+            meshIndex++;
         }
-        WriteTiles(stream, 2304, WriteGeometryBagOffsets, list, 0);
+        WriteTiles(stream, 2304, WriteGeometryBagOffsets, records, 0);
         WriteTiles(stream, 1280, WriteGeometryData, buffers, flags);
         WriteTiles(stream, 1281, WriteGeometryDataIndices, buffers, 0);
         if (frames.Count != 0)
         {
             WriteTiles(stream, 2048, WritePoints, null, 0);
         }
-        num2 = 0;
-        foreach (Mesh2 mesh3 in model.GetMeshes())
+        meshIndex = 0;
+        foreach (Mesh2 mesh in model.GetMeshes())
         {
-            if (mesh3.GetTexture() != null && mesh3.GetHighlights() != null)
+            if (mesh.GetTexture() != null && mesh.GetHighlights() != null)
             {
-                WriteTiles(stream, 2305, WritePointMetadata, mesh3, num2);
+                WriteTiles(stream, 2305, WritePointMetadata, mesh, meshIndex);
             }
-            num2++;
+            meshIndex++;
         }
         if (model.GetVertexData() != null && model.GetVertexData().Length != 0)
         {
@@ -161,13 +161,13 @@ internal class ModelSerializer
 
     private static ushort AddMeshBuffers(Mesh2 mesh, ref MeshBuffers buffers, ref SectionRecord record)
     {
-        ushort num = 1;
-        num |= (ushort)((mesh.GetNormals() != null && mesh.GetNormals().Length != 0) ? 2 : 0);
-        num |= (ushort)((mesh.GetColors() != null && mesh.GetColors().Length != 0) ? 4 : 0);
-        num |= (ushort)((mesh.GetOpacities() != null && mesh.GetOpacities().Length != 0) ? 16 : 0);
-        num |= (ushort)((mesh.GetSecondaryColors() != null && mesh.GetSecondaryColors().Length != 0) ? 32 : 0);
-        num |= (ushort)((mesh.GetTangents() != null && mesh.GetTangents().Length != 0) ? 64 : 0);
-        num |= (ushort)((mesh.GetIds() != null && mesh.GetIds().Length != 0) ? 128 : 0);
+        ushort flags = 1;
+        flags |= (ushort)((mesh.GetNormals() != null && mesh.GetNormals().Length != 0) ? 2 : 0);
+        flags |= (ushort)((mesh.GetColors() != null && mesh.GetColors().Length != 0) ? 4 : 0);
+        flags |= (ushort)((mesh.GetOpacities() != null && mesh.GetOpacities().Length != 0) ? 16 : 0);
+        flags |= (ushort)((mesh.GetSecondaryColors() != null && mesh.GetSecondaryColors().Length != 0) ? 32 : 0);
+        flags |= (ushort)((mesh.GetTangents() != null && mesh.GetTangents().Length != 0) ? 64 : 0);
+        flags |= (ushort)((mesh.GetIds() != null && mesh.GetIds().Length != 0) ? 128 : 0);
         buffers.GetCenters().Add(mesh.GetCenter());
         buffers.GetPositions().Add(mesh.GetRawVertices());
         buffers.GetNormals().Add(mesh.GetNormals());
@@ -177,41 +177,41 @@ internal class ModelSerializer
         buffers.GetTangents().Add(mesh.GetTangents());
         buffers.GetBoneFlags().Add(mesh.GetIds());
         record.SetVertexCount(record.GetVertexBase() + mesh.GetRawVertices().Length - 1);
-        List<int> list = new List<int>();
+        List<int> triangles = new List<int>();
         foreach (int index in mesh.GetTriangleIndices())
         {
-            list.Add(index + record.GetVertexBase());
+            triangles.Add(index + record.GetVertexBase());
         }
-        buffers.GetTriangles().Add(list);
-        List<List<int>> list2 = new List<List<int>>();
+        buffers.GetTriangles().Add(triangles);
+        List<List<int>> strips = new List<List<int>>();
         foreach (List<int> strip in mesh.GetTriangleStrips())
         {
-            List<int> list3 = new List<int>();
-            foreach (int item in strip)
+            List<int> shiftedStrip = new List<int>();
+            foreach (int index in strip)
             {
-                list3.Add(item + record.GetVertexBase());
+                shiftedStrip.Add(index + record.GetVertexBase());
             }
-            list2.Add(list3);
+            strips.Add(shiftedStrip);
         }
-        buffers.GetPolygons().Add(list2);
-        List<List<int>> list4 = new List<List<int>>();
+        buffers.GetPolygons().Add(strips);
+        List<List<int>> fans = new List<List<int>>();
         foreach (List<int> fan in mesh.GetTriangleFans())
         {
-            List<int> list5 = new List<int>();
-            foreach (int item2 in fan)
+            List<int> shiftedFan = new List<int>();
+            foreach (int index in fan)
             {
-                list5.Add(item2 + record.GetVertexBase());
+                shiftedFan.Add(index + record.GetVertexBase());
             }
-            list4.Add(list5);
+            fans.Add(shiftedFan);
         }
-        buffers.GetLines().Add(list4);
-        int count = mesh.GetTriangleStrips() == null ? 0 : mesh.GetTriangleStrips().Count;
-        int count2 = mesh.GetTriangleFans() == null ? 0 : mesh.GetTriangleFans().Count;
-        int count3 = mesh.GetTriangleIndices() == null ? 0 : mesh.GetTriangleIndices().Count;
-        record.SetFaceCount(record.GetFaceBase() + count - 1);
-        record.SetPolyCount(record.GetPolyBase() + count2 - 1);
-        record.SetIndexCount(record.GetIndexBase() + count3 - 1);
-        return num;
+        buffers.GetLines().Add(fans);
+        int stripCount = mesh.GetTriangleStrips() == null ? 0 : mesh.GetTriangleStrips().Count;
+        int fanCount = mesh.GetTriangleFans() == null ? 0 : mesh.GetTriangleFans().Count;
+        int indexCount = mesh.GetTriangleIndices() == null ? 0 : mesh.GetTriangleIndices().Count;
+        record.SetFaceCount(record.GetFaceBase() + stripCount - 1);
+        record.SetPolyCount(record.GetPolyBase() + fanCount - 1);
+        record.SetIndexCount(record.GetIndexBase() + indexCount - 1);
+        return flags;
     }
 
     private static void WriteMagicAndVersionToStream(Stream stream)
@@ -238,22 +238,22 @@ internal class ModelSerializer
             {
                 return;
             }
-            int num = buffer.Length;
+            int length = buffer.Length;
             StreamExtensions2.WriteUInt16(stream, tileType);
-            StreamExtensions2.WriteInt32(stream, num);
-            stream.Write(buffer, 0, num);
+            StreamExtensions2.WriteInt32(stream, length);
+            stream.Write(buffer, 0, length);
         }
     }
 
     private void WriteMetadata(Stream stream, object data, ushort flags)
     {
-        Tuple<Vector3D, Vector3D> metadata = model.GetBounds();
-        if (metadata != null)
+        Tuple<Vector3D, Vector3D> bounds = model.GetBounds();
+        if (bounds != null)
         {
-            Vector3D item = metadata.Item1;
-            Vector3D item2 = metadata.Item2;
-            StreamExtensions2.WriteVector3D(stream, item);
-            StreamExtensions2.WriteVector3D(stream, item2);
+            Vector3D min = bounds.Item1;
+            Vector3D max = bounds.Item2;
+            StreamExtensions2.WriteVector3D(stream, min);
+            StreamExtensions2.WriteVector3D(stream, max);
         }
     }
 
@@ -314,34 +314,34 @@ internal class ModelSerializer
         {
             return;
         }
-        int num = 0;
-        foreach (Vector3F[] item in buffers.GetPositions())
+        int vertexCount = 0;
+        foreach (Vector3F[] positions in buffers.GetPositions())
         {
-            num += item.Length;
+            vertexCount += positions.Length;
         }
-        Vector3D vector3D = Vector3D.Zero;
+        Vector3D sceneCenter = Vector3D.Zero;
         if (center.HasValue)
         {
-            vector3D = center.Value;
+            sceneCenter = center.Value;
         }
         else
         {
-            foreach (Vector3D item2 in buffers.GetCenters())
+            foreach (Vector3D meshCenter in buffers.GetCenters())
             {
-                vector3D += item2 / (double)buffers.GetCenters().Count;
+                sceneCenter += meshCenter / (double)buffers.GetCenters().Count;
             }
         }
-        StreamExtensions2.WriteVector3D(stream, vector3D);
-        StreamExtensions2.WriteInt32(stream, num);
+        StreamExtensions2.WriteVector3D(stream, sceneCenter);
+        StreamExtensions2.WriteInt32(stream, vertexCount);
         StreamExtensions2.WriteUInt16(stream, flags);
         for (int i = 0; i < buffers.GetPositions().Count; i++)
         {
-            Vector3F[] array = buffers.GetPositions()[i];
-            Vector3D vector3D2 = buffers.GetCenters()[i];
-            bool flag = vector3D != vector3D2;
+            Vector3F[] positions = buffers.GetPositions()[i];
+            Vector3D meshCenter = buffers.GetCenters()[i];
+            bool recenter = sceneCenter != meshCenter;
             for (int j = 0; j < buffers.GetPositions()[i].Length; j++)
             {
-                Vector3F value = ((!flag) ? array[j] : new Vector3F(vector3D2 - vector3D + array[j].ToVector3D()));
+                Vector3F value = ((!recenter) ? positions[j] : new Vector3F(meshCenter - sceneCenter + positions[j].ToVector3D()));
                 StreamExtensions2.WriteVector3F(stream, value);
                 if ((flags & 2) > 0)
                 {
@@ -377,67 +377,67 @@ internal class ModelSerializer
         {
             return;
         }
-        int num = 0;
-        int num2 = 0;
-        int num3 = 0;
-        foreach (List<List<int>> item in buffers.GetPolygons())
+        int polygonCount = 0;
+        int lineCount = 0;
+        int triangleIndexCount = 0;
+        foreach (List<List<int>> meshPolygons in buffers.GetPolygons())
         {
-            num += item?.Count ?? 0;
+            polygonCount += meshPolygons?.Count ?? 0;
         }
-        foreach (List<List<int>> item2 in buffers.GetLines())
+        foreach (List<List<int>> meshLines in buffers.GetLines())
         {
-            num2 += item2?.Count ?? 0;
+            lineCount += meshLines?.Count ?? 0;
         }
-        foreach (List<int> item3 in buffers.GetTriangles())
+        foreach (List<int> meshTriangles in buffers.GetTriangles())
         {
-            num3 += item3?.Count ?? 0;
+            triangleIndexCount += meshTriangles?.Count ?? 0;
         }
-        StreamExtensions2.WriteInt32(stream, num);
-        StreamExtensions2.WriteInt32(stream, num2);
-        StreamExtensions2.WriteInt32(stream, num3 / 3);
-        foreach (List<List<int>> item4 in buffers.GetPolygons())
+        StreamExtensions2.WriteInt32(stream, polygonCount);
+        StreamExtensions2.WriteInt32(stream, lineCount);
+        StreamExtensions2.WriteInt32(stream, triangleIndexCount / 3);
+        foreach (List<List<int>> meshPolygons in buffers.GetPolygons())
         {
-            if (item4 == null)
+            if (meshPolygons == null)
             {
                 continue;
             }
-            foreach (List<int> item5 in item4)
+            foreach (List<int> polygon in meshPolygons)
             {
-                StreamExtensions2.WriteUInt32(stream, (uint)item5.Count);
-                StreamExtensions2.WriteUInt32(stream, (uint)item5[0]);
-                for (int i = 1; i < item5.Count; i++)
+                StreamExtensions2.WriteUInt32(stream, (uint)polygon.Count);
+                StreamExtensions2.WriteUInt32(stream, (uint)polygon[0]);
+                for (int i = 1; i < polygon.Count; i++)
                 {
-                    int value = item5[i] - item5[i - 1];
-                    StreamExtensions2.WriteInt32(stream, value);
+                    int delta = polygon[i] - polygon[i - 1];
+                    StreamExtensions2.WriteInt32(stream, delta);
                 }
             }
         }
-        foreach (List<List<int>> item6 in buffers.GetLines())
+        foreach (List<List<int>> meshLines in buffers.GetLines())
         {
-            if (item6 == null)
+            if (meshLines == null)
             {
                 continue;
             }
-            foreach (List<int> item7 in item6)
+            foreach (List<int> line in meshLines)
             {
-                StreamExtensions2.WriteUInt32(stream, (uint)item7.Count);
-                StreamExtensions2.WriteUInt32(stream, (uint)item7[0]);
-                for (int j = 1; j < item7.Count; j++)
+                StreamExtensions2.WriteUInt32(stream, (uint)line.Count);
+                StreamExtensions2.WriteUInt32(stream, (uint)line[0]);
+                for (int j = 1; j < line.Count; j++)
                 {
-                    int value2 = item7[j] - item7[j - 1];
-                    StreamExtensions2.WriteInt32(stream, value2);
+                    int delta = line[j] - line[j - 1];
+                    StreamExtensions2.WriteInt32(stream, delta);
                 }
             }
         }
-        foreach (List<int> item8 in buffers.GetTriangles())
+        foreach (List<int> meshTriangles in buffers.GetTriangles())
         {
-            if (item8 == null)
+            if (meshTriangles == null)
             {
                 continue;
             }
-            foreach (int item9 in item8)
+            foreach (int index in meshTriangles)
             {
-                StreamExtensions2.WriteInt32(stream, item9);
+                StreamExtensions2.WriteInt32(stream, index);
             }
         }
     }
@@ -470,23 +470,22 @@ internal class ModelSerializer
 
     private void WriteGeometryBagOffsets(Stream stream, object data, ushort flags)
     {
-        if (!(data is List<SectionRecord> list) || list.Count == 0)
+        if (!(data is List<SectionRecord> records) || records.Count == 0)
         {
             return;
         }
-        ushort num = (ushort)list.Count;
-        StreamExtensions2.WriteUInt16(stream, num);
-        foreach (SectionRecord item in list)
+        StreamExtensions2.WriteUInt16(stream, (ushort)records.Count);
+        foreach (SectionRecord record in records)
         {
-            StreamExtensions2.WriteUInt16(stream, (ushort)item.GetItemIndex());
-            StreamExtensions2.WriteInt32(stream, item.GetVertexBase());
-            StreamExtensions2.WriteInt32(stream, item.GetVertexCount());
-            StreamExtensions2.WriteInt32(stream, item.GetFaceBase());
-            StreamExtensions2.WriteInt32(stream, item.GetFaceCount());
-            StreamExtensions2.WriteInt32(stream, item.GetPolyBase());
-            StreamExtensions2.WriteInt32(stream, item.GetPolyCount());
-            StreamExtensions2.WriteInt32(stream, item.GetIndexBase());
-            StreamExtensions2.WriteInt32(stream, item.GetIndexCount());
+            StreamExtensions2.WriteUInt16(stream, (ushort)record.GetItemIndex());
+            StreamExtensions2.WriteInt32(stream, record.GetVertexBase());
+            StreamExtensions2.WriteInt32(stream, record.GetVertexCount());
+            StreamExtensions2.WriteInt32(stream, record.GetFaceBase());
+            StreamExtensions2.WriteInt32(stream, record.GetFaceCount());
+            StreamExtensions2.WriteInt32(stream, record.GetPolyBase());
+            StreamExtensions2.WriteInt32(stream, record.GetPolyCount());
+            StreamExtensions2.WriteInt32(stream, record.GetIndexBase());
+            StreamExtensions2.WriteInt32(stream, record.GetIndexCount());
         }
     }
 
@@ -500,20 +499,19 @@ internal class ModelSerializer
         {
             throw new ModelFormatException();
         }
-        ushort num = (ushort)frames.Count;
-        StreamExtensions2.WriteUInt16(stream, num);
-        foreach (Frame item in frames)
+        StreamExtensions2.WriteUInt16(stream, (ushort)frames.Count);
+        foreach (Frame frame in frames)
         {
-            stream.WriteByte((byte)item.GetFlags());
-            stream.WriteByte((byte)item.GetFrameKind());
-            byte[] array = item.GetBodyBytes();
-            StreamExtensions2.WriteInt32(stream, array.Length);
-            stream.Write(array, 0, array.Length);
-            byte[] array2 = item.GetExtraBytes();
-            if (array2 != null)
+            stream.WriteByte((byte)frame.GetFlags());
+            stream.WriteByte((byte)frame.GetFrameKind());
+            byte[] body = frame.GetBodyBytes();
+            StreamExtensions2.WriteInt32(stream, body.Length);
+            stream.Write(body, 0, body.Length);
+            byte[] extraBytes = frame.GetExtraBytes();
+            if (extraBytes != null)
             {
-                StreamExtensions2.WriteInt32(stream, array2.Length * 8);
-                stream.Write(array2, 0, array2.Length);
+                StreamExtensions2.WriteInt32(stream, extraBytes.Length * 8);
+                stream.Write(extraBytes, 0, extraBytes.Length);
             }
         }
     }
@@ -534,26 +532,25 @@ internal class ModelSerializer
         {
             return;
         }
-        ushort num = 0;
+        ushort frameIndex = 0;
         foreach (Frame frame in frames)
         {
             if (mesh.GetTexture().GetBody().ToArray().SequenceEqual(frame.GetBody().ToArray()))
             {
                 break;
             }
-            num++;
+            frameIndex++;
         }
-        if (num > frames.Count)
+        if (frameIndex > frames.Count)
         {
             return;
         }
         StreamExtensions2.WriteUInt16(stream, flags);
-        StreamExtensions2.WriteUInt16(stream, num);
+        StreamExtensions2.WriteUInt16(stream, frameIndex);
         StreamExtensions2.WriteInt32(stream, mesh.GetHighlights().Length);
-        Vector2F[] highlights = mesh.GetHighlights();
-        foreach (Vector2F v3 in highlights)
+        foreach (Vector2F highlight in mesh.GetHighlights())
         {
-            StreamExtensions2.WriteVector2F(stream, v3);
+            StreamExtensions2.WriteVector2F(stream, highlight);
         }
     }
 
