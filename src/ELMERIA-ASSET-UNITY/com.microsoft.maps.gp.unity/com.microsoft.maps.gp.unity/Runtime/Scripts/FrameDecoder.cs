@@ -184,7 +184,7 @@ internal sealed class FrameDecoder : DecoderBase
             }
         }
 
-        if ((int)OverlapMode != 0)
+        if (OverlapMode != 0)
         {
             // Corners on the left and right border of the frame.
             if (horizontalEdge)
@@ -752,9 +752,9 @@ internal sealed class FrameDecoder : DecoderBase
             }
         }
 
-        int flag = m_Reader.ReadBitsBuffered(1u);
+        int coded = m_Reader.ReadBitsBuffered(1u);
         coefficients = m_DcCoefficients;
-        if ((flag & 1) != 0)
+        if ((coded & 1) != 0)
         {
             count = DecodeRunLevels(runs);
             counts[0] += count;
