@@ -57,9 +57,9 @@ namespace Microsoft.Geospatial
                 return true;
             }
 
-            bool flag = TileIds.TryParseTileKey(key, out var parsed);
-            tileId = (flag ? new TileId(parsed) : Null);
-            return flag;
+            bool succeeded = TileIds.TryParseTileKey(key, out var parsed);
+            tileId = (succeeded ? new TileId(parsed) : Null);
+            return succeeded;
         }
 
         [Obsolete("Use Parse or TryParse")]
@@ -281,8 +281,7 @@ namespace Microsoft.Geospatial
         {
             if (obj is TileId)
             {
-                TileId other = (TileId)obj;
-                return Equals(other);
+                return Equals((TileId)obj);
             }
 
             return false;
