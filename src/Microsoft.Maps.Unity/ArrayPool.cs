@@ -52,18 +52,18 @@ internal sealed class ArrayPool<T0>
     public ArrayPool(long maxSizeBytes)
     {
         this.maxBytes = maxSizeBytes;
-        int num;
+        int size;
         if (IntrospectionExtensions.GetTypeInfo(typeof(T0)).IsValueType)
         {
-            num = (byte)Marshal.SizeOf<T0>();
+            size = (byte)Marshal.SizeOf<T0>();
         }
         else
         {
-            num = (byte)Marshal.SizeOf<IntPtr>();
+            size = (byte)Marshal.SizeOf<IntPtr>();
         }
-        if (num > 0 && num < 32767)
+        if (size > 0 && size < 32767)
         {
-            this.elementSize = (short)num;
+            this.elementSize = (short)size;
             return;
         }
         this.elementSize = -1;
