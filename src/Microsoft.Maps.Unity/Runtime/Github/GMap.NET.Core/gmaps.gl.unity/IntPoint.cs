@@ -43,9 +43,9 @@ internal struct IntPoint : System.IEquatable<IntPoint>
 
     public override int GetHashCode()
     {
-        var num = 325884889;
-        num = num * -1521134295 + X().GetHashCode();
-        return num * -1521134295 + Y().GetHashCode();
+        var hash = 325884889;
+        hash = hash * -1521134295 + X().GetHashCode();
+        return hash * -1521134295 + Y().GetHashCode();
     }
 
     public static bool operator ==(IntPoint a, IntPoint b)
