@@ -39,24 +39,24 @@ internal class EntityGrid : IEquatable<EntityGrid>
 
 	private long[] BuildSortedIds()
 	{
-		long[] array = new long[Entities.Count];
-		_sortedIndices = new int[array.Length];
-		for (int i = 0; i < array.Length; i++)
+		long[] ids = new long[Entities.Count];
+		_sortedIndices = new int[ids.Length];
+		for (int i = 0; i < ids.Length; i++)
 		{
-			array[i] = Entities[i].Id();
+			ids[i] = Entities[i].Id();
 			_sortedIndices[i] = i;
 		}
 
-		Array.Sort(array, _sortedIndices);
-		return array;
+		Array.Sort(ids, _sortedIndices);
+		return ids;
 	}
 
 	public FeatureRecord FindEntity(long entityId)
 	{
-		int num = Array.BinarySearch(_sortedIds.Value, entityId);
-		if (num >= 0)
+		int position = Array.BinarySearch(_sortedIds.Value, entityId);
+		if (position >= 0)
 		{
-			return EntityAt(_sortedIndices[num]);
+			return EntityAt(_sortedIndices[position]);
 		}
 
 		throw new ArgumentException(string.Format("Entity {0} not found. Entities array length: {1}", entityId, _sortedIds.Value.Length), "entityId");
