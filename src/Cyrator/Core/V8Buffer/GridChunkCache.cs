@@ -86,7 +86,7 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
     {
         return emptySchema;
     }
-    protected EntityGrid BuildChunk(DataSection cachedChunk, int gridLevel, GridKey<Flag> gridKey, PerfCounters counters, ChunkOptions n)
+    protected EntityGrid BuildChunk(DataSection cachedChunk, int gridLevel, GridKey<Flag> gridKey, PerfCounters counters, ChunkOptions options)
     {
         if (cachedChunk == null)
         {
@@ -100,8 +100,8 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
         {
             counters.ParseWatch.Start();
         }
-        int num = cachedChunk.GetCount();
-        int num2 = 0;
+        int offset = cachedChunk.GetCount();
+        int chunkSize = 0;
         IList<FeatureRecord> features;
         IList<EntityRecord> entities;
         IList<BlobEntry> blobs = null;
@@ -110,63 +110,63 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
             foreach (FullChunkHeaderList item in cachedChunk.GetEntries())
             {
                 TileKey grid;
-                if (item.Size() < 0 && Math.Abs(num2) != Math.Abs(item.Size()))
+                if (item.Size() < 0 && Math.Abs(chunkSize) != Math.Abs(item.Size()))
                 {
-                    string mgv = "Grid ID {0} has a size of {1} which does not match the previous size of {2}";
+                    string format = "Grid ID {0} has a size of {1} which does not match the previous size of {2}";
                     grid = gridKey.Grid;
-                    throw new InvalidDataException(string.Format(mgv, grid.QuadTileId, item.Size(), num2));
+                    throw new InvalidDataException(string.Format(format, grid.QuadTileId, item.Size(), chunkSize));
                 }
-                num2 = item.Size();
-                int num3 = item.GridId();
+                chunkSize = item.Size();
+                int gridId = item.GridId();
                 grid = gridKey.Grid;
-                if (!num3.Equals(grid.QuadTileId))
+                if (!gridId.Equals(grid.QuadTileId))
                 {
-                    if (num2 > 0)
+                    if (chunkSize > 0)
                     {
-                        num += num2;
+                        offset += chunkSize;
                     }
                     continue;
                 }
-                if (num2 < 0)
+                if (chunkSize < 0)
                 {
-                    num2 = -num2;
-                    num -= num2;
+                    chunkSize = -chunkSize;
+                    offset -= chunkSize;
                 }
-                TileKey by = new TileKey(item.GridId());
+                TileKey tile = new TileKey(item.GridId());
                 features = null;
                 entities = null;
-                byte[] array = null;
-                SchemaModel value;
-                if (!GetSchemas().TryGetValue((int)item.SchemaId(), out value))
+                byte[] rawData = null;
+                SchemaModel schema;
+                if (!GetSchemas().TryGetValue((int)item.SchemaId(), out schema))
                 {
                     throw new InvalidDataException($"Unexpected schema in grid: {item.SchemaId()}");
                 }
-                byte[] array2 = (GetUsePool() ? BufferPool().RentArray(ReadChunkLength(cachedChunk.GetData(), num, num2, n), false) : new byte[ReadChunkLength(cachedChunk.GetData(), num, num2, n)]);
-                byte[] array3 = null;
+                byte[] buffer = (GetUsePool() ? BufferPool().RentArray(ReadChunkLength(cachedChunk.GetData(), offset, chunkSize, options), false) : new byte[ReadChunkLength(cachedChunk.GetData(), offset, chunkSize, options)]);
+                byte[] decoded = null;
                 try
                 {
-                    using (MemoryStream data = new MemoryStream(cachedChunk.GetData(), num, num2, writable: false, publiclyVisible: true))
+                    using (MemoryStream data = new MemoryStream(cachedChunk.GetData(), offset, chunkSize, writable: false, publiclyVisible: true))
                     {
-                        array3 = ReadChunkData(data, 0, array2, n);
+                        decoded = ReadChunkData(data, 0, buffer, options);
                     }
-                    Record[] array4 = RecordTable.Parse(array3, 0).GetRecords();
-                    for (int i = 0; i < array4.Length; i++)
+                    Record[] records = RecordTable.Parse(decoded, 0).GetRecords();
+                    for (int i = 0; i < records.Length; i++)
                     {
-                        Record wo = array4[i];
-                        switch (wo.GetFieldType())
+                        Record record = records[i];
+                        switch (record.GetFieldType())
                         {
                         case BlockKind.Features:
-                            features = FeatureRecord.FromBytes(wo.GetPayload(), wo.GetPayloadOffset(), wo.GetPayloadLength(), value);
+                            features = FeatureRecord.FromBytes(record.GetPayload(), record.GetPayloadOffset(), record.GetPayloadLength(), schema);
                             break;
                         case BlockKind.Entities:
                             if (gridKey.Options.Value)
                             {
-                                entities = EntityRecord.FromBytes(wo.GetPayload(), wo.GetPayloadOffset(), wo.GetPayloadLength(), value);
+                                entities = EntityRecord.FromBytes(record.GetPayload(), record.GetPayloadOffset(), record.GetPayloadLength(), schema);
                             }
                             break;
                         case BlockKind.RawData:
-                            array = new byte[wo.GetPayloadLength()];
-                            Buffer.BlockCopy(wo.GetPayload(), wo.GetPayloadOffset(), array, 0, array.Length);
+                            rawData = new byte[record.GetPayloadLength()];
+                            Buffer.BlockCopy(record.GetPayload(), record.GetPayloadOffset(), rawData, 0, rawData.Length);
                             break;
                         case BlockKind.Blobs:
                         {
@@ -175,19 +175,19 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
                                 throw new InvalidOperationException();
                             }
                             blobs = new List<BlobEntry>();
-                            byte[] array5 = new byte[wo.GetPayloadLength()];
-                            Buffer.BlockCopy(wo.GetPayload(), wo.GetPayloadOffset(), array5, 0, array5.Length);
-                            using (MemoryStream input = new MemoryStream(array5))
+                            byte[] blobBytes = new byte[record.GetPayloadLength()];
+                            Buffer.BlockCopy(record.GetPayload(), record.GetPayloadOffset(), blobBytes, 0, blobBytes.Length);
+                            using (MemoryStream input = new MemoryStream(blobBytes))
                             {
                                 using (BinaryReader binaryReader = new BinaryReader(input))
                                 {
-                                    int num4 = binaryReader.ReadInt32();
-                                    for (int j = 0; j < num4; j++)
+                                    int blobCount = binaryReader.ReadInt32();
+                                    for (int j = 0; j < blobCount; j++)
                                     {
-                                        long item2 = binaryReader.ReadInt64();
+                                        long position = binaryReader.ReadInt64();
                                         int count = binaryReader.ReadInt32();
-                                        byte[] item3 = binaryReader.ReadBytes(count);
-                                        blobs.Add(new BlobEntry(item2, item3));
+                                        byte[] payload = binaryReader.ReadBytes(count);
+                                        blobs.Add(new BlobEntry(position, payload));
                                     }
                                 }
                             }
@@ -198,12 +198,12 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
                 }
                 finally
                 {
-                    if (GetUsePool() && array3 != null)
+                    if (GetUsePool() && decoded != null)
                     {
-                        BufferPool().ReturnArrayWithSize(array2, array3);
+                        BufferPool().ReturnArrayWithSize(buffer, decoded);
                     }
                 }
-                return new EntityGrid(new GridKey<Flag>(by, gridLevel, gridKey.Options), GetEncoding(), features, entities, array, blobs);
+                return new EntityGrid(new GridKey<Flag>(tile, gridLevel, gridKey.Options), GetEncoding(), features, entities, rawData, blobs);
             }
         }
         finally
@@ -232,165 +232,165 @@ internal abstract class GridChunkCache : CacheBase, IDisposable
             _released?.Invoke(this, new EventArgs());
         }
     }
-    protected static int ReadChunkLength(byte[] data, int position, int partialDataLength, ChunkOptions alloc)
+    protected static int ReadChunkLength(byte[] data, int position, int partialDataLength, ChunkOptions options)
     {
         if (data == null)
         {
             throw new ArgumentNullException("data");
         }
-        byte b = data[position];
-        if ((b & 0x80) != 0)
+        byte header = data[position];
+        if ((header & 0x80) != 0)
         {
-            VarIntDecoder.ReadVarInt(data, position, out var bytesUsed);
-            return (int)bytesUsed;
+            VarIntDecoder.ReadVarInt(data, position, out var decodedSize);
+            return (int)decodedSize;
         }
-        if (b == 2)
+        if (header == 2)
         {
             return partialDataLength - 1;
         }
-        if (b == 4)
+        if (header == 4)
         {
-            return (int)DecodeStream.GetDecompressedSize(new ArraySegment<byte>(data, position + 1, data.Length - (position + 1)), alloc);
+            return (int)DecodeStream.GetDecompressedSize(new ArraySegment<byte>(data, position + 1, data.Length - (position + 1)), options);
         }
-        if (b == 3)
+        if (header == 3)
         {
             return partialDataLength * 4;
         }
-        throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, StringDecoder.Decode(new byte[] { 1, 82, 71, 57, 117, 100, 67, 66, 114, 98, 109, 57, 51, 73, 71, 104, 118, 100, 121, 66, 48, 98, 121, 66, 107, 90, 87, 78, 118, 98, 88, 66, 121, 90, 88, 78, 122, 97, 87, 57, 117, 73, 71, 69, 103, 89, 110, 108, 48, 90, 83, 66, 104, 99, 110, 74, 104, 101, 83, 66, 51, 97, 88, 82, 111, 73, 71, 69, 103, 97, 71, 86, 104, 90, 71, 86, 121, 73, 71, 74, 53, 100, 71, 85, 103, 100, 109, 70, 115, 100, 87, 85, 103, 98, 50, 89, 103, 101, 122, 66, 57 }), b));
+        throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, StringDecoder.Decode(new byte[] { 1, 82, 71, 57, 117, 100, 67, 66, 114, 98, 109, 57, 51, 73, 71, 104, 118, 100, 121, 66, 48, 98, 121, 66, 107, 90, 87, 78, 118, 98, 88, 66, 121, 90, 88, 78, 122, 97, 87, 57, 117, 73, 71, 69, 103, 89, 110, 108, 48, 90, 83, 66, 104, 99, 110, 74, 104, 101, 83, 66, 51, 97, 88, 82, 111, 73, 71, 69, 103, 97, 71, 86, 104, 90, 71, 86, 121, 73, 71, 74, 53, 100, 71, 85, 103, 100, 109, 70, 115, 100, 87, 85, 103, 98, 50, 89, 103, 101, 122, 66, 57 }), header));
     }
-    protected byte[] ReadChunkData(Stream data, int position, byte[] buffer, ChunkOptions memory)
+    protected byte[] ReadChunkData(Stream data, int position, byte[] buffer, ChunkOptions options)
     {
         if (data == null)
         {
             throw new ArgumentNullException("data");
         }
-        byte b = (byte)data.ReadByte();
-        int num = (int)data.Length;
-        if ((b & 0x80) != 0 || b == 4)
+        byte header = (byte)data.ReadByte();
+        int length = (int)data.Length;
+        if ((header & 0x80) != 0 || header == 4)
         {
-            byte[] array = null;
-            bool flag = false;
-            int num2 = 0;
+            byte[] source = null;
+            bool rented = false;
+            int offset = 0;
             data.Position = 0L;
             if (data is MemoryStream memoryStream)
             {
-                array = memoryStream.ToArray();
-                num2 = position;
+                source = memoryStream.ToArray();
+                offset = position;
             }
             else
             {
                 if (GetUsePool())
                 {
-                    array = BufferPool().RentArray(num, false);
-                    flag = true;
+                    source = BufferPool().RentArray(length, false);
+                    rented = true;
                 }
                 else
                 {
-                    array = new byte[num];
+                    source = new byte[length];
                 }
-                data.Read(array, 0, num);
+                data.Read(source, 0, length);
             }
             try
             {
-                if ((b & 0x80) != 0)
+                if ((header & 0x80) != 0)
                 {
-                    DecompressV8WithHeader(array, num2, num, buffer);
+                    DecompressV8WithHeader(source, offset, length, buffer);
                 }
                 else
                 {
                     using TimingScope scope = TelemetryHub.StartScope(StringDecoder.Decode(new byte[] { 1, 85, 108, 90, 71, 76, 86, 112, 122, 100, 71, 82, 69, 90, 87, 78, 118, 98, 88, 66, 121, 90, 88, 78, 122 }));
-                    using DecodeStream decoder = new DecodeStream(new DecoderOptions(memory));
-                    decoder.DecodeTo(new ArraySegment<byte>(array, num2 + 1, array.Length - (num2 + 1)), new ArraySegment<byte>(buffer), true);
+                    using DecodeStream decoder = new DecodeStream(new DecoderOptions(options));
+                    decoder.DecodeTo(new ArraySegment<byte>(source, offset + 1, source.Length - (offset + 1)), new ArraySegment<byte>(buffer), true);
                 }
                 return buffer;
             }
             finally
             {
-                if (flag)
+                if (rented)
                 {
-                    BufferPool().Return(array);
+                    BufferPool().Return(source);
                 }
             }
         }
-        if (b == 2)
+        if (header == 2)
         {
-            data.Read(buffer, 0, num - 1);
+            data.Read(buffer, 0, length - 1);
             return buffer;
         }
-        throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, StringDecoder.Decode(new byte[] { 1, 82, 71, 57, 117, 100, 67, 66, 114, 98, 109, 57, 51, 73, 71, 104, 118, 100, 121, 66, 48, 98, 121, 66, 107, 90, 87, 78, 118, 98, 88, 66, 121, 90, 88, 78, 122, 97, 87, 57, 117, 73, 71, 69, 103, 89, 110, 108, 48, 90, 83, 66, 104, 99, 110, 74, 104, 101, 83, 66, 51, 97, 88, 82, 111, 73, 71, 69, 103, 97, 71, 86, 104, 90, 71, 86, 121, 73, 71, 74, 53, 100, 71, 85, 103, 100, 109, 70, 115, 100, 87, 85, 103, 98, 50, 89, 103, 101, 122, 66, 57 }), b));
+        throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, StringDecoder.Decode(new byte[] { 1, 82, 71, 57, 117, 100, 67, 66, 114, 98, 109, 57, 51, 73, 71, 104, 118, 100, 121, 66, 48, 98, 121, 66, 107, 90, 87, 78, 118, 98, 88, 66, 121, 90, 88, 78, 122, 97, 87, 57, 117, 73, 71, 69, 103, 89, 110, 108, 48, 90, 83, 66, 104, 99, 110, 74, 104, 101, 83, 66, 51, 97, 88, 82, 111, 73, 71, 69, 103, 97, 71, 86, 104, 90, 71, 86, 121, 73, 71, 74, 53, 100, 71, 85, 103, 100, 109, 70, 115, 100, 87, 85, 103, 98, 50, 89, 103, 101, 122, 66, 57 }), header));
     }
     private static void DecompressV8WithHeader(byte[] data, int position, int partialDataLength, byte[] buffer)
     {
-        int num = VarIntDecoder.ReadVarInt(data, position, out var bytesUsed);
-        position += num;
-        partialDataLength -= num;
-        if (bytesUsed == 0)
+        int headerLength = VarIntDecoder.ReadVarInt(data, position, out var decodedSize);
+        position += headerLength;
+        partialDataLength -= headerLength;
+        if (decodedSize == 0)
         {
             return;
         }
-        if (bytesUsed > MaxDecodedSize)
+        if (decodedSize > MaxDecodedSize)
         {
-            throw new InvalidDataException(string.Format(CultureInfo.InvariantCulture, StringDecoder.Decode(new byte[] { 1, 86, 72, 74, 53, 97, 87, 53, 110, 73, 72, 82, 118, 73, 71, 82, 108, 89, 50, 57, 116, 99, 72, 74, 108, 99, 51, 77, 103, 101, 122, 66, 57, 73, 71, 74, 53, 100, 71, 86, 122, 73, 72, 100, 111, 97, 87, 78, 111, 73, 71, 108, 122, 73, 71, 104, 112, 90, 50, 104, 108, 99, 105, 66, 48, 97, 71, 70, 117, 73, 69, 49, 104, 101, 70, 78, 108, 100, 109, 86, 117, 87, 109, 108, 119, 82, 71, 86, 106, 98, 50, 49, 119, 99, 109, 86, 122, 99, 50, 108, 118, 98, 108, 78, 112, 101, 109, 85, 103, 98, 50, 89, 103, 101, 122, 70, 57 }), bytesUsed, MaxDecodedSize));
+            throw new InvalidDataException(string.Format(CultureInfo.InvariantCulture, StringDecoder.Decode(new byte[] { 1, 86, 72, 74, 53, 97, 87, 53, 110, 73, 72, 82, 118, 73, 71, 82, 108, 89, 50, 57, 116, 99, 72, 74, 108, 99, 51, 77, 103, 101, 122, 66, 57, 73, 71, 74, 53, 100, 71, 86, 122, 73, 72, 100, 111, 97, 87, 78, 111, 73, 71, 108, 122, 73, 71, 104, 112, 90, 50, 104, 108, 99, 105, 66, 48, 97, 71, 70, 117, 73, 69, 49, 104, 101, 70, 78, 108, 100, 109, 86, 117, 87, 109, 108, 119, 82, 71, 86, 106, 98, 50, 49, 119, 99, 109, 86, 122, 99, 50, 108, 118, 98, 108, 78, 112, 101, 109, 85, 103, 98, 50, 89, 103, 101, 122, 70, 57 }), decodedSize, MaxDecodedSize));
         }
-        using (MemoryStream memoryStream = new MemoryStream(buffer))
+        using (MemoryStream output = new MemoryStream(buffer))
         {
-            byte[] array = new byte[partialDataLength];
-            Array.Copy(data, position, array, 0, partialDataLength);
-            using (MemoryStream input = new MemoryStream(array))
+            byte[] compressed = new byte[partialDataLength];
+            Array.Copy(data, position, compressed, 0, partialDataLength);
+            using (MemoryStream input = new MemoryStream(compressed))
             {
-                LzmaDecoder md = new LzmaDecoder();
-                md.SetDecoderProperties(defaultProperties);
-                md.Code(input, memoryStream, array.Length, bytesUsed, null);
+                LzmaDecoder lzma = new LzmaDecoder();
+                lzma.SetDecoderProperties(defaultProperties);
+                lzma.Code(input, output, compressed.Length, decodedSize, null);
             }
         }
     }
-    public void AddFaulted(Action<Exception> gep)
+    public void AddFaulted(Action<Exception> handler)
     {
-        Action<Exception> eventHandler = _faulted;
-        Action<Exception> eventHandler2;
+        Action<Exception> current = _faulted;
+        Action<Exception> expected;
         do
         {
-            eventHandler2 = eventHandler;
-            Action<Exception> value = (Action<Exception>)Delegate.Combine(eventHandler2, gep);
-            eventHandler = Interlocked.CompareExchange(ref _faulted, value, eventHandler2);
+            expected = current;
+            Action<Exception> combined = (Action<Exception>)Delegate.Combine(expected, handler);
+            current = Interlocked.CompareExchange(ref _faulted, combined, expected);
         }
-        while (eventHandler != eventHandler2);
+        while (current != expected);
     }
-    public void RemoveFaulted(Action<Exception> gep)
+    public void RemoveFaulted(Action<Exception> handler)
     {
-        Action<Exception> eventHandler = _faulted;
-        Action<Exception> eventHandler2;
+        Action<Exception> current = _faulted;
+        Action<Exception> expected;
         do
         {
-            eventHandler2 = eventHandler;
-            Action<Exception> value = (Action<Exception>)Delegate.Remove(eventHandler2, gep);
-            eventHandler = Interlocked.CompareExchange(ref _faulted, value, eventHandler2);
+            expected = current;
+            Action<Exception> remaining = (Action<Exception>)Delegate.Remove(expected, handler);
+            current = Interlocked.CompareExchange(ref _faulted, remaining, expected);
         }
-        while (eventHandler != eventHandler2);
+        while (current != expected);
     }
-    public void AddReleased(EventHandler gep)
+    public void AddReleased(EventHandler handler)
     {
-        EventHandler eventHandler = _released;
-        EventHandler eventHandler2;
+        EventHandler current = _released;
+        EventHandler expected;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value = (EventHandler)Delegate.Combine(eventHandler2, gep);
-            eventHandler = Interlocked.CompareExchange(ref _released, value, eventHandler2);
+            expected = current;
+            EventHandler combined = (EventHandler)Delegate.Combine(expected, handler);
+            current = Interlocked.CompareExchange(ref _released, combined, expected);
         }
-        while (eventHandler != eventHandler2);
+        while (current != expected);
     }
-    public void RemoveReleased(EventHandler gep)
+    public void RemoveReleased(EventHandler handler)
     {
-        EventHandler eventHandler = _released;
-        EventHandler eventHandler2;
+        EventHandler current = _released;
+        EventHandler expected;
         do
         {
-            eventHandler2 = eventHandler;
-            EventHandler value = (EventHandler)Delegate.Remove(eventHandler2, gep);
-            eventHandler = Interlocked.CompareExchange(ref _released, value, eventHandler2);
+            expected = current;
+            EventHandler remaining = (EventHandler)Delegate.Remove(expected, handler);
+            current = Interlocked.CompareExchange(ref _released, remaining, expected);
         }
-        while (eventHandler != eventHandler2);
+        while (current != expected);
     }
     public string GetDescription()
     {
