@@ -40,8 +40,7 @@ internal class Mesh2 : IDisposable
     /// <returns>The number of vertices in the <see cref="GetRawVertices"/>, or 0 if the <see cref="GetRawVertices"/> is null.</returns>
     public int GetVertexCount()
     {
-        var rawVertices = this.GetRawVertices();
-        return rawVertices?.Length ?? 0;
+        return this.GetRawVertices()?.Length ?? 0;
     }
 
     public System.Collections.Generic.List<System.Collections.Generic.List<int>> GetTriangleStrips()
@@ -167,17 +166,17 @@ internal class Mesh2 : IDisposable
     /// </summary>
     public bool IsValid()
     {
-        bool num = this.GetRawVertices() != null && (this.GetTriangleStrips().Count != 0 || this.GetTriangleFans().Count != 0 || this.GetTriangleIndices().Count != 0);
+        bool valid = this.GetRawVertices() != null && (this.GetTriangleStrips().Count != 0 || this.GetTriangleFans().Count != 0 || this.GetTriangleIndices().Count != 0);
         if (this.GetRawVertices() != null)
         {
-            num = (num && (this.GetNormals() == null || this.GetRawVertices().Length == this.GetNormals().Length));
-            num = (num && (this.GetColors() == null || this.GetRawVertices().Length == this.GetColors().Length));
-            num = (num && (this.GetOpacities() == null || this.GetRawVertices().Length == this.GetOpacities().Length));
-            num = (num && (this.GetSecondaryColors() == null || this.GetRawVertices().Length == this.GetSecondaryColors().Length));
-            num = (num && (this.GetTangents() == null || this.GetRawVertices().Length == this.GetTangents().Length));
-            num = (num && (this.GetIds() == null || this.GetRawVertices().Length == this.GetIds().Length));
+            valid = (valid && (this.GetNormals() == null || this.GetRawVertices().Length == this.GetNormals().Length));
+            valid = (valid && (this.GetColors() == null || this.GetRawVertices().Length == this.GetColors().Length));
+            valid = (valid && (this.GetOpacities() == null || this.GetRawVertices().Length == this.GetOpacities().Length));
+            valid = (valid && (this.GetSecondaryColors() == null || this.GetRawVertices().Length == this.GetSecondaryColors().Length));
+            valid = (valid && (this.GetTangents() == null || this.GetRawVertices().Length == this.GetTangents().Length));
+            valid = (valid && (this.GetIds() == null || this.GetRawVertices().Length == this.GetIds().Length));
         }
-        return num;
+        return valid;
     }
 
     /// <summary>
@@ -204,16 +203,16 @@ internal class Mesh2 : IDisposable
         {
             return new Vector3D(0.0, 0.0, 0.0);
         }
-        double num = 0.0;
-        double num2 = 0.0;
-        double num3 = 0.0;
+        double sumX = 0.0;
+        double sumY = 0.0;
+        double sumZ = 0.0;
         foreach (var fatVertex in this.GetRawVertices())
         {
-            num += (double)fatVertex.X;
-            num2 += (double)fatVertex.Y;
-            num3 += (double)fatVertex.Z;
+            sumX += (double)fatVertex.X;
+            sumY += (double)fatVertex.Y;
+            sumZ += (double)fatVertex.Z;
         }
-        return this.GetCenter() + new Vector3D(num / (double)this.GetVertexCount(), num2 / (double)this.GetVertexCount(), num3 / (double)this.GetVertexCount());
+        return this.GetCenter() + new Vector3D(sumX / (double)this.GetVertexCount(), sumY / (double)this.GetVertexCount(), sumZ / (double)this.GetVertexCount());
     }
 
     public Mesh2(Handedness coordinateSystem)
