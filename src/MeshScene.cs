@@ -23,38 +23,38 @@ internal class MeshScene : IDisposable
         {
             throw new ArgumentNullException("vertices");
         }
-        int num = 0;
+        int count = 0;
         min = new Vector3D(double.MaxValue, double.MaxValue, double.MaxValue);
         max = new Vector3D(double.MinValue, double.MinValue, double.MinValue);
-        foreach (Vector3D vector3D in vertices)
+        foreach (Vector3D vertex in vertices)
         {
-            if (vector3D.X < min.X)
+            if (vertex.X < min.X)
             {
-                min.X = vector3D.X;
+                min.X = vertex.X;
             }
-            if (vector3D.Y < min.Y)
+            if (vertex.Y < min.Y)
             {
-                min.Y = vector3D.Y;
+                min.Y = vertex.Y;
             }
-            if (vector3D.Z < min.Z)
+            if (vertex.Z < min.Z)
             {
-                min.Z = vector3D.Z;
+                min.Z = vertex.Z;
             }
-            if (vector3D.X > max.X)
+            if (vertex.X > max.X)
             {
-                max.X = vector3D.X;
+                max.X = vertex.X;
             }
-            if (vector3D.Y > max.Y)
+            if (vertex.Y > max.Y)
             {
-                max.Y = vector3D.Y;
+                max.Y = vertex.Y;
             }
-            if (vector3D.Z > max.Z)
+            if (vertex.Z > max.Z)
             {
-                max.Z = vector3D.Z;
+                max.Z = vertex.Z;
             }
-            num++;
+            count++;
         }
-        if (num == 0)
+        if (count == 0)
         {
             throw new ArgumentException("No vertices.");
         }
@@ -69,39 +69,39 @@ internal class MeshScene : IDisposable
         {
             return new System.Tuple<Vector3D, Vector3D>(new Vector3D(0.0, 0.0, 0.0), new Vector3D(0.0, 0.0, 0.0));
         }
-        int num = 0;
+        int vertexCount = 0;
         foreach (Mesh2 mesh in GetMeshes())
         {
-            num += mesh.GetRawVertices().Length;
+            vertexCount += mesh.GetRawVertices().Length;
         }
-        List<Vector3D> list = new List<Vector3D>(num);
+        List<Vector3D> vertices = new List<Vector3D>(vertexCount);
         Matrix4x42? meshRotation = GetRotation();
         if (meshRotation != null)
         {
-            foreach (Mesh2 mesh2 in GetMeshes())
+            foreach (Mesh2 mesh in GetMeshes())
             {
                 meshRotation = GetRotation();
-                Matrix4x42 transform = meshRotation.Value * Matrix4x42.CreateTranslation(mesh2.GetCenter());
-                foreach (Vector3F vertex in mesh2.GetRawVertices())
+                Matrix4x42 transform = meshRotation.Value * Matrix4x42.CreateTranslation(mesh.GetCenter());
+                foreach (Vector3F vertex in mesh.GetRawVertices())
                 {
-                    list.Add(transform.TransformPerspective(vertex.ToVector3D()));
+                    vertices.Add(transform.TransformPerspective(vertex.ToVector3D()));
                 }
             }
         }
         else
         {
-            foreach (Mesh2 mesh3 in GetMeshes())
+            foreach (Mesh2 mesh in GetMeshes())
             {
-                foreach (Vector3F vertex2 in mesh3.GetRawVertices())
+                foreach (Vector3F vertex in mesh.GetRawVertices())
                 {
-                    list.Add(vertex2.ToVector3D() + mesh3.GetCenter());
+                    vertices.Add(vertex.ToVector3D() + mesh.GetCenter());
                 }
             }
         }
-        Vector3D vector3D;
-        Vector3D vector3D2;
-        ComputeBounds(list, out vector3D, out vector3D2);
-        return new System.Tuple<Vector3D, Vector3D>(vector3D, vector3D2);
+        Vector3D min;
+        Vector3D max;
+        ComputeBounds(vertices, out min, out max);
+        return new System.Tuple<Vector3D, Vector3D>(min, max);
     }
 
     public Vector3D? GetOrigin()
