@@ -67,17 +67,17 @@ internal static class ModelReader
 
         if (data[0] == 31 && data[1] == 139 && data[2] == 8)
         {
-            byte[] array;
+            byte[] decompressed;
             MeshScene result;
-            using (MemoryStream memoryStream = new MemoryStream(data))
+            using (MemoryStream compressedStream = new MemoryStream(data))
             {
-                using (GZipStream gzipStream = new GZipStream(memoryStream, CompressionMode.Decompress))
+                using (GZipStream gzipStream = new GZipStream(compressedStream, CompressionMode.Decompress))
                 {
-                    array = new byte[(int)BitConverter.ToUInt32(data, data.Length - 4)];
-                    using (MemoryStream memoryStream2 = new MemoryStream(array))
+                    decompressed = new byte[(int)BitConverter.ToUInt32(data, data.Length - 4)];
+                    using (MemoryStream outputStream = new MemoryStream(decompressed))
                     {
-                        gzipStream.CopyTo(memoryStream2);
-                        result = LoadBytes(array, includeIndices);
+                        gzipStream.CopyTo(outputStream);
+                        result = LoadBytes(decompressed, includeIndices);
                     }
                 }
             }
@@ -92,12 +92,11 @@ internal static class ModelReader
 
         if (data[0] == 4)
         {
-            byte[] src = data;
             using (TimingScope scope = TelemetryHub.StartScope(ServiceConstants.MetadataResourceName))
             {
                 using (DecodeStream decoder = new DecodeStream(new DecoderOptions(options)))
                 {
-                    using (NativeBuffer buffer = decoder.Decode(new ArraySegment<byte>(src, 1, src.Length - 1)))
+                    using (NativeBuffer buffer = decoder.Decode(new ArraySegment<byte>(data, 1, data.Length - 1)))
                     {
                         return LoadBuffer(buffer, includeIndices);
                     }
@@ -112,8 +111,7 @@ internal static class ModelReader
     {
         using (TimingScope scope = TelemetryHub.StartScope(ServiceConstants.PrimaryResourceName))
         {
-            SceneLoader loader = new SceneLoader();
-            return loader.LoadFromBytes(data, Handedness.RightHanded, includeIndices);
+            return new SceneLoader().LoadFromBytes(data, Handedness.RightHanded, includeIndices);
         }
     }
 
@@ -121,8 +119,7 @@ internal static class ModelReader
     {
         using (TimingScope scope = TelemetryHub.StartScope(ServiceConstants.PrimaryResourceName))
         {
-            SceneLoader loader = new SceneLoader();
-            return loader.LoadFromBuffer(buffer, Handedness.RightHanded, includeIndices);
+            return new SceneLoader().LoadFromBuffer(buffer, Handedness.RightHanded, includeIndices);
         }
     }
 
@@ -130,10 +127,10 @@ internal static class ModelReader
     {
         using (TimingScope scope = TelemetryHub.StartScope(ServiceConstants.SecondaryResourceName))
         {
-            using (MemoryStream memoryStream = new MemoryStream(compressed))
+            using (MemoryStream input = new MemoryStream(compressed))
             {
-                byte[] array = new byte[5];
-                if (memoryStream.Read(array, 0, 5) != 5)
+                byte[] properties = new byte[5];
+                if (input.Read(properties, 0, 5) != 5)
                 {
                     throw new InvalidOperationException(StringDecoder.Decode(new byte[]
                     {
@@ -173,12 +170,12 @@ internal static class ModelReader
                     }));
                 }
                 LzmaDecoder decoder = new LzmaDecoder();
-                decoder.SetDecoderProperties(array);
-                long num = 0L;
+                decoder.SetDecoderProperties(properties);
+                long outputSize = 0L;
                 for (int i = 0; i < 8; i++)
                 {
-                    int num2 = memoryStream.ReadByte();
-                    if (num2 < 0)
+                    int next = input.ReadByte();
+                    if (next < 0)
                     {
                         throw new InvalidOperationException(StringDecoder.Decode(new byte[]
                         {
@@ -201,13 +198,12 @@ internal static class ModelReader
                     120
                         }));
                     }
-                    num |= (long)((byte)num2) << 8 * i;
+                    outputSize |= (long)((byte)next) << 8 * i;
                 }
-                byte[] output = new byte[num];
-                using (MemoryStream memoryStream2 = new MemoryStream(output))
+                byte[] output = new byte[outputSize];
+                using (MemoryStream outputStream = new MemoryStream(output))
                 {
-                    long num3 = memoryStream.Length - memoryStream.Position;
-                    decoder.Code(memoryStream, memoryStream2, num3, num, null);
+                    decoder.Code(input, outputStream, input.Length - input.Position, outputSize, null);
                 }
                 return output;
             }
