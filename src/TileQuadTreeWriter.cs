@@ -339,7 +339,7 @@ class TileQuadTreeWriter
     public ulong GetEncodedLength()
     {
         Root.Optimize();
-        return 48/*Header*/ + Root.ComputeSize();
+        return TileHeader.EncodedLength + Root.ComputeSize();
     }
 
     public void WriteTo(BinaryWriter binaryWriter)

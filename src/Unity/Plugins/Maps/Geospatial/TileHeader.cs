@@ -8,7 +8,7 @@ using Microsoft.Geospatial;
 /// </summary>
 internal class TileHeader
 {
-    private const int EncodedLength = 48;
+    internal const int EncodedLength = 48;
 
     private TileId tile;
     private byte minLength;
