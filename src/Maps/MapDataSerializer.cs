@@ -88,7 +88,6 @@ internal static class MapDataSerializer
         }
 
         treeWriter.Finish();
-        treeWriter.GetEncodedLength();
 
         MemoryStream writerStream = new MemoryStream();
         using (BinaryWriter writer = new BinaryWriter(writerStream))
