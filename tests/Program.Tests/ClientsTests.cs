@@ -67,20 +67,22 @@ public class ClientsTests
         }
     }
 
-    private static NativeBuffer Native(byte[] bytes)
+    internal static NativeBuffer Native(byte[] bytes)
     {
         var buffer = new NativeBuffer(bytes.Length);
         System.Runtime.InteropServices.Marshal.Copy(bytes, 0, (IntPtr)buffer, bytes.Length);
         return buffer;
     }
 
-    // A one-triangle model (right-handed, as the service's files are) whose texture is the given frame, gzip-compressed by ModelSerializer.
-    private static byte[] Model(Frame texture)
+    // A one-triangle model, or one of the triangles given (right-handed, as the service's files are), with a vertex at each
+    // texture coordinate, whose texture is the given frame, gzip-compressed by ModelSerializer.
+    internal static byte[] Model(Frame texture, Vector2F[] uvs = null, List<int> indices = null)
     {
+        uvs = uvs ?? new[] { new Vector2F(0, 0), new Vector2F(1, 0), new Vector2F(0, 1) };
         var mesh = new Mesh2(Handedness.RightHanded);
-        mesh.SetRawVertices(new[] { new Vector3F(0, 0, 0), new Vector3F(1, 0, 0), new Vector3F(0, 1, 0) });
-        mesh.SetColors(new[] { new Vector2F(0, 0), new Vector2F(1, 0), new Vector2F(0, 1) });
-        mesh.SetTriangleIndices(new List<int> { 0, 1, 2 });
+        mesh.SetRawVertices(uvs.Select(uv => new Vector3F(uv.X, uv.Y, 0)).ToArray());
+        mesh.SetColors(uvs);
+        mesh.SetTriangleIndices(indices ?? new List<int> { 0, 1, 2 });
         var scene = new MeshScene(Handedness.RightHanded);
         scene.AddMeshes(new[] { mesh });
         scene.GetTextures().Add(texture);

@@ -196,14 +196,14 @@ internal class MeshTileSource : CachedElevationSource
         int startOffset = GetValleyIndices(meshIndices, response.Mesh.Triangles) + 1;
         List<UnityEngine.Vector3> meshUVs = new List<UnityEngine.Vector3>(response.Mesh.Triangles.Length);
         Vector2F[] uvs = response.Mesh.Triangles;
-        for (int i = 0; i < startOffset; i++)
-        {
-            meshUVs.Add(new UnityEngine.Vector3(uvs[i].X, uvs[i].Y, 1));
-        }
-
-        for (int i = startOffset; i < response.Mesh.Triangles.Length; i++)
+        for (int i = 0; i < response.Mesh.Triangles.Length; i++)
         {
             meshUVs.Add(new UnityEngine.Vector3(uvs[i].X, uvs[i].Y, 0));
+        }
+
+        for (int i = 0; i < startOffset; i++)
+        {
+            meshUVs[meshIndices[i]] = new UnityEngine.Vector3(uvs[meshIndices[i]].X, uvs[meshIndices[i]].Y, 1);
         }
 
         return new TileCacheKey(
