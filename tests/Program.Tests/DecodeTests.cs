@@ -291,7 +291,7 @@ public class DecodeTests
         Assert.Throws<ArgumentException>(() => ElevationTile.FromNormalizedData(Tile(10), 2, 3, 0f, 1f, new ushort[6]));
     }
 
-    // A ridge running north-south, lit from the west.
+    // A ridge running north-south, lit from the west, in the shadow and highlight colours; a float or 565 colour keeps its channels as 32-bit.
     [Fact]
     public void HillshadeLightsFacesTowardTheLight()
     {
@@ -311,6 +311,9 @@ public class DecodeTests
         Assert.True(west.GetAlpha() > 0);
         Assert.Equal(0, east.GetRed());
         Assert.True(east.GetAlpha() > 0);
+        Assert.Equal(new Rgba32Color(255, 0, 51, 255), RgbaFloatColor.Create(1f, 0f, 0.2f, 1f).ToRgba32());
+        Assert.Equal((ushort)0xF800, NamedColors.Red.ToRgb565().GetPacked());
+        Assert.Equal(NamedColors.Red, new Rgb565Color2(0xF800).ToRgba32());
     }
 
     // The mip chain of 4x4 blocks (BC1) the Basis transcoder sizes and turns upside down (levels 1..3 are made anew from level 0: ClientsTests).

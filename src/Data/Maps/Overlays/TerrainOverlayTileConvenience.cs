@@ -120,7 +120,7 @@ internal struct Rgb565Color2 : IEquatable<Rgb565Color2>
     
     public Rgba32Color ToRgba32()
     {
-        return new Rgba32Color(GetBlue() * 255 / 0x1f, GetGreen() * 255 / 0x3f, GetRed() * 255 / 0x1f, 255);
+        return new Rgba32Color(GetRed() * 255 / 0x1f, GetGreen() * 255 / 0x3f, GetBlue() * 255 / 0x1f, 255);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -274,7 +274,7 @@ internal struct Rgba32Color : IEquatable<Rgba32Color>
 
     public Rgb565Color2 ToRgb565()
     {
-        return Rgb565Color2.FromRgb8(r, g, b);
+        return Rgb565Color2.FromRgb8(b, g, r);
     }
 
     public static Rgba32Color FromAbgr(byte alpha, byte blue, byte green, byte red)
@@ -422,7 +422,7 @@ internal struct RgbaFloatColor : IEquatable<RgbaFloatColor>
 
     public Rgba32Color ToRgba32()
     {
-        return Rgba32Color.FromAbgrFloats(GetAlpha(), GetRed(), GetGreen(), GetBlue());
+        return Rgba32Color.FromAbgrFloats(GetAlpha(), GetBlue(), GetGreen(), GetRed());
     }
 
     public HslaColor ToHsla()
