@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Example;
 using Microsoft.Geospatial;
@@ -59,6 +60,12 @@ public class LabelsTests
             MercatorCoordinate at = new LatLon(47.6062, -122.3321).ToMercatorCoordinate();
             Assert.Equal((at.X - box.Center.X) / box.Width, seattle.transform.localPosition.x, 4);
             Assert.Equal((at.Y - box.Center.Y) / box.Height, seattle.transform.localPosition.z, 4);
+
+            // A new language drops the features built in the old one, and the visible tiles load theirs again.
+            var loader = (TileLayerLoader2)typeof(MapRendererBase).GetField("tileLayerLoader2", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scene.Renderer);
+            Dictionary<TileKey, List<MapFeature>> english = loader.FeatureMap.GetKeys().ToDictionary(key => key, key => { loader.FeatureMap.TryGetValue(key, out var features); return features; });
+            loader.Language = SystemLanguage.French;
+            Assert.True(scene.RunUntil(() => english.Keys.All(key => loader.FeatureMap.TryGetValue(key, out var features) && features != english[key]), 10));
         }
     }
 

@@ -32,6 +32,7 @@ internal sealed class TileLayerLoader2 : IDisposable
             if (lcid != languageLcid)
             {
                 languageLcid = lcid;
+                featureMap.Clear();
                 resetQuadKeys = true;
             }
         }
