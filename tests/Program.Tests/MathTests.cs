@@ -378,6 +378,11 @@ public class MathTests
         }
         Assert.True(rect.GetSize().X > 1 && rect.GetSize().Y > 1);
 
+        // A concave ring whose best rectangle at one angle is a single grid cell wide, so empty, still gets a later angle's.
+        var ring = new List<Vector2D> { P(6, 3), P(10, 9), P(19, 5), P(11, 10), P(17, 18) };
+        Assert.True(OrientedRectangle.TryFit(ring, 9.25f, out rect));
+        Assert.True(rect.GetSize().X > 0 && rect.GetSize().Y > 0);
+
         Assert.True(BoundingBox2D.TryCreate(square, 1f, out BoundingBox2D box));
         Assert.True(new BoundingBox2D(0, 0, 10, 10).ContainsBox(box));
     }

@@ -579,9 +579,6 @@ internal static class LabelLayout
 
     if (limitScoreOuter > bestScore)
     {
-      bestScore = limitScoreOuter;
-      bestIndex = candidateIndex;
-
       // Generate standing rectangle
       Vector2D topLeft = new Vector2D(bestStart, bestEnd);
       Vector2D topRight = new Vector2D(bestStart + bestLength - 1, bestEnd);
@@ -640,6 +637,8 @@ internal static class LabelLayout
         size = new Vector2D(Math.Abs(rect[2].Y - rect[0].Y), Math.Abs(rect[2].X - rect[0].X));
       }
 
+      bestScore = limitScoreOuter;
+      bestIndex = candidateIndex;
       bestRect = new OrientedRectangle(center, size, rotationAmount);
     }
   }
