@@ -67,6 +67,9 @@ public class ClientsTests
         }
     }
 
+    // A 4x4 DXT1 block of one red colour, in a PKM header.
+    internal static readonly byte[] RedPkm = Encoding.ASCII.GetBytes("PKM 10").Concat(new byte[] { 0, 0, 0, 4, 0, 4, 0, 4, 0, 4, 0x00, 0xF8, 0x00, 0xF8, 0, 0, 0, 0 }).ToArray();
+
     internal static NativeBuffer Native(byte[] bytes)
     {
         var buffer = new NativeBuffer(bytes.Length);
@@ -98,8 +101,7 @@ public class ClientsTests
         {
             var client = await SignInAsync(service);
             Put(service, "generation/7/mtx&tf=3dv3.txt", Encoding.ASCII.GetBytes("12"));
-            byte[] pkm = Encoding.ASCII.GetBytes("PKM 10").Concat(new byte[] { 0, 0, 0, 4, 0, 4, 0, 4, 0, 4, 0x00, 0xF8, 0x00, 0xF8, 0, 0, 0, 0 }).ToArray();
-            Put(service, "model/12/3dv3/0123", Model(new Frame(Frame.FrameFlags.None, Frame.FrameKind.Texture, Native(pkm), null)));
+            Put(service, "model/12/3dv3/0123", Model(new Frame(Frame.FrameFlags.None, Frame.FrameKind.Texture, Native(RedPkm), null)));
             Put(service, "model/12/3dv3/0122", Model(new Frame(Frame.FrameFlags.None, Frame.FrameKind.Basis, Native(CodecTests.BasisFile(4, 4)), null)));
 
             using (var loader = new ModelTileLoader(client))

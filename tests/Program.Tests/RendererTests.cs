@@ -92,10 +92,9 @@ public class RendererTests
             // shares its 5 vertices among 5 triangles and splits after the third (index 9): the vertices of the triangles
             // before the split are flagged 1 in their texture coordinates' z.
             var centre = new TileId(Seattle, new TileLevelOfDetail(13));
-            byte[] pkm = System.Text.Encoding.ASCII.GetBytes("PKM 10").Concat(new byte[] { 0, 0, 0, 4, 0, 4, 0, 4, 0, 4, 0x00, 0xF8, 0x00, 0xF8, 0, 0, 0, 0 }).ToArray();
             var uvs = new[] { new Vector2F(0, 0), new Vector2F(0, 0), new Vector2F(1, 0), new Vector2F(0, 1), new Vector2F(1, 1) };
             System.IO.File.WriteAllBytes(System.IO.Path.Combine(service.DataFolder, "model/12/3dv3/" + centre.ToKey()), ClientsTests.Model(
-                new Frame(Frame.FrameFlags.None, Frame.FrameKind.Texture, ClientsTests.Native(pkm), null), uvs, new List<int> { 0, 1, 2, 0, 1, 3, 1, 0, 3, 2, 3, 4, 0, 2, 4 }));
+                new Frame(Frame.FrameFlags.None, Frame.FrameKind.Texture, ClientsTests.Native(ClientsTests.RedPkm), null), uvs, new List<int> { 0, 1, 2, 0, 1, 3, 1, 0, 3, 2, 3, 4, 0, 2, 4 }));
             renderer.ZoomLevel = 13f;
             TileRenderData model = null;
             RunUntil(map, () => renderer.VisibleTileIds.All(tileId => renderer.TileLayerLoader.TryGetTileEntry(tileId, out model, out _)));
